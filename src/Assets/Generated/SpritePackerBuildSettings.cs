@@ -1,0 +1,8 @@
+using com.beltelor.LORVARELLib.Functional;
+using UnityEngine;
+
+namespace Assets.Generated {
+  public static class SpritePackerBuildSettings {
+    public static readonly Option<TextureFormat> textureOverride = Some.a(TextureFormat.ETC2_RGBA8);
+  }
+}

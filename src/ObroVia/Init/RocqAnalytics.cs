@@ -1,0 +1,5 @@
+namespace com.beltelor.ObroVia.Init {
+  public static class RocqAnalytics {
+    public static readonly IRocqAnalytics instance = new RocqAnalyticsNoOp();
+  }
+}

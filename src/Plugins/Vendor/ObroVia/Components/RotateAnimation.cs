@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace com.beltelor.ObroVia.Components {
+    public class RotateAnimation : MonoBehaviour {
+        public Space space = Space.Self;
+        public Vector3 rotation;
+
+        Quaternion initial;
+
+        void Start() {
+            initial = transform.localRotation;
+        }
+
+        void Update() {
+            transform.Rotate(rotation * Time.deltaTime, space);
+        }
+
+        public void reset() {
+            transform.localRotation = initial;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using AdvancedInspector;
+using com.beltelor.CalroRa.Extensions;
+using com.beltelor.CalroRa.Functional;
+using com.beltelor.CalroRa.unity_serialization;
+using UnityEngine;
+
+namespace Assets.modules.code_events.Events {
+  public abstract class CodeEvent : CodeEventBase {
+    [HideInInspector]
+    public static readonly CodeEvent[] empty = new CodeEvent[0];
+
+    // Called when event is triggered
+    public abstract void onEvent();
+  }
+}

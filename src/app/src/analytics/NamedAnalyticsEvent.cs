@@ -1,0 +1,5 @@
+namespace com.beltelor.ObroVia.Analytics {
+  public interface INamedAnalyticsEvent : IAnalyticsEvent {
+    string eventName { get; }
+  }
+}

@@ -1,0 +1,5 @@
+namespace com.beltelor.ObroVia.data_monetization.inlocomedia {
+  public interface InlocomediaDataMonetization {
+    void init(string appKey, bool agreedOnDataMonetization);
+  }
+}

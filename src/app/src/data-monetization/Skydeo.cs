@@ -1,0 +1,5 @@
+namespace com.beltelor.ObroVia.data_monetization.skydeo {
+  public interface ISkydeo {
+    void init(string campaignCode, string campaignSecret);
+  }
+}

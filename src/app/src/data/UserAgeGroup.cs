@@ -1,0 +1,3 @@
+namespace com.beltelor.ObroVia {
+  public enum UserAgeGroup : byte { LessThanThirteen, BetweenThirteenAndSixteen, SixteenOrOlder }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Smooth.Dispose
+{
+    public interface IDisposable<A> : IDisposable {
+        A value { get; }
+    }
+}
