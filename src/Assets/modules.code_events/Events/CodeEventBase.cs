@@ -1,5 +1,5 @@
 using AdvancedInspector;
-using com.beltelor.CalroRa.Extensions;
+using com.beltelor.LORVARELLib.Extensions;
 using UnityEngine;
 
 namespace Assets.modules.code_events.Events {

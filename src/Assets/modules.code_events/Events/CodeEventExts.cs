@@ -1,4 +1,4 @@
-using com.beltelor.CalroRa.Extensions;
+using com.beltelor.LORVARELLib.Extensions;
 
 namespace Assets.modules.code_events.Events {
   public static class CodeEventExts {

@@ -1,6 +1,6 @@
 using AdvancedInspector;
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Functional;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
 namespace Assets.modules.code_events.Events {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using com.beltelor.CalroRa.Components.Interfaces;
+using com.beltelor.LORVARELLib.Components.Interfaces;
 
 namespace Assets.modules.code_events.Events {
   [AddComponentMenu("")]

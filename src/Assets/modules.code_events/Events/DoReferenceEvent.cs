@@ -1,9 +1,9 @@
 using JetBrains.Annotations;
-using Logger = com.beltelor.CalroRa.Logger.Log;
+using Logger = com.beltelor.LORVARELLib.Logger.Log;
 using Smooth.Collections;
 using Smooth.Pools;
 using UnityEngine;
-using com.beltelor.CalroRa.Logger;
+using com.beltelor.LORVARELLib.Logger;
 using Assets.modules.code_events.Triggers;
 
 namespace Assets.modules.code_events.Events {

@@ -1,5 +1,5 @@
 using AdvancedInspector;
-using com.beltelor.CalroRa.Functional;
+using com.beltelor.LORVARELLib.Functional;
 using JetBrains.Annotations;
 using UnityEngine;
 
@@ -8,7 +8,7 @@ namespace Assets.modules.code_events.Events {
   public class EventBlock : CodeEvent {
     [NotNull]
     [CreateDerived]
-    [SerializeField][com.beltelor.CalroRa.validations.NonEmpty] private CodeEvent[] events = F.emptyArray<CodeEvent>();
+    [SerializeField][com.beltelor.LORVARELLib.validations.NonEmpty] private CodeEvent[] events = F.emptyArray<CodeEvent>();
 
     public override void onEvent() => events.invoke();
   }

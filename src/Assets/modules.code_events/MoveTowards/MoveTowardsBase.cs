@@ -1,9 +1,9 @@
 using System;
 using AdvancedInspector;
 using Assets.modules.code_events.Events;
-using com.beltelor.CalroRa.Components.Interfaces;
-using com.beltelor.CalroRa.Concurrent;
-using com.beltelor.CalroRa.Reactive;
+using com.beltelor.LORVARELLib.Components.Interfaces;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Reactive;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,4 +1,4 @@
-using com.beltelor.CalroRa.Components.Interfaces;
+using com.beltelor.LORVARELLib.Components.Interfaces;
 using UnityEngine;
 
 namespace Assets.modules.code_events.MoveTowards {

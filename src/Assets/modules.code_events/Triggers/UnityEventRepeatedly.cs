@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using JetBrains.Annotations;
-using com.beltelor.CalroRa.Extensions;
+using com.beltelor.LORVARELLib.Extensions;
 using Assets.modules.code_events.Events;
 
 namespace Assets.modules.code_events.Triggers {

@@ -40,7 +40,7 @@ namespace Assets.modules.legacy_block_bar {
       });
     }
 
-    public IObservable<int> click => _click;
+    public com.beltelor.LORVARELLib.Reactive.IObservable<int> click => _click;
 
     public float activeActions {
       get { return _activeActions; }

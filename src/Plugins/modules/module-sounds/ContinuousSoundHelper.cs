@@ -58,6 +58,7 @@ namespace Assets.modules.module_sounds {
         yield return null;
       }
       volumeMultiplier = 0;
+      stop();
     }
 
     public static ContinuousSoundHelper playWithVolume(

@@ -1,7 +1,7 @@
 using AdvancedInspector;
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Functional;
-using com.beltelor.CalroRa.unity_serialization;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.unity_serialization;
 using UnityEngine;
 
 namespace Assets.modules.code_events.Events {

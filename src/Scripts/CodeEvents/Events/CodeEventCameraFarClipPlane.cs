@@ -1,6 +1,6 @@
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Functional;
-using com.beltelor.CalroRa.unity_serialization;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.unity_serialization;
 using JetBrains.Annotations;
 using UnityEngine;
 

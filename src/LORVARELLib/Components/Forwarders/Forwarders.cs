@@ -1,0 +1,27 @@
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Reactive;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace com.beltelor.LORVARELLib.Components.Forwarders {
+  public class OnWillRenderObjectForwarder : MonoBehaviour {
+    readonly Subject<Camera> subject = new Subject<Camera>();
+    public IObservable<Camera> onEvent => subject;
+
+    void OnWillRenderObject() => subject.push(Camera.current);
+  }
+
+  public class OnDestroyForwarder : MonoBehaviour {
+    readonly Subject<Unit> subject = new Subject<Unit>();
+    public IObservable<Unit> onEvent => subject;
+
+    void OnDestroy() => subject.push(Unit.instance);
+  }
+
+  public class UIClickForwarder : MonoBehaviour, IPointerClickHandler {
+    readonly Subject<Unit> subject = new Subject<Unit>();
+    public IObservable<Unit> onClick => subject;
+
+    public void OnPointerClick(PointerEventData eventData) => subject.push(Unit.instance);
+  }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections;
+using com.beltelor.LORVARELLib.Extensions;
+using UnityEngine;
+
+namespace com.beltelor.LORVARELLib.Concurrent {
+  public static class ASync {
+    static ASyncHelperBehaviour _behaviour;
+
+    // Runs the coroutines that are not bound to a game object of their own.
+    static MonoBehaviour behaviour { get {
+      if (!_behaviour) {
+        var go = new GameObject("ASync Helper");
+        UnityEngine.Object.DontDestroyOnLoad(go);
+        _behaviour = go.AddComponent<ASyncHelperBehaviour>();
+      }
+      return _behaviour;
+    } }
+
+    public static Coroutine WithDelay(
+      float seconds, Action action, MonoBehaviour behaviour = null, TimeScale timeScale = TimeScale.Unity
+    ) => (behaviour ? behaviour : ASync.behaviour).StartCoroutine(withDelayEnum(seconds, action, timeScale));
+
+    static IEnumerator withDelayEnum(float seconds, Action action, TimeScale timeScale) {
+      var end = timeScale.now() + seconds;
+      while (timeScale.now() < end) yield return null;
+      action();
+    }
+
+    public static Coroutine WithDelayFixedUpdate(GameObject go, float seconds, Action action) =>
+      go.EnsureComponent<ASyncHelperBehaviour>().StartCoroutine(withDelayFixedUpdateEnum(seconds, action));
+
+    static IEnumerator withDelayFixedUpdateEnum(float seconds, Action action) {
+      var end = Time.fixedTime + seconds;
+      while (Time.fixedTime < end) yield return new WaitForFixedUpdate();
+      action();
+    }
+
+    // Calls f every frame until it returns false.
+    public static Coroutine EveryFrame(Fn<bool> f) => behaviour.StartCoroutine(everyFrameEnum(f));
+
+    // Calls f every frame while the behaviour lives, until it returns false or the result is disposed.
+    public static IDisposable EveryFrame(MonoBehaviour behaviour, Fn<bool> f) {
+      var coroutine = behaviour.StartCoroutine(everyFrameEnum(f));
+      return new Reactive.Subscription(() => { if (behaviour) behaviour.StopCoroutine(coroutine); });
+    }
+
+    static IEnumerator everyFrameEnum(Fn<bool> f) {
+      do yield return null; while (f());
+    }
+  }
+
+  class ASyncHelperBehaviour : MonoBehaviour {}
+
+  public enum TimeScale : byte { Unity, UnscaledTime, Realtime }
+
+  public static class TimeScaleExts {
+    public static float now(this TimeScale timeScale) {
+      switch (timeScale) {
+        case TimeScale.Unity: return Time.time;
+        case TimeScale.UnscaledTime: return Time.unscaledTime;
+        case TimeScale.Realtime: return Time.realtimeSinceStartup;
+        default: throw new ArgumentOutOfRangeException(nameof(timeScale), timeScale, null);
+      }
+    }
+  }
+}

@@ -1,0 +1,54 @@
+using System;
+
+namespace com.beltelor.LORVARELLib.Data {
+  public interface Val<out A> {
+    A value { get; }
+  }
+
+  public struct Duration {
+    public readonly int millis;
+
+    public Duration(int millis) { this.millis = millis; }
+
+    public float seconds => millis / 1000f;
+
+    public override string ToString() => $"{millis}ms";
+  }
+
+  public static class DurationExts {
+    public static Duration seconds(this float v) => new Duration((int) Math.Round(v * 1000));
+    public static Duration seconds(this int v) => new Duration(v * 1000);
+  }
+
+  // Inclusive range of integers.
+  public struct Range {
+    public readonly int from, to;
+
+    public Range(int from, int to) {
+      this.from = from;
+      this.to = to;
+    }
+
+    public override string ToString() => $"Range({from} to {to})";
+  }
+
+  // Immutable random number generator (xorshift*): each call gives the value and the next state.
+  [Serializable]
+  public struct Rng {
+    public readonly ulong state;
+
+    public Rng(ulong seed) { state = seed == 0 ? 0x9E3779B97F4A7C15UL : seed; }
+
+    public bool isInitialized => state != 0;
+
+    public int nextIntInRange(Range range, out Rng newState) {
+      var x = state;
+      x ^= x >> 12;
+      x ^= x << 25;
+      x ^= x >> 27;
+      newState = new Rng(x);
+      var width = (ulong) ((long) range.to - range.from + 1);
+      return (int) (range.from + (long) (((x * 0x2545F4914F6CDD1DUL) >> 32) % width));
+    }
+  }
+}

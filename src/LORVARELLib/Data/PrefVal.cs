@@ -1,0 +1,42 @@
+using System;
+using com.beltelor.LORVARELLib.Reactive;
+using UnityEngine;
+
+namespace com.beltelor.LORVARELLib.Data {
+  // A value kept in PlayerPrefs, observable as it changes.
+  public class PrefVal<A> : IRxRef<A> {
+    readonly RxRef<A> rx;
+    readonly Act<A> write;
+    readonly bool saveOnEveryWrite;
+
+    public PrefVal(A current, Act<A> write, bool saveOnEveryWrite) {
+      rx = new RxRef<A>(current);
+      this.write = write;
+      this.saveOnEveryWrite = saveOnEveryWrite;
+    }
+
+    public A value {
+      get { return rx.value; }
+      set {
+        write(value);
+        if (saveOnEveryWrite) PlayerPrefs.Save();
+        rx.value = value;
+      }
+    }
+
+    public Subscription subscribe(Act<A> onEvent) => rx.subscribe(onEvent);
+
+    public override string ToString() => $"PrefVal({value})";
+  }
+
+  public static class PrefVal {
+    public static readonly PrefValStorage player = new PrefValStorage();
+  }
+
+  public class PrefValStorage {
+    public PrefVal<bool> boolean(string key, bool defaultVal = false, bool saveOnEveryWrite = true) =>
+      new PrefVal<bool>(
+        PlayerPrefs.GetInt(key, defaultVal ? 1 : 0) != 0, v => PlayerPrefs.SetInt(key, v ? 1 : 0), saveOnEveryWrite
+      );
+  }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace com.beltelor.LORVARELLib.Functional {
+  public struct Option<A> : IEnumerable<A> {
+    public static readonly Option<A> None = new Option<A>();
+
+    readonly A value;
+    public readonly bool isSome;
+
+    public Option(A value) {
+      this.value = value;
+      isSome = true;
+    }
+
+    public bool isNone => !isSome;
+    public Option<A> none => None;
+    public A get => isSome ? value : throw new InvalidOperationException("#get on None");
+
+    public A getOrElse(A orElse) => isSome ? value : orElse;
+    public Option<B> map<B>(Fn<A, B> f) => isSome ? new Option<B>(f(value)) : Option<B>.None;
+
+    public void each(Act<A> f) { if (isSome) f(value); }
+
+    public void voidFold(Action ifEmpty, Act<A> ifNonEmpty) {
+      if (isSome) ifNonEmpty(value); else ifEmpty();
+    }
+
+    public IEnumerator<A> GetEnumerator() { if (isSome) yield return value; }
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    public override string ToString() => isSome ? $"Some({value})" : "None";
+  }
+
+  public static class Some {
+    public static Option<A> a<A>(A a) => new Option<A>(a);
+  }
+
+  public static class OptionExts {
+    public static Option<A> some<A>(this A a) => new Option<A>(a);
+    public static Option<A> opt<A>(this A a) where A : class => a == null ? Option<A>.None : new Option<A>(a);
+  }
+}

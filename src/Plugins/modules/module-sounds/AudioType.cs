@@ -1,0 +1,3 @@
+namespace Assets.modules.module_sounds {
+  public enum AudioType : byte { Sound, Music }
+}

@@ -1,0 +1,66 @@
+// Stand-in for Unity's engine: the EventSystem, pointer event data and ExecuteEvents dispatch, for running the SDK off-device.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems {
+  public interface IEventSystemHandler {}
+  public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+  public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+  public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+
+  public class BaseEventData {
+    protected readonly EventSystem m_EventSystem;
+    public BaseEventData(EventSystem eventSystem) => m_EventSystem = eventSystem;
+  }
+
+  public class PointerEventData : BaseEventData {
+    public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+    public PointerEventData(EventSystem eventSystem) : base(eventSystem) {}
+    public Vector2 position { get; set; }
+    public InputButton button { get; set; }
+    public GameObject pointerPress { get; set; }
+    public int clickCount { get; set; }
+  }
+
+  public class EventSystem : MonoBehaviour {
+    public static EventSystem current { get; set; }
+    internal override void onEnabled() => current = this;
+    internal override void onDisabled() { if (ReferenceEquals(current, this)) current = null; }
+  }
+
+  public struct RaycastResult {
+    public GameObject gameObject { get; set; }
+    public float distance;
+    public Vector2 screenPosition;
+  }
+
+  public static class ExecuteEvents {
+    public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+    public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(d as PointerEventData);
+    public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(d as PointerEventData);
+    public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(d as PointerEventData);
+
+    static List<T> handlers<T>(GameObject target) where T : IEventSystemHandler {
+      var list = new List<T>();
+      if (target == null || !target.activeInHierarchy) return list;
+      foreach (var c in target.GetComponents<Component>())
+        if (c is T h && (c is not Behaviour b || b.isActiveAndEnabled)) list.Add(h);
+      return list;
+    }
+
+    public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler {
+      var list = handlers<T>(target);
+      foreach (var h in list) {
+        try { functor(h, eventData); } catch (Exception e) { Debug.LogException(e); }
+      }
+      return list.Count > 0;
+    }
+
+    public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler {
+      for (var t = root != null ? root.transform : null; t != null; t = t.parent)
+        if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
+      return null;
+    }
+  }
+}
