@@ -39,6 +39,7 @@ namespace UnityEngine {
       pendingDestroys.Clear();
       touching.Clear();
       Coroutines.clear();
+      WWW.clear();
       SceneManager.reset();
       Time.reset();
       AudioSettings.s_DspTime = 0;
@@ -52,6 +53,7 @@ namespace UnityEngine {
       EventSystem.current = null;
       openedUrls.Clear();
       vibrations = 0;
+      global::Android.Device.reset();
     }
 
     public static void frames(int count, float deltaTime = 1f / 60f) { for (int i = 0; i < count; i++) frame(deltaTime); }
@@ -59,6 +61,7 @@ namespace UnityEngine {
     public static void frame(float deltaTime = 1f / 60f) {
       Time.advance(deltaTime);
       AudioSettings.s_DspTime += deltaTime;
+      WWW.poll();
       foreach (var mb in behaviours())
         if (mb.m_Live && !mb.m_Started) { mb.m_Started = true; Messages.send(mb, "Start"); }
       while (Time.fixedDeltaTime > 0 && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time) {

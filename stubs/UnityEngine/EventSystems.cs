@@ -7,6 +7,8 @@ namespace UnityEngine.EventSystems {
   public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
   public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
   public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+  public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+  public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 
   public class BaseEventData {
     protected readonly EventSystem m_EventSystem;
@@ -40,6 +42,8 @@ namespace UnityEngine.EventSystems {
     public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(d as PointerEventData);
     public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(d as PointerEventData);
     public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(d as PointerEventData);
+    public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(d as PointerEventData);
+    public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(d as PointerEventData);
 
     static List<T> handlers<T>(GameObject target) where T : IEventSystemHandler {
       var list = new List<T>();

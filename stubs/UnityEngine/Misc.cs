@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Time, Application, Debug, PlayerPrefs, Random, Screen and Handheld, for running the SDK off-device.
+// Stand-in for Unity's engine: Time, Application, Debug, PlayerPrefs, Random, Screen, Handheld and SystemInfo, for running the SDK off-device.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -179,5 +179,20 @@ namespace UnityEngine {
 
   public static class Handheld {
     public static void Vibrate() { EngineHost.vibrations++; Debug.Log("Handheld.Vibrate()"); }
+  }
+
+  public static class SystemInfo {
+    // Set by the host; the default is a modern Android GPU.
+    public static HashSet<TextureFormat> supportedTextureFormats { get; set; } = new() { TextureFormat.ETC2_RGBA8, TextureFormat.ASTC_RGBA_8x8 };
+    public static bool SupportsTextureFormat(TextureFormat format) => supportedTextureFormats.Contains(format);
+
+    // Generated once and kept in <persistentDataPath>/deviceUniqueIdentifier.
+    public static string deviceUniqueIdentifier {
+      get {
+        var path = Path.Combine(Application.persistentDataPath, "deviceUniqueIdentifier");
+        if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString("N"));
+        return File.ReadAllText(path);
+      }
+    }
   }
 }

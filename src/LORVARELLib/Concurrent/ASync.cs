@@ -8,7 +8,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     static ASyncHelperBehaviour _behaviour;
 
     // Runs the coroutines that are not bound to a game object of their own.
-    static MonoBehaviour behaviour { get {
+    internal static MonoBehaviour behaviour { get {
       if (!_behaviour) {
         var go = new GameObject("ASync Helper");
         UnityEngine.Object.DontDestroyOnLoad(go);
@@ -17,7 +17,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
       return _behaviour;
     } }
 
-    public static Coroutine WithDelay(
+    public static UnityEngine.Coroutine WithDelay(
       float seconds, Action action, MonoBehaviour behaviour = null, TimeScale timeScale = TimeScale.Unity
     ) => (behaviour ? behaviour : ASync.behaviour).StartCoroutine(withDelayEnum(seconds, action, timeScale));
 
@@ -27,7 +27,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
       action();
     }
 
-    public static Coroutine WithDelayFixedUpdate(GameObject go, float seconds, Action action) =>
+    public static UnityEngine.Coroutine WithDelayFixedUpdate(GameObject go, float seconds, Action action) =>
       go.EnsureComponent<ASyncHelperBehaviour>().StartCoroutine(withDelayFixedUpdateEnum(seconds, action));
 
     static IEnumerator withDelayFixedUpdateEnum(float seconds, Action action) {
@@ -37,7 +37,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
 
     // Calls f every frame until it returns false.
-    public static Coroutine EveryFrame(Fn<bool> f) => behaviour.StartCoroutine(everyFrameEnum(f));
+    public static UnityEngine.Coroutine EveryFrame(Fn<bool> f) => behaviour.StartCoroutine(everyFrameEnum(f));
 
     // Calls f every frame while the behaviour lives, until it returns false or the result is disposed.
     public static IDisposable EveryFrame(MonoBehaviour behaviour, Fn<bool> f) {

@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Data {
   // A value kept in PlayerPrefs, observable as it changes.
-  public class PrefVal<A> : IRxRef<A> {
+  public class PrefVal<A> : IRxRef<A>, Ref<A> {
     readonly RxRef<A> rx;
     readonly Act<A> write;
     readonly bool saveOnEveryWrite;
@@ -38,5 +39,20 @@ namespace com.beltelor.LORVARELLib.Data {
       new PrefVal<bool>(
         PlayerPrefs.GetInt(key, defaultVal ? 1 : 0) != 0, v => PlayerPrefs.SetInt(key, v ? 1 : 0), saveOnEveryWrite
       );
+
+    // Kept as the base64 of its serialized bytes; a value that can't be read gives the default.
+    public PrefVal<A> custom<A>(string key, A defaultVal, ISerializedRW<A> rw, bool saveOnEveryWrite = true) {
+      var current = defaultVal;
+      if (PlayerPrefs.HasKey(key)) {
+        try {
+          foreach (var info in rw.deserialize(Convert.FromBase64String(PlayerPrefs.GetString(key)), 0)) current = info.value;
+        }
+        catch (FormatException) {}
+      }
+      return new PrefVal<A>(current, v => PlayerPrefs.SetString(key, Convert.ToBase64String(rw.serialize(v))), saveOnEveryWrite);
+    }
+
+    public PrefVal<ImmutableHashSet<A>> hashSet<A>(string key, ISerializedRW<A> rw, bool saveOnEveryWrite = true) =>
+      custom(key, ImmutableHashSet<A>.Empty, SerializedRW.hashSet(rw), saveOnEveryWrite);
   }
 }

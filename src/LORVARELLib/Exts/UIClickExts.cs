@@ -1,4 +1,4 @@
-using com.beltelor.LORVARELLib.Components.Forwarders;
+using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;

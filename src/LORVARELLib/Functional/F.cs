@@ -1,8 +1,22 @@
 using System;
+using System.Collections.Generic;
+
 namespace com.beltelor.LORVARELLib.Functional {
   public static class F {
+    public static readonly Unit unit = Unit.instance;
+
     public static A[] emptyArray<A>() => EmptyArray<A>.instance;
     public static LazyVal<A> lazy<A>(Fn<A> f) => new LazyVal<A>(f);
+    // A lazy value that is already there.
+    public static LazyVal<A> lazyLift<A>(A a) => new LazyVal<A>(() => a);
+    public static Option<A> some<A>(A a) => new Option<A>(a);
+    public static Option<A> none<A>() => Option<A>.None;
+    public static Option<A> opt<A>(A a) where A : class => a.opt();
+    public static KeyValuePair<K, V> kv<K, V>(K key, V value) => new KeyValuePair<K, V>(key, value);
+
+    // For a switch over an enum that got a value it doesn't know.
+    public static A matchErr<A>(string paramName, string value) =>
+      throw new ArgumentOutOfRangeException(paramName, value, $"Unknown {paramName} value");
 
     static class EmptyArray<A> { public static readonly A[] instance = new A[0]; }
   }

@@ -20,6 +20,10 @@ namespace com.beltelor.LORVARELLib.Functional {
 
     public A getOrElse(A orElse) => isSome ? value : orElse;
     public Option<B> map<B>(Fn<A, B> f) => isSome ? new Option<B>(f(value)) : Option<B>.None;
+    public Option<B> flatMap<B>(Fn<A, Option<B>> f) => isSome ? f(value) : Option<B>.None;
+    public B fold<B>(Fn<B> ifEmpty, Fn<A, B> ifNonEmpty) => isSome ? ifNonEmpty(value) : ifEmpty();
+    public B fold<B>(B ifEmpty, Fn<A, B> ifNonEmpty) => isSome ? ifNonEmpty(value) : ifEmpty;
+    public bool exists(Fn<A, bool> predicate) => isSome && predicate(value);
 
     public void each(Act<A> f) { if (isSome) f(value); }
 
@@ -40,5 +44,7 @@ namespace com.beltelor.LORVARELLib.Functional {
   public static class OptionExts {
     public static Option<A> some<A>(this A a) => new Option<A>(a);
     public static Option<A> opt<A>(this A a) where A : class => a == null ? Option<A>.None : new Option<A>(a);
+    public static Option<A> opt<A>(this bool condition, A a) => condition ? new Option<A>(a) : Option<A>.None;
+    public static Option<A> flatten<A>(this Option<Option<A>> opt) => opt.isSome ? opt.get : Option<A>.None;
   }
 }

@@ -55,6 +55,10 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static bool isInfo(this ILog log) => log.willLog(Log.Level.INFO);
     public static bool isWarn(this ILog log) => log.willLog(Log.Level.WARN);
 
+    public static void verbose(this ILog log, string msg, UnityEngine.Object context = null) =>
+      log.log(Log.Level.VERBOSE, LogEntry.simple(msg, context));
+    public static void info(this ILog log, string msg, UnityEngine.Object context = null) =>
+      log.log(Log.Level.INFO, LogEntry.simple(msg, context));
     public static void debug(this ILog log, string msg, UnityEngine.Object context = null) =>
       log.log(Log.Level.DEBUG, LogEntry.simple(msg, context));
     public static void warn(this ILog log, string msg, UnityEngine.Object context = null) =>

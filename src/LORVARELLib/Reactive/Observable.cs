@@ -58,3 +58,53 @@ namespace com.beltelor.LORVARELLib.Reactive {
     }
   }
 }
+
+namespace com.beltelor.LORVARELLib.Reactive {
+  public static class ObservableOps {
+    class Lambda<A> : IObservable<A> {
+      readonly Fn<Act<A>, Subscription> subscribeFn;
+      public Lambda(Fn<Act<A>, Subscription> subscribeFn) { this.subscribeFn = subscribeFn; }
+      public Subscription subscribe(Act<A> onEvent) => subscribeFn(onEvent);
+    }
+
+    public static IObservable<B> map<A, B>(this IObservable<A> o, Fn<A, B> mapper) =>
+      new Lambda<B>(onEvent => o.subscribe(a => onEvent(mapper(a))));
+
+    public static IObservable<A> filter<A>(this IObservable<A> o, Fn<A, bool> predicate) =>
+      new Lambda<A>(onEvent => o.subscribe(a => { if (predicate(a)) onEvent(a); }));
+
+    // Events of both observables.
+    public static IObservable<A> join<A>(this IObservable<A> o, IObservable<A> other) =>
+      new Lambda<A>(onEvent => {
+        var s1 = o.subscribe(onEvent);
+        var s2 = other.subscribe(onEvent);
+        return new Subscription(() => { s1.Dispose(); s2.Dispose(); });
+      });
+
+    // Passes an event only if the last passed one was at least the duration ago.
+    public static IObservable<A> onceEvery<A>(this IObservable<A> o, Data.Duration duration, Concurrent.ITimeContext timeContext = null) =>
+      new Lambda<A>(onEvent => {
+        var tc = Concurrent.ITimeContextExts.orDefault(timeContext);
+        var last = float.NegativeInfinity;
+        return o.subscribe(a => {
+          var now = tc.passedSinceStartup.seconds;
+          if (now - last < duration.seconds) return;
+          last = now;
+          onEvent(a);
+        });
+      });
+
+    // Completes with the first event.
+    public static Concurrent.Future<A> toFuture<A>(this IObservable<A> o) {
+      Concurrent.Promise<A> promise;
+      var f = Concurrent.Future<A>.async(out promise);
+      Subscription sub = null;
+      sub = o.subscribe(a => {
+        promise.tryComplete(a);
+        sub?.Dispose();
+      });
+      if (f.isCompleted) sub.Dispose();
+      return f;
+    }
+  }
+}

@@ -1,7 +1,6 @@
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 namespace com.beltelor.LORVARELLib.Components.Forwarders {
   public class OnWillRenderObjectForwarder : MonoBehaviour {
@@ -18,10 +17,4 @@ namespace com.beltelor.LORVARELLib.Components.Forwarders {
     void OnDestroy() => subject.push(Unit.instance);
   }
 
-  public class UIClickForwarder : MonoBehaviour, IPointerClickHandler {
-    readonly Subject<Unit> subject = new Subject<Unit>();
-    public IObservable<Unit> onClick => subject;
-
-    public void OnPointerClick(PointerEventData eventData) => subject.push(Unit.instance);
-  }
 }

@@ -17,8 +17,8 @@ namespace com.beltelor.ObroVia.Analytics {
 
     public CrunchyData crunchy =>
       new CrunchyData(
-        id: "referrer",
-        @params: new Dictionary<string, string> {
+        type: "referrer",
+        dict: new Dictionary<string, string> {
           { "raw", referrer.raw },
           { "first-report", firstReport.s() }
         }.addOptAnd("document-ref", referrer.documentReferrer)

@@ -14,8 +14,8 @@ namespace com.beltelor.ObroVia.Analytics {
 
     public CrunchyData crunchy =>
       new CrunchyData(
-        id: "xpromo-game",
-        @params: ImmutableArray.Create(
+        type: "xpromo-game",
+        queryParams: ImmutableArray.Create(
           F.kv("kind", kind.s(Kind_.str)),
           F.kv("game", gamePackageName)
         )

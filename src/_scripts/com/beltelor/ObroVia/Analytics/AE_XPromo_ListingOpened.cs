@@ -14,8 +14,8 @@ namespace com.beltelor.ObroVia.Analytics {
 
     public CrunchyData crunchy =>
       new CrunchyData(
-        id: "xpromo-listing",
-        @params: ImmutableArray.Create(
+        type: "xpromo-listing",
+        queryParams: ImmutableArray.Create(
           F.kv("from", openedFromScreenName),
           F.kv("kind", kind.s(Kind_.str))
         )

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Text;
+using com.beltelor.LORVARELLib.Functional;
+
+namespace com.beltelor.LORVARELLib.Data {
+  public struct DeserializeInfo<A> {
+    public readonly A value;
+    public readonly int bytesRead;
+
+    public DeserializeInfo(A value, int bytesRead) {
+      this.value = value;
+      this.bytesRead = bytesRead;
+    }
+  }
+
+  // Turns values into bytes and back.
+  public interface ISerializedRW<A> {
+    byte[] serialize(A a);
+    Option<DeserializeInfo<A>> deserialize(byte[] bytes, int startIndex);
+  }
+
+  public static class SerializedRW {
+    class Lambda<A> : ISerializedRW<A> {
+      readonly Fn<A, byte[]> ser;
+      readonly Fn<byte[], int, Option<DeserializeInfo<A>>> deser;
+
+      public Lambda(Fn<A, byte[]> ser, Fn<byte[], int, Option<DeserializeInfo<A>>> deser) {
+        this.ser = ser;
+        this.deser = deser;
+      }
+
+      public byte[] serialize(A a) => ser(a);
+      public Option<DeserializeInfo<A>> deserialize(byte[] bytes, int startIndex) =>
+        startIndex < 0 || startIndex > bytes.Length ? Option<DeserializeInfo<A>>.None : deser(bytes, startIndex);
+    }
+
+    public static readonly ISerializedRW<int> integer = new Lambda<int>(
+      BitConverter.GetBytes,
+      (bytes, i) => i + 4 <= bytes.Length
+        ? new DeserializeInfo<int>(BitConverter.ToInt32(bytes, i), 4).some() : Option<DeserializeInfo<int>>.None
+    );
+
+    public static readonly ISerializedRW<byte> byte_ = new Lambda<byte>(
+      b => new[] { b },
+      (bytes, i) => i < bytes.Length ? new DeserializeInfo<byte>(bytes[i], 1).some() : Option<DeserializeInfo<byte>>.None
+    );
+
+    public static readonly ISerializedRW<ushort> uShort = new Lambda<ushort>(
+      BitConverter.GetBytes,
+      (bytes, i) => i + 2 <= bytes.Length
+        ? new DeserializeInfo<ushort>(BitConverter.ToUInt16(bytes, i), 2).some() : Option<DeserializeInfo<ushort>>.None
+    );
+
+    // A value read by the mapper; one it throws on can't be read.
+    public static ISerializedRW<B> mapTry<A, B>(ISerializedRW<A> rw, Fn<A, B> mapper, Fn<B, A> comapper) => new Lambda<B>(
+      b => rw.serialize(comapper(b)),
+      (bytes, i) => rw.deserialize(bytes, i).flatMap(info => {
+        try { return new DeserializeInfo<B>(mapper(info.value), info.bytesRead).some(); }
+        catch (Exception) { return Option<DeserializeInfo<B>>.None; }
+      })
+    );
+
+    // Length-prefixed UTF-8.
+    public static readonly ISerializedRW<string> str = new Lambda<string>(
+      s => {
+        var utf8 = Encoding.UTF8.GetBytes(s);
+        return integer.serialize(utf8.Length).Concat(utf8).ToArray();
+      },
+      (bytes, i) => integer.deserialize(bytes, i).flatMap(len =>
+        len.value >= 0 && i + 4 + len.value <= bytes.Length
+          ? new DeserializeInfo<string>(Encoding.UTF8.GetString(bytes, i + 4, len.value), 4 + len.value).some()
+          : Option<DeserializeInfo<string>>.None
+      )
+    );
+
+    public static readonly ISerializedRW<DateTime> dateTime = new Lambda<DateTime>(
+      d => BitConverter.GetBytes(d.ToBinary()),
+      (bytes, i) => i + 8 <= bytes.Length
+        ? new DeserializeInfo<DateTime>(DateTime.FromBinary(BitConverter.ToInt64(bytes, i)), 8).some()
+        : Option<DeserializeInfo<DateTime>>.None
+    );
+
+    // One byte telling whether a value follows.
+    public static ISerializedRW<Option<A>> opt<A>(ISerializedRW<A> rw) => new Lambda<Option<A>>(
+      o => o.fold(() => new byte[] { 0 }, a => new byte[] { 1 }.Concat(rw.serialize(a)).ToArray()),
+      (bytes, i) => {
+        if (i >= bytes.Length) return Option<DeserializeInfo<Option<A>>>.None;
+        if (bytes[i] == 0) return new DeserializeInfo<Option<A>>(Option<A>.None, 1).some();
+        return rw.deserialize(bytes, i + 1).map(info => new DeserializeInfo<Option<A>>(info.value.some(), info.bytesRead + 1));
+      }
+    );
+
+    public static ISerializedRW<C> and<A, B, C>(
+      ISerializedRW<A> aRW, ISerializedRW<B> bRW, Fn<A, B, C> mapper, Fn<C, A> getA, Fn<C, B> getB
+    ) => new Lambda<C>(
+      c => aRW.serialize(getA(c)).Concat(bRW.serialize(getB(c))).ToArray(),
+      (bytes, i) => aRW.deserialize(bytes, i).flatMap(a =>
+        bRW.deserialize(bytes, i + a.bytesRead).map(b =>
+          new DeserializeInfo<C>(mapper(a.value, b.value), a.bytesRead + b.bytesRead)
+        )
+      )
+    );
+
+    // A count, then the items.
+    public static ISerializedRW<ImmutableHashSet<A>> hashSet<A>(ISerializedRW<A> rw) => new Lambda<ImmutableHashSet<A>>(
+      set => integer.serialize(set.Count).Concat(set.SelectMany(rw.serialize)).ToArray(),
+      (bytes, i) => integer.deserialize(bytes, i).flatMap(count => {
+        var items = new List<A>();
+        var read = count.bytesRead;
+        for (var n = 0; n < count.value; n++) {
+          var item = rw.deserialize(bytes, i + read);
+          if (item.isNone) return Option<DeserializeInfo<ImmutableHashSet<A>>>.None;
+          items.Add(item.get.value);
+          read += item.get.bytesRead;
+        }
+        return new DeserializeInfo<ImmutableHashSet<A>>(items.ToImmutableHashSet(), read).some();
+      })
+    );
+  }
+}

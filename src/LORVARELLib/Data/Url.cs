@@ -1,0 +1,21 @@
+using com.beltelor.LORVARELLib.Data.typeclasses;
+
+namespace com.beltelor.LORVARELLib.Data {
+  public struct Url : IStr {
+    public readonly string url;
+
+    public Url(string url) { this.url = url; }
+
+    // Appends a path part, with one '/' between the two.
+    public static Url operator /(Url url, string part) =>
+      new Url(url.url.TrimEnd('/') + "/" + part.TrimStart('/'));
+
+    public string asString() => url;
+    public override string ToString() => $"Url({url})";
+  }
+
+  // A value that can be read and written.
+  public interface Ref<A> : Val<A> {
+    new A value { get; set; }
+  }
+}
