@@ -5,8 +5,10 @@ static class Program {
   static int Main(string[] args) {
     switch (args.Length > 0 ? args[0] : "") {
       case "components": ComponentsScenario.run(); return 0;
+      case "analytics": AnalyticsScenario.run(); return 0;
+      case "legal-gates": LegalGatesScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates");
         return 1;
     }
   }

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Assets.modules.legal_gates;
+using com.beltelor.Cryptography;
+using com.beltelor.GoogleAnalytics;
+using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
+using com.beltelor.LORVARELLib.Components;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.ObroVia.Analytics;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+public class AnalyticsTests : IDisposable {
+  readonly CrunchyCollector collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
+  readonly RecordingGAClient ga = new RecordingGAClient();
+  readonly RecordingFirebase firebase = new RecordingFirebase();
+  readonly RecordingFlurry flurry = new RecordingFlurry();
+
+  public AnalyticsTests() {
+    EngineHost.reset();
+    EngineHost.printLogs = false;
+    LORVARELAnalyticsSettings.instance.gaWhitelist.value = ImmutableHashSet.Create("dconsole_invoked");
+  }
+
+  public void Dispose() => collector.Dispose();
+
+  LORVARELAnalyticsStack stack(Option<Duration> keepAlive) => new LORVARELAnalyticsStack(
+    new LORVARELAnalyticsDependencies(ga, firebase, flurry, AnalyticsScenario.crunchyParams(collector), LORVARELAnalyticsSettings.instance),
+    Log.d, keepAlive
+  );
+
+  static bool crunchyResult(LORVARELAnalyticsReport report) {
+    var f = report.crunchyResult.strict;
+    Assert.True(AnalyticsScenario.waitFor(() => f.isCompleted));
+    return f.value.get;
+  }
+
+  [Fact]
+  public void eventsReachTheBackEndsTheyImplementAfterTheWhitelist() {
+    var analytics = stack(Option<Duration>.None);
+    Assert.True(crunchyResult(analytics.report(new AE_DConsoleInvoked())));
+    analytics.report(new AE_ScreenView("shop"));
+    Assert.Equal(new[] { "dconsole_invoked" }, ga.hits.Select(h => ((GAEvent) h).category));
+    Assert.Equal(new[] { "dconsole_invoked", "game_screen_view" }, firebase.events.Select(e => e.name));
+    Assert.Equal(new[] { "dconsole_invoked", "game_screen_view name=shop" }, flurry.events);
+    var evt = collector.events.Single();
+    Assert.Equal("dconsole", evt.type);
+    Assert.True(evt.authOk);
+    Assert.Equal("obrovia-example", evt.query["app"]);
+    Assert.Equal("main-menu", evt.query["screen-name"]);
+  }
+
+  [Fact]
+  public void invalidFirebaseEventsAreNotSent() {
+    stack(Option<Duration>.None).report(new AE_ScreenView(new string('x', 101)));
+    Assert.Empty(firebase.events);
+    Assert.Single(flurry.events);
+  }
+
+  [Fact]
+  public void keepAliveGoesStraightToGAAndCrunchyAfterEachQuietPeriod() {
+    var analytics = stack(10.seconds().some());
+    EngineHost.frames(8, 1f);
+    analytics.report(new AE_DConsoleInvoked());
+    EngineHost.frames(8, 1f);
+    Assert.Single(ga.hits);
+    EngineHost.frames(3, 1f);
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 2));
+    Assert.Equal(new[] { "dconsole_invoked", "session_keep_alive" }, ga.hits.Select(h => ((GAEvent) h).category));
+    Assert.Equal(new[] { "dconsole", "session_keep_alive" }, collector.events.Select(e => e.type));
+  }
+
+  [Fact]
+  public void collectorErrorsGiveFalse() {
+    collector.failRequests = 1;
+    Assert.False(crunchyResult(stack(Option<Duration>.None).report(new AE_Generic(AE_Generic.Kind.ConsentPassed))));
+    var badKey = new CrunchyCollector(new byte[] { 1, 2, 3 });
+    var p = AnalyticsScenario.crunchyParams(badKey);
+    var report = new LORVARELAnalyticsCrunchyReporter(p, Log.d).report(new AE_Generic(AE_Generic.Kind.ConsentPassed));
+    Assert.True(AnalyticsScenario.waitFor(() => report.strict.isCompleted));
+    Assert.False(report.strict.value.get);
+    Assert.False(badKey.events.Single().authOk);
+    badKey.Dispose();
+  }
+
+  [Fact]
+  public void referrerIsMarkedReportedOnlyOnceCrunchyAccepts() {
+    var analytics = stack(Option<Duration>.None);
+    var reported = RxRefAsRef(false);
+    var referrer = GAReferrer.fromQueryString("utm_source=google&utm_campaign=spring%20sale").some();
+    collector.failRequests = 1;
+    LORVARELAnalyticsReportReferrer.report(analytics, reported, referrer);
+    Assert.True(AnalyticsScenario.waitFor(() => collector.failRequests == 0));
+    EngineHost.frames(5);
+    Assert.False(reported.value);
+    LORVARELAnalyticsReportReferrer.report(analytics, reported, referrer);
+    Assert.True(AnalyticsScenario.waitFor(() => reported.value));
+    LORVARELAnalyticsReportReferrer.report(analytics, reported, referrer);
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 2));
+    Assert.Equal(new[] { "true", "false" }, collector.events.Select(e => e.query["first-report"]));
+    Assert.Equal("spring sale", collector.events[0].query["campaign-name"]);
+  }
+
+  class MemRef : Ref<bool> { public bool value { get; set; } }
+  static Ref<bool> RxRefAsRef(bool v) => new MemRef { value = v };
+
+  [Fact]
+  public void develStackSendsOnlyCrunchy() {
+    var devel = new LORVARELAnalyticsStackDevel(AnalyticsScenario.crunchyParams(collector).some(), Log.d);
+    Assert.True(devel.report(new AE_DConsoleInvoked()).crunchyResult.strict.value.get);
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 1));
+    Assert.Empty(ga.hits);
+    Assert.Empty(firebase.events);
+  }
+
+  [Fact]
+  public void eventParamsReachCrunchy() {
+    var analytics = stack(Option<Duration>.None);
+    SystemInfo.supportedTextureFormats = new HashSet<TextureFormat> { TextureFormat.DXT5 };
+    Assert.True(crunchyResult(analytics.report(new AE_TextureSupport())));
+    Assert.True(crunchyResult(analytics.report(new AE_Retention(DateTime.Now.AddSeconds(-100), Option<DateTime>.None))));
+    Assert.Equal("true", collector.events[0].query["dxt5"]);
+    Assert.Equal("false", collector.events[0].query["etc2"]);
+    Assert.InRange(long.Parse(collector.events[1].query["first_bootup"]), 99, 101);
+  }
+
+  [Fact]
+  public void legalGatesGiveTheChosenYearAndAreSkippedNextTime() {
+    PlayerPrefs.DeleteKey("agreeded_on_consent");
+    PlayerPrefs.DeleteKey("date_of_birth");
+    var analytics = stack(Option<Duration>.None);
+    var consent = LegalGatesScenario.consentGate();
+    var age = LegalGatesScenario.ageGate();
+    var date = LegalGatesInitProcess.startConsentGate(consent, age, analytics);
+    LegalGatesScenario.click(consent.get<UIClickForwarder>("_continue"));
+    LegalGatesScenario.click(age.get<UIClickForwarder>("ok"));
+    Assert.False(date.isCompleted);
+    LegalGatesScenario.slide(age.get<SlideTickerForwarder>("slideTicker"), 60);
+    LegalGatesScenario.click(age.get<UIClickForwarder>("left"));
+    LegalGatesScenario.click(age.get<UIClickForwarder>("ok"));
+    Assert.Equal(new DateTime(1999, 12, 31), date.value.get);
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 3));
+    Assert.Equal(new[] { "consent-presented", "consent-passed", "age-gate-passed" }, collector.events.Select(e => e.query["kind"]));
+
+    EngineHost.reset();
+    consent = LegalGatesScenario.consentGate();
+    age = LegalGatesScenario.ageGate();
+    Assert.Equal(new DateTime(1999, 12, 31), LegalGatesInitProcess.startConsentGate(consent, age, analytics).value.get);
+  }
+
+  [Fact]
+  public void firebaseEventRules() {
+    var p = FirebaseEvent.createEmptyParams();
+    Assert.True(FirebaseEvent.a("level_up", p).isRight);
+    Assert.True(FirebaseEvent.a("1level", p).isLeft);
+    Assert.True(FirebaseEvent.a("firebase_x", p).isLeft);
+    Assert.True(FirebaseEvent.a("level-up", p).isLeft);
+    Assert.True(FirebaseEvent.a(new string('a', 41), p).isLeft);
+    var many = FirebaseEvent.createEmptyParams();
+    for (var i = 0; i < 26; i++) many.Add($"p{i}", (long) i);
+    many.Add("bad name", "x");
+    Assert.Equal(2, FirebaseEvent.a("ok", many).leftOrThrow.Count);
+  }
+
+  [Fact]
+  public void referrerQueryIsParsedIntoCampaignFields() {
+    var r = GAReferrer.fromQueryString("utm_source=google&utm_medium=cpc&utm_term=run%20game&utm_content=&utm_campaign=x&utm_id=7");
+    Assert.Equal("google", r.campaignSource.get);
+    Assert.Equal("cpc", r.campaignMedium.get);
+    Assert.Equal("run game", r.campaignKeyword.get);
+    Assert.True(r.campaignContent.isNone);
+    Assert.Equal("7", r.campaignId.get);
+    var withReferrer = new RecordingGAClient();
+    GAClient.withDefaultReferrer(withReferrer, r).Event(new GAEvent("e"));
+    Assert.Equal("google", ((GAEvent) withReferrer.hits.Single()).referrer.get.campaignSource.get);
+  }
+
+  [Fact]
+  public void signaturesAreVerifiedWithTheX509Key() {
+    using var rsa = RSA.Create(2048);
+    var data = Encoding.UTF8.GetBytes("{\"orderId\":\"GPA.1\"}");
+    var signature = rsa.SignData(data, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
+    var publicKey = rsa.ExportSubjectPublicKeyInfo();
+    Assert.True(CryptUtil.VerifySignature_2048_Bit_PKCS1_v1_5(data, signature, publicKey));
+    data[2] ^= 1;
+    Assert.False(CryptUtil.VerifySignature_2048_Bit_PKCS1_v1_5(data, signature, publicKey));
+  }
+
+  [Fact]
+  public void googlePlayTrackingAndDimensions() {
+    Assert.Equal("referrer=utm_source%3Dgame%26utm_medium%3Dxpromo", GooglePlayTracking.queryStringPart("game", "xpromo"));
+    var dims = new GADimensionData(ImmutableArray.Create(new GADimension(1, "a"), new GADimension(3, "b")));
+    Assert.Equal("b", dims.values[new GADimension(3, "b")]);
+  }
+}
