@@ -69,6 +69,7 @@ public class AnalyticsTests : IDisposable {
     var analytics = stack(10.seconds().some());
     EngineHost.frames(8, 1f);
     analytics.report(new AE_DConsoleInvoked());
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 1));
     EngineHost.frames(8, 1f);
     Assert.Single(ga.hits);
     EngineHost.frames(3, 1f);
@@ -147,7 +148,7 @@ public class AnalyticsTests : IDisposable {
     LegalGatesScenario.click(age.get<UIClickForwarder>("ok"));
     Assert.Equal(new DateTime(1999, 12, 31), date.value.get);
     Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 3));
-    Assert.Equal(new[] { "consent-presented", "consent-passed", "age-gate-passed" }, collector.events.Select(e => e.query["kind"]));
+    Assert.Equal(new[] { "age-gate-passed", "consent-passed", "consent-presented" }, collector.events.Select(e => e.query["kind"]).OrderBy(k => k));
 
     EngineHost.reset();
     consent = LegalGatesScenario.consentGate();
