@@ -1,20 +1,50 @@
-// Stand-in for Android's android.content.SharedPreferences: in-memory, one store per name (see Device.sharedPreferences).
+// Stand-in for Android's android.content.SharedPreferences: one store per name, kept in a file (see Device.sharedPreferences).
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
 
 namespace Android.android.content {
   public class SharedPreferences {
+    // The file's form: one map per value type.
+    sealed class Stored {
+      public Dictionary<string, string> strings { get; set; } = new();
+      public Dictionary<string, int> ints { get; set; } = new();
+      public Dictionary<string, long> longs { get; set; } = new();
+      public Dictionary<string, float> floats { get; set; } = new();
+      public Dictionary<string, bool> booleans { get; set; } = new();
+    }
+
+    readonly string path;
     readonly Dictionary<string, object> values = new();
+
+    internal SharedPreferences(string path) {
+      this.path = path;
+      if (!File.Exists(path)) return;
+      var s = JsonSerializer.Deserialize<Stored>(File.ReadAllText(path));
+      void add<T>(Dictionary<string, T> d) { foreach (var (k, v) in d) values[k] = v; }
+      add(s.strings); add(s.ints); add(s.longs); add(s.floats); add(s.booleans);
+    }
+
+    void save() {
+      Dictionary<string, T> of<T>() => values.Where(kv => kv.Value is T).ToDictionary(kv => kv.Key, kv => (T)kv.Value);
+      Directory.CreateDirectory(Path.GetDirectoryName(path));
+      File.WriteAllText(path, JsonSerializer.Serialize(new Stored {
+        strings = of<string>(), ints = of<int>(), longs = of<long>(), floats = of<float>(), booleans = of<bool>()
+      }));
+    }
 
     // A value of another type throws InvalidCastException, as Java's ClassCastException.
     T get<T>(string key, T defValue) => values.TryGetValue(key, out var v) ? (T)v : defValue;
     public string getString(string key, string defValue) => get(key, defValue);
     public int getInt(string key, int defValue) => get(key, defValue);
-    public bool getBoolean(string key, bool defValue) => get(key, defValue);
     public long getLong(string key, long defValue) => get(key, defValue);
+    public float getFloat(string key, float defValue) => get(key, defValue);
+    public bool getBoolean(string key, bool defValue) => get(key, defValue);
     public bool contains(string key) => values.ContainsKey(key);
     public Editor edit() => new(this);
 
-    // SharedPreferences$Editor: changes are kept until apply() or commit(); null stands for remove.
+    // SharedPreferences$Editor: changes are kept until apply() or commit(), which write the file; null stands for remove.
     public class Editor {
       readonly SharedPreferences prefs;
       readonly Dictionary<string, object> changes = new();
@@ -23,13 +53,15 @@ namespace Android.android.content {
       Editor put(string key, object value) { changes[key] = value; return this; }
       public Editor putString(string key, string value) => put(key, value);
       public Editor putInt(string key, int value) => put(key, value);
-      public Editor putBoolean(string key, bool value) => put(key, value);
       public Editor putLong(string key, long value) => put(key, value);
+      public Editor putFloat(string key, float value) => put(key, value);
+      public Editor putBoolean(string key, bool value) => put(key, value);
       public Editor remove(string key) => put(key, null);
       public void apply() => commit();
       public bool commit() {
         foreach (var (k, v) in changes) if (v == null) prefs.values.Remove(k); else prefs.values[k] = v;
         changes.Clear();
+        prefs.save();
         return true;
       }
     }

@@ -38,3 +38,13 @@ namespace Smooth.Collections {
   // The namespace is imported by the SDK's files; none of its members are called yet.
   static class Collections {}
 }
+
+namespace Smooth.Slinq {
+  // The namespace is imported by the SDK's files; none of its members are called yet.
+  static class Slinq {}
+}
+
+namespace Smooth.Compare {
+  // The namespace is imported by the SDK's files; none of its members are called yet.
+  static class Comparisons {}
+}

@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine {
+  public delegate void AndroidJavaRunnable();
+
   public class AndroidJavaException : Exception {
     public AndroidJavaException(string message) : base(message) {}
   }

@@ -54,6 +54,7 @@ namespace UnityEngine {
       openedUrls.Clear();
       vibrations = 0;
       global::Android.Device.reset();
+      global::Android.SDKs.Fakes.reset();
     }
 
     public static void frames(int count, float deltaTime = 1f / 60f) { for (int i = 0; i < count; i++) frame(deltaTime); }
@@ -62,6 +63,7 @@ namespace UnityEngine {
       Time.advance(deltaTime);
       AudioSettings.s_DspTime += deltaTime;
       WWW.poll();
+      global::Android.Device.frame();
       foreach (var mb in behaviours())
         if (mb.m_Live && !mb.m_Started) { mb.m_Started = true; Messages.send(mb, "Start"); }
       while (Time.fixedDeltaTime > 0 && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time) {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Immutable;
+using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 
@@ -52,7 +53,22 @@ namespace com.beltelor.LORVARELLib.Data {
       return new PrefVal<A>(current, v => PlayerPrefs.SetString(key, Convert.ToBase64String(rw.serialize(v))), saveOnEveryWrite);
     }
 
+    public PrefVal<A> create<A>(string key, A defaultVal, PrefValRW<A> rw, bool saveOnEveryWrite = true) =>
+      custom(key, defaultVal, rw.rw, saveOnEveryWrite);
+
     public PrefVal<ImmutableHashSet<A>> hashSet<A>(string key, ISerializedRW<A> rw, bool saveOnEveryWrite = true) =>
       custom(key, ImmutableHashSet<A>.Empty, SerializedRW.hashSet(rw), saveOnEveryWrite);
+  }
+}
+
+namespace com.beltelor.LORVARELLib.Data {
+  // How a PrefVal keeps its value.
+  public class PrefValRW<A> {
+    public readonly ISerializedRW<A> rw;
+    public PrefValRW(ISerializedRW<A> rw) { this.rw = rw; }
+  }
+
+  public static class PrefValRW {
+    public static PrefValRW<Option<A>> opt<A>(ISerializedRW<A> rw) => new PrefValRW<Option<A>>(SerializedRW.opt(rw));
   }
 }

@@ -54,6 +54,12 @@ namespace com.beltelor.LORVARELLib.Data {
         ? new DeserializeInfo<ushort>(BitConverter.ToUInt16(bytes, i), 2).some() : Option<DeserializeInfo<ushort>>.None
     );
 
+    // A value that the mapper gives None for can't be read.
+    public static ISerializedRW<B> map<A, B>(ISerializedRW<A> rw, Fn<A, Option<B>> mapper, Fn<B, A> comapper) => new Lambda<B>(
+      b => rw.serialize(comapper(b)),
+      (bytes, i) => rw.deserialize(bytes, i).flatMap(info => mapper(info.value).map(b => new DeserializeInfo<B>(b, info.bytesRead)))
+    );
+
     // A value read by the mapper; one it throws on can't be read.
     public static ISerializedRW<B> mapTry<A, B>(ISerializedRW<A> rw, Fn<A, B> mapper, Fn<B, A> comapper) => new Lambda<B>(
       b => rw.serialize(comapper(b)),

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELLib.Extensions {
@@ -35,6 +37,47 @@ namespace com.beltelor.LORVARELLib.Extensions {
       dict.Add(key, value);
       return value;
     }
+  }
+
+  public static class EnumerableExts {
+    public static Option<A> find<A>(this IEnumerable<A> e, Fn<A, bool> predicate) {
+      foreach (var a in e) if (predicate(a)) return a.some();
+      return Option<A>.None;
+    }
+
+    // The values of the items that the function gives Some for.
+    public static IEnumerable<B> collect<A, B>(this IEnumerable<A> e, Fn<A, Option<B>> f) {
+      foreach (var a in e) foreach (var b in f(a)) yield return b;
+    }
+
+    public static B[] ToArray<A, B>(this ICollection<A> c, Fn<A, B> f) {
+      var arr = new B[c.Count];
+      var i = 0;
+      foreach (var a in c) arr[i++] = f(a);
+      return arr;
+    }
+
+    public static Option<string> nonEmptyOpt(this string s) => string.IsNullOrEmpty(s) ? Option<string>.None : s.some();
+
+    public static ImmutableArray<B> map<A, B>(this ImmutableArray<A> arr, Fn<A, B> f) => arr.Select(a => f(a)).ToImmutableArray();
+
+    public static ImmutableArray<A>.Builder addAnd<A>(this ImmutableArray<A>.Builder b, A a) {
+      b.Add(a);
+      return b;
+    }
+
+    public static ImmutableArray<A>.Builder addOptAnd<A>(this ImmutableArray<A>.Builder b, Option<A> a) {
+      foreach (var x in a) b.Add(x);
+      return b;
+    }
+
+    public static ImmutableArray<A>.Builder addRangeAnd<A>(this ImmutableArray<A>.Builder b, IEnumerable<A> items) {
+      b.AddRange(items);
+      return b;
+    }
+
+    public static bool isEmpty(this string s) => s.Length == 0;
+    public static bool nonEmpty(this string s) => s.Length != 0;
   }
 
   public static class AnyExts {

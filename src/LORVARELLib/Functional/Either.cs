@@ -9,6 +9,9 @@ namespace com.beltelor.LORVARELLib.Functional {
     public Either(A value) { _leftValue = value; _rightValue = default(B); isLeft = true; }
     public Either(B value) { _leftValue = default(A); _rightValue = value; isLeft = false; }
 
+    public static implicit operator Either<A, B>(A a) => new Either<A, B>(a);
+    public static implicit operator Either<A, B>(B b) => new Either<A, B>(b);
+
     public bool isRight => !isLeft;
     public A leftOrThrow => isLeft ? _leftValue : throw new InvalidOperationException($"{this} is not Left");
     public Option<A> leftValue => isLeft ? _leftValue.some() : Option<A>.None;

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 
 namespace com.beltelor.LORVARELLib.Functional {
-  public static class F {
+  public static partial class F {
     public static readonly Unit unit = Unit.instance;
 
     public static A[] emptyArray<A>() => EmptyArray<A>.instance;
-    public static LazyVal<A> lazy<A>(Fn<A> f) => new LazyVal<A>(f);
+    public static LazyVal<A> lazy<A>(Fn<A> f) => new LazyValImpl<A>(f);
     // A lazy value that is already there.
-    public static LazyVal<A> lazyLift<A>(A a) => new LazyVal<A>(() => a);
+    public static LazyVal<A> lazyLift<A>(A a) => new LazyValImpl<A>(() => a);
     public static Option<A> some<A>(A a) => new Option<A>(a);
     public static Option<A> none<A>() => Option<A>.None;
     public static Option<A> opt<A>(A a) where A : class => a.opt();
@@ -21,16 +21,29 @@ namespace com.beltelor.LORVARELLib.Functional {
     static class EmptyArray<A> { public static readonly A[] instance = new A[0]; }
   }
 
+  public static partial class F {
+    public static Dictionary<K, V> dict<K, V>(params Tpl<K, V>[] pairs) {
+      var d = new Dictionary<K, V>();
+      foreach (var p in pairs) d.Add(p._1, p._2);
+      return d;
+    }
+  }
+
   public struct Unit {
     public static readonly Unit instance = new Unit();
     public override string ToString() => "Unit";
   }
 
-  public class LazyVal<A> {
+  public interface LazyVal<out A> {
+    bool isCompleted { get; }
+    A strict { get; }
+  }
+
+  class LazyValImpl<A> : LazyVal<A> {
     Fn<A> initializer;
     A obj;
 
-    public LazyVal(Fn<A> initializer) { this.initializer = initializer; }
+    public LazyValImpl(Fn<A> initializer) { this.initializer = initializer; }
 
     public bool isCompleted => initializer == null;
 

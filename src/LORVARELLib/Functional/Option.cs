@@ -19,6 +19,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public A get => isSome ? value : throw new InvalidOperationException("#get on None");
 
     public A getOrElse(A orElse) => isSome ? value : orElse;
+    public A getOrNull() => isSome ? value : default(A);
     public Option<B> map<B>(Fn<A, B> f) => isSome ? new Option<B>(f(value)) : Option<B>.None;
     public Option<B> flatMap<B>(Fn<A, Option<B>> f) => isSome ? f(value) : Option<B>.None;
     public B fold<B>(Fn<B> ifEmpty, Fn<A, B> ifNonEmpty) => isSome ? ifNonEmpty(value) : ifEmpty();
@@ -30,6 +31,13 @@ namespace com.beltelor.LORVARELLib.Functional {
     public void voidFold(Action ifEmpty, Act<A> ifNonEmpty) {
       if (isSome) ifNonEmpty(value); else ifEmpty();
     }
+
+    public Either<L, A> toRight<L>(L left) => isSome ? new Either<L, A>(value) : new Either<L, A>(left);
+
+    // `a || b` is a when it is Some, else b.
+    public static Option<A> operator |(Option<A> a, Option<A> b) => a.isSome ? a : b;
+    public static bool operator true(Option<A> o) => o.isSome;
+    public static bool operator false(Option<A> o) => o.isNone;
 
     public IEnumerator<A> GetEnumerator() { if (isSome) yield return value; }
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -45,6 +53,8 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static Option<A> some<A>(this A a) => new Option<A>(a);
     public static Option<A> opt<A>(this A a) where A : class => a == null ? Option<A>.None : new Option<A>(a);
     public static Option<A> opt<A>(this bool condition, A a) => condition ? new Option<A>(a) : Option<A>.None;
+    public static IEnumerable<A> asEnum<A>(this Option<A> opt) => opt;
+
     public static Option<A> flatten<A>(this Option<Option<A>> opt) => opt.isSome ? opt.get : Option<A>.None;
   }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Immutable;
+using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Logger {
@@ -13,23 +15,49 @@ namespace com.beltelor.LORVARELLib.Logger {
 
     public static readonly ILog @default = new UnityLog(Debug.isDebugBuild ? Level.DEBUG : Level.INFO);
     public static ILog d => @default;
+
+    // Every entry that a log writes, for the error reporters.
+    public static event Act<LogEvent> onLogEvent;
+    internal static void logged(LogEvent e) => onLogEvent?.Invoke(e);
+  }
+
+  public struct LogEvent {
+    public readonly Log.Level level;
+    public readonly LogEntry entry;
+
+    public LogEvent(Log.Level level, LogEntry entry) {
+      this.level = level;
+      this.entry = entry;
+    }
   }
 
   public struct LogEntry {
     public readonly string message;
-    public readonly Exception maybeException;
+    public readonly ImmutableArray<Tpl<string, string>> tags, extras;
+    public readonly Option<Backtrace> backtrace;
     public readonly UnityEngine.Object context;
 
-    public LogEntry(string message, Exception maybeException = null, UnityEngine.Object context = null) {
+    public LogEntry(
+      string message, ImmutableArray<Tpl<string, string>> tags = default, ImmutableArray<Tpl<string, string>> extras = default,
+      Option<Backtrace> backtrace = default, UnityEngine.Object context = null
+    ) {
       this.message = message;
-      this.maybeException = maybeException;
+      this.tags = tags.IsDefault ? ImmutableArray<Tpl<string, string>>.Empty : tags;
+      this.extras = extras.IsDefault ? ImmutableArray<Tpl<string, string>>.Empty : extras;
+      this.backtrace = backtrace;
       this.context = context;
     }
 
     public static LogEntry simple(string message, UnityEngine.Object context = null) =>
       new LogEntry(message, context: context);
 
-    public override string ToString() => maybeException == null ? message : $"{message}: {maybeException}";
+    // The exception's type and message, with the stack trace where it was thrown.
+    public static LogEntry fromException(string message, Exception e) =>
+      new LogEntry($"{message}: {e.GetType().Name}: {e.Message}", backtrace: Backtrace.fromException(e));
+
+    public LogEntry withMessage(Fn<string, string> f) => new LogEntry(f(message), tags, extras, backtrace, context);
+
+    public override string ToString() => message;
   }
 
   // Writes to Unity's console.
@@ -46,6 +74,7 @@ namespace com.beltelor.LORVARELLib.Logger {
       if (l == Log.Level.ERROR) Debug.LogError(msg, entry.context);
       else if (l == Log.Level.WARN) Debug.LogWarning(msg, entry.context);
       else Debug.Log(msg, entry.context);
+      Log.logged(new LogEvent(l, entry));
     }
   }
 
@@ -63,7 +92,11 @@ namespace com.beltelor.LORVARELLib.Logger {
       log.log(Log.Level.DEBUG, LogEntry.simple(msg, context));
     public static void warn(this ILog log, string msg, UnityEngine.Object context = null) =>
       log.log(Log.Level.WARN, LogEntry.simple(msg, context));
+    public static void warn(this ILog log, LogEntry entry) => log.log(Log.Level.WARN, entry);
     public static void error(this ILog log, string msg, UnityEngine.Object context = null) =>
-      log.log(Log.Level.ERROR, LogEntry.simple(msg, context));
+      log.log(Log.Level.ERROR, new LogEntry(msg, backtrace: Backtrace.generateFromHere(), context: context));
+    public static void error(this ILog log, string msg, Exception e) => log.log(Log.Level.ERROR, LogEntry.fromException(msg, e));
+    public static void error(this ILog log, Exception e) => log.error(e.GetType().Name, e);
+    public static void error(this ILog log, LogEntry entry) => log.log(Log.Level.ERROR, entry);
   }
 }

@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace com.beltelor.ObroVia.LocalNotifications {
   public class LocalNotificationsNoOp : ILocalNotifications {
-    public IObservable<UTNotifications.ReceivedNotification> receivedNotifications { get; } =
+    public com.beltelor.LORVARELLib.Reactive.IObservable<UTNotifications.ReceivedNotification> receivedNotifications { get; } =
       Observable.empty<UTNotifications.ReceivedNotification>();
     public void post(NotificationBasicParams p) {}
     public void schedule(Duration notifyAfter, NotificationBasicParams p) {}
@@ -23,7 +23,7 @@ namespace com.beltelor.ObroVia.LocalNotifications {
     readonly ReplaySubject<UTNotifications.ReceivedNotification> _receivedNotifications =
       new ReplaySubject<UTNotifications.ReceivedNotification>();
 
-    public IObservable<UTNotifications.ReceivedNotification> receivedNotifications => _receivedNotifications;
+    public com.beltelor.LORVARELLib.Reactive.IObservable<UTNotifications.ReceivedNotification> receivedNotifications => _receivedNotifications;
 
     public LocalNotificationsReal() {
       instance = UTNotifications.Manager.Instance;

@@ -1,4 +1,3 @@
-using UnityEngine.Preloader;
 using UnityEngine;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Concurrent;

@@ -1,5 +1,4 @@
 using System;
-using JetBrains.Android;
 using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Concurrent;

@@ -1,4 +1,5 @@
 #if !NET_4_6
+using System;
 using com.beltelor.ObroVia.Data;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;

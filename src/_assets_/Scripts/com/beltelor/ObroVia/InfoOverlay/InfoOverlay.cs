@@ -11,7 +11,7 @@ namespace com.beltelor.ObroVia.InfoOverlay {
   public class InfoOverlay {
     public static IInfoOverlay instance;
     static InfoOverlay() {
-      instance = Application.platform != RuntimePlatform.Android
+      instance = UnityEngine.Application.platform != RuntimePlatform.Android
         ? (IInfoOverlay) new InfoOverlayNoOp()
         : new InfoOverlayAndroid();
     }

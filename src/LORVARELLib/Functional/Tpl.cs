@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+
+namespace com.beltelor.LORVARELLib.Functional {
+  public struct Tpl<P1, P2> : IEquatable<Tpl<P1, P2>> {
+    public readonly P1 _1;
+    public readonly P2 _2;
+
+    public Tpl(P1 p1, P2 p2) {
+      _1 = p1;
+      _2 = p2;
+    }
+
+    public bool Equals(Tpl<P1, P2> other) =>
+      EqualityComparer<P1>.Default.Equals(_1, other._1) && EqualityComparer<P2>.Default.Equals(_2, other._2);
+    public override bool Equals(object obj) => obj is Tpl<P1, P2> t && Equals(t);
+    public override int GetHashCode() => HashCode.Combine(_1, _2);
+    public override string ToString() => $"({_1}, {_2})";
+  }
+
+  public static partial class F {
+    public static Tpl<P1, P2> t<P1, P2>(P1 p1, P2 p2) => new Tpl<P1, P2>(p1, p2);
+  }
+
+  // A collection that has at least one element.
+  public struct NonEmpty<A> {
+    public readonly A a;
+    internal NonEmpty(A a) { this.a = a; }
+    public override string ToString() => $"NonEmpty({a})";
+  }
+
+  public static class NonEmpty {
+    public static Option<NonEmpty<ImmutableList<A>>> a<A>(ImmutableList<A> list) =>
+      list.IsEmpty ? Option<NonEmpty<ImmutableList<A>>>.None : new NonEmpty<ImmutableList<A>>(list).some();
+  }
+}

@@ -1,0 +1,41 @@
+// Stand-in for the Java classes the SDK makes or reads through the Java bridge: java.lang.Integer, Throwable, java.util.HashMap and ArrayList.
+using System.Collections.Generic;
+
+namespace Android.java.lang {
+  public class Integer {
+    readonly int value;
+    public Integer(int value) { this.value = value; }
+    public int intValue() => value;
+    public override string ToString() => value.ToString();
+  }
+
+  public class Throwable {
+    readonly string message;
+    public Throwable(string message) { this.message = message; }
+    public string getMessage() => message;
+    public override string ToString() => message == null ? "java.lang.Throwable" : "java.lang.Throwable: " + message;
+  }
+}
+
+namespace Android.java.util {
+  // Keys and values as the app gave them (strings, numbers, or other fakes).
+  public class HashMap {
+    readonly Dictionary<object, object> entries = new();
+    public object put(object key, object value) {
+      entries.TryGetValue(key, out var previous);
+      entries[key] = value;
+      return previous;
+    }
+    public object get(object key) => entries.TryGetValue(key, out var v) ? v : null;
+    public bool containsKey(object key) => entries.ContainsKey(key);
+    public int size() => entries.Count;
+  }
+
+  public class ArrayList {
+    readonly List<object> items = new();
+    public bool add(object item) { items.Add(item); return true; }
+    public object get(int index) => items[index];
+    public int size() => items.Count;
+    public bool isEmpty() => items.Count == 0;
+  }
+}
