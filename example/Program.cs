@@ -7,8 +7,9 @@ static class Program {
       case "components": ComponentsScenario.run(); return 0;
       case "analytics": AnalyticsScenario.run(); return 0;
       case "legal-gates": LegalGatesScenario.run(); return 0;
+      case "android": AndroidScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android");
         return 1;
     }
   }

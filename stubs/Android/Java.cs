@@ -20,7 +20,7 @@ namespace Android.java.lang {
 namespace Android.java.util {
   // Keys and values as the app gave them (strings, numbers, or other fakes).
   public class HashMap {
-    readonly Dictionary<object, object> entries = new();
+    internal readonly Dictionary<object, object> entries = new();
     public object put(object key, object value) {
       entries.TryGetValue(key, out var previous);
       entries[key] = value;

@@ -1,4 +1,4 @@
-// Stand-in helper for the data-monetization and info-overlay SDK fakes in this folder: not an SDK, clears their state.
+// Stand-in helper for the data-monetization, info-overlay and Sentry SDK fakes in this folder: not an SDK, clears their state.
 namespace Android.SDKs {
   // Not Android API: what a host or test calls (EngineHost.reset does) to forget what the SDK fakes were told.
   public static class Fakes {
@@ -11,6 +11,7 @@ namespace Android.SDKs {
       com.beltelor.open_signal.OpenSignalApplicationExtension.reset();
       com.skydeo.skydeosdk.Skydeo.reset();
       com.beltelor.info_overlay.InfoOverlayExtension.reset();
+      com.beltelor.sentry_android.SentryAndroidBridge.reset();
     }
   }
 }
