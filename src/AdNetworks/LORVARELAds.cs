@@ -30,7 +30,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
   }
 
   public static class AdFormat_ {
-    public static readonly Str<AdFormat> str = Str.lambda(f => {
+    public static readonly Str<AdFormat> str = Str.lambda<AdFormat>(f => {
       switch (f) {
         case AdFormat.Banner: return "banner";
         case AdFormat.Interstitial: return "interstitial";

@@ -1,19 +1,19 @@
 using System;
 using System.Collections;
 using System.Collections.Immutable;
-using com.beltelor.CalroRa.Android;
-using com.beltelor.CalroRa.Android.Ads;
-using com.beltelor.CalroRa.Components.DebugConsole;
-using com.beltelor.CalroRa.Concurrent;
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Functional;
-using com.beltelor.CalroRa.Logger;
-using com.beltelor.CalroRa.Reactive;
-using com.beltelor.CalroRa.Utilities;
+using com.beltelor.LORVARELLib.Android;
+using com.beltelor.LORVARELLib.Android.Ads;
+using com.beltelor.LORVARELLib.Components.DebugConsole;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Configuration;
 using UnityEngine;
-using Coroutine = com.beltelor.CalroRa.Concurrent.Coroutine;
+using Coroutine = com.beltelor.LORVARELLib.Concurrent.Coroutine;
 
 namespace com.beltelor.ObroVia.AdNetworks {
   public abstract class AdNetworkProviderHelpers {
@@ -136,7 +136,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     public static BannerFns standardBannerFns(
       AdNetwork NETWORK,
       IStandardBanner banner,
-      IObservable<CacheResult> bannerLoaded
+      com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> bannerLoaded
     ) {
       return bannerFns(
         NETWORK,
@@ -150,7 +150,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     public static BannerFns bannerFns(
       AdNetwork network, 
-      Action cache, Action show, Action hide, IObservable<CacheResult> cacheResult, 
+      Action cache, Action show, Action hide, com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cacheResult, 
       Option<CheckIfHasAdNow> checkIfHasAdNow
     ) {
       var localCheck = checkIfHasAdNow.getOrElse(() => new CheckIfHasAdNow(() => true));
@@ -186,7 +186,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     
     public static BannerFns bannerFnsWithPreloading(
       AdNetwork NETWORK, Fn<IStandardBanner> createBanner, 
-      Fn<IObservable<CacheResult>> createCacheResult,
+      Fn<com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult>> createCacheResult,
       bool preload, bool filterCacheResultsWhileShowing
     ) {
       if (!preload) {
@@ -247,7 +247,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     public static InterstitialFns standardInterstitialFns(
       AdNetwork NETWORK,
       IStandardInterstitial interstitial, 
-      IObservable<CacheResult> interstitialLoaded,
+      com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> interstitialLoaded,
       SingleSubscriberAdEventListeners adEventListeners = null
     ) {
       return interstitialFns(
@@ -265,7 +265,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     public static RewardedFns standardRewardedFns(
       AdNetwork NETWORK,
       IStandardRewarded rewarded,
-      IObservable<CacheResult> incentivizedLoaded
+      com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> incentivizedLoaded
     ) {
       return rewardedFns(
         NETWORK,
@@ -288,7 +288,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     public static InterstitialFns interstitialFns(
       AdNetwork network, 
       Action cache, ShowInterstitialSimpleFn show, 
-      IObservable<CacheResult> cacheResult, Option<CheckIfHasAdNow> checkIfHasAdNow
+      com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cacheResult, Option<CheckIfHasAdNow> checkIfHasAdNow
     ) {
       var localCheck = checkIfHasAdNow.getOrElse(() => new CheckIfHasAdNow(() => true));
 
@@ -313,7 +313,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     
     public static RewardedFns rewardedFns(
       AdNetwork network, Action cache,
-      Fn<Future<bool>> show, IObservable<CacheResult> cacheResult, 
+      Fn<Future<bool>> show, com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cacheResult, 
       Option<CheckIfHasAdNow> checkIfHasAdNow
     ) {
       var localCheck = checkIfHasAdNow.getOrElse(() => new CheckIfHasAdNow(() => true));
@@ -377,7 +377,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
     
     public static InterstitialFns interstitialFnsAsync(
-      AdNetwork network, IObservable<CacheResult> cacheResult,
+      AdNetwork network, com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cacheResult,
       Option<Future<CheckIfHasAdNow>> checkIfHasAd,
       Future<InterstitialCacheAndShowFns> fnsFtr
     ) {
@@ -399,7 +399,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
     
     public static RewardedFns rewardedFnsAsync(
-      AdNetwork network, IObservable<CacheResult> cacheResult,
+      AdNetwork network, com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cacheResult,
       Option<Future<CheckIfHasAdNow>> checkIfHasAd,
       Future<RewardedCacheAndShowFns> fnsFtr
     ) {
@@ -420,16 +420,16 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     private static AdWaterfallInit<A> waterfallFns<A>(
       AdNetwork network, Action cache, A show, 
-      IObservable<CacheResult> cacheResult, Option<CheckIfHasAdNow> checkIfHasAdNow
+      com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cacheResult, Option<CheckIfHasAdNow> checkIfHasAdNow
     ) {
       var cacheResultLocal = new Subject<CacheResult>();
 
       return AdWaterfallInit.a(network,
-        cache: () => {
+        startFetch: () => {
           if (checkIfHasAdNow.exists(check => check())) cacheResultLocal.push(CacheResult.Ad);
           else cache();
         },
-        result: cacheResult.join(cacheResultLocal).map(result => {
+        adStatusChanged: cacheResult.join(cacheResultLocal).map(result => {
           switch (result) {
             case CacheResult.Ad: return AdStatus<A>.GotAd.a(show);
             case CacheResult.Fail: return AdStatus<A>.Failure.generalInstance;

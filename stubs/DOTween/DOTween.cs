@@ -2,35 +2,50 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace DG.Tweening {
   public enum Ease { Linear, InQuad, OutQuad, InOutQuad, InBack, OutBounce }
   public enum LoopType { Restart, Yoyo, Incremental }
+  public enum RotateMode { Fast, FastBeyond360 }
+
+  public delegate void TweenCallback();
 
   public abstract class Tween {
-    internal float duration;
+    internal float duration, delay, delayLeft;
     internal int loops = 1;
     internal LoopType loopType = LoopType.Restart;
     internal Ease ease = Ease.OutQuad;
-    internal bool autoKill = true, isPlaying = true, isComplete;
+    internal bool autoKill = true, isPlaying = true, isComplete, started;
     internal float position;
+    internal TweenCallback onStart, onComplete;
 
     protected Tween() { DOTween.add(this); }
 
-    float fullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
+    internal float fullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
 
-    // Moves the tween to the given time from its start.
+    // Moves the tween to the given time from its start, calling back as it starts and completes.
     internal void goTo(float time) {
+      if (!started) { started = true; onStart?.Invoke(); }
+      var wasComplete = isComplete;
       position = Math.Min(time, fullDuration);
       isComplete = position >= fullDuration;
-      if (duration <= 0) { apply(1); return; }
-      var loop = isComplete ? loops - 1 : (int) (position / duration);
-      var t = isComplete ? 1 : position / duration - loop;
-      if (loopType == LoopType.Yoyo && loop % 2 == 1) t = 1 - t;
-      apply(DOTween.evaluate(ease, t));
+      if (duration <= 0) apply(1);
+      else {
+        var loop = isComplete ? loops - 1 : (int) (position / duration);
+        var t = isComplete ? 1 : position / duration - loop;
+        if (loopType == LoopType.Yoyo && loop % 2 == 1) t = 1 - t;
+        apply(DOTween.evaluate(ease, t));
+      }
+      if (isComplete && !wasComplete) onComplete?.Invoke();
     }
 
     internal void step(float deltaTime) {
+      if (delayLeft > 0) {
+        delayLeft -= deltaTime;
+        if (delayLeft > 0) return;
+        deltaTime = -delayLeft;
+      }
       goTo(position + deltaTime);
       if (isComplete) {
         isPlaying = false;
@@ -41,31 +56,56 @@ namespace DG.Tweening {
     internal abstract void apply(float progress);
   }
 
-  public class Tweener : Tween {
-    readonly Func<Action<float>> startAt;
-    Action<float> setter;
+  public abstract class Tweener : Tween {
+    // Turns a tween to the given value into one from it: the target jumps there and goes back to where it was.
+    internal abstract void from();
+  }
 
-    // startAt reads the start value when the tween first runs and gives the setter for a progress.
-    internal Tweener(Func<Action<float>> startAt, float duration) {
-      this.startAt = startAt;
+  // Tweens a value got and set through the target, from where it is when the tween first runs.
+  sealed class TweenerCore<T> : Tweener {
+    readonly Func<T> getter;
+    readonly Action<T> setter;
+    readonly Func<T, T, float, T> lerp;
+    T start, end;
+    bool hasStart;
+
+    internal TweenerCore(Func<T> getter, Action<T> setter, T endValue, float duration, Func<T, T, float, T> lerp) {
+      this.getter = getter;
+      this.setter = setter;
+      this.lerp = lerp;
+      end = endValue;
       this.duration = duration;
     }
 
     internal override void apply(float progress) {
-      if (setter == null) setter = startAt();
-      setter(progress);
+      if (!hasStart) { start = getter(); hasStart = true; }
+      setter(lerp(start, end, progress));
+    }
+
+    internal override void from() {
+      start = end;
+      end = getter();
+      hasStart = true;
+      setter(start);
     }
   }
 
   public class Sequence : Tween {
     readonly List<KeyValuePair<float, Tween>> tweens = new List<KeyValuePair<float, Tween>>();
+    float lastStart;
 
     internal Sequence() { ease = Ease.Linear; }
 
-    public Sequence Append(Tween t) {
+    public Sequence Append(Tween t) => insert(duration, t);
+
+    // Starts the tween together with the one appended last.
+    public Sequence Join(Tween t) => insert(lastStart, t);
+
+    Sequence insert(float at, Tween t) {
       DOTween.remove(t);
-      tweens.Add(new KeyValuePair<float, Tween>(duration, t));
-      duration += t.loops < 0 ? 0 : t.duration * t.loops;
+      tweens.Add(new KeyValuePair<float, Tween>(at, t));
+      lastStart = at;
+      duration = Math.Max(duration, at + (t.loops < 0 ? 0 : t.fullDuration));
       return this;
     }
 
@@ -111,6 +151,9 @@ namespace DG.Tweening {
         default: return t;
       }
     }
+
+    internal static Tweener to<T>(Func<T> getter, Action<T> setter, T endValue, float duration, Func<T, T, float, T> lerp) =>
+      new TweenerCore<T>(getter, setter, endValue, duration, lerp);
   }
 
   class DOTweenComponent : MonoBehaviour {
@@ -119,11 +162,33 @@ namespace DG.Tweening {
 
   public static class ShortcutExtensions {
     public static Tweener DOScale(this Transform target, float endValue, float duration) =>
-      new Tweener(() => {
-        var start = target.localScale;
-        var end = new Vector3(endValue, endValue, endValue);
-        return p => target.localScale = Vector3.LerpUnclamped(start, end, p);
-      }, duration);
+      target.DOScale(new Vector3(endValue, endValue, endValue), duration);
+
+    public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
+      DOTween.to(() => target.localScale, v => target.localScale = v, endValue, duration, Vector3.LerpUnclamped);
+
+    public static Tweener DOMoveY(this Transform target, float endValue, float duration) =>
+      DOTween.to(() => target.position.y, y => target.position = new Vector3(target.position.x, y, target.position.z),
+        endValue, duration, Mathf.LerpUnclamped);
+
+    // Fast turns the shortest way; FastBeyond360 goes all the way to the end angles, a full turn for each 360.
+    public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
+      DOTween.to(() => target.eulerAngles, v => target.rotation = Quaternion.Euler(v), endValue, duration, (a, b, p) =>
+        mode == RotateMode.FastBeyond360 ? Vector3.LerpUnclamped(a, b, p) : a + (new Vector3(turn(b.x - a.x), turn(b.y - a.y), turn(b.z - a.z))) * p
+      );
+    static float turn(float degrees) => Mathf.Repeat(degrees + 180, 360) - 180;
+
+    // Shakes the scale out by punch and back, vibrato times, rebounding by elasticity, ending where it started.
+    public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1) =>
+      DOTween.to(() => target.localScale, v => target.localScale = v, punch, duration, (start, p, t) => {
+        var wave = Mathf.Sin(t * vibrato * Mathf.PI);
+        return start + p * ((wave < 0 ? wave * elasticity : wave) * (1 - t));
+      });
+  }
+
+  public static class DOTweenModuleUI {
+    public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
+      DOTween.to(() => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration, Mathf.LerpUnclamped);
   }
 
   public static class TweenSettingsExtensions {
@@ -142,6 +207,26 @@ namespace DG.Tweening {
       t.autoKill = autoKill;
       return t;
     }
+
+    public static T SetDelay<T>(this T t, float delay) where T : Tween {
+      t.delay = t.delayLeft = delay;
+      return t;
+    }
+
+    public static T From<T>(this T t) where T : Tweener {
+      t.from();
+      return t;
+    }
+
+    public static T OnStart<T>(this T t, TweenCallback action) where T : Tween {
+      t.onStart = action;
+      return t;
+    }
+
+    public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween {
+      t.onComplete = action;
+      return t;
+    }
   }
 
   public static class TweenExtensions {
@@ -157,7 +242,10 @@ namespace DG.Tweening {
 
     public static void Restart(this Tween t) {
       DOTween.add(t);
-      t.goTo(0);
+      t.started = t.isComplete = false;
+      t.delayLeft = t.delay;
+      t.position = 0;
+      t.apply(DOTween.evaluate(t.ease, 0));
       t.isPlaying = true;
     }
   }

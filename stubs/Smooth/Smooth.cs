@@ -48,3 +48,13 @@ namespace Smooth.Compare {
   // The namespace is imported by the SDK's files; none of its members are called yet.
   static class Comparisons {}
 }
+
+namespace Smooth.Algebra {
+  // The namespace is imported by the SDK's files; none of its members are called yet.
+  static class Algebra {}
+}
+
+namespace Smooth.Async {
+  // The namespace is imported by the SDK's files; none of its members are called yet.
+  static class Async {}
+}

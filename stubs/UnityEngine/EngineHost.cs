@@ -55,6 +55,7 @@ namespace UnityEngine {
       vibrations = 0;
       global::Android.Device.reset();
       global::Android.SDKs.Fakes.reset();
+      global::Android.Ads.Fakes.reset();
     }
 
     public static void frames(int count, float deltaTime = 1f / 60f) { for (int i = 0; i < count; i++) frame(deltaTime); }
@@ -64,6 +65,7 @@ namespace UnityEngine {
       AudioSettings.s_DspTime += deltaTime;
       WWW.poll();
       global::Android.Device.frame();
+      global::Android.Ads.Fakes.frame();
       foreach (var mb in behaviours())
         if (mb.m_Live && !mb.m_Started) { mb.m_Started = true; Messages.send(mb, "Start"); }
       while (Time.fixedDeltaTime > 0 && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time) {

@@ -23,8 +23,8 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           return interstitialFns(
             NETWORK, 
-            showAdInvoked: () => ASync.WithDelay(5, () => cacheResult.push(CacheResult.Ad), null, TimeScale.Unity),
-            showInterstitial: report => {}, 
+            cache: () => ASync.WithDelay(5, () => cacheResult.push(CacheResult.Ad), null, TimeScale.Unity),
+            show: report => {}, 
             cacheResult: cacheResult,
             checkIfHasAdNow: F.none<CheckIfHasAdNow>()
           );
@@ -34,7 +34,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           return rewardedFns(
             NETWORK, 
-            showAdInvoked: () => ASync.WithDelay(5, () => cacheResult.push(CacheResult.Ad), null, TimeScale.Unity), 
+            cache: () => ASync.WithDelay(5, () => cacheResult.push(CacheResult.Ad), null, TimeScale.Unity), 
             () => Future.successful(
               DevelQuestion.askDeveloper(
                 "Incentivized", false, "Was incentivized watched?", "Watched", "Skipped"
@@ -44,7 +44,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             checkIfHasAdNow: F.none<CheckIfHasAdNow>()
           );
         },
-        onInit: null
+        setupOfferwall: null
       )
     ;
   }

@@ -19,7 +19,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       resultCallback = result => log(NETWORK, "Interstitial Result", result),
     };
 
-    static IObservable<CacheResult> initStateChecker(
+    static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> initStateChecker(
       Fn<PlacementState> checkState, string type
     ) {
       var adState = new Subject<PlacementState>();

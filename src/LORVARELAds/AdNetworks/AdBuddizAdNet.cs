@@ -7,7 +7,6 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.Types.ADT.ExprEvaluator;
 using UnityEngine;
 
 namespace com.beltelor.ObroVia.AdNetworks {

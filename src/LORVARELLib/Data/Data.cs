@@ -52,3 +52,16 @@ namespace com.beltelor.LORVARELLib.Data {
     }
   }
 }
+
+namespace com.beltelor.LORVARELLib.Data {
+  public struct Size {
+    public readonly int width, height;
+
+    public Size(int width, int height) {
+      this.width = width;
+      this.height = height;
+    }
+
+    public override string ToString() => $"Size({width}x{height})";
+  }
+}

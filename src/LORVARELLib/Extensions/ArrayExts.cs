@@ -14,8 +14,15 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
     public static bool nonEmpty<A>(this A[] arr) => arr.Length != 0;
 
+  }
+
+  public static class IListExts {
     public static Option<A> random<A>(this IList<A> list) =>
       list.Count == 0 ? Option<A>.None : list[UnityEngine.Random.Range(0, list.Count)].some();
+  }
+
+  public static class IEnumerableExts {
+    public static IEnumerable<A> Yield<A>(A a) { yield return a; }
   }
 
   public static class CollectionExts {

@@ -19,8 +19,23 @@ namespace com.beltelor.LORVARELLib.Functional {
     public override string ToString() => $"({_1}, {_2})";
   }
 
+  public struct Tpl<P1, P2, P3> {
+    public readonly P1 _1;
+    public readonly P2 _2;
+    public readonly P3 _3;
+
+    public Tpl(P1 p1, P2 p2, P3 p3) {
+      _1 = p1;
+      _2 = p2;
+      _3 = p3;
+    }
+
+    public override string ToString() => $"({_1}, {_2}, {_3})";
+  }
+
   public static partial class F {
     public static Tpl<P1, P2> t<P1, P2>(P1 p1, P2 p2) => new Tpl<P1, P2>(p1, p2);
+    public static Tpl<P1, P2, P3> t<P1, P2, P3>(P1 p1, P2 p2, P3 p3) => new Tpl<P1, P2, P3>(p1, p2, p3);
   }
 
   // A collection that has at least one element.

@@ -1,3 +1,4 @@
+using System;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 

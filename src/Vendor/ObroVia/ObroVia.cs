@@ -18,7 +18,7 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
-using com.beltelor.LORVARELLib.Logger.Reporting.SentryAPI;
+using static com.beltelor.LORVARELLib.Logger.Reporting.SentryAPI;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.GoogleAnalytics;
@@ -143,6 +143,7 @@ namespace com.beltelor.ObroVia {
       var log = Log.@default.withScope("[ObroVia]");
       LORVARELErrorReporting.init();
 
+      LORVARELSettings.portrait = portrait;
       Screen.autorotateToLandscapeLeft = !portrait;
       Screen.autorotateToLandscapeRight = !portrait;
 
@@ -154,7 +155,7 @@ namespace com.beltelor.ObroVia {
 
       foreach (var t in timing) t.openScope("analytics");
       configuration.onComplete(cfg => {
-        if (log.isDebug)
+        if (log.isDebug())
           log.debug(
             "Setting analytics whitelists:\n" +
             $"GA: {cfg.analyticsEventWhitelist.gaWhitelist.asDebugString()}"
@@ -288,21 +289,21 @@ namespace com.beltelor.ObroVia {
           2, 2, ImmutableList.Create(0, 1, 3, 1, 0, 2, 3, 2, 3, 2, 3)
         )
       ).subscribe(tracker, _ => {
-        if (log.isInfo) log.info("Debug console sequence invoked");
+        if (log.isInfo()) log.info("Debug console sequence invoked");
         analytics.report(new AE_DConsoleInvoked());
       });
-      if (log.isInfo) log.info("Debug console sequence registered.");
+      if (log.isInfo()) log.info("Debug console sequence registered.");
 
       foreach (var t in timing) t.closeScope();
     }
 
     public static void disableGameSound(
-      IDisposableTracker tracker, IObservable<bool> disabledObs, ILog log
+      IDisposableTracker tracker, com.beltelor.LORVARELLib.Reactive.IObservable<bool> disabledObs, ILog log
     ) {
       var previous = F.emptyDisposable;
       disabledObs.subscribe(
         tracker, disabled => {
-          if (log.isDebug) log.debug($"Disable Game Sound change: disabled={disabled}");
+          if (log.isDebug()) log.debug($"Disable Game Sound change: disabled={disabled}");
           previous.Dispose();
           previous = ASync.StartCoroutine(soundCoroutine(0.2f.seconds(), disabled ? 0 : 1));
         }
@@ -322,7 +323,7 @@ namespace com.beltelor.ObroVia {
     }
 
     public static void disableUIInput(
-      IDisposableTracker tracker, IObservable<Option<BlockUI>> disabledObs, ILog log
+      IDisposableTracker tracker, com.beltelor.LORVARELLib.Reactive.IObservable<Option<BlockUI>> disabledObs, ILog log
     ) {
       var blockUI = Object.Instantiate<ObroViaBlockUI>(
         Resources.Load<ObroViaBlockUI>("ObroVia BlockUI")
@@ -332,7 +333,7 @@ namespace com.beltelor.ObroVia {
       
       disabledObs.subscribe(
         tracker, disabled => {
-          if (log.isDebug) log.debug($"Disable UI Input change: disabled={disabled}");
+          if (log.isDebug()) log.debug($"Disable UI Input change: disabled={disabled}");
           blockUI.gameObject.SetActive(disabled.isSome);
           foreach (var data in disabled) {
             blockUI.spinner.gameObject.SetActive(data.showSpinner);

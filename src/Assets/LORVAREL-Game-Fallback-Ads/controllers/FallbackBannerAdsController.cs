@@ -19,7 +19,7 @@ using static com.beltelor.LORVARELLib.Tween.fun_tween.TweenManagerExts;
 namespace com.beltelor.ObroVia.FallbackAds.controllers {
   public class FallbackBannerAdsController : IDisposable {
     public static Option<FallbackBannerAdsController> createFromResources(ITiming timing) =>
-      FallbackAdsController.loadAndCreate(
+      FallbackAdsController.loadAndCreate<FallbackBannerAdsController, FallbackBanners, FallbackBannerAdView>(
         timing, FallbackBanners.fallbackAdPaths.runtimeResourcesAssetPath,
         (FallbackBannerAdView view, NonEmpty<ImmutableList<FallbackAd>> ads) =>
           new FallbackBannerAdsController(view, ads)

@@ -202,7 +202,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         )
       );
 
-    static IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {
+    static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {
       var cacheResult = new Subject<CacheResult>();
       adListener.adFailedToLoad += (error, msg) => cacheResult.push(CacheResult.Fail);
       adListener.adExpired += () => cacheResult.push(CacheResult.Expired);

@@ -1,5 +1,4 @@
 using System;
-using com.beltelor.ObroVia.Configs;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;

@@ -9,7 +9,6 @@ using com.beltelor.LORVARELLib.Android.Ads;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.ObroVia.Configuration;
-using static com.beltelor.ObroVia.adNetworkLogging;
 
 namespace com.beltelor.ObroVia.AdNetworks {
   internal class RevMobAdNet : AdNetworkProviderHelpers {
@@ -193,7 +192,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           standardRewardedFns(NETWORK, new Rewarded(data.config.rewardedPlacementId, data.rewardedListener), createCacheResults(data.rewardedListener))
       );
 
-    private static IObservable<CacheResult> createCacheResults(IAdListener listener) {
+    private static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResults(IAdListener listener) {
       var sub = new Subject<CacheResult>();
       listener.adReceived += () => sub.push(CacheResult.Ad);
       listener.adNotReceived += _ => sub.push(CacheResult.Fail);

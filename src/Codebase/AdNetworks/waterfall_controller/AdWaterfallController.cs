@@ -58,7 +58,7 @@ namespace com.beltelor.ObroVia.AdNetworks.waterfall_controller {
         this.report = report;
         this.log = log;
         fallbackFunc = retrieveFallbackAd.andThen(aOpt => aOpt.map(result =>
-          new AdWaterfallController<A>.Ad(AdNetwork.UNKNOWN, result, () => { })));
+          new AdWaterfallController<A>.Ad(AdNetwork.Fallback, result, () => { })));
         debugAdNetStates = adNetworkStates.asReadOnly();
         lastReset = timeContext.passedSinceStartup;
       }

@@ -1,6 +1,5 @@
 using Smooth.Algebra;
 using com.beltelor.LORVARELLib.Android;
-using com.beltelor.LORVARELLib.Async;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;

@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using Smooth.Async;
 using Smooth.Collections;
 using Smooth.Compare;
-using com.beltelor.LORVARELLib.Async;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
@@ -12,8 +11,6 @@ using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 
 namespace com.beltelor.ObroVia.AdNetworks {
-  public enum AdEvent : byte { Shown, Clicked, Closed }
-
   public delegate void ReportAdEvents(AdEvent evt);
   public delegate AdShowResult<Unit> ShowInterstitialFn(ReportAdEvents report);
   public delegate void ShowInterstitialSimpleFn(ReportAdEvents report);

@@ -1,8 +1,6 @@
-using AOT;
 using Smooth.Algebra;
 using Smooth.Async;
 using com.beltelor.ObroVia.FlurryAnalytics.com.flurry.android;
-using com.beltelor.LORVARELLib.Async;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using com.beltelor.LORVARELLib.Async;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;

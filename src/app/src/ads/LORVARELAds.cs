@@ -6,12 +6,9 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
-using com.beltelor.LORVARELLib.Async;
-using com.beltelor.LORVARELLib.Component;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
-using OneOf = com.beltelor.LORVARELLib.Functional.OneOf;
 using Unit = com.beltelor.LORVARELLib.Functional.Unit;
 using Object = UnityEngine.Object;
 

@@ -3,11 +3,9 @@ using Smooth.Collections;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
-using com.beltelor.LORVARELLib.Debugging;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Filesystem;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Json;
 using com.beltelor.LORVARELLib.Logger;
 using JetBrains.Annotations;
 

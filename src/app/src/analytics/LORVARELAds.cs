@@ -8,7 +8,6 @@ using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Filesystem;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Json;
 using JetBrains.Annotations;
 using Object = System.Object;
 

@@ -28,7 +28,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       Option<Age> age, Option<Gender> gender, Option<string> zipCode, Option<string> keywords,
       InneractiveInterstitialAdListener listener,
       bool isPortrait,
-      ObroVia.Configuration.InneractiveInterstitialSkip.Mode skipMode
+      Configuration.InneractiveInterstitialSkip.Mode skipMode
     ) : base(Droid.csjo(
       InneractiveBridge.klass,
       "createInterstitial", appId, age.toJava(), gender.toJava(),

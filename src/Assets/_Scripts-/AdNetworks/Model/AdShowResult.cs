@@ -4,8 +4,8 @@ namespace com.beltelor.ObroVia.AdNetworks {
   public static class AdShowResult {
     public readonly static AdShowResult<Unit>
       success = new AdShowResult<Unit>(F.unit),
-      failCheck = new AdShowResult<Unit>(AdShowFailure.ADS_UNAVAILABLE),
-      failException = new AdShowResult<Unit>(AdShowFailure.EXCEPTION_WHILE_SHOWING);
+      failCheck = new AdShowResult<Unit>(AdShowFailure.FailCheck),
+      failException = new AdShowResult<Unit>(AdShowFailure.FailException);
   }
 
   public struct AdShowResult<A> {

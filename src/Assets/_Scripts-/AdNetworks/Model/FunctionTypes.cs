@@ -4,9 +4,6 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 
 namespace com.beltelor.ObroVia.AdNetworks {
-  public delegate AdShowResult<Future<bool>> ShowRewardedFn();
-  public delegate AdShowResult<Unit> ShowInterstitialFn(ReportAdEvents report);
-
   /** Event listeners that support only a single subscribed method instance. */
   public class SingleSubscriberAdEventListeners {
     static readonly ReportAdEvents defaultReport = evt =>

@@ -21,7 +21,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         try { return fn(); }
         catch(Exception e) {
           Log.d.error($"Error while showing {init.network} incentivized", e);
-          return new AdShowResult<Future<bool>>(AdShowFailure.EXCEPTION_WHILE_SHOWING);
+          return new AdShowResult<Future<bool>>(AdShowFailure.FailException);
         }
       };
   }

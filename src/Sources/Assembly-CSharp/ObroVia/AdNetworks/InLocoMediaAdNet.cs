@@ -141,7 +141,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         
         /** Creates a <see cref="IObservable{CacheResult}"/> that last value will always contain as
             to what is available in cache. **/
-        static IObservable<CacheResult> createCacheResult(InLocoMediaBannerListener listener) {
+        static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResult(InLocoMediaBannerListener listener) {
             var cacheResult = new Subject<CacheResult>();
             listener.adReady += () => cacheResult.push(CacheResult.Ad);
             listener.adError += err => cacheResult.push(CacheResult.Fail);

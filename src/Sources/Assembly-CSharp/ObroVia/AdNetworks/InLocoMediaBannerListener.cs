@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting.Contexts;
 using com.beltelor.LORVARELLib;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;

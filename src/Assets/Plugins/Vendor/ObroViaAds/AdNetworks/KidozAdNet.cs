@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Configuration;
-using com.beltelor.LORVARELLib.AdNetworks;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;

@@ -70,7 +70,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       }
     }
 
-    public static IObservable<CacheResult> createCacheResultObs(IObservable<SAEvent> eventObs)
+    public static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResultObs(com.beltelor.LORVARELLib.Reactive.IObservable<SAEvent> eventObs)
       => eventObs.collect(saEventToCacheResult);
 
     protected static SingleSubscriberAdEventListeners createSingleSubscriberAdEventListeners(SAAd ad, IDisposableTracker tracker) {
@@ -103,7 +103,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
       Option<SABannerAd> banner;
 
-      public IObservable<CacheResult> events => _events;
+      public com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> events => _events;
       readonly ISubject<CacheResult> _events = new Subject<CacheResult>();
 
       public SABanner(
@@ -141,7 +141,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
       Option<SABanner> active = Option<SABanner>.None;
 
-      public IObservable<CacheResult> loadResult => _loadResult;
+      public com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> loadResult => _loadResult;
       readonly Subject<CacheResult> _loadResult = new Subject<CacheResult>();
 
       public SABannerAggregator(IDisposableTracker tracker, ImmutableArray<SABanner> banners) {
@@ -185,7 +185,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
 
     protected abstract class SAAd : SABase {
-      public readonly IObservable<SAEvent> events;
+      public readonly com.beltelor.LORVARELLib.Reactive.IObservable<SAEvent> events;
 
       public abstract void load();
 
@@ -193,7 +193,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       public abstract bool hasAvailable();
 
       protected SAAd(
-        AdNetwork network, SuperAwesomeCfg.AdId id, bool parentalGate, bool testMode, IObservable<SAEvent> events, 
+        AdNetwork network, SuperAwesomeCfg.AdId id, bool parentalGate, bool testMode, com.beltelor.LORVARELLib.Reactive.IObservable<SAEvent> events, 
         string prefix, IDisposableTracker tracker
       ) : base(id, parentalGate, testMode) {
         this.events = events;
@@ -279,7 +279,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         );
       }
 
-      public IObservable<SAEvent> createCallback(SuperAwesomeCfg.AdId id) =>
+      public com.beltelor.LORVARELLib.Reactive.IObservable<SAEvent> createCallback(SuperAwesomeCfg.AdId id) =>
         callback.collect(a => a._1 == id ? F.some(a._2) : F.none<SAEvent>());
 
       #region Construction

@@ -9,9 +9,7 @@ using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using GameLogic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using static com.beltelor.ObroVia.AdNetworks.AdNetworkProviderHelpers;
 using CacheResult = com.beltelor.ObroVia.AdNetworks.AdNetworkProviderHelpers.CacheResult;
 

@@ -1,6 +1,5 @@
 using System;
 using com.beltelor.ObroVia.Configuration;
-using com.beltelor.ObroVia.States.Main;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
 using com.beltelor.LORVARELLib.Components;
@@ -194,7 +193,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       listener.adWillDisplay += logger0(NETWORK, $"{prefix} {nameof(InMobiAdListener.adWillDisplay)}");
     }
 
-    static IObservable<CacheResult> createCacheResults(InMobiAdListener listener) {
+    static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResults(InMobiAdListener listener) {
       var onAvailabilityChange = new Subject<CacheResult>();
       listener.adLoadSucceeded += () => 
         onAvailabilityChange.push(CacheResult.Ad);

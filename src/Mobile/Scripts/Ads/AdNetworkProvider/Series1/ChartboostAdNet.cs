@@ -1,6 +1,5 @@
 using System;
 using com.beltelor.ObroVia.Configuration;
-using com.beltelor.ObroVia.Monetization;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;

@@ -2,6 +2,7 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.ObroVia.FallbackAds.views;
 using UnityEngine;
 using com.beltelor.LORVARELLib.Collection;
+using com.beltelor.LORVARELLib.Functional;
 using static com.beltelor.LORVARELLib.Data.typeclasses.Str;
 using static com.beltelor.ObroVia.Analytics.GooglePlayTracking;
 using Object = UnityEngine.Object;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.beltelor.ObroVia.Config;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;

@@ -1,5 +1,4 @@
 using com.beltelor.ObroVia.Configuration;
-using com.beltelor.ObroVia.Configuration.ConfigImport;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.dispose;

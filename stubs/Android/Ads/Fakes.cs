@@ -1,0 +1,106 @@
+// Stand-in helper for the ad SDK fakes in this folder (the maker's Java ad bridges and the SDKs behind them): not an SDK;
+// the host's no-fill setting, the frame step that answers loads and shows, and what the SDKs were told.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Android.Ads {
+  // Not Android API. A load or show is answered on the next engine frame, through the listener proxy, as the SDK's
+  // Java side would call it; reset() forgets everything.
+  public static class Fakes {
+    // SDKs whose loads all end in their "no fill" callback: "InMobi", "Inneractive", "MobFox", "LoopMe" (all eight),
+    // "Aerserv" (all eight), "Amazon", "RevMob", "AppNext", "OGury", "InLocoMedia", "YouAPPi" (with its video ads),
+    // "Mobvista" (with MobvistaVideo) and "AppLovin" (its Java banner).
+    public static readonly HashSet<string> noFill = new();
+    // The ad objects the SDKs made since reset, in order.
+    public static readonly List<Ad> ads = new();
+    // The static calls on the SDKs' bridge classes since reset: SDK, method and arguments.
+    public static readonly List<(string sdk, string method, object[] args)> calls = new();
+    static readonly object s_Lock = new();
+    static List<Action> s_Due = new();
+
+    public static void reset() {
+      noFill.Clear();
+      ads.Clear();
+      calls.Clear();
+      lock (s_Lock) s_Due = new();
+      com.beltelor.ogury.OGuryBridge.reset();
+      com.lorvarel.youappi_bridge.YouAppiBridge.reset();
+    }
+
+    internal static void record(string sdk, string method, params object[] args) => calls.Add((sdk, method, args));
+    internal static void nextFrame(Action action) { lock (s_Lock) s_Due.Add(action); }
+
+    // Called by EngineHost.frame: answers what was asked before this frame. A callback that throws is logged, as Java would.
+    internal static void frame() {
+      List<Action> due;
+      lock (s_Lock) (due, s_Due) = (s_Due, new());
+      foreach (var action in due) {
+        try { action(); } catch (Exception e) { Debug.LogException(e); }
+      }
+    }
+  }
+
+  // Not Android API: an ad object of an SDK fake. It records the arguments it was made with, keeps its listener and
+  // holds at most one loaded ad, which a show uses up.
+  public abstract class Ad {
+    public readonly string sdk;
+    public readonly object[] args;
+    public AndroidJavaProxy listener { get; protected set; }
+    public int loads { get; private set; }
+    public int shows { get; private set; }
+    public bool destroyed { get; protected set; }
+    // Read by the SDKs' ready checks, also from other threads.
+    public bool hasAd => m_HasAd;
+    volatile bool m_HasAd;
+
+    protected Ad(string sdk, AndroidJavaProxy listener, params object[] args) {
+      this.sdk = sdk; this.listener = listener; this.args = args;
+      Fakes.ads.Add(this);
+    }
+
+    // What the listener hears when a load ends, with or without an ad.
+    protected abstract void loaded(bool filled);
+    // What the listener hears when a show plays the loaded ad, or when there was none.
+    protected abstract void played(bool hadAd);
+
+    protected void call(string callback, params object[] args) => listener?.Invoke(callback, args);
+
+    protected void startLoad() {
+      loads++;
+      Fakes.nextFrame(() => {
+        if (destroyed) return;
+        m_HasAd = !Fakes.noFill.Contains(sdk);
+        loaded(m_HasAd);
+      });
+    }
+
+    protected void startShow() {
+      shows++;
+      var hadAd = m_HasAd;
+      m_HasAd = false;
+      Fakes.nextFrame(() => { if (!destroyed) played(hadAd); });
+    }
+  }
+
+  // Not Android API: a banner with the Java methods that the library's StandardBanner calls.
+  public abstract class StandardBanner : Ad {
+    public bool visible { get; private set; }
+
+    protected StandardBanner(string sdk, AndroidJavaProxy listener, params object[] args) : base(sdk, listener, args) {}
+
+    public void load() => startLoad();
+    public void setVisibility(bool visible) => this.visible = visible;
+    public void destroy() { destroyed = true; visible = false; }
+    protected override void played(bool hadAd) {}
+  }
+
+  // Not Android API: an interstitial or rewarded ad with the Java methods that the library's StandardInterstitial calls.
+  public abstract class StandardInterstitial : Ad {
+    protected StandardInterstitial(string sdk, AndroidJavaProxy listener, params object[] args) : base(sdk, listener, args) {}
+
+    public void load() => startLoad();
+    public bool isReady() => hasAd;
+    public void show() => startShow();
+  }
+}

@@ -1,0 +1,43 @@
+// Stand-in for the maker's InMobi bridge (com.lorvarel.inmobi): UnityBridge and the banner and interstitial it makes.
+using UnityEngine;
+using Android.Ads;
+
+namespace Android.com.lorvarel.inmobi {
+  public static class UnityBridge {
+    const string SDK = "InMobi";
+    public static void init(string accountId) => Fakes.record(SDK, nameof(init), accountId);
+    public static string getVersion() => "7.2.1";
+    public static void setLogLevel(int level) => Fakes.record(SDK, nameof(setLogLevel), level);
+    public static void setAge(object age) => Fakes.record(SDK, nameof(setAge), age);
+    public static void setGender(object gender) => Fakes.record(SDK, nameof(setGender), gender);
+
+    public static Banner createBanner(
+      long placementId, bool isTop, int width, int height, int refreshInterval, bool preload, AndroidJavaProxy listener
+    ) => new(listener, placementId, isTop, width, height, refreshInterval, preload, listener);
+
+    public static Interstitial createInterstitial(long placementId, AndroidJavaProxy listener) =>
+      new(listener, placementId, listener);
+  }
+
+  public class Banner : StandardBanner {
+    internal Banner(AndroidJavaProxy listener, params object[] args) : base("InMobi", listener, args) {}
+    protected override void loaded(bool filled) {
+      if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", Interstitial.NO_FILL, "No fill");
+    }
+  }
+
+  // Interstitial and rewarded placements alike: a show reports the reward action before the dismissal.
+  public class Interstitial : StandardInterstitial {
+    // InMobiAdRequestStatus.StatusCode.NO_FILL, by ordinal.
+    internal const int NO_FILL = 1;
+    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base("InMobi", listener, args) {}
+
+    protected override void loaded(bool filled) {
+      if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", NO_FILL, "No fill");
+    }
+    protected override void played(bool hadAd) {
+      if (!hadAd) { call("onAdDisplayFailed"); return; }
+      call("onAdWillDisplay"); call("onAdDisplayed"); call("onAdRewardActionCompleted"); call("onAdDismissed");
+    }
+  }
+}
