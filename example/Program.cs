@@ -8,8 +8,9 @@ static class Program {
       case "analytics": AnalyticsScenario.run(); return 0;
       case "legal-gates": LegalGatesScenario.run(); return 0;
       case "android": AndroidScenario.run(); return 0;
+      case "game": GameScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game");
         return 1;
     }
   }

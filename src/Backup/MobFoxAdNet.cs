@@ -61,7 +61,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             data.bannerAdListener.noFill += () => bannerLoaded.push(CacheResult.NoFill);
             return bannerLoaded;
           },
-          data.mobFoxCfg.preloadBanner, clickDetection: true
+          data.mobFoxCfg.preloadBanner, filterCacheResultsWhileShowing: true
         ),
         data => {
           var cacheResult = new Subject<CacheResult>();
@@ -84,12 +84,12 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           return interstitialFns(
             NETWORK, 
-            load: () => interstitial.onComplete(ad => ad.load()),
+            cache: () => interstitial.onComplete(ad => ad.load()),
             show: report => {
               events.subscribe(report);
               interstitial.onComplete(ad => ad.show());
             },
-            cacheResult: cacheResult
+            cacheResult: cacheResult, checkIfHasAdNow: F.none<CheckIfHasAdNow>()
           );
         }, null, null
       );

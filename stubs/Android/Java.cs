@@ -39,3 +39,19 @@ namespace Android.java.util {
     public bool isEmpty() => items.Count == 0;
   }
 }
+
+namespace Android.java.lang {
+  public class StackTraceElement {
+    readonly string declaringClass, methodName, fileName;
+    readonly int lineNumber;
+
+    public StackTraceElement(string declaringClass, string methodName, string fileName, int lineNumber) {
+      this.declaringClass = declaringClass;
+      this.methodName = methodName;
+      this.fileName = fileName;
+      this.lineNumber = lineNumber;
+    }
+
+    public override string ToString() => $"{declaringClass}.{methodName}({fileName}:{lineNumber})";
+  }
+}

@@ -62,6 +62,7 @@ namespace UnityEngine {
     public static string productName { get; set; }
     public static string identifier { get; set; }
     public static string version { get; set; }
+    public static string unityVersion => "2017.4.40f1";
     public static string persistentDataPath {
       get { Directory.CreateDirectory(s_PersistentDataPath); return s_PersistentDataPath; }
       set => s_PersistentDataPath = value;
@@ -174,7 +175,16 @@ namespace UnityEngine {
     public static int width { get; set; } = 1280;
     public static int height { get; set; } = 720;
     public static float dpi { get; set; } = 160;
+    public static bool autorotateToLandscapeLeft { get; set; } = true;
+    public static bool autorotateToLandscapeRight { get; set; } = true;
+    public static bool autorotateToPortrait { get; set; } = true;
+    public static bool autorotateToPortraitUpsideDown { get; set; } = true;
+    public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     internal static void reset() { width = 1280; height = 720; dpi = 160; }
+  }
+
+  public static class SleepTimeout {
+    public const int NeverSleep = -1, SystemSetting = -2;
   }
 
   public static class Handheld {

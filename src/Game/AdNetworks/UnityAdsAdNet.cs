@@ -93,9 +93,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           return interstitialFns(
             NETWORK,
-            showAdInvoked: // we don't have a way to get network callback on presentation
+            cache: // we don't have a way to get network callback on presentation
               () => {},
-            showInterstitial: _ => Advertisement.Show(cfg.zoneId, interstitialShowOptions),
+            show: _ => Advertisement.Show(cfg.zoneId, interstitialShowOptions),
             cacheResult: initStateChecker(
               () => Advertisement.GetPlacementState(cfg.zoneId), "interstitial"
             ),
@@ -107,7 +107,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           
           return rewardedFns(
             NETWORK,
-            showAdInvoked: // we don't have a way to get network callback on presentation
+            cache: // we don't have a way to get network callback on presentation
               () => {},
             () => Future<bool>.async(p => {
               Advertisement.Show(cfg.incZoneId, new ShowOptions {
@@ -122,8 +122,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             ),
             checkIfHasAdNow: F.some<CheckIfHasAdNow>(() => Advertisement.IsReady(cfg.incZoneId))
           );
-        },
-        onInit: null
+        }
       )
     ;
 

@@ -13,6 +13,8 @@ namespace com.beltelor.ObroVia.AdNetworks {
   class AdBuddizAdNet : AdNetworkProviderHelpers {
     const AdNetwork NETWORK = AdNetwork.AdBuddiz;
 
+    struct FactoryData {}
+
     public static readonly AdNetworkProvider.IFactory factory = 
       new AdNetworkProvider.Factory<AdBuddizAdNet.FactoryData>(AdNetwork.AdBuddiz, new[] {
         RuntimePlatform.Android
@@ -50,7 +52,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         };
 
         return createData(default(FactoryData));
-      }, interstitialFn: data => {
+      }, setupInterstitials: data => {
         var cacheResult = new Subject<CacheResult>();
         AdBuddizManager.didCacheAd += () => cacheResult.push(CacheResult.Ad);
 
@@ -67,9 +69,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
             AdBuddizBinding.ShowAd();
           },
           cacheResult: cacheResult,
-          readyNow: F.some(new CheckIfHasAdNow(AdBuddizBinding.IsReadyToShowAd))
+          checkIfHasAdNow: F.some(new CheckIfHasAdNow(AdBuddizBinding.IsReadyToShowAd))
         );
-      }, rewardedFn: data => {
+      }, setupRewarded: data => {
         var cacheResult = new Subject<CacheResult>();
         AdBuddizRewardedVideoManager.didFetch += () => cacheResult.push(CacheResult.Ad);
         AdBuddizRewardedVideoManager.didFail += _ => cacheResult.push(CacheResult.Fail);
@@ -92,7 +94,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
               void notCompleted() => p.complete(false);
             }),
           cacheResult: cacheResult,
-          readyNow: F.some(new CheckIfHasAdNow(AdBuddizBinding.RewardedVideo.IsReadyToShow))
+          checkIfHasAdNow: F.some(new CheckIfHasAdNow(AdBuddizBinding.RewardedVideo.IsReadyToShow))
         );
       });
   }

@@ -36,6 +36,26 @@ namespace com.beltelor.LORVARELLib.Concurrent {
       action();
     }
 
+    // A coroutine that stops when disposed.
+    public static Coroutine StartCoroutine(IEnumerator enumerator) => new Coroutine(behaviour, enumerator);
+
+    // Calls f every given number of seconds until it returns false or is disposed.
+    public static IDisposable EveryXSeconds(float seconds, Fn<bool> f) => StartCoroutine(everyXSecondsEnum(seconds, f));
+
+    static IEnumerator everyXSecondsEnum(float seconds, Fn<bool> f) {
+      do yield return new WaitForSeconds(seconds); while (f());
+    }
+
+    static readonly System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadQueue =
+      new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+    // Runs the action on the main thread, on the next frame; it may be called from any thread.
+    public static void OnMainThread(Action action) => mainThreadQueue.Enqueue(action);
+
+    internal static void runQueued() {
+      while (mainThreadQueue.TryDequeue(out var action)) action();
+    }
+
     // Calls f every frame until it returns false.
     public static UnityEngine.Coroutine EveryFrame(Fn<bool> f) => behaviour.StartCoroutine(everyFrameEnum(f));
 
@@ -50,7 +70,9 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
   }
 
-  class ASyncHelperBehaviour : MonoBehaviour {}
+  class ASyncHelperBehaviour : MonoBehaviour {
+    void Update() => ASync.runQueued();
+  }
 
   public enum TimeScale : byte { Unity, UnscaledTime, Realtime }
 

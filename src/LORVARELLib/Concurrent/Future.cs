@@ -14,6 +14,12 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     Option<A> _value = Option<A>.None;
     List<Act<A>> listeners = new List<Act<A>>();
 
+    public static Future<A> async(Act<Promise<A>> body) {
+      var f = new Future<A>();
+      body(f);
+      return f;
+    }
+
     public static Future<A> async(out Promise<A> promise) {
       var f = new Future<A>();
       promise = f;
@@ -67,6 +73,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
 
     public static Future<A> unfulfilled<A>() => Future<A>.unfulfilled;
+    public static Future<A> a<A>(Act<Promise<A>> body) => Future<A>.async(body);
     public static Future<A> async<A>(out Promise<A> promise) => Future<A>.async(out promise);
 
     // The first future that succeeds wins; when all fail, their errors are collected.

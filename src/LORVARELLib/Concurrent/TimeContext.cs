@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Concurrent {
   // A started coroutine that can be stopped.
-  public sealed class Coroutine {
+  public sealed class Coroutine : IDisposable {
     readonly MonoBehaviour behaviour;
     readonly UnityEngine.Coroutine coroutine;
 
@@ -15,6 +15,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
 
     public void stop() { if (behaviour && coroutine != null) behaviour.StopCoroutine(coroutine); }
+    public void Dispose() => stop();
   }
 
   public interface ITimeContext {

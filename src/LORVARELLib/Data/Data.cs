@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using com.beltelor.LORVARELLib.Configuration;
 
 namespace com.beltelor.LORVARELLib.Data {
   public interface Val<out A> {
     A value { get; }
   }
 
+  [Serializable]
   public struct Duration {
     public readonly int millis;
 
@@ -12,11 +15,31 @@ namespace com.beltelor.LORVARELLib.Data {
 
     public float seconds => millis / 1000f;
 
+    public static Duration fromSeconds(int seconds) => new Duration(seconds * 1000);
+
+    public static Duration operator +(Duration a, Duration b) => new Duration(a.millis + b.millis);
+    public static Duration operator -(Duration a, Duration b) => new Duration(a.millis - b.millis);
+    public static bool operator <(Duration a, Duration b) => a.millis < b.millis;
+    public static bool operator >(Duration a, Duration b) => a.millis > b.millis;
+    public static bool operator <=(Duration a, Duration b) => a.millis <= b.millis;
+    public static bool operator >=(Duration a, Duration b) => a.millis >= b.millis;
+
+    public static readonly IComparer<Duration> comparable = Comparer<Duration>.Create((a, b) => a.millis.CompareTo(b.millis));
+
+    // In a config, a duration is a whole number of milliseconds.
+    public static readonly Config.Parser<Duration> configParser = Config.intParser.map(millis => new Duration(millis));
+
     public override string ToString() => $"{millis}ms";
   }
 
   public static class DurationExts {
     public static Duration seconds(this float v) => new Duration((int) Math.Round(v * 1000));
+    public static Duration second(int v) => new Duration(v * 1000);
+    public static Duration seconds(int v) => new Duration(v * 1000);
+  }
+
+  public static class IntDurationExts {
+    public static Duration second(this int v) => new Duration(v * 1000);
     public static Duration seconds(this int v) => new Duration(v * 1000);
   }
 

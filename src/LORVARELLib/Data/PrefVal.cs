@@ -41,6 +41,9 @@ namespace com.beltelor.LORVARELLib.Data {
         PlayerPrefs.GetInt(key, defaultVal ? 1 : 0) != 0, v => PlayerPrefs.SetInt(key, v ? 1 : 0), saveOnEveryWrite
       );
 
+    public PrefVal<int> integer(string key, int defaultVal = 0, bool saveOnEveryWrite = true) =>
+      new PrefVal<int>(PlayerPrefs.GetInt(key, defaultVal), v => PlayerPrefs.SetInt(key, v), saveOnEveryWrite);
+
     // Kept as the base64 of its serialized bytes; a value that can't be read gives the default.
     public PrefVal<A> custom<A>(string key, A defaultVal, ISerializedRW<A> rw, bool saveOnEveryWrite = true) {
       var current = defaultVal;

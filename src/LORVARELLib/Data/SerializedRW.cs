@@ -110,6 +110,14 @@ namespace com.beltelor.LORVARELLib.Data {
       )
     );
 
+    public static ISerializedRW<D> and<A, B, C, D>(
+      ISerializedRW<A> aRW, ISerializedRW<B> bRW, ISerializedRW<C> cRW, Fn<A, B, C, D> mapper,
+      Fn<D, A> getA, Fn<D, B> getB, Fn<D, C> getC
+    ) => and(
+      and(aRW, bRW, (a, b) => new Tpl<A, B>(a, b), t => t._1, t => t._2), cRW,
+      (ab, c) => mapper(ab._1, ab._2, c), d => new Tpl<A, B>(getA(d), getB(d)), getC
+    );
+
     // A count, then the items.
     public static ISerializedRW<ImmutableHashSet<A>> hashSet<A>(ISerializedRW<A> rw) => new Lambda<ImmutableHashSet<A>>(
       set => integer.serialize(set.Count).Concat(set.SelectMany(rw.serialize)).ToArray(),

@@ -32,7 +32,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static string mkStringEnum<A>(this IEnumerable<A> e, string separator = ", ", string start = "[", string end = "]") =>
       e.mkString(separator, start, end);
 
-    public static string asDebugString<A>(this IEnumerable<A> e) => e == null ? "null" : e.mkStringEnum();
+    public static string asDebugString(this object o) =>
+      o == null ? "null" : o is string s ? s : o is System.Collections.IEnumerable e ? e.Cast<object>().mkStringEnum() : o.ToString();
   }
 
   public static class ImmutableArrayExts {

@@ -13,6 +13,13 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static implicit operator Either<A, B>(B b) => new Either<A, B>(b);
 
     public bool isRight => !isLeft;
+    public A __unsafeGetLeft => _leftValue;
+    public Either<C, B> mapLeft<C>(Fn<A, C> f) => isLeft ? new Either<C, B>(f(_leftValue)) : new Either<C, B>(_rightValue);
+    public Either<A, C> map<C>(Fn<B, C> f) => isLeft ? new Either<A, C>(_leftValue) : new Either<A, C>(f(_rightValue));
+    public Either<C, D> map<C, D>(Fn<A, C> fl, Fn<B, D> fr) =>
+      isLeft ? new Either<C, D>(fl(_leftValue)) : new Either<C, D>(fr(_rightValue));
+    public Either<A, C> flatMapRight<C>(Fn<B, Either<A, C>> f) => isLeft ? new Either<A, C>(_leftValue) : f(_rightValue);
+    public Either<A, C> flatMap<C>(Fn<B, Either<A, C>> f) => flatMapRight(f);
     public A leftOrThrow => isLeft ? _leftValue : throw new InvalidOperationException($"{this} is not Left");
     public Option<A> leftValue => isLeft ? _leftValue.some() : Option<A>.None;
     public Option<B> rightValue => isLeft ? Option<B>.None : _rightValue.some();
@@ -45,5 +52,32 @@ namespace com.beltelor.LORVARELLib.Functional {
       else if (which == 1) onB(b);
       else onC(c);
     }
+  }
+}
+
+namespace com.beltelor.LORVARELLib.Functional {
+  public static class Either {
+    // Left when the condition holds, else Right.
+    public static Either<A, B> opt<A, B>(bool condition, A left, Fn<B> right) =>
+      condition ? new Either<A, B>(left) : new Either<A, B>(right());
+  }
+
+  // `a.left().r<B>()` and `b.right().l<A>()` build an Either when one side's type is given later.
+  public struct LeftBuilder<A> {
+    readonly A a;
+    public LeftBuilder(A a) { this.a = a; }
+    public Either<A, B> r<B>() => new Either<A, B>(a);
+  }
+
+  public struct RightBuilder<B> {
+    readonly B b;
+    public RightBuilder(B b) { this.b = b; }
+    public Either<A, B> l<A>() => new Either<A, B>(b);
+  }
+
+  public static class EitherExts {
+    public static LeftBuilder<A> left<A>(this A a) => new LeftBuilder<A>(a);
+    public static RightBuilder<B> right<B>(this B b) => new RightBuilder<B>(b);
+    public static Either<A, C> flatten<A, C>(this Either<A, Either<A, C>> e) => e.flatMapRight(inner => inner);
   }
 }

@@ -22,6 +22,14 @@ namespace com.beltelor.LORVARELLib.Functional {
   }
 
   public static partial class F {
+    public static readonly IDisposable emptyDisposable = Reactive.Subscription.empty;
+
+    public static System.Collections.Immutable.ImmutableArray<A> iArrayFill<A>(int count, Fn<int, A> f) {
+      var b = System.Collections.Immutable.ImmutableArray.CreateBuilder<A>(count);
+      for (var i = 0; i < count; i++) b.Add(f(i));
+      return b.MoveToImmutable();
+    }
+
     public static Dictionary<K, V> dict<K, V>(params Tpl<K, V>[] pairs) {
       var d = new Dictionary<K, V>();
       foreach (var p in pairs) d.Add(p._1, p._2);
@@ -37,6 +45,23 @@ namespace com.beltelor.LORVARELLib.Functional {
   public interface LazyVal<out A> {
     bool isCompleted { get; }
     A strict { get; }
+  }
+
+  public static class LazyValExts {
+    // Lazy too: f runs when the result is first forced.
+    public static LazyVal<B> lazyMap<A, B>(this LazyVal<A> lazy, Fn<A, B> f) => F.lazy(() => f(lazy.strict));
+
+    // Completes once the value has been forced.
+    public static Concurrent.Future<A> asFuture<A>(this LazyVal<A> lazy) {
+      if (lazy.isCompleted) return Concurrent.Future.successful(lazy.strict);
+      var f = Concurrent.Future<A>.unfulfilled;
+      Concurrent.ASync.EveryFrame(() => {
+        if (!lazy.isCompleted) return true;
+        f.tryComplete(lazy.strict);
+        return false;
+      });
+      return f;
+    }
   }
 
   class LazyValImpl<A> : LazyVal<A> {

@@ -20,6 +20,10 @@ namespace com.beltelor.LORVARELLib.Functional {
 
     public A getOrElse(A orElse) => isSome ? value : orElse;
     public A getOrNull() => isSome ? value : default(A);
+    public A getOrElse(Fn<A> orElse) => isSome ? value : orElse();
+    public A __unsafeGetValue => value;
+    public Option<A> orElse(Fn<Option<A>> alternative) => isSome ? this : alternative();
+    public Option<A> filter(Fn<A, bool> predicate) => isSome && predicate(value) ? this : None;
     public Option<B> map<B>(Fn<A, B> f) => isSome ? new Option<B>(f(value)) : Option<B>.None;
     public Option<B> flatMap<B>(Fn<A, Option<B>> f) => isSome ? f(value) : Option<B>.None;
     public B fold<B>(Fn<B> ifEmpty, Fn<A, B> ifNonEmpty) => isSome ? ifNonEmpty(value) : ifEmpty();
@@ -42,6 +46,10 @@ namespace com.beltelor.LORVARELLib.Functional {
     public IEnumerator<A> GetEnumerator() { if (isSome) yield return value; }
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
+    public override bool Equals(object obj) =>
+      obj is Option<A> o && o.isSome == isSome && (isNone || EqualityComparer<A>.Default.Equals(value, o.value));
+    public override int GetHashCode() => isSome ? EqualityComparer<A>.Default.GetHashCode(value) : 0;
+
     public override string ToString() => isSome ? $"Some({value})" : "None";
   }
 
@@ -53,6 +61,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static Option<A> some<A>(this A a) => new Option<A>(a);
     public static Option<A> opt<A>(this A a) where A : class => a == null ? Option<A>.None : new Option<A>(a);
     public static Option<A> opt<A>(this bool condition, A a) => condition ? new Option<A>(a) : Option<A>.None;
+    public static Option<A> opt<A>(this bool condition, Fn<A> a) => condition ? new Option<A>(a()) : Option<A>.None;
     public static IEnumerable<A> asEnum<A>(this Option<A> opt) => opt;
 
     public static Option<A> flatten<A>(this Option<Option<A>> opt) => opt.isSome ? opt.get : Option<A>.None;

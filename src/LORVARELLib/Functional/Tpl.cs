@@ -17,6 +17,9 @@ namespace com.beltelor.LORVARELLib.Functional {
     public override bool Equals(object obj) => obj is Tpl<P1, P2> t && Equals(t);
     public override int GetHashCode() => HashCode.Combine(_1, _2);
     public override string ToString() => $"({_1}, {_2})";
+
+    // Maps both items at once.
+    public R smap<R>(Fn<P1, P2, R> f) => f(_1, _2);
   }
 
   public struct Tpl<P1, P2, P3> {

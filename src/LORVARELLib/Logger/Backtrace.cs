@@ -25,6 +25,15 @@ namespace com.beltelor.LORVARELLib.Logger {
     }
 
     public override string ToString() => method + fileInfo.fold("", fi => $" ({fi.file}:{fi.lineNo})");
+
+    // As a java.lang.StackTraceElement, for the Java side.
+    public UnityEngine.AndroidJavaObject asAndroid() {
+      var lastDot = method.LastIndexOf('.');
+      return new UnityEngine.AndroidJavaObject(
+        "java.lang.StackTraceElement", lastDot < 0 ? "" : method.Substring(0, lastDot), method.Substring(lastDot + 1),
+        fileInfo.fold((string) null, fi => fi.file), fileInfo.fold(-1, fi => fi.lineNo)
+      );
+    }
   }
 
   public struct Backtrace {

@@ -98,5 +98,24 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static void error(this ILog log, string msg, Exception e) => log.log(Log.Level.ERROR, LogEntry.fromException(msg, e));
     public static void error(this ILog log, Exception e) => log.error(e.GetType().Name, e);
     public static void error(this ILog log, LogEntry entry) => log.log(Log.Level.ERROR, entry);
+    public static void error(this ILog log, Data.ErrorMsg err) => log.log(Log.Level.ERROR, LogEntry.simple(err.s));
+    public static void log(this ILog log, Log.Level level, string msg) => log.log(level, LogEntry.simple(msg));
+
+    // A log that puts the scope before each message.
+    public static ILog withScope(this ILog log, string scope) => new ScopedLog(log, scope);
+  }
+
+  class ScopedLog : ILog {
+    readonly ILog backing;
+    readonly string scope;
+
+    public ScopedLog(ILog backing, string scope) {
+      this.backing = backing;
+      this.scope = scope;
+    }
+
+    public Log.Level level { get => backing.level; set => backing.level = value; }
+    public bool willLog(Log.Level l) => backing.willLog(l);
+    public void log(Log.Level l, LogEntry entry) => backing.log(l, entry.withMessage(m => $"{scope} {m}"));
   }
 }

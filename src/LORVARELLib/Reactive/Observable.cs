@@ -51,11 +51,6 @@ namespace com.beltelor.LORVARELLib.Reactive {
       return sub;
     }
 
-    public static Subscription subscribe<A>(this IObservable<A> o, IDisposableTracker tracker, Act<A> onEvent) {
-      var sub = o.subscribe(onEvent);
-      tracker.track(sub);
-      return sub;
-    }
   }
 }
 
@@ -72,6 +67,10 @@ namespace com.beltelor.LORVARELLib.Reactive {
 
     public static IObservable<A> filter<A>(this IObservable<A> o, Fn<A, bool> predicate) =>
       new Lambda<A>(onEvent => o.subscribe(a => { if (predicate(a)) onEvent(a); }));
+
+    // The values that f gives Some for.
+    public static IObservable<B> collect<A, B>(this IObservable<A> o, Fn<A, Functional.Option<B>> f) =>
+      new Lambda<B>(onEvent => o.subscribe(a => { foreach (var b in f(a)) onEvent(b); }));
 
     // Events of both observables.
     public static IObservable<A> join<A>(this IObservable<A> o, IObservable<A> other) =>

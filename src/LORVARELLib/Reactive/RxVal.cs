@@ -1,11 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using com.beltelor.LORVARELLib.Data;
 
 namespace com.beltelor.LORVARELLib.Reactive {
   // An observable that has a current value and emits it to each new subscriber.
   public interface IRxVal<out A> : IObservable<A>, Val<A> {}
 
-  public interface IRxRef<A> : IRxVal<A> {
+  public interface IRxRef<A> : IRxVal<A>, Ref<A> {
     new A value { get; set; }
   }
 
@@ -37,5 +39,30 @@ namespace com.beltelor.LORVARELLib.Reactive {
 
   public static class RxVal {
     public static IRxVal<A> cached<A>(A value) => new RxRef<A>(value);
+
+    public static IRxVal<A> asVal<A>(this IRxRef<A> r) => r;
+
+    public static IRxVal<B> map<A, B>(this IRxVal<A> v, Fn<A, B> f) => v.flatMap(a => cached(f(a)));
+
+    // The value of the inner val that the current value picks, following both.
+    public static IRxVal<B> flatMap<A, B>(this IRxVal<A> v, Fn<A, IRxVal<B>> f) {
+      var result = new RxRef<B>(f(v.value).value);
+      Subscription inner = Subscription.empty;
+      v.subscribe(a => {
+        inner.Dispose();
+        inner = f(a).subscribe(b => result.value = b);
+      });
+      return result;
+    }
+
+    // The function of all the current values, updated when any of them changes.
+    public static IRxVal<B> traverse<A, B>(this IEnumerable<IRxVal<A>> vals, Fn<IEnumerable<A>, B> f) {
+      var list = vals.ToList();
+      var result = new RxRef<B>(f(list.Select(v => v.value)));
+      foreach (var v in list) v.subscribe(_ => result.value = f(list.Select(x => x.value)));
+      return result;
+    }
+
+    public static IRxVal<bool> anyOf(this IEnumerable<IRxVal<bool>> vals) => vals.traverse(all => all.Any(b => b));
   }
 }

@@ -56,7 +56,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
               else                                  rewardedAdOpt     = adOpt;
             };
           AdColony.Ads.OnRequestInterstitial += 
-            ad => assignAd(ad.ZoneId, some(ad));
+            ad => assignAd(ad.ZoneId, F.some(ad));
           AdColony.Ads.OnRequestInterstitialFailedWithZone += 
             zoneId => assignAd(zoneId, Option<AdColony.InterstitialAd>.None);
           DConsole.instance.onShow += console => {

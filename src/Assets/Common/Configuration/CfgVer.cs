@@ -1,6 +1,7 @@
 using System;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.ObroVia.Configuration {
   public struct CfgSubVer : IEquatable<CfgSubVer> {

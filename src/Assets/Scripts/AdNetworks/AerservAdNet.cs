@@ -77,7 +77,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             bannerListener, interstitialListener, rewardedListener, config
           ));
         },
-        createBannerFns: (data, type) => bannerFnsWithPreloading(
+        setupBanners: (data, type) => bannerFnsWithPreloading(
           NETWORK,
           () => new AerservBanner(
             data.cfg.bannerPlacementId,
@@ -87,9 +87,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
           ),
           () => createCacheResult(data.bannerListener),
           data.cfg.preloadBanners,
-          familyIsRealtime: false
+          filterCacheResultsWhileShowing: false
         ),
-        createInterstitialFns: data => {
+        setupInterstitials: data => {
           var interstitial = new AerservInterstitial(
             data.cfg.interstitialPlacementId, data.interstitialListener,
   	        ObroVia.adNetworkTestMode.value
@@ -99,7 +99,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             createCacheResult(data.interstitialListener)
           );
         },
-        createRewardedFns: data => {
+        setupRewarded: data => {
           var interstitial = new AerservRewarded(
             data.cfg.rewardedPlacementId, data.rewardedListener,
             ObroVia.adNetworkTestMode.value

@@ -184,7 +184,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             interstitialListener: interstitialListener
           ));
         },
-        createBannerFns: (data, type) => bannerFnsWithPreloading(
+        setupBanners: (data, type) => bannerFnsWithPreloading(
           NETWORK,
           () => new AmazonBanner(
             type == BannerCfg.Type.Top, data.bannerListener,
@@ -193,9 +193,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
           ),
           () => registerListeners(data.bannerListener),
           data.cfg.preloadBanners,
-          familyIsRealtime: false
+          filterCacheResultsWhileShowing: false
         ),
-        createInterstitialFns: data => standardInterstitialFns(
+        setupInterstitials: data => standardInterstitialFns(
           NETWORK,
           new AmazonInterstitial(data.interstitialListener, AdTargetingOptions.defaultOptions),
           registerListeners(data.interstitialListener)

@@ -126,7 +126,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     public static readonly AdNetworkProvider.Factory<RevMobFactoryData> factory =
       new AdNetworkProvider.Factory<RevMobFactoryData>(
         NETWORK, supportedPlatforms: new[] { RuntimePlatform.Android },
-        init: initData => {
+        initializer: initData => {
           var config = initData.cfg.revmob;
           var targetingData = initData.deps.targetingData;
           var bannerListener = new AdListener();
@@ -166,7 +166,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           };
 
           return createData(new RevMobFactoryData(config, bannerListener, interstitialListener, rewardedListener));
-        }, createBannerFns: (data, type) => {
+        }, setupBanners: (data, type) => {
           var network = AdNetwork.RevMob;
           var placementId = data.config.bannerPlacementId;
           var isTopBanner = type == BannerCfg.Type.Top;
@@ -177,7 +177,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           ), createCacheResults(data.bannerListener)
           );
         },
-        createInterstitialFns: data => {
+        setupInterstitials: data => {
           var listener = data.interstitialListener;
           var evtListeners = new SingleSubscriberAdEventListeners();
           listener.adDisplayed += evtListeners.shown;
@@ -188,7 +188,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             createCacheResults(listener), evtListeners
           );
         },
-        createRewardedFns: data =>
+        setupRewarded: data =>
           standardRewardedFns(NETWORK, new Rewarded(data.config.rewardedPlacementId, data.rewardedListener), createCacheResults(data.rewardedListener))
       );
 
@@ -200,7 +200,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
 
     private static void tryRegisterLogging(string type, IAdListener listener) {
-      if (! adNetworkLogging.value) return;
+      if (! ObroVia.adNetworkLogging.value) return;
       listener.adReceived += logger0(NETWORK, $"{type}|{nameof(listener.adReceived)}");
       listener.adNotReceived += loggerAct<string>(NETWORK, $"{type}|{nameof(listener.adNotReceived)}");
       listener.adClicked += logger0(NETWORK, $"{type}|{nameof(listener.adClicked)}");
@@ -210,7 +210,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
 
     private static void tryRegisterLogging(IRewardedAdListener listener) {
-      if (! adNetworkLogging.value) return;
+      if (! ObroVia.adNetworkLogging.value) return;
       tryRegisterLogging("rewarded", listener);
       listener.rewardedVideoCompleted += logger0(NETWORK, $"rewarded|{nameof(listener.rewardedVideoCompleted)}");
     }

@@ -75,7 +75,6 @@ namespace com.beltelor.ObroVia.AdNetworks {
               if (!showing) cacheResult.push(CacheResult.Ad);
             };
             MoPubManager.onAdFailedEvent += _ => {
-              if (!showing) cacheResult.push(CacheResult.Fail);
               if (cached) {
                 cached = false;
                 cacheResult.push(CacheResult.Expired);
@@ -85,7 +84,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
             return bannerFns(
               NETWORK,
-              load: () => {
+              cache: () => {
                 createBanner(type, bannerId);
                 AndroidActivity.runOnUI(() =>
                   MoPub.showBanner(bannerId, false)
@@ -100,7 +99,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                 MoPub.showBanner(bannerId, false);
                 showing = false;
               },
-              cacheResult: cacheResult
+              cacheResult: cacheResult, checkIfHasAdNow: F.none<CheckIfHasAdNow>()
             );
           }
           else {
@@ -108,7 +107,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
             return bannerFns(
               NETWORK, 
-              load: () => {
+              cache: () => {
                 if (!bannerCreated) cacheResult.push(CacheResult.Ad);
               },
               show: () => {
@@ -123,7 +122,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                   bannerCreated = false;
                 }
               }, 
-              cacheResult: cacheResult
+              cacheResult: cacheResult, checkIfHasAdNow: F.none<CheckIfHasAdNow>()
             );
           }
         },
@@ -143,7 +142,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           return interstitialFns(
             NETWORK, 
-            load: () => {
+            cache: () => {
               if (Log.d.isDebug()) Log.d.debug($"Requesting mopub interstitial: tablet={isTablet}");
               MoPub.requestInterstitialAd(adUnitId, "");
             },
@@ -151,7 +150,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
               events.subscribe(report);
               MoPub.showInterstitialAd(adUnitId);
             },
-            cacheResult
+            cacheResult, F.none<CheckIfHasAdNow>()
           );
         },
         data => {
@@ -166,7 +165,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           return rewardedFns(
             NETWORK,
-            load: () => MoPub.requestRewardedVideo(
+            cache: () => MoPub.requestRewardedVideo(
               adUnitId, null, null, 99999, 99999, null
             ),
             show: () => Future<bool>.async((p, f) => {
@@ -181,7 +180,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
               MoPub.showRewardedVideo(adUnitId);
             }),
-            cacheResult
+            cacheResult, F.none<CheckIfHasAdNow>()
           );
         },
         null

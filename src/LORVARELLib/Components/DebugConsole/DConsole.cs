@@ -90,6 +90,8 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     }
   }
 
+  public delegate Option<A> HasObjFn<A>();
+
   public class DConsoleRegistrar {
     readonly DConsole console;
     readonly string group;
@@ -104,9 +106,9 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
 
     public void register<A>(string name, Fn<A> run) => console.add(new DConsole.Command(group, name, () => run()));
 
-    // Runs f on the value when there is one.
-    public void register<A, B>(string name, Option<A> opt, Fn<A, B> f) =>
-      register(name, () => opt.map(f));
+    // Runs f on the object when there is one.
+    public void register<A>(string name, HasObjFn<A> obj, Act<A> f) => register(name, () => obj().map(a => { f(a); return F.unit; }));
+    public void register<A, B>(string name, HasObjFn<A> obj, Fn<A, B> f) => register(name, () => obj().map(f));
 
     public void registerToggle(string name, Fn<bool> current, Act<bool> set) =>
       register(name, () => {

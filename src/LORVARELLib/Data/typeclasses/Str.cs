@@ -22,12 +22,6 @@ namespace com.beltelor.LORVARELLib.Data.typeclasses {
     public static Str<A> a<A>(Fn<A, string> f) => new LambdaStr<A>(f);
     public static Str<A> lambda<A>(Fn<A, string> f) => new LambdaStr<A>(f);
 
-    public static string s(string str) => str;
-    public static string s<A>(A a) where A : IStr => a.asString();
-    public static string s<A>(A a, Str<A> str) => str.asString(a);
-  }
-
-  public static class StrExts {
     public static string s(this string s) => s;
     public static string s(this bool b) => b ? "true" : "false";
     public static string s(this int i) => i.ToString(CultureInfo.InvariantCulture);

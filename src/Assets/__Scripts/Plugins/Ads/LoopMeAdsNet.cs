@@ -45,7 +45,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         NETWORK, new[] {RuntimePlatform.Android},
         initData => {
           var cfg = getCfg(initData.cfg);
-          var yearOfBirthOpt = initData.deps.targetingData.age.map(age => DateTime.Now.Year - age.value.toIntClamped());
+          var yearOfBirthOpt = initData.deps.targetingData.age.map(age => DateTime.Now.Year - age.value);
           var genderOpt = initData.deps.targetingData.gender;
           
           var bannerListener = new LoopMeAdListener();
@@ -80,7 +80,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             cfg: cfg, gender: genderOpt, yearOfBirth: yearOfBirthOpt
           ));
         },
-        createBannerFns: (data, type) => {
+        setupBanners: (data, type) => {
           var listener = data.bannerListener;
           var c = new LoopMeBanner(
             bannerAppKey: data.cfg.bannerAppKey, isTopBanner: type == BannerCfg.Type.Top, 
@@ -92,7 +92,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           listener.adLoadFailed += _ => bannerLoaded.push(CacheResult.Fail);
           return standardBannerFns(NETWORK, c, bannerLoaded);
         },
-        createInterstitialFns: data => {
+        setupInterstitials: data => {
           var cacheResult = new Subject<CacheResult>();
           var interstitial = new LoopMeInterstitial(data.cfg.interstitialAppKey, data.interstitialListener);
           data.interstitialListener.adLoadFailed += _ => cacheResult.push(CacheResult.Fail);
@@ -104,15 +104,15 @@ namespace com.beltelor.ObroVia.AdNetworks {
           data.interstitialListener.adDismissed += eventListeners.closed;
           return standardInterstitialFns(NETWORK, interstitial, cacheResult, eventListeners);
         },
-        createRewardedFns: data => {
+        setupRewarded: data => {
           var rewarded = new LoopMeInterstitial(data.cfg.rewardedAppKey, data.rewardedListener);
           var onAvailabilityChange = new Subject<CacheResult>();
           data.rewardedListener.adLoadSucceeded += () => onAvailabilityChange.push(CacheResult.Ad);
           data.rewardedListener.adLoadFailed += _ => onAvailabilityChange.push(CacheResult.Fail);
           data.rewardedListener.onExpire += () => onAvailabilityChange.push(CacheResult.Expired);
           return rewardedFns(NETWORK, 
-            cacheAd: () => rewarded.load(),
-            showAd: () => Future<bool>.async((p, f) => {
+            cache: () => rewarded.load(),
+            show: () => Future<bool>.async((p, f) => {
               void adSucceeded() => p.tryComplete(true);
               void adFailed() => p.tryComplete(false);
               data.rewardedListener.adDismissed += adFailed;
@@ -123,11 +123,10 @@ namespace com.beltelor.ObroVia.AdNetworks {
               });
               rewarded.show();
             }),
-            onAvailabilityChange: onAvailabilityChange,
+            cacheResult: onAvailabilityChange,
             checkIfHasAdNow: F.some<CheckIfHasAdNow>(() => rewarded.ready)
           );
-        },
-        createCachingInterstitialFns: null
+        }
       );
   }
 
@@ -165,7 +164,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       LoopMeBridge.klass, "createBanner", new object[] {
         bannerAppKey, isTopBanner,
         AdTargetingExts.toJava(gender),
-        yearOfBirth.fold<AndroidJavaObject>(null, _ => (AndroidJavaObject) new Integer(_)),
+        yearOfBirth.fold<AndroidJavaObject>((AndroidJavaObject) null, _ => (AndroidJavaObject) new Integer(_)),
         listener
       }
     )) { }

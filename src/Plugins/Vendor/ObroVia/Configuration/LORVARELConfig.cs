@@ -124,7 +124,7 @@ namespace com.beltelor.ObroVia.Configuration {
       c.getBool("preload-banners")
     ));
     public AmazonCfg amazon => sub("amazon", c => new AmazonCfg(
-      c.getString("app-key"), c.get("banner-size", AmazonCfg.parser), c.getBool("preload-banners")
+      c.getString("app-key"), c.get("banner-size", AmazonAdSize_.parser), c.getBool("preload-banners")
     ));
     public SmaatoCfg smaato => sub("smaato", c => new SmaatoCfg(
       c.getInt("publisher-id"), c.getInt("banner-ad-space-id"), c.getInt("interstitial-ad-space-id"),

@@ -73,7 +73,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                         var banner = createBanner();
                         return bannerFns(
                             network: NETWORK, 
-                            load: () => banner.load(),
+                            cache: () => banner.load(),
                             show: () => banner.setVisibility(true),
                             hide: () => banner.setVisibility(false),
                             cacheResult: createCacheResult(listener),

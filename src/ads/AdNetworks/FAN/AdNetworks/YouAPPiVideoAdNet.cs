@@ -44,7 +44,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           listener.videoStart += events.shown;
           listener.cardClick += events.clicked;
           listener.videoSkipped += _ => events.closed();
-          return YouAPPiAdNet.createYouAPPiInterstitialFns(adFtr, events, cacheResults);
+          return YouAPPiAdNet.createYouAPPiInterstitialFns(NETWORK, adFtr, events, cacheResults);
         },
         null,
         null

@@ -8,6 +8,7 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.LORVARELLib.Utilities;
 using KidozSDK;
@@ -20,7 +21,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     const AdNetwork NETWORK = AdNetwork.Kidoz;
 
     public static readonly AdNetworkProvider.IFactory factory = new AdNetworkProvider.Factory<FactoryData>(
-      NETWORK, RuntimePlatform.Android,
+      NETWORK, new[] {RuntimePlatform.Android},
       initData => {
         // Add additional functionality to Kidoz SDK
         Kidoz.lorvarelAdditions();
@@ -32,31 +33,31 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
         if (ObroVia.adNetworkLogging.value) {
           // Attach loggers
-          Kidoz.viewOpened += logger(NETWORK, "viewOpened");
-          Kidoz.viewClosed += logger(NETWORK, "viewClosed");
-          Kidoz.feedReady += logger(NETWORK, "feedReady");
-          Kidoz.panelExpand += logger(NETWORK, "panelExpand");
-          Kidoz.panelCollapse += logger(NETWORK, "panelCollapse");
-          Kidoz.panelReady += logger(NETWORK, "panelReady");
-          Kidoz.bannerReady += logger(NETWORK, "bannerReady");
-          Kidoz.bannerClose += logger(NETWORK, "bannerClose");
-          Kidoz.bannerError += logger(NETWORK, "bannerError");
-          Kidoz.bannerContentLoaded += logger(NETWORK, "bannerContentLoaded");
-          Kidoz.bannerContentLoadFailed += logger(NETWORK, "bannerContentLoadFailed");
-          Kidoz.interstitialOpen += logger(NETWORK, "interstitialOpen");
-          Kidoz.interstitialReady += logger(NETWORK, "interstitialReady");
-          Kidoz.interstitialClose += logger(NETWORK, "interstitialClose");
-          Kidoz.interstitialOnLoadFail += logger(NETWORK, "interstitialOnLoadFail");
-          Kidoz.playerOpen += logger(NETWORK, "playerOpen");
-          Kidoz.playerClose += logger(NETWORK, "playerClose");
-          Kidoz.onRewardedDone += logger(NETWORK, "onRewardedDone");
-          Kidoz.onRewardedVideoStarted += logger(NETWORK, "onRewardedVideoStarted");
-          Kidoz.videoUnitReady += logger(NETWORK, "videoUnitReady");
-          Kidoz.videoUnitOpen += logger(NETWORK, "videoUnitOpen");
-          Kidoz.videoUnitClose += logger(NETWORK, "videoUnitClose");
-          Kidoz.flexiViewHide += logger(NETWORK, "flexiViewHide");
-          Kidoz.flexiViewReady += logger(NETWORK, "flexiViewReady");
-          Kidoz.flexiViewShow += logger(NETWORK, "flexiViewShow");
+          Kidoz.viewOpened += logger<string>(NETWORK, "viewOpened");
+          Kidoz.viewClosed += logger<string>(NETWORK, "viewClosed");
+          Kidoz.feedReady += logger<string>(NETWORK, "feedReady");
+          Kidoz.panelExpand += logger<string>(NETWORK, "panelExpand");
+          Kidoz.panelCollapse += logger<string>(NETWORK, "panelCollapse");
+          Kidoz.panelReady += logger<string>(NETWORK, "panelReady");
+          Kidoz.bannerReady += logger<string>(NETWORK, "bannerReady");
+          Kidoz.bannerClose += logger<string>(NETWORK, "bannerClose");
+          Kidoz.bannerError += logger<string>(NETWORK, "bannerError");
+          Kidoz.bannerContentLoaded += logger<string>(NETWORK, "bannerContentLoaded");
+          Kidoz.bannerContentLoadFailed += logger<string>(NETWORK, "bannerContentLoadFailed");
+          Kidoz.interstitialOpen += logger<string>(NETWORK, "interstitialOpen");
+          Kidoz.interstitialReady += logger<string>(NETWORK, "interstitialReady");
+          Kidoz.interstitialClose += logger<string>(NETWORK, "interstitialClose");
+          Kidoz.interstitialOnLoadFail += logger<string>(NETWORK, "interstitialOnLoadFail");
+          Kidoz.playerOpen += logger<string>(NETWORK, "playerOpen");
+          Kidoz.playerClose += logger<string>(NETWORK, "playerClose");
+          Kidoz.onRewardedDone += logger<string>(NETWORK, "onRewardedDone");
+          Kidoz.onRewardedVideoStarted += logger<string>(NETWORK, "onRewardedVideoStarted");
+          Kidoz.videoUnitReady += logger<string>(NETWORK, "videoUnitReady");
+          Kidoz.videoUnitOpen += logger<string>(NETWORK, "videoUnitOpen");
+          Kidoz.videoUnitClose += logger<string>(NETWORK, "videoUnitClose");
+          Kidoz.flexiViewHide += logger<string>(NETWORK, "flexiViewHide");
+          Kidoz.flexiViewReady += logger<string>(NETWORK, "flexiViewReady");
+          Kidoz.flexiViewShow += logger<string>(NETWORK, "flexiViewShow");
 
           if (d.isDebug()) d.debug("Kidoz offerwall created");
         }

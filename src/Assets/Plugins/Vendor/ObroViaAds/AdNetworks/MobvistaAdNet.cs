@@ -22,7 +22,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           MobvistaBinding.init(cfg.appId, cfg.apiKey);
           return createData(new FactoryData(cfg));
         },
-        fns: data => {
+        setupInterstitials: data => {
           var jl = new InterstitialListenerProxy();
           if (adNetworkLogging.value) jl.registerLogger($"{network}|interstitial|", Log.d);
           var iface = MobvistaBinding.interstitial(data.cfg.interstitialId, jl); 
@@ -40,7 +40,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             network, iface, cacheResult, listeners
           );
         },
-        rewardedFns: data => {
+        setupRewarded: data => {
           var jl = new RewardedListenerProxy();
           if (adNetworkLogging.value) jl.registerLogger($"{network}|rewarded|", Log.d);
           var rewarded = MobvistaBinding.rewarded(data.cfg.rewardedId, jl);
@@ -74,7 +74,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           MobvistaBinding.init(cfg.appId, cfg.apiKey);
           return createData(new FactoryData(cfg));
         },
-        fns: data => {
+        setupInterstitials: data => {
           var jl = new RewardedListenerProxy();
           if (adNetworkLogging.value) jl.registerLogger($"{network}|interstitial|", Log.d);
           var iface = MobvistaBinding.rewarded(data.cfg.interstitialVideoId, jl); 

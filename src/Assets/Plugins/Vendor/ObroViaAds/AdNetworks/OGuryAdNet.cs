@@ -54,7 +54,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           var data = new FactoryData(listener, javaListener, ogury);
           return createData(data);
         }, 
-        fns: data => {
+        setupInterstitials: data => {
           var ogury = data.ogury;
           var javaListener = data.javaListener;
           var listener = data.listener;
@@ -88,7 +88,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           
           return interstitialFns(
             NETWORK,
-            load: () => Future<Unit>.async((p, f) => {
+            cache: () => Future<Unit>.async((p, f) => {
               void onNever() => cacheResult.push(CacheResult.NoFill);
               void onLoaded() => p.tryComplete(F.unit);
               void onError(int errorCode) => onLoaded(); // Call it on error, too.

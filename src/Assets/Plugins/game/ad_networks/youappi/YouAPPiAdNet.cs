@@ -127,7 +127,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           var adFtr = data.initFtr.map(init => (BaseAd) new Interstitial(init, listener, INTERSTIAL_AD_UNIT_ID));
 
-          return createYouAPPiInterstitialFns(adFtr, events, cacheResult);
+          return createYouAPPiInterstitialFns(NETWORK, adFtr, events, cacheResult);
         },
         data => {
           var listener = data.rewardedListener;
@@ -384,11 +384,11 @@ namespace com.beltelor.ObroVia.AdNetworks {
 #endregion
 
     public static InterstitialFns createYouAPPiInterstitialFns(
-      Future<BaseAd> adFtr, SingleSubscriberAdEventListeners events,
+      AdNetwork network, Future<BaseAd> adFtr, SingleSubscriberAdEventListeners events,
       LORVARELLib.Reactive.IObservable<CacheResult> cacheResult
     ) {
       return interstitialFnsAsync(
-        NETWORK, cacheResult,
+        network, cacheResult,
         F.some(adFtr.map<CheckIfHasAdNow>(rewarded => () => rewarded.isReady)),
         adFtr.map(interstitial => new InterstitialCacheAndShowFns(
           interstitial.load,

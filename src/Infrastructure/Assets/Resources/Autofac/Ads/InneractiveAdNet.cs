@@ -72,13 +72,13 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
         return createData(factoryData, signals);
       },
-      createBannerFns: (data, type) => bannerFnsWithPreloading(
+      setupBanners: (data, type) => bannerFnsWithPreloading(
         AdNetwork.Inneractive,
         () => createBanner(data, type == BannerCfg.Type.Top, data.cfg.preloadBanner),
         () => createCacheResults(data.bannerListener),
-        preloaded: data.cfg.preloadBanner, isRunningOnHuaweiDevice: true
+        preload: data.cfg.preloadBanner, filterCacheResultsWhileShowing: true
       ),
-      createInterstitialFns: data => {
+      setupInterstitials: data => {
         var interAdListener = data.interstitialListener;
         var interstitial = createInterstitial(data);
         var events = new SingleSubscriberAdEventListeners();
@@ -87,14 +87,12 @@ namespace com.beltelor.ObroVia.AdNetworks {
         interAdListener.onDismiss += events.closed;
         return interstitialFns(
           AdNetwork.Inneractive,
-          load: () => interstitial.load(),
+          cache: () => interstitial.load(),
           show: report => { events.subscribe(report); interstitial.show(); },
-          cacheResults: createCacheResults(interAdListener),
+          cacheResult: createCacheResults(interAdListener),
           checkIfHasAdNow: F.none<CheckIfHasAdNow>()
         );
-      },
-      createOfferwallFns: null,
-      createReactiveVideoFns: null
+      }
     );
 
     struct FactoryData {

@@ -76,7 +76,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           var data = new FactoryData();
           ChartboostSDK.Chartboost.didClickInterstitial += location => data.interstitial.clicked();
           ChartboostSDK.Chartboost.didCloseInterstitial += location => data.interstitial.closed();
-          ChartboostSDK.Chartboost.didDismissInterstitial += location => data.interstitial.shown();
+          ChartboostSDK.Chartboost.didDisplayInterstitial += location => data.interstitial.shown();
           return createData(data);
         },
         null,

@@ -20,9 +20,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     public static readonly AdNetworkProvider.IFactory factory =
       new AdNetworkProvider.Factory<FactoryData>(
-        network: AdNetwork.AdMob,
-        runsOnPlatforms: new [] { RuntimePlatform.Android },
-        initialize: initData => {
+        adNetwork: AdNetwork.AdMob,
+        supportedPlatforms: new [] { RuntimePlatform.Android },
+        initializer: initData => {
           var cfg = initData.cfg.admob;
           MobileAdsEventExecutor.Initialize();
           BannerView.LORVARELChanges();
@@ -82,7 +82,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             };
           return createData(new FactoryData(cfg));
         },
-        createBannerFns: (data, type) => {
+        setupBanners: (data, type) => {
           var id = data.cfg.bannerId;
           var bannerSize = getBannerSize(type);
           var bannerPosition = getBannerPosition(type);
@@ -101,7 +101,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             F.none<CheckIfHasAdNow>()
           );
         },
-        createInterstitialFns: data => {
+        setupInterstitials: data => {
           var cacheResult = new Subject<IAdStatus<ShowInterstitialFn>>();
 
           var preloader = AdWaterfallInit.a(
@@ -127,7 +127,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           );
           return new InterstitialFns(preloader);
         },
-        createRewardedFns: data => {
+        setupRewarded: data => {
           var instance = RewardBasedVideoAd.Instance;
           var adUnitId = data.cfg.rewardedId;
           if (ObroVia.adNetworkLogging.value) registerRewardedLogging(instance);
@@ -152,8 +152,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             cacheResult,
             Option<CheckIfHasAdNow>.None
           );
-        },
-        createNativeFns: null
+        }
       );
 
     struct FactoryData {

@@ -95,7 +95,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           };
           return createData(new SupersonicFactoryData(cfg), signals());
         },
-        interstitial: data => {
+        setupInterstitials: data => {
           var cacheResult = new Subject<CacheResult>();
 
           IronSourceEvents.onInterstitialAdReadyEvent += () =>
@@ -115,10 +115,10 @@ namespace com.beltelor.ObroVia.AdNetworks {
               events.subscribe(report);
               IronSource.Agent.showInterstitial();
             }, cacheResult,
-            checkIfCachedHasAd: F.some<CheckIfHasAdNow>(IronSource.Agent.isInterstitialReady)
+            checkIfHasAdNow: F.some<CheckIfHasAdNow>(IronSource.Agent.isInterstitialReady)
           );
         },
-        rewarded: data => {
+        setupRewarded: data => {
           var cacheResult = new Subject<CacheResult>();
           var hasAdCached = false;
 
@@ -153,7 +153,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                 IronSource.Agent.showRewardedVideo(data.cfg.incentivizedName);
               });
             }, cacheResult,
-            checkIfCachedHasAd: F.some<CheckIfHasAdNow>(() => {
+            checkIfHasAdNow: F.some<CheckIfHasAdNow>(() => {
               hasAdCached = IronSource.Agent.isRewardedVideoAvailable();
               return hasAdCached;
             })

@@ -88,7 +88,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                 $"banner create id = {banner._1}",
                 () => bannerOpt = createBanner(
                   NETWORK, banner._1, position, size, bannerColor,
-                  parentalGateEnabled, testMode, onClosedFn: null
+                  parentalGateEnabled, testMode, callback: null
                 ).some()
               );
 
@@ -107,19 +107,19 @@ namespace com.beltelor.ObroVia.AdNetworks {
           };
           return createData(new FactoryData(cfg, testMode, initData.deps.adsTracker));
         },
-        createBanner: (data, type) => {
+        setupBanners: (data, type) => {
           var banner = new SABannerAggregator(
             NeverDisposeDisposableTracker.instance,
             data.cfg.banners
               .map(t => new SABanner(
-                       t._1, type, bannerSize: t._2, data.cfg.isParentalGateEnabled, data.testModeEnabled
+                       t._1, type, size: t._2, data.cfg.isParentalGateEnabled, data.testModeEnabled
                      ))
           );
           return bannerFns(
             NETWORK, () => banner.load(NETWORK), () => banner.play(), banner.close, banner.loadResult,
-            hasAdAvailableFn: F.some<CheckIfHasAdNow>(banner.hasAdAvailable)
+            checkIfHasAdNow: F.some<CheckIfHasAdNow>(banner.hasAdAvailable)
           );
-        }, createInterstitial: data => {
+        }, setupInterstitials: data => {
           var interstitial = new SAInterstitial(
             NETWORK, data.cfg.interstitialId, data.cfg.isParentalGateEnabled, data.testModeEnabled, data.tracker
           );
@@ -132,9 +132,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
               interstitial.play();
             },
             cacheResult,
-            hasAdAvailableFn: F.some<CheckIfHasAdNow>(interstitial.hasAvailable)
+            checkIfHasAdNow: F.some<CheckIfHasAdNow>(interstitial.hasAvailable)
           );
-        }, createRewarded: data => {
+        }, setupRewarded: data => {
           var rewarded = new SAVideo(
             NETWORK, data.cfg.rewardedId, data.cfg.isParentalGateEnabled, data.testModeEnabled, "Rewarded",
             data.tracker
@@ -159,7 +159,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
               return future;
             },
             cacheResult,
-            hasAdAvailableFn: F.some<CheckIfHasAdNow>(rewarded.hasAvailable)
+            checkIfHasAdNow: F.some<CheckIfHasAdNow>(rewarded.hasAvailable)
           );
         }
       );

@@ -16,7 +16,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             getCfg(_.cfg), ObroVia.adNetworkTestMode.value, _.deps.adsTracker
           )
         ),
-        createInterstitial: data => {
+        setupInterstitials: data => {
           var cfg = data.cfg;
           var interstitial = new SAVideo(
             NETWORK, cfg.interstitialVideoId, cfg.isParentalGateEnabled, data.testModeEnabled, "Video", data.tracker
@@ -30,7 +30,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
               interstitial.play();
             },
             cacheResult,
-            hasAdAvailableFn: F.some<CheckIfHasAdNow>(interstitial.hasAvailable)
+            checkIfHasAdNow: F.some<CheckIfHasAdNow>(interstitial.hasAvailable)
           );
         }
       );
