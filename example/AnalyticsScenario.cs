@@ -22,9 +22,9 @@ public static class AnalyticsScenario {
   );
 
   // Runs frames while real time passes, until the condition holds (5 seconds at most).
-  public static bool waitFor(Func<bool> done) {
+  public static bool waitFor(Func<bool> done, float frameTime = 1 / 60f) {
     for (var i = 0; i < 1000 && !done(); i++) {
-      EngineHost.frame();
+      EngineHost.frame(frameTime);
       Thread.Sleep(5);
     }
     return done();

@@ -69,7 +69,7 @@ public class AnalyticsTests : IDisposable {
     var analytics = stack(10.seconds().some());
     EngineHost.frames(8, 1f);
     analytics.report(new AE_DConsoleInvoked());
-    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 1));
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 1, frameTime: 0));
     EngineHost.frames(8, 1f);
     Assert.Single(ga.hits);
     EngineHost.frames(3, 1f);
