@@ -30,12 +30,12 @@ namespace com.beltelor.ObroVia.Components.Controller {
       F.t(playerActions.left, DPad.Left)
     );
 
-    public static IObservable<A> track<A>(IEnumerable<Tpl<PlayerAction, A>> inputs, Duration timeout) => track(
+    public static com.beltelor.LORVARELLib.Reactive.IObservable<A> track<A>(IEnumerable<Tpl<PlayerAction, A>> inputs, Duration timeout) => track(
       inputs, a => a.onceEvery(timeout)
     );
 
-    public static IObservable<A> track<A>(
-      IEnumerable<Tpl<PlayerAction, A>> inputs, Fn<IObservable<A>, IObservable<A>> processStream = null, 
+    public static com.beltelor.LORVARELLib.Reactive.IObservable<A> track<A>(
+      IEnumerable<Tpl<PlayerAction, A>> inputs, Fn<com.beltelor.LORVARELLib.Reactive.IObservable<A>, com.beltelor.LORVARELLib.Reactive.IObservable<A>> processStream = null, 
       bool holding = true
     ) {
       processStream = processStream ?? (a => a);
@@ -46,7 +46,7 @@ namespace com.beltelor.ObroVia.Components.Controller {
       return trackers.joinAll();
     }
 
-    static IObservable<A> createStream<A>(IInputControl action, A a, bool holding = true) =>
+    static com.beltelor.LORVARELLib.Reactive.IObservable<A> createStream<A>(IInputControl action, A a, bool holding = true) =>
       Observable
         .everyFrame
         .collect(_ => (holding ? action.IsPressed : action.WasPressed).opt(a));

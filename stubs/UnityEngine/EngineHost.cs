@@ -56,6 +56,7 @@ namespace UnityEngine {
       global::Android.Device.reset();
       global::Android.SDKs.Fakes.reset();
       global::Android.Ads.Fakes.reset();
+      global::InControl.InputManager.reset();
     }
 
     public static void frames(int count, float deltaTime = 1f / 60f) { for (int i = 0; i < count; i++) frame(deltaTime); }
@@ -66,6 +67,7 @@ namespace UnityEngine {
       WWW.poll();
       global::Android.Device.frame();
       global::Android.Ads.Fakes.frame();
+      global::InControl.InputManager.update();
       foreach (var mb in behaviours())
         if (mb.m_Live && !mb.m_Started) { mb.m_Started = true; Messages.send(mb, "Start"); }
       while (Time.fixedDeltaTime > 0 && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time) {

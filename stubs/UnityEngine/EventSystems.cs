@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine: the EventSystem, pointer event data and ExecuteEvents dispatch, for running the SDK off-device.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems {
   public interface IEventSystemHandler {}
@@ -28,6 +29,18 @@ namespace UnityEngine.EventSystems {
     public static EventSystem current { get; set; }
     internal override void onEnabled() => current = this;
     internal override void onDisabled() { if (ReferenceEquals(current, this)) current = null; }
+
+    // The raycast targets under the point, topmost first: canvases by sorting order, then the last drawn in the hierarchy.
+    public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) {
+      raycastResults.Clear();
+      foreach (var canvas in EngineHost.components.OfType<Canvas>().Where(c => c.isActiveAndEnabled).OrderByDescending(c => c.sortingOrder))
+        foreach (var g in canvas.GetComponentsInChildren<UI.Graphic>().Reverse()) {
+          if (!g.raycastTarget || !g.isActiveAndEnabled) continue;
+          if (RectTransformUtility.ScreenPointToLocalPointInRectangle(g.rectTransform, eventData.position, canvas.worldCamera, out var local)
+              && g.rectTransform.rect.Contains(local))
+            raycastResults.Add(new RaycastResult { gameObject = g.gameObject, screenPosition = eventData.position });
+        }
+    }
   }
 
   public struct RaycastResult {

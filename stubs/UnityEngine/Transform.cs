@@ -90,4 +90,15 @@ namespace UnityEngine {
     public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
     public Rect rect => new(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
   }
+
+  public static class RectTransformUtility {
+    // An overlay canvas (no camera) has screen pixels as world units; a camera maps the point onto the rectangle's plane.
+    public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint) {
+      var world = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(
+        new Vector3(screenPoint.x, screenPoint.y, Vector3.Dot(rect.position - cam.transform.position, cam.transform.forward))
+      );
+      localPoint = rect.InverseTransformPoint(world);
+      return true;
+    }
+  }
 }

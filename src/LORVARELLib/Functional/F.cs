@@ -13,6 +13,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static Option<A> none<A>() => Option<A>.None;
     public static Option<A> opt<A>(A a) where A : class => a.opt();
     public static KeyValuePair<K, V> kv<K, V>(K key, V value) => new KeyValuePair<K, V>(key, value);
+    public static bool and2(bool a, bool b) => a && b;
 
     // For a switch over an enum that got a value it doesn't know.
     public static A matchErr<A>(string paramName, string value) =>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using com.beltelor.LORVARELLib.Components.Forwarders;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
@@ -79,6 +80,9 @@ namespace com.beltelor.LORVARELLib.Reactive {
         var s2 = other.subscribe(onEvent);
         return new Subscription(() => { s1.Dispose(); s2.Dispose(); });
       });
+
+    // Events of all the observables.
+    public static IObservable<A> joinAll<A>(this IEnumerable<IObservable<A>> os) => os.Aggregate(Observable.empty<A>(), (a, b) => a.join(b));
 
     // Passes an event only if the last passed one was at least the duration ago.
     public static IObservable<A> onceEvery<A>(this IObservable<A> o, Data.Duration duration, Concurrent.ITimeContext timeContext = null) =>

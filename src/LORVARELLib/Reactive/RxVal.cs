@@ -63,6 +63,14 @@ namespace com.beltelor.LORVARELLib.Reactive {
       return result;
     }
 
+    // The function of both current values, updated when either changes.
+    public static IRxVal<C> zip<A, B, C>(this IRxVal<A> a, IRxVal<B> b, Fn<A, B, C> f) {
+      var result = new RxRef<C>(f(a.value, b.value));
+      a.subscribe(_ => result.value = f(a.value, b.value));
+      b.subscribe(_ => result.value = f(a.value, b.value));
+      return result;
+    }
+
     public static IRxVal<bool> anyOf(this IEnumerable<IRxVal<bool>> vals) => vals.traverse(all => all.Any(b => b));
   }
 }

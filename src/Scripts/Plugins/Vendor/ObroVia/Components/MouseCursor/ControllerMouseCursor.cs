@@ -65,7 +65,7 @@ namespace com.beltelor.ObroVia.Components.MouseCursor {
             }
             
             void onUpdate() {
-                var teamAction = InputController.playerActions.fire;
+                var teamAction = InputController.playerActions.a;
                 var playerActions = InputController.playerActions;
 
                 if (!teamAction.IsPressed && !playerActions.leftTrigger) {
