@@ -30,12 +30,12 @@ namespace UnityEngine.EventSystems {
     internal override void onEnabled() => current = this;
     internal override void onDisabled() { if (ReferenceEquals(current, this)) current = null; }
 
-    // The raycast targets under the point, topmost first: canvases by sorting order, then the last drawn in the hierarchy.
+    // The raycast targets under the point, topmost first: canvases by sorting order, then the last drawn in each canvas.
     public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) {
       raycastResults.Clear();
       foreach (var canvas in EngineHost.components.OfType<Canvas>().Where(c => c.isActiveAndEnabled).OrderByDescending(c => c.sortingOrder))
         foreach (var g in canvas.GetComponentsInChildren<UI.Graphic>().Reverse()) {
-          if (!g.raycastTarget || !g.isActiveAndEnabled) continue;
+          if (!g.raycastTarget || !g.isActiveAndEnabled || g.GetComponentInParent<Canvas>() != canvas) continue;
           if (RectTransformUtility.ScreenPointToLocalPointInRectangle(g.rectTransform, eventData.position, canvas.worldCamera, out var local)
               && g.rectTransform.rect.Contains(local))
             raycastResults.Add(new RaycastResult { gameObject = g.gameObject, screenPosition = eventData.position });
