@@ -357,7 +357,7 @@ namespace com.beltelor.ObroVia.tlpiab {
             sweetPricingOpt.trackPurchase(sku.sweetPricing, purchase.OriginalJson, purchase.Signature);
 
             unsubscribe();
-            analytics.report(new AE_TLPIAB_Purchase(sku.store));
+            analytics.report(new AE_TLPIAB_Purchase(sku.store, F.none<AE_TLPIAB_Purchase.Error>()));
 
             var result = purchaseToResult(purchase);
 

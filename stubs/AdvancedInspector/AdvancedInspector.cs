@@ -21,8 +21,16 @@ namespace AdvancedInspector {
   [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
   public class HelpAttribute : Attribute {
     public readonly HelpType type;
-    public readonly string message;
+    public readonly string message, methodName;
     public HelpAttribute(HelpType type, string message) { this.type = type; this.message = message; }
+    // The named member gives a HelpItem.
+    public HelpAttribute(string methodName) { this.methodName = methodName; }
+  }
+
+  public class HelpItem {
+    public readonly HelpType Type;
+    public readonly string Message;
+    public HelpItem(HelpType type, string message) { Type = type; Message = message; }
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method)]
@@ -45,8 +53,10 @@ namespace AdvancedInspector {
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
   public class ExpandableAttribute : Attribute {
-    public readonly bool expandable, alwaysExpanded;
-    public ExpandableAttribute(bool expandable, bool alwaysExpanded) {
+    public readonly bool expandable;
+    public bool alwaysExpanded;
+    public bool AlwaysExpanded { get => alwaysExpanded; set => alwaysExpanded = value; }
+    public ExpandableAttribute(bool expandable = true, bool alwaysExpanded = false) {
       this.expandable = expandable;
       this.alwaysExpanded = alwaysExpanded;
     }

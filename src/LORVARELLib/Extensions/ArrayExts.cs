@@ -22,7 +22,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
   }
 
   public static class IEnumerableExts {
-    public static IEnumerable<A> Yield<A>(A a) { yield return a; }
+    public static IEnumerable<A> Yield<A>(this A a) { yield return a; }
   }
 
   public static class CollectionExts {

@@ -10,6 +10,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static Option<V> get<K, V>(this IReadOnlyDictionary<K, V> dict, K key) =>
       dict.TryGetValue(key, out var v) ? v.some() : Option<V>.None;
     public static Option<V> get<K, V>(this Dictionary<K, V> dict, K key) => ((IReadOnlyDictionary<K, V>) dict).get(key);
+    public static Option<V> get<K, V>(this IDictionary<K, V> dict, K key) =>
+      dict.TryGetValue(key, out var v) ? v.some() : Option<V>.None;
 
     // The value, which must be there.
     public static V a<K, V>(this IDictionary<K, V> dict, K key) =>

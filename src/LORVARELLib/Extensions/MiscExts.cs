@@ -21,6 +21,17 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
     public static Dictionary<K, V> toDict<A, K, V>(this IEnumerable<A> source, Fn<A, K> key, Fn<A, V> value) =>
       source.ToDictionary(a => key(a), a => value(a));
+
+    public static Dictionary<K, V> toDict<K, V>(this IEnumerable<KeyValuePair<K, V>> source) =>
+      source.ToDictionary(kv => kv.Key, kv => kv.Value);
+
+    // The first Some that f gives.
+    public static Option<B> collectFirst<A, B>(this IEnumerable<A> source, Fn<A, Option<B>> f) {
+      foreach (var a in source) { var b = f(a); if (b.isSome) return b; }
+      return Option<B>.None;
+    }
+
+    public static HashSet<A> toHashSet<A>(this IEnumerable<A> source) => new HashSet<A>(source);
   }
 
   public static class StringExts {
@@ -29,11 +40,17 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static string mkString<A>(this IEnumerable<A> e, string separator, string start = "", string end = "") =>
       start + string.Join(separator, e) + end;
 
+    public static string mkString<A>(this IEnumerable<A> e, char separator) => string.Join(separator, e);
+
+    // The first n characters at most.
+    public static string trimTo(this string s, int n) => s.Length > n ? s.Substring(0, n) : s;
+
     public static string mkStringEnum<A>(this IEnumerable<A> e, string separator = ", ", string start = "[", string end = "]") =>
       e.mkString(separator, start, end);
 
-    public static string asDebugString(this object o) =>
-      o == null ? "null" : o is string s ? s : o is System.Collections.IEnumerable e ? e.Cast<object>().mkStringEnum() : o.ToString();
+    public static string asDebugString(this object o, bool includeBrackets = true) =>
+      o == null ? "null" : o is string s ? s : o is System.Collections.IEnumerable e
+        ? e.Cast<object>().mkString(", ", includeBrackets ? "[" : "", includeBrackets ? "]" : "") : o.ToString();
   }
 
   public static class ImmutableArrayExts {

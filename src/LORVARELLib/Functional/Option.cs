@@ -24,11 +24,13 @@ namespace com.beltelor.LORVARELLib.Functional {
     public A __unsafeGetValue => value;
     public Option<A> orElse(Fn<Option<A>> alternative) => isSome ? this : alternative();
     public Option<A> filter(Fn<A, bool> predicate) => isSome && predicate(value) ? this : None;
+    public Option<A> filter(bool keep) => keep ? this : None;
     public Option<B> map<B>(Fn<A, B> f) => isSome ? new Option<B>(f(value)) : Option<B>.None;
     public Option<B> flatMap<B>(Fn<A, Option<B>> f) => isSome ? f(value) : Option<B>.None;
     public B fold<B>(Fn<B> ifEmpty, Fn<A, B> ifNonEmpty) => isSome ? ifNonEmpty(value) : ifEmpty();
     public B fold<B>(B ifEmpty, Fn<A, B> ifNonEmpty) => isSome ? ifNonEmpty(value) : ifEmpty;
     public bool exists(Fn<A, bool> predicate) => isSome && predicate(value);
+    public Option<Tpl<A, B>> zip<B>(Option<B> other) => isSome && other.isSome ? new Tpl<A, B>(value, other.value).some() : Option<Tpl<A, B>>.None;
 
     public void each(Act<A> f) { if (isSome) f(value); }
 

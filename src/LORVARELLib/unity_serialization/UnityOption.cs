@@ -17,7 +17,17 @@ namespace com.beltelor.LORVARELLib.unity_serialization {
       _value = value.getOrElse(default(A));
     }
 
-    public Option<A> value => isSome ? _value.some() : Option<A>.None;
+    public Option<A> value {
+      get => isSome ? _value.some() : Option<A>.None;
+      set { isSome = value.isSome; _value = value.getOrElse(default(A)); }
+    }
+
+    public static implicit operator Option<A>(UnityOption<A> o) => o.value;
+  }
+
+  [Serializable] public class UnityOptionUInt : UnityOption<uint>, Ref<Option<uint>> {
+    public UnityOptionUInt() {}
+    public UnityOptionUInt(Option<uint> value) : base(value) {}
   }
 
   [Serializable] public class UnityOptionFloat : UnityOption<float> {

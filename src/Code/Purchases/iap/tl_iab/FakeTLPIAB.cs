@@ -1,4 +1,4 @@
-using com.beltelor.ObroVia.Purchases.IAP;
+using com.beltelor.ObroVia.Purchases;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;

@@ -4,8 +4,6 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
-using static com.beltelor.LORVARELLib.Functional.FunctionalExt;
-using static com.beltelor.LORVARELLib.Extensions.BoolExts;
 
 namespace com.beltelor.ObroVia.tlpiab {
   // Stuff requiring IAB context.
@@ -19,6 +17,8 @@ namespace com.beltelor.ObroVia.tlpiab {
     public IAPStateOpenIAB(IAP iap) : base(iap) {
       iapPurchaseDetails = Future<IAPPurchaseDetails>.async(out iapPurchaseDetailsPromise);
       storePrice = Future<StorePrice>.async(out storePricePromise);
+      // The base ctor ran before iapPurchaseDetails was set.
+      setPurchased(purchasedPrefVal.value);
     }
 
     public void setPurchasedWithDetails(Option<IAPPurchaseDetails> detailsOpt) {

@@ -2,8 +2,7 @@ using com.beltelor.ObroVia.Purchases;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Reactive;
-using static com.beltelor.LORVARELLib.Functional.FunctionalExt;
-using static com.beltelor.LORVARELLib.Extensions.BoolExts;
+using com.beltelor.LORVARELLib.Functional;
 using Option = com.beltelor.LORVARELLib.Functional.Option<com.beltelor.LORVARELLib.Concurrent.Future<com.beltelor.ObroVia.tlpiab.IAPPurchaseDetails>>;
 #pragma warning disable 1574
 namespace com.beltelor.ObroVia.tlpiab {
@@ -18,7 +17,7 @@ namespace com.beltelor.ObroVia.tlpiab {
     protected readonly IRxRef<Option> _everBeenPurchased = RxRef.a(Option.None);
 
     public IAPStatePrefStored(IAP iap) {
-      purchasedPrefVal = PrefVal.player.boolean("purchase|" + iap.uniqueId, false, syncedWithServer: true);
+      purchasedPrefVal = PrefVal.player.boolean("purchase|" + iap.uniqueId, false, saveOnEveryWrite: true);
       setPurchased(purchasedPrefVal.value);
     }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.LORVARELLib.Extensions;
-using static com.beltelor.LORVARELLib.Functional.FunctionalExt;
+using System;
 #pragma warning disable 1574
 namespace com.beltelor.ObroVia.tlpiab {
   class IAPStateStorage<A> where A : IAPState {

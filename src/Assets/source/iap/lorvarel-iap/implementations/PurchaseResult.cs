@@ -2,7 +2,7 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using JetBrains.Annotations;
-using static com.beltelor.LORVARELLib.Functional.FunctionalExt;
+using System;
 
 namespace com.beltelor.ObroVia.tlpiab {
   public class PurchaseResultNoOp : PurchaseResult {

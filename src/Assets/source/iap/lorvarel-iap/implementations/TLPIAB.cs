@@ -4,7 +4,6 @@ using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.sweet_pricing;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
-using static com.beltelor.LORVARELLib.Functional.FunctionalExt;
 
 namespace com.beltelor.ObroVia.tlpiab {
   public static class TLPIAB {

@@ -1,4 +1,5 @@
-using com.beltelor.ObroVia.Purchases.IAP;
+using com.beltelor.ObroVia.Purchases;
+using static com.beltelor.ObroVia.Purchases.IAP;
 using com.beltelor.ObroVia.sweet_pricing;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
