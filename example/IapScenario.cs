@@ -61,6 +61,10 @@ public static class IapScenario {
     return iap;
   }
 
+  // The per-store prices set in the inspector.
+  public static IDictionary<IAP.StoreKind, int> priceOverrides(IAP iap) =>
+    (IDictionary<IAP.StoreKind, int>) typeof(IAP).GetField("overridePriceOnStore", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(iap);
+
   public static void set(object obj, string field, object value) {
     for (var t = obj.GetType(); t != null; t = t.BaseType) {
       var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
@@ -113,8 +117,7 @@ public static class IapScenario {
     say($"validate(Amazon) of an empty one: {string.Join(" | ", broken.validate(IAP.AmazonStore.instance))}");
     say($"validate(GooglePlay) of {c.vip}: [{string.Join(" | ", c.vip.validate(google))}]");
     var overridden = unitySerialized<ConsumableIAP>(("androidSku", "Coins Pack-1!"), ("priceEuroCents", 50));
-    ((IDictionary<IAP.StoreKind, int>) typeof(IAP).GetField("overridePriceOnStore", BindingFlags.Instance | BindingFlags.NonPublic)
-      .GetValue(overridden))[IAP.StoreKind.Amazon] = 99;
+    priceOverrides(overridden)[IAP.StoreKind.Amazon] = 99;
     say($"price(GooglePlay) = {overridden.price(IAP.StoreKind.GooglePlay)}, price(Amazon) with its override = {overridden.price(IAP.StoreKind.Amazon)}");
     overridden.defaultLanguageListing.title = "A title that runs on and on, well past the fifty-five characters allowed";
     overridden.onValidate();
