@@ -10,8 +10,9 @@ static class Program {
       case "android": AndroidScenario.run(); return 0;
       case "game": GameScenario.run(); return 0;
       case "input": InputScenario.run(); return 0;
+      case "iap": IapScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, input");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, input, iap");
         return 1;
     }
   }
