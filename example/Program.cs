@@ -9,8 +9,9 @@ static class Program {
       case "legal-gates": LegalGatesScenario.run(); return 0;
       case "android": AndroidScenario.run(); return 0;
       case "game": GameScenario.run(); return 0;
+      case "config": ConfigScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, config");
         return 1;
     }
   }
