@@ -102,6 +102,7 @@ public static class ConfigScenario {
     subsystems(analytics, collector, cacheDir);
     xpromo(stage2);
     obroVia(analytics, collector, ga, stage2);
+    Device.sharedPreferences("LORVAREL").edit().remove("referrer").commit();
   }
 
   static void gameStart(LORVARELAnalytics analytics, CrunchyCollector collector) {
@@ -124,6 +125,7 @@ public static class ConfigScenario {
     say($"toggle 'Enabled now' (on in a debug build): now {dconsole("ErrorsInYourFace", "Enabled now")}");
     var again = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
     say($"second gameStart: completed at once {again.isCompleted}, Crunchy texture-support events {collector.events.Count(e => e.type == "texture-support")}");
+    ReadLogLevel.level.value = Option<Log.Level>.None;
     Log.d.level = Log.Level.DEBUG;
   }
 
@@ -258,6 +260,7 @@ public static class ConfigScenario {
       var commands = DConsole.instance.commands.Where(c => c.group == group).ToArray();
       say($"{group}: {string.Join(", ", commands.Take(8).Select(c => c.name))}{(commands.Length > 8 ? $" (+{commands.Length - 8})" : "")}");
     }
+    var (testMode, forced) = (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value);
     foreach (var (g, n) in new[] {
       ("ObroVia", "App Version"), ("ObroVia", "LORVARELConfig Version"), ("ObroVia", "Analytics ID"), ("ObroVia", "Config geocoding result"),
       ("ObroVia", "GA whitelist"), ("ObroVia", "Clear PlayerPrefs"), ("ObroVia", "Send test referrer first"), ("ObroVia - Errors", "Log error msg"),
@@ -267,6 +270,7 @@ public static class ConfigScenario {
       say($"run {g}/{n}: {(r is Future<bool> f && AnalyticsScenario.waitFor(() => f.isCompleted) ? f.value : r)}");
     }
     say($"devForceInitAdNetworks now [{string.Join(", ", com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value)}]");
+    (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value) = (testMode, forced);
     try { dconsole("ObroVia - Errors", "Throw exception"); } catch (Exception e) { say($"run Throw exception: {e.Message}"); }
     var from = collector.events.Count;
     foreach (var s in AndroidScenario.sequence.sequence) AndroidScenario.tap(s);

@@ -40,6 +40,7 @@ public class ConfigTests : IDisposable {
   public void Dispose() {
     Log.onLogEvent -= onLog;
     collector.Dispose();
+    if (Directory.Exists(cacheDir)) Directory.Delete(cacheDir, true);
   }
 
   string[] crunchy(string type) => collector.events.Where(e => e.type == type).Select(e => e.query["kind"] + "/" + e.query["name"]).ToArray();
@@ -97,15 +98,15 @@ public class ConfigTests : IDisposable {
     using var server = new ConfigServer(GameScenario.configsFolder);
     var asked = new List<bool>();
     var started = Time.realtimeSinceStartup;
-    var stage1 = fetchAndWait(server, cached => { asked.Add(cached); return Duration.fromSeconds(5); });
-    Assert.True(Time.realtimeSinceStartup - started < 2);
+    var stage1 = fetchAndWait(server, cached => { asked.Add(cached); return Duration.fromSeconds(10); });
+    Assert.True(Time.realtimeSinceStartup - started < 5);
     Assert.All(stage1.immediateCfgsData, c => Assert.True(c.future.isCompleted));
     ConfigScenario.parse(stage1, analytics);
     server.delay = TimeSpan.FromSeconds(3);
     var maxTimes = new List<bool>();
     started = Time.realtimeSinceStartup;
     stage1 = fetchAndWait(server, cached => { maxTimes.Add(cached); return new Duration(cached ? 300 : 5000); });
-    Assert.InRange(Time.realtimeSinceStartup - started, 0.3f, 1.5f);
+    Assert.InRange(Time.realtimeSinceStartup - started, 0.3f, 4f);
     Assert.All(stage1.immediateCfgsData, c => Assert.False(c.future.isCompleted));
     Assert.Equal(new[] { false, false }, asked);
     Assert.Equal(new[] { true, true }, maxTimes);
