@@ -9,10 +9,11 @@ static class Program {
       case "legal-gates": LegalGatesScenario.run(); return 0;
       case "android": AndroidScenario.run(); return 0;
       case "game": GameScenario.run(); return 0;
+      case "config": ConfigScenario.run(); return 0;
       case "input": InputScenario.run(); return 0;
       case "iap": IapScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, input, iap");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, config, input, iap");
         return 1;
     }
   }
