@@ -55,6 +55,13 @@ namespace UnityEngine {
     internal static T result<T>(object value) {
       if (value == null) return default;
       if (value is T t) return t;
+      // A Java array: each element as the array's element type.
+      if (typeof(T).IsArray && value is Array arr) {
+        var res = Array.CreateInstance(typeof(T).GetElementType(), arr.Length);
+        var one = typeof(AndroidFakes).GetMethod(nameof(result), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(T).GetElementType());
+        for (var i = 0; i < arr.Length; i++) res.SetValue(one.Invoke(null, new[] { arr.GetValue(i) }), i);
+        return (T)(object)res;
+      }
       if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(T))) return (T)(object)AndroidJavaObject.wrap(value);
       if (value is AndroidJavaObject ajo && ajo.fake is T inner) return inner;
       return (T)Convert.ChangeType(value, typeof(T));

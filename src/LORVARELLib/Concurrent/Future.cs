@@ -27,6 +27,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
 
     public static Future<A> unfulfilled => new Future<A>();
+    public static Future<A> successful(A a) => Future.successful(a);
 
     public Option<A> value => _value;
     public bool isCompleted => _value.isSome;
@@ -53,6 +54,13 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     public Future<B> map<B>(Fn<A, B> mapper) {
       var f = new Future<B>();
       onComplete(a => f.complete(mapper(a)));
+      return f;
+    }
+
+    // Completes with the mapped value when it is Some; never otherwise.
+    public Future<B> collect<B>(Fn<A, Option<B>> mapper) {
+      var f = new Future<B>();
+      onComplete(a => { foreach (var b in mapper(a)) f.complete(b); });
       return f;
     }
 

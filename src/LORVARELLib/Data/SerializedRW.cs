@@ -55,7 +55,7 @@ namespace com.beltelor.LORVARELLib.Data {
     );
 
     // A value that the mapper gives None for can't be read.
-    public static ISerializedRW<B> map<A, B>(ISerializedRW<A> rw, Fn<A, Option<B>> mapper, Fn<B, A> comapper) => new Lambda<B>(
+    public static ISerializedRW<B> map<A, B>(this ISerializedRW<A> rw, Fn<A, Option<B>> mapper, Fn<B, A> comapper) => new Lambda<B>(
       b => rw.serialize(comapper(b)),
       (bytes, i) => rw.deserialize(bytes, i).flatMap(info => mapper(info.value).map(b => new DeserializeInfo<B>(b, info.bytesRead)))
     );
@@ -118,20 +118,52 @@ namespace com.beltelor.LORVARELLib.Data {
       (ab, c) => mapper(ab._1, ab._2, c), d => new Tpl<A, B>(getA(d), getB(d)), getC
     );
 
+    public static ISerializedRW<Tpl<A, B>> tpl<A, B>(ISerializedRW<A> aRW, ISerializedRW<B> bRW) =>
+      and(aRW, bRW, (a, b) => new Tpl<A, B>(a, b), t => t._1, t => t._2);
+
+    // A type with a single value: no bytes.
+    public static ISerializedRW<A> unitType<A>() where A : struct => new Lambda<A>(
+      a => new byte[0], (bytes, i) => new DeserializeInfo<A>(default(A), 0).some()
+    );
+
+    // One byte telling which, then the value.
+    public static ISerializedRW<OneOf<A, B, C>> oneOf<A, B, C>(ISerializedRW<A> aRW, ISerializedRW<B> bRW, ISerializedRW<C> cRW) =>
+      new Lambda<OneOf<A, B, C>>(
+        o => o.fold(a => new byte[] { 0 }.Concat(aRW.serialize(a)), b => new byte[] { 1 }.Concat(bRW.serialize(b)), c => new byte[] { 2 }.Concat(cRW.serialize(c))).ToArray(),
+        (bytes, i) => {
+          if (i >= bytes.Length) return Option<DeserializeInfo<OneOf<A, B, C>>>.None;
+          DeserializeInfo<OneOf<A, B, C>> tagged<X>(DeserializeInfo<X> info, Fn<X, OneOf<A, B, C>> f) => new(f(info.value), info.bytesRead + 1);
+          return bytes[i] switch {
+            0 => aRW.deserialize(bytes, i + 1).map(info => tagged(info, a => new OneOf<A, B, C>(a))),
+            1 => bRW.deserialize(bytes, i + 1).map(info => tagged(info, b => new OneOf<A, B, C>(b))),
+            2 => cRW.deserialize(bytes, i + 1).map(info => tagged(info, c => new OneOf<A, B, C>(c))),
+            _ => Option<DeserializeInfo<OneOf<A, B, C>>>.None
+          };
+        }
+      );
+
+    public static ISerializedRW<ImmutableArray<A>> immutableArray<A>(ISerializedRW<A> rw) => new Lambda<ImmutableArray<A>>(
+      arr => integer.serialize(arr.Length).Concat(arr.SelectMany(rw.serialize)).ToArray(),
+      (bytes, i) => hashSetOrArray(rw, bytes, i, items => items.ToImmutableArray())
+    );
+
     // A count, then the items.
     public static ISerializedRW<ImmutableHashSet<A>> hashSet<A>(ISerializedRW<A> rw) => new Lambda<ImmutableHashSet<A>>(
       set => integer.serialize(set.Count).Concat(set.SelectMany(rw.serialize)).ToArray(),
-      (bytes, i) => integer.deserialize(bytes, i).flatMap(count => {
+      (bytes, i) => hashSetOrArray(rw, bytes, i, items => items.ToImmutableHashSet())
+    );
+
+    static Option<DeserializeInfo<C>> hashSetOrArray<A, C>(ISerializedRW<A> rw, byte[] bytes, int i, Fn<List<A>, C> collect) =>
+      integer.deserialize(bytes, i).flatMap(count => {
         var items = new List<A>();
         var read = count.bytesRead;
         for (var n = 0; n < count.value; n++) {
           var item = rw.deserialize(bytes, i + read);
-          if (item.isNone) return Option<DeserializeInfo<ImmutableHashSet<A>>>.None;
+          if (item.isNone) return Option<DeserializeInfo<C>>.None;
           items.Add(item.get.value);
           read += item.get.bytesRead;
         }
-        return new DeserializeInfo<ImmutableHashSet<A>>(items.ToImmutableHashSet(), read).some();
-      })
-    );
+        return new DeserializeInfo<C>(collect(items), read).some();
+      });
   }
 }

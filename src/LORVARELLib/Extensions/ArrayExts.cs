@@ -27,6 +27,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
   public static class CollectionExts {
     public static bool isEmpty<A>(this ICollection<A> c) => c.Count == 0;
+    public static bool nonEmpty<A>(this ICollection<A> c) => c.Count != 0;
 
     public static void Shuffle<A>(this IList<A> list) {
       for (var i = list.Count - 1; i > 0; i--) {
@@ -84,6 +85,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     }
 
     public static bool isEmpty(this string s) => s.Length == 0;
+    public static bool isNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
     public static bool nonEmpty(this string s) => s.Length != 0;
   }
 

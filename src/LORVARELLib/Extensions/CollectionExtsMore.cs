@@ -45,6 +45,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     }
 
     public static IEnumerable<A> flatten<A>(this IEnumerable<IEnumerable<A>> e) => e.SelectMany(a => a);
+    public static IEnumerable<A> flatten<A>(this IEnumerable<Option<A>> e) => e.SelectMany(a => a);
 
     // Picks an element with a chance in proportion to its weight.
     public static Option<A> randomElementByWeight<A>(this IList<A> list, Fn<A, float> weight) {
@@ -71,6 +72,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     }
 
     public static Option<NonEmpty<ImmutableList<A>>> toNonEmpty<A>(this ImmutableList<A> list) => NonEmpty.a(list);
+    public static Option<NonEmpty<ImmutableArray<A>>> toNonEmpty<A>(this ImmutableArray<A> arr) => NonEmpty.a(arr);
 
     // Serialized bytes as an array (they are one already).
     public static A[] toArray<A>(this A[] arr) => arr;

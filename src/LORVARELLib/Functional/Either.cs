@@ -20,6 +20,7 @@ namespace com.beltelor.LORVARELLib.Functional {
       isLeft ? new Either<C, D>(fl(_leftValue)) : new Either<C, D>(fr(_rightValue));
     public Either<A, C> flatMapRight<C>(Fn<B, Either<A, C>> f) => isLeft ? new Either<A, C>(_leftValue) : f(_rightValue);
     public Either<A, C> flatMap<C>(Fn<B, Either<A, C>> f) => flatMapRight(f);
+    public B rightOrThrow => isLeft ? throw new InvalidOperationException($"{this} is not Right") : _rightValue;
     public A leftOrThrow => isLeft ? _leftValue : throw new InvalidOperationException($"{this} is not Left");
     public Option<A> leftValue => isLeft ? _leftValue.some() : Option<A>.None;
     public Option<B> rightValue => isLeft ? Option<B>.None : _rightValue.some();
@@ -46,6 +47,16 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static implicit operator OneOf<A, B, C>(A a) => new OneOf<A, B, C>(a);
     public static implicit operator OneOf<A, B, C>(B b) => new OneOf<A, B, C>(b);
     public static implicit operator OneOf<A, B, C>(C c) => new OneOf<A, B, C>(c);
+
+    public bool isA => which == 0;
+    public bool isB => which == 1;
+    public bool isC => which == 2;
+    public Option<A> aValue => isA ? a.some() : Option<A>.None;
+    public Option<B> bValue => isB ? b.some() : Option<B>.None;
+    public Option<C> cValue => isC ? c.some() : Option<C>.None;
+
+    public R fold<R>(Fn<A, R> onA, Fn<B, R> onB, Fn<C, R> onC) => isA ? onA(a) : isB ? onB(b) : onC(c);
+    public override string ToString() => fold(x => $"OneOf.A({x})", x => $"OneOf.B({x})", x => $"OneOf.C({x})");
 
     public void voidFold(Act<A> onA, Act<B> onB, Act<C> onC) {
       if (which == 0) onA(a);

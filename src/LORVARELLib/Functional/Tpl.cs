@@ -20,6 +20,7 @@ namespace com.beltelor.LORVARELLib.Functional {
 
     // Maps both items at once.
     public R smap<R>(Fn<P1, P2, R> f) => f(_1, _2);
+    public void Deconstruct(out P1 p1, out P2 p2) { p1 = _1; p2 = _2; }
   }
 
   public struct Tpl<P1, P2, P3> {
@@ -51,5 +52,9 @@ namespace com.beltelor.LORVARELLib.Functional {
   public static class NonEmpty {
     public static Option<NonEmpty<ImmutableList<A>>> a<A>(ImmutableList<A> list) =>
       list.IsEmpty ? Option<NonEmpty<ImmutableList<A>>>.None : new NonEmpty<ImmutableList<A>>(list).some();
+    public static Option<NonEmpty<ImmutableArray<A>>> a<A>(ImmutableArray<A> arr) =>
+      arr.IsEmpty ? Option<NonEmpty<ImmutableArray<A>>>.None : new NonEmpty<ImmutableArray<A>>(arr).some();
+    public static NonEmpty<ImmutableArray<A>> array<A>(A first, params A[] rest) =>
+      new NonEmpty<ImmutableArray<A>>(ImmutableArray.Create(first).AddRange(rest));
   }
 }

@@ -39,6 +39,8 @@ namespace com.beltelor.LORVARELLib.Reactive {
 
   public static class RxVal {
     public static IRxVal<A> cached<A>(A value) => new RxRef<A>(value);
+    // A value that never changes.
+    public static IRxVal<A> a<A>(A value) => cached(value);
 
     public static IRxVal<A> asVal<A>(this IRxRef<A> r) => r;
 

@@ -26,7 +26,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions {
         "Check server with test email", 
         () => 
           ServerSubscriptionValidator.validateSubscription(
-            email: NonEmpty.array("test@test.com"), 
+            googleAccountEmails: NonEmpty.array("test@test.com"), 
             tokens: Enumerable.Empty<ServerSubscriptionValidator.AndroidSubscriptionToken>()
           )
       );
@@ -34,7 +34,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions {
         "Check server with test email and token", 
         () => 
           ServerSubscriptionValidator.validateSubscription(
-            email: NonEmpty.array("test@test.com"), 
+            googleAccountEmails: NonEmpty.array("test@test.com"), 
             tokens: new [] { 
               ServerSubscriptionValidator.AndroidSubscriptionToken
                 .a(GeneratedBuildInfo.bundleIdentifier, uniqueId, "EDITOR_TEST_TOKEN")

@@ -18,8 +18,8 @@ using static com.beltelor.LORVARELLib.Functional.F;
 
 namespace com.beltelor.ObroVia.tlpiab.subscriptions {
   static class ServerSubscriptionValidator {
-    const string LORVAREL_SUBSCRIPTIONS_SERVER = "https://subscriptions-server.example/";
-    const string CHECK_URL = LORVAREL_SUBSCRIPTIONS_SERVER + "check-v2";
+    static string LORVAREL_SUBSCRIPTIONS_SERVER => SubscriptionServerSettings.url;
+    static string CHECK_URL => LORVAREL_SUBSCRIPTIONS_SERVER + "check-v2";
 
     static readonly Config.Parser<DateTime> timestampParser =
       Config.longParser.flatMapTry((_, milliseconds) =>
@@ -131,7 +131,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions {
       .mapLeft(parsingError =>
         new LogEntry(
           $"Error while parsing subscription server JSON",
-          details: ImmutableArray.Create(t("json", json))
+          extras: ImmutableArray.Create(t("json", json))
         )
       )
       .flatMap(cfg => cfg

@@ -65,15 +65,15 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions.android {
       foreach (var accounts in accountsOpt)
         state.subscribe(tracker, _state => {
           foreach (var _ in _state.s.cValue)
-            subsDataBlob.saveToFile(ServerSubscriptionValidator.AndroidSharedSubscriptionData.a(accounts, _.date));
+            ServerSubscriptionValidator.SerializationToFile.saveToFile(subsDataBlob, ServerSubscriptionValidator.AndroidSharedSubscriptionData.a(accounts.a, _.date));
         });
 
       DConsole.instance.onShow += dc => {
         var registrar = dc.registrarFor("SubscriptionHandlerAndroid");
         foreach (var (iap, tokenBlob) in iapsWithCachedBlobs) {
           var blob = tokenBlob;
-          registrar.register($"{iap.uniqueId} readFromFile", () => blob.readFromFile());
-          registrar.register($"{iap.uniqueId} deleteFile", () => blob.deleteFile());
+          registrar.register($"{iap.uniqueId} readFromFile", () => ServerSubscriptionValidator.SerializationToFile.readFromFile(blob));
+          registrar.register($"{iap.uniqueId} deleteFile", () => ServerSubscriptionValidator.SerializationToFile.deleteFile(blob));
         }
       };
 
@@ -90,7 +90,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions.android {
                  $"Could not create token from purchase details: {e.__unsafeGetLeft}",
                  ImmutableArray<Tpl<string, string>>.Empty,
                  ImmutableArray.Create(F.t("purchase_details", d.ToString())),
-                 default(Option<Backtrace>), default(Option<UnityEngine.Object>)
+                 default(Option<Backtrace>), default(UnityEngine.Object)
                ));
                return e.rightValue;
              }).toRxVal()
@@ -125,8 +125,8 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions.android {
           if (newState.contactedWithServer) updateState(newState);
           foreach (var _ in tokens) {
             var (token, tokenBlob) = _;
-            if (newState.contactedWithServer) tokenBlob.deleteFile();
-            else tokenBlob.saveToFile(token);
+            if (newState.contactedWithServer) ServerSubscriptionValidator.SerializationToFile.deleteFile(tokenBlob);
+            else ServerSubscriptionValidator.SerializationToFile.saveToFile(tokenBlob, token);
           }
         });
 
@@ -165,7 +165,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions.android {
                 F.t("known-skus", subscriptionTokens.Select(_ => _.purchaseSku).mkStringEnum(", ")),
                 F.t("purchased-skus", newlyAdded.mkStringEnum(", "))
               ),
-              default(Option<Backtrace>), default(Option<UnityEngine.Object>)
+              default(Option<Backtrace>), default(UnityEngine.Object)
             ));
           foreach (var sku in newlyAdded) analytics.report(new AE_TLPIAB_Subscription(sku));
         }
