@@ -12,8 +12,9 @@ static class Program {
       case "config": ConfigScenario.run(); return 0;
       case "input": InputScenario.run(); return 0;
       case "iap": IapScenario.run(); return 0;
+      case "subscription": SubscriptionScenario.run(); return 0;
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, config, input, iap");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, config, input, iap, subscription");
         return 1;
     }
   }
