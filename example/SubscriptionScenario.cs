@@ -5,6 +5,7 @@ using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.ObroVia.Purchases;
+using com.beltelor.ObroVia.tlpiab;
 using com.beltelor.ObroVia.tlpiab.subscriptions;
 using Servers;
 using UnityEngine;
@@ -30,8 +31,8 @@ public static class SubscriptionScenario {
   public static string downloads => Path.Combine(AndroidStorage.externalStorageDirectory, AndroidStorage.DIRECTORY_DOWNLOADS);
 
   // As the game starts it: billing first, then the handler for its subscriptions.
-  public static ISubscriptionHandler create(IapScenario.RecordingAnalytics analytics, IapScenario.Catalogue c) {
-    var iab = IapScenario.create(analytics, c, IapScenario.googlePlay.some());
+  public static ISubscriptionHandler create(IapScenario.RecordingAnalytics analytics, IapScenario.Catalogue c, ITLPIAB iab = null) {
+    iab ??= IapScenario.create(analytics, c, IapScenario.googlePlay.some());
     var handler = SubscriptionHandler.factory.get(iab, "vip", new[] { c.vip }, analytics);
     DConsole.instance.onShow += handler.registerInDebugConsole;
     return handler;
