@@ -9,8 +9,9 @@ static class Program {
       case "legal-gates": LegalGatesScenario.run(); return 0;
       case "android": AndroidScenario.run(); return 0;
       case "game": GameScenario.run(); return 0;
+      case "ads": return AdsScenario.run(args);
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, ads [--network <name> --kind <interstitial|rewarded|banner|offerwall> [--no-fill]] [--logs]");
         return 1;
     }
   }
