@@ -166,7 +166,7 @@ public static class AdsScenario {
           say($"   offerwall of {o.network}: {o}");
           o.fns.voidFold(
             game => { say($"   isReady: {game.isReady.value}"); game.show(); say("   shown"); },
-            sdk => { sdk.enable(); say("   enabled"); sdk.disable(); say("   disabled"); }
+            sdk => { sdk.enable(); say("   enabled"); EngineHost.frames(60); sdk.disable(); say("   disabled"); }
           );
         }
         if (ads.offerwall.isNone) say("   no offerwall");
@@ -227,7 +227,7 @@ public static class AdsScenario {
 }
 
 // Every ads job with TestAdNet, the fallback ads and, where a job needs them, the Kidoz and ironSource stand-ins.
-static class AdsJobs {
+public static class AdsJobs {
   static void say(string msg) => Console.WriteLine($"[{Time.realtimeSinceStartup,6:0.00}s] {msg}");
   static readonly AdNetwork[] test = { AdNetwork.TestNetwork };
 
@@ -238,11 +238,11 @@ static class AdsJobs {
   }
 
   // The view on screen, not the prefab it was cloned from.
-  static Option<A> onScreen<A>() where A : Component =>
+  public static Option<A> onScreen<A>() where A : Component =>
     UnityEngine.Object.FindObjectsOfType<A>().FirstOrDefault(v => v.name.EndsWith("(Clone)")).opt();
 
   // The player waits for the exit button, then presses it (or the download button).
-  static void pressFallback(bool download) {
+  public static void pressFallback(bool download) {
     var view = onScreen<FallbackInterstitialAdView>().get;
     EngineHost.frame();
     AnalyticsScenario.waitFor(() => view.exitButton.gameObject.activeSelf);

@@ -8,7 +8,11 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static A[] emptyArray<A>() => EmptyArray<A>.instance;
     public static LazyVal<A> lazy<A>(Fn<A> f) => new LazyValImpl<A>(f);
     // A lazy value that is already there.
-    public static LazyVal<A> lazyLift<A>(A a) => new LazyValImpl<A>(() => a);
+    public static LazyVal<A> lazyLift<A>(A a) {
+      var lazy = new LazyValImpl<A>(() => a);
+      _ = lazy.strict;
+      return lazy;
+    }
     public static Option<A> some<A>(A a) => new Option<A>(a);
     public static Option<A> none<A>() => Option<A>.None;
     public static Option<A> opt<A>(A a) where A : class => a.opt();
