@@ -230,6 +230,11 @@ public static class AdsScenario {
 public static class AdsJobs {
   static void say(string msg) => Console.WriteLine($"[{Time.realtimeSinceStartup,6:0.00}s] {msg}");
   static readonly AdNetwork[] test = { AdNetwork.TestNetwork };
+  // ironSource gives ad signals on iOS.
+  public static readonly Action onIPhone = () => Application.platform = RuntimePlatform.IPhonePlayer;
+  public static readonly Act<JsonObject> supersonicKeys = cfg => cfg["supersonic"] = new JsonObject {
+    ["app-key"] = "85460dcd", ["incentivized-name"] = "DefaultRewardedVideo", ["video-name"] = "Video"
+  };
 
   // The last registration wins: earlier starts of the game registered theirs too.
   static Option<object> dconsole(string group, string name) {
@@ -372,9 +377,7 @@ public static class AdsJobs {
         dconsole("ObroVia", $"disable ui input={AdNetworkSignals.DisableUIInput.False}");
         EngineHost.frames(30);
         state("debug toggles back");
-      }, () => Application.platform = RuntimePlatform.IPhonePlayer, cfg => cfg["supersonic"] = new JsonObject {
-        ["app-key"] = "85460dcd", ["incentivized-name"] = "DefaultRewardedVideo", ["video-name"] = "Video"
-      });
+      }, onIPhone, supersonicKeys);
 
     AdsScenario.session("9. the debug console", new[] { "interstitial" }, test, (ads, _) => {
       say($"   AdNet Factory commands: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "AdNet Factory" && c.name.StartsWith("Test")).Select(c => c.name))}");

@@ -175,9 +175,7 @@ public class AdsTests {
       Assert.False(AdsJobs.onScreen<ObroViaBlockUI>().get.spinner.gameObject.activeSelf);
       DConsole.instance.commands.Last(c => c.name == "disable ui input=False").run();
       Assert.True(AdsJobs.onScreen<ObroViaBlockUI>().isNone);
-    }, () => Application.platform = RuntimePlatform.IPhonePlayer, cfg => cfg["supersonic"] = new JsonObject {
-      ["app-key"] = "85460dcd", ["incentivized-name"] = "DefaultRewardedVideo", ["video-name"] = "Video"
-    });
+    }, AdsJobs.onIPhone, AdsJobs.supersonicKeys);
   }
 
   [Fact]
