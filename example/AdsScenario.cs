@@ -202,7 +202,8 @@ public static class AdsScenario {
     var net = network(name);
     session($"{net} ({AdNetwork_.map[net]}) as {kind}{(noFill ? ", no fill" : "")}", new[] { kind }, new[] { net }, (ads, analytics) => {
       say($"   {net} initialized: {ads.get.networkInitialized(net)}");
-      if (kind != "offerwall") say($"   fetch ended: {waitForFetch(analytics, net)}");
+      if (kind != "offerwall" && !waitForFetch(analytics, net))
+        say($"   no fetch ended (see --logs); the network's keys go in Servers/configs/ad-networks/{AdNetwork_.map[net]}.json");
       show(ads.get, kind);
     }, () => setNoFill(noFill));
   }
@@ -218,7 +219,8 @@ public static class AdsScenario {
     var kind = opt("--kind") ?? "interstitial";
     if (name != null) {
       if (!kinds.Contains(kind)) { Console.WriteLine($"--kind is one of {string.Join(", ", kinds)}"); return 1; }
-      runNetwork(name, kind, args.Contains("--no-fill"));
+      try { runNetwork(name, kind, args.Contains("--no-fill")); }
+      catch (ArgumentException e) { Console.WriteLine(e.Message); return 1; }
       return 0;
     }
     AdsJobs.run();

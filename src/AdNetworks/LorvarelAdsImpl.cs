@@ -65,7 +65,14 @@ namespace com.beltelor.ObroVia.AdNetworks {
       var inits = new Dictionary<AdNetwork, Option<AdWaterfallInit<A>>>();
       var slots = config.networks.SelectMany(network => {
         if (!inits.ContainsKey(network))
-          inits[network] = providers.Where(p => p.network == network).SelectMany(p => init(p)).FirstOrDefault().opt();
+          inits[network] = providers.Where(p => p.network == network).SelectMany(p => {
+            // The network's SDK starts here: one that fails is skipped, as a factory that fails is.
+            try { return init(p); }
+            catch (Exception e) {
+              Log.d.error($"Error while starting {network}, skipping", e);
+              return Option<AdWaterfallInit<A>>.None;
+            }
+          }).FirstOrDefault().opt();
         return inits[network];
       }).ToList();
       return new AdWaterfallController<A>(

@@ -47,11 +47,13 @@ public class AdsTests {
 
   [Fact]
   public void theAdsStartWithTheEnabledNetworksButNotAfterAPurchaseNorInTheEditor() {
-    game(interstitial, test, (ads, events) => {
+    // AdMob has no keys in the config: it fails to start and is skipped.
+    game(interstitial, new[] { AdNetwork.AdMob, AdNetwork.TestNetwork }, (ads, events) => {
       Assert.IsType<LorvarelAdsImpl>(ads);
       Assert.True(ads.networkInitialized(AdNetwork.TestNetwork));
       Assert.False(ads.networkInitialized(AdNetwork.Kidoz));
       Assert.Contains(events, e => e is AE_LORVARELAds_AdNetworkInit i && i.network == AdNetwork.TestNetwork);
+      Assert.True(waitFetches(events, AdNetwork.TestNetwork, 1));
     });
     AdsScenario.session("purchased", interstitial, test, (ads, _) => Assert.True(ads.isNone), somethingEverPurchased: true);
     game(interstitial, test, (ads, _) => Assert.IsType<LorvarelAdsLoggerImpl>(ads), () => Application.isEditor = true);
