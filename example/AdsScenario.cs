@@ -366,8 +366,7 @@ public static class AdsJobs {
         waitFetch(analytics, AdFetchReportState.Done);
         state("before");
         say($"   showInterstitial: {ads.get.showInterstitial("menu")}");
-        EngineHost.frame();
-        EngineHost.frames(6);
+        EngineHost.frames(2);
         state("while the ad shows");
         EngineHost.frames(30);
         state("after it closed");
@@ -382,7 +381,7 @@ public static class AdsJobs {
       }, onIPhone, supersonicKeys);
 
     AdsScenario.session("9. the debug console", new[] { "interstitial" }, test, (ads, _) => {
-      say($"   AdNet Factory commands: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "AdNet Factory" && c.name.StartsWith("Test")).Select(c => c.name))}");
+      say($"   AdNet Factory commands: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "AdNet Factory" && c.name.StartsWith("Test")).Select(c => c.name).Distinct())}");
       say($"   TestNetwork initialized?: {dconsole("AdNet Factory", "TestNetwork initialized?")}");
       say($"   TestNetwork init: {dconsole("AdNet Factory", "TestNetwork init")}");
       say($"   Display fallback interstitial: {dconsole("FallbackAdView", "Display fallback interstitial")}");
