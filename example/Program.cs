@@ -12,8 +12,9 @@ static class Program {
       case "config": ConfigScenario.run(); return 0;
       case "input": InputScenario.run(); return 0;
       case "iap": IapScenario.run(); return 0;
+      case "ads": return AdsScenario.run(args);
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, config, input, iap");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, config, input, iap, ads [--network <name> --kind <interstitial|rewarded|banner|offerwall> [--no-fill]] [--logs]");
         return 1;
     }
   }
