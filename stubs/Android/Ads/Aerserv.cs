@@ -15,7 +15,10 @@ namespace Android.com.beltelor.aerserv_wrapper {
       : base("Aerserv", listener, placement, listener, testMode) {}
     protected override void loaded(bool filled) => call(filled ? "onAdLoaded" : "onAdFailedToLoad");
     protected override void played(bool hadAd) {
-      if (hadAd) { call("onOtherEvent", "AD_IMPRESSION"); call("onReward"); call("onOtherEvent", "AD_DISMISSED"); }
+      if (!hadAd) return;
+      call("onOtherEvent", "AD_IMPRESSION");
+      if (!JavaAdsFake.userSkips) call("onReward");
+      call("onOtherEvent", "AD_DISMISSED");
     }
   }
 }

@@ -30,7 +30,10 @@ namespace Android.com.beltelor.appnext_unity_adapter {
   public class AppNextRewardedVideo : AppNextAd {
     AppNextRewardedVideo(string placementId, AndroidJavaProxy listener) : base(placementId, listener) {}
     public static AppNextRewardedVideo create(string placementId, AndroidJavaProxy listener) => new(placementId, listener);
-    protected override void played(bool hadAd) { if (hadAd) { call("adOpened"); call("videoEnded"); call("adClosed"); } }
+    protected override void played(bool hadAd) { if (!hadAd) return;
+      call("adOpened");
+      if (!JavaAdsFake.userSkips) call("videoEnded");
+      call("adClosed"); }
   }
 
   public class AppNextBanner : StandardBanner {

@@ -37,7 +37,9 @@ namespace Android.com.lorvarel.inmobi {
     }
     protected override void played(bool hadAd) {
       if (!hadAd) { call("onAdDisplayFailed"); return; }
-      call("onAdWillDisplay"); call("onAdDisplayed"); call("onAdRewardActionCompleted"); call("onAdDismissed");
+      call("onAdWillDisplay"); call("onAdDisplayed");
+      if (!JavaAdsFake.userSkips) call("onAdRewardActionCompleted");
+      call("onAdDismissed");
     }
   }
 }

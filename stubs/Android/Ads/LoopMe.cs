@@ -21,7 +21,10 @@ namespace Android.com.lorvarel.loopme {
     internal Interstitial(AndroidJavaProxy listener, params object[] args) : base("LoopMe", listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", "No ads found"); }
     protected override void played(bool hadAd) {
-      if (hadAd) { call("onAdDisplayed"); call("onAdRewardActionCompleted"); call("onAdDismissed"); }
+      if (!hadAd) return;
+      call("onAdDisplayed");
+      if (!JavaAdsFake.userSkips) call("onAdRewardActionCompleted");
+      call("onAdDismissed");
     }
   }
 }

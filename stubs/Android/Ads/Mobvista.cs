@@ -25,7 +25,7 @@ namespace Android.com.generated.mobvista {
       }
     }
 
-    // Watched to the end: onAdClose tells it complete, with the reward.
+    // onAdClose tells whether it was watched to the end, with the reward.
     public class Rewarded : StandardInterstitial {
       readonly string unitId;
       internal Rewarded(string unitId, AndroidJavaProxy listener, params object[] args) : base(SDK, listener, args) {
@@ -35,7 +35,7 @@ namespace Android.com.generated.mobvista {
         if (filled) call("onVideoLoadSuccess", unitId); else call("onVideoLoadFail", "no fill");
       }
       protected override void played(bool hadAd) {
-        if (hadAd) { call("onAdShow"); call("onAdClose", true, "reward", 1f); }
+        if (hadAd) { call("onAdShow"); call("onAdClose", !JavaAdsFake.userSkips, "reward", 1f); }
         else call("onShowFail", "not ready");
       }
     }

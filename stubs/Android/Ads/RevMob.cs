@@ -34,7 +34,10 @@ namespace Android.com.beltelor.revmob_wrapper.rewarded {
     public Rewarded(string placementId, AndroidJavaProxy listener) : base(UnityBridge.SDK, listener, placementId, listener) {}
     protected override void loaded(bool filled) { if (filled) call("onAdReceived"); else call("onAdNotReceived", "No ad"); }
     protected override void played(bool hadAd) {
-      if (hadAd) { call("onAdDisplayed"); call("onRewardedVideoCompleted"); call("onAdDismissed"); }
+      if (!hadAd) return;
+      call("onAdDisplayed");
+      if (!JavaAdsFake.userSkips) call("onRewardedVideoCompleted");
+      call("onAdDismissed");
     }
   }
 }

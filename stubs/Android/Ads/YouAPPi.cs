@@ -60,6 +60,10 @@ namespace Android.com.lorvarel.youappi_bridge.InterstitialVideo {
 namespace Android.com.lorvarel.youappi_bridge.Rewarded {
   public class Rewarded : YouAppiAd {
     public Rewarded(YouAppiBridge.Init init, AndroidJavaProxy listener, string adUnitId) : base(init, listener, adUnitId) {}
-    protected override void playVideo() { call("onVideoStart"); call("onVideoEnd"); call("onRewarded"); }
+    protected override void playVideo() {
+      call("onVideoStart");
+      if (JavaAdsFake.userSkips) { call("onVideoSkipped", 0); return; }
+      call("onVideoEnd"); call("onRewarded");
+    }
   }
 }

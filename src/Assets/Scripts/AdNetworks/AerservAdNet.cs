@@ -94,9 +94,11 @@ namespace com.beltelor.ObroVia.AdNetworks {
             data.cfg.interstitialPlacementId, data.interstitialListener,
   	        ObroVia.adNetworkTestMode.value
           );
+          var events = new SingleSubscriberAdEventListeners();
+          data.interstitialListener.otherEvent += evt => { if (evt == "AD_IMPRESSION") events.shown(); else if (evt == "AD_DISMISSED") events.closed(); };
           return standardInterstitialFns(
             NETWORK, interstitial,
-            createCacheResult(data.interstitialListener)
+            createCacheResult(data.interstitialListener), events
           );
         },
         setupRewarded: data => {
@@ -142,6 +144,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       public AerservRewarded(string placement, AerservAdListener listener, bool testMode) : 
         base(placement, listener, testMode) {
         listener.adReward += () => adWatched?.Invoke(true);
+        listener.otherEvent += evt => { if (evt == "AD_DISMISSED") adWatched?.Invoke(false); };
       }
     }
 

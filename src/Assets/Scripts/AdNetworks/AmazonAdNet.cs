@@ -195,11 +195,15 @@ namespace com.beltelor.ObroVia.AdNetworks {
           data.cfg.preloadBanners,
           filterCacheResultsWhileShowing: false
         ),
-        setupInterstitials: data => standardInterstitialFns(
-          NETWORK,
-          new AmazonInterstitial(data.interstitialListener, AdTargetingOptions.defaultOptions),
-          registerListeners(data.interstitialListener)
-        )
+        setupInterstitials: data => {
+          var events = new SingleSubscriberAdEventListeners();
+          data.interstitialListener.adDismissed += events.closed;
+          return standardInterstitialFns(
+            NETWORK,
+            new AmazonInterstitial(data.interstitialListener, AdTargetingOptions.defaultOptions),
+            registerListeners(data.interstitialListener), events
+          );
+        }
       );
 
     static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {

@@ -95,6 +95,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       ) {
         listener.adFailed += _ => adWatched?.Invoke(false);
         listener.rewardedVideoCompleted += () => adWatched?.Invoke(true);
+        listener.adDismissed += () => adWatched?.Invoke(false);
       }
 
       public event Action<bool> adWatched;

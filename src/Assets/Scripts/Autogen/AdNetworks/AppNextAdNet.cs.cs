@@ -193,6 +193,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       afterShow
     ) {
       adListener.onVideoEnded += () => adWatched?.Invoke(true);
+      adListener.onAdClosed += () => adWatched?.Invoke(false);
     }
   }
 }

@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.Ads;
+using com.beltelor.Cryptography;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.ObroVia;
+using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
+using com.beltelor.ObroVia.Analytics;
+using com.beltelor.ObroVia.Configuration;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+// The ad networks behind the maker's Java bridges, each alone in a waterfall of the served config, over stubs/Android/Ads.
+public class JavaAdNetworksTests {
+  public JavaAdNetworksTests() {
+    AndroidScenario.startOnDevice();
+    EngineHost.printLogs = false;
+    JavaAdsFake.noFill = JavaAdsFake.userSkips = false;
+  }
+
+  // Boots the SDK with only this network in the kind's waterfall, waits for its first fetch to end, then runs `check`.
+  static void withAds(string name, string kind, Act<LORVARELAds, AdsScenario.PrintingAnalytics, AdNetwork> check) {
+    var net = AdsScenario.network(name);
+    var folder = AdsScenario.writeConfigs(kind, net);
+    try {
+      using var server = new ConfigServer(folder);
+      using var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
+      var analytics = AdsScenario.analytics(collector);
+      analytics.print = false;
+      var ads = AdsScenario.boot(server, analytics, FallbackAdsCfg.empty).get;
+      Assert.True(AnalyticsScenario.waitFor(() => fetches(analytics, net).Any(k => k != AdFetchReportState.Start)));
+      check(ads, analytics, net);
+      ads.suicide();
+    }
+    finally { Directory.Delete(folder, true); }
+  }
+
+  static AdFetchReportState[] fetches(AdsScenario.PrintingAnalytics analytics, AdNetwork net) =>
+    analytics.events.OfType<AE_LORVARELAds_AdFetch>().Where(e => e.network == net).Select(e => e.kind).ToArray();
+
+  static bool watched(LORVARELAds ads, AdNetwork net) {
+    com.beltelor.LORVARELLib.devel_utils.DevelQuestion.answer = true.some();
+    var result = ads.showRewarded("shop").get;
+    Assert.Equal(net, result.network);
+    Assert.True(AnalyticsScenario.waitFor(() => result.videoWatched.isCompleted));
+    return result.videoWatched.value.get;
+  }
+
+  // The fill path for each kind: the bridge got the config's value for the first kind (OGury and the AppLovin banner have none; YouAPPi starts
+  // once a process), the fetch ended Done and the ad showed.
+  static void fills(string name, object configValue, params string[] kinds) {
+    foreach (var kind in kinds) withAds(name, kind, (ads, analytics, net) => {
+      if (configValue != null && kind == kinds[0]) Assert.Contains(configValue, Fakes.ads.SelectMany(a => a.args).Concat(Fakes.calls.SelectMany(c => c.args)));
+      Assert.Equal(AdFetchReportState.Done, fetches(analytics, net)[1]);
+      if (kind == "interstitial") {
+        Assert.Equal(net, ads.showInterstitial("menu").get);
+        EngineHost.frames(5);
+        // Amazon tells only the dismissal of an interstitial.
+        Assert.Equal(net == AdNetwork.Amazon ? new[] { AdEvent.Closed } : new[] { AdEvent.Shown, AdEvent.Closed },
+          analytics.events.OfType<AE_LORVARELAds_InterstitialDisplayed>().Where(e => e.network == net).Select(e => e.evt));
+      }
+      else if (kind == "rewarded") Assert.True(watched(ads, net));
+      else {
+        Assert.Equal(net, ads.showBanner("level").get);
+        Assert.Equal(net, ads.bannerShowing.value.get);
+        ads.hideBanner();
+        Assert.True(ads.bannerShowing.value.isNone);
+      }
+    });
+  }
+
+  [Fact] public void inMobi() => fills("inmobi", 1471000002L, "interstitial", "rewarded", "banner");
+  [Fact] public void inneractive() => fills("inneractive", "ObroVia_Interstitial_Android", "interstitial", "banner");
+  [Fact] public void mobFox() => fills("mobfox", "obrovia-mobfox-hash", "banner", "interstitial");
+  [Fact] public void loopMe() => fills("loopme", "loopme1-interstitial", "interstitial", "rewarded", "banner");
+  [Fact] public void loopMeTier() => fills("loopme6", "loopme6-interstitial", "interstitial");
+  [Fact] public void aerserv() => fills("aerserv", "aerserv1-interstitial", "interstitial", "rewarded", "banner");
+  [Fact] public void aerservTier() => fills("aerserv3", "aerserv3-rewarded", "rewarded");
+  [Fact] public void amazon() => fills("amazon", "obrovia-amazon-key", "interstitial", "banner");
+  [Fact] public void revMob() => fills("revmob", "obrovia-revmob-app", "interstitial", "rewarded", "banner");
+  [Fact] public void appNext() => fills("appnext", "appnext-interstitial", "interstitial", "rewarded", "banner");
+  [Fact] public void oGury() => fills("ogury", null, "interstitial");
+  [Fact] public void inLocoMedia() => fills("inlocomedia", "obrovia-inlocomedia-app", "interstitial", "banner");
+  [Fact] public void youAPPi() => fills("youappi", null, "interstitial", "rewarded");
+  [Fact] public void youAPPiVideo() => fills("youappi-video", null, "interstitial");
+  [Fact] public void mobvista() => fills("mobvista", "mobvista-interstitial", "interstitial", "rewarded");
+  [Fact] public void mobvistaVideo() => fills("mobvista-video", "mobvista-interstitial-video", "interstitial");
+  [Fact] public void smaato() => fills("smaato", 130000002, "interstitial", "banner");
+  [Fact] public void smaatoVideo() => fills("smaato-video", 130000003, "interstitial");
+  [Fact] public void appLovinBanner() => fills("applovin", null, "banner");
+
+  // Adapters that tell a no fill from a failure by the bridge's code; the waterfall goes on to nothing.
+  [Theory]
+  [InlineData("inmobi", "interstitial", AdFetchReportState.NoFill)]
+  [InlineData("inneractive", "banner", AdFetchReportState.NoFill)]
+  [InlineData("mobfox", "interstitial", AdFetchReportState.Fail)]
+  [InlineData("youappi", "rewarded", AdFetchReportState.NoFill)]
+  [InlineData("appnext", "interstitial", AdFetchReportState.NoFill)]
+  public void noFill(string name, string kind, AdFetchReportState expected) {
+    JavaAdsFake.noFill = true;
+    withAds(name, kind, (ads, analytics, net) => {
+      Assert.Equal(expected, fetches(analytics, net)[1]);
+      Assert.True(kind == "rewarded" ? ads.showRewarded("shop").isNone : ads.showInterstitial("menu").isNone);
+    });
+  }
+
+  // A skipped rewarded video completes unwatched, whichever callback the bridge ends it with.
+  [Theory]
+  [InlineData("inmobi")] [InlineData("loopme")] [InlineData("aerserv")] [InlineData("revmob")]
+  [InlineData("appnext")] [InlineData("youappi")] [InlineData("mobvista")]
+  public void skipped(string name) {
+    JavaAdsFake.userSkips = true;
+    withAds(name, "rewarded", (ads, analytics, net) => Assert.False(watched(ads, net)));
+  }
+
+  [Fact]
+  public void aJavaCallbackReachesItsListenerOnTheMainThread() {
+    var main = Thread.CurrentThread;
+    var listener = new InMobiAdListener();
+    Thread heard = null;
+    listener.adLoadSucceeded += () => heard = Thread.CurrentThread;
+    var java = new Thread(() => listener.Invoke("onAdLoadSucceeded", new object[0]));
+    java.Start();
+    java.Join();
+    Assert.Null(heard);
+    EngineHost.frame();
+    Assert.Same(main, heard);
+  }
+}
