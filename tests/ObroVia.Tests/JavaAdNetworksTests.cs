@@ -4,12 +4,16 @@ using System.Linq;
 using System.Threading;
 using Android.Ads;
 using com.beltelor.Cryptography;
+using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Utilities;
+using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.ObroVia;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
+using com.beltelor.ObroVia.Data;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -115,6 +119,48 @@ public class JavaAdNetworksTests {
   public void skipped(string name) {
     JavaAdsFake.userSkips = true;
     withAds(name, "rewarded", (ads, analytics, net) => Assert.False(watched(ads, net)));
+  }
+
+  // An ad the bridge says expired (OGury and AppNext by their ready checks) is fetched again.
+  [Theory]
+  [InlineData("ogury")] [InlineData("appnext")] [InlineData("youappi")] [InlineData("loopme4")] [InlineData("amazon")]
+  public void anExpiredAdIsFetchedAgain(string name) => withAds(name, "interstitial", (ads, analytics, net) => {
+    Fakes.ads.Single(a => a.hasAd).expire();
+    Assert.True(AnalyticsScenario.waitFor(() => fetches(analytics, net).Count(k => k == AdFetchReportState.Done) == 2));
+    Assert.Equal(2, Fakes.ads.Sum(a => a.loads));
+  });
+
+  // The debug console's entries for the network make, load, check and show its ads through the bridge.
+  [Theory]
+  [InlineData("inmobi", "interstitial")] [InlineData("aerserv2", "rewarded")] [InlineData("revmob", "banner")]
+  public void theDebugConsoleEntriesRun(string name, string kind) => withAds(name, kind, (ads, analytics, net) => {
+    var console = com.beltelor.LORVARELLib.Components.DebugConsole.DConsole.instance;
+    console.show();
+    var commands = console.commands.Where(c => c.group == net.ToString()).ToArray();
+    var made = Fakes.ads.Count;
+    foreach (var c in commands) { console.run(c.group, c.name); EngineHost.frames(2); }
+    Assert.Contains(Fakes.ads.Skip(made), a => a.loads > 0 && (a is StandardBanner || a.shows > 0));
+  });
+
+  // A provider is made on Android for a network in the served config, and its bridge gets the player's age and gender.
+  [Fact]
+  public void aProviderIsMadeOnlyOnAndroidForANetworkTheConfigNames() {
+    var folder = AdsScenario.writeConfigs("rewarded", AdNetwork.RevMob);
+    var cfg = new LORVARELConfig(
+      com.beltelor.LORVARELLib.Configuration.Config.parseJson(File.ReadAllText(Path.Combine(folder, "obrovia.json"))).rightValue.get,
+      Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance
+    );
+    Directory.Delete(folder, true);
+    var deps = new AdNetworkProvider.FactoryInitDependencies(cfg, new IapScenario.RecordingAnalytics(),
+      new AdTargetingData(Gender.Female.some(), new Age(30).some()), NeverDisposeDisposableTracker.instance);
+    Option<IAdNetworkProvider> create(AdNetwork n) =>
+      AdNetworkProvider.factories.Single(f => f.adNetwork == n).create(deps, TimingNoOp.instance);
+    Assert.True(create(AdNetwork.RevMob).get.rewardedFns.get.strict != null);
+    Assert.Contains(Fakes.calls, c => c.method == "setUserGender");
+    Assert.Contains(Fakes.calls, c => c.method == "setUserAgeRangeMin");
+    Assert.True(create(AdNetwork.InMobi).isNone);
+    Application.platform = RuntimePlatform.IPhonePlayer;
+    Assert.True(create(AdNetwork.RevMob).isNone);
   }
 
   [Fact]

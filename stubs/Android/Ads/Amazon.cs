@@ -64,6 +64,7 @@ namespace Android.com.beltelor.amazon_wrapper {
     protected override void loaded(bool filled) {
       if (filled) call("onAdLoaded"); else call("onAdFailedToLoad", AdError.ErrorCode.NO_FILL, "No ad to show");
     }
+    protected override void expired() => call("onAdExpired");
     // Amazon tells only the dismissal of an interstitial.
     protected override void played(bool hadAd) { if (hadAd) call("onAdDismissed"); }
   }

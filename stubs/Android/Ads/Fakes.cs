@@ -66,6 +66,15 @@ namespace Android.Ads {
     // What the listener hears when a show plays the loaded ad, or when there was none.
     protected abstract void played(bool hadAd);
 
+    // What the listener hears when the loaded ad expires; SDKs that only answer ready checks tell nothing.
+    protected virtual void expired() {}
+
+    // Not SDK API: the host lets the loaded ad expire; the SDK tells it on the next frame.
+    public void expire() {
+      m_HasAd = false;
+      Fakes.nextFrame(() => { if (!destroyed) expired(); });
+    }
+
     protected void call(string callback, params object[] args) => listener?.Invoke(callback, args);
 
     protected void startLoad() {

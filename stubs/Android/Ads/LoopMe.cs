@@ -20,6 +20,7 @@ namespace Android.com.lorvarel.loopme {
   public class Interstitial : StandardInterstitial {
     internal Interstitial(AndroidJavaProxy listener, params object[] args) : base("LoopMe", listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", "No ads found"); }
+    protected override void expired() => call("onAdExpire");
     protected override void played(bool hadAd) {
       if (!hadAd) return;
       call("onAdDisplayed");

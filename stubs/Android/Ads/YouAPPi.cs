@@ -34,6 +34,7 @@ namespace Android.com.lorvarel.youappi_bridge {
       : base(YouAppiBridge.SDK, listener, init, listener, adUnitId) {}
 
     protected override void loaded(bool filled) => call(filled ? "onLoadSuccess" : "onNoFill");
+    protected override void expired() => call("onAdExpired");
     protected override void played(bool hadAd) {
       if (!hadAd) { call("onShowFailure", "AD_NOT_READY", ""); return; }
       call("onAdStarted");
