@@ -164,6 +164,18 @@ public class JavaAdNetworksTests {
   }
 
   [Fact]
+  public void anExpandedInneractiveBannerBlocksUIInput() => withAds("inneractive", "banner", (ads, analytics, net) => {
+    ads.showBanner("level");
+    var banner = Fakes.ads.OfType<Android.com.beltelor.inneractive.banner.Banner>().Single();
+    foreach (var expanded in new[] { true, false }) {
+      banner.expand(expanded);
+      EngineHost.frames(3);
+      Assert.Equal(expanded ? AdNetworkSignals.DisableUIInput.WithoutSpinner : AdNetworkSignals.DisableUIInput.False,
+        ads.signals.disableUiInput.value);
+    }
+  });
+
+  [Fact]
   public void aJavaCallbackReachesItsListenerOnTheMainThread() {
     var main = Thread.CurrentThread;
     var listener = new InMobiAdListener();

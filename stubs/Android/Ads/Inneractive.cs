@@ -28,6 +28,8 @@ namespace Android.com.beltelor.inneractive.banner {
   public class Banner : StandardBanner {
     internal Banner(AndroidJavaProxy listener, params object[] args) : base(UnityBridge.SDK, listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("loaded"); else call("failed", UnityBridge.NO_FILL); }
+    // Not SDK API: the user opens the banner's rich media full screen, or closes it again.
+    public void expand(bool expanded) => Fakes.nextFrame(() => call(expanded ? "expanded" : "collapsed"));
   }
 }
 
