@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.Ads;
-using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Utilities;
@@ -14,7 +13,6 @@ using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.Data;
-using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -26,21 +24,13 @@ public class JavaAdNetworksTests {
     JavaAdsFake.noFill = JavaAdsFake.userSkips = false;
   }
 
-  // Boots the SDK with only this network in the kind's waterfall, waits for its first fetch to end, then runs `check`.
+  // Starts the game with only this network in the kind's waterfall, waits for its first fetch to end, then runs `check`.
   static void withAds(string name, string kind, Act<LORVARELAds, AdsScenario.PrintingAnalytics, AdNetwork> check) {
     var net = AdsScenario.network(name);
-    var folder = AdsScenario.writeConfigs(kind, net);
-    try {
-      using var server = new ConfigServer(folder);
-      using var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
-      var analytics = AdsScenario.analytics(collector);
-      analytics.print = false;
-      var ads = AdsScenario.boot(server, analytics, FallbackAdsCfg.empty).get;
+    AdsScenario.session($"{net} as {kind}", new[] { kind }, new[] { net }, (ads, analytics) => {
       Assert.True(AnalyticsScenario.waitFor(() => fetches(analytics, net).Any(k => k != AdFetchReportState.Start)));
-      check(ads, analytics, net);
-      ads.suicide();
-    }
-    finally { Directory.Delete(folder, true); }
+      check(ads.get, analytics, net);
+    });
   }
 
   static AdFetchReportState[] fetches(AdsScenario.PrintingAnalytics analytics, AdNetwork net) =>
@@ -145,7 +135,7 @@ public class JavaAdNetworksTests {
   // A provider is made on Android for a network in the served config, and its bridge gets the player's age and gender.
   [Fact]
   public void aProviderIsMadeOnlyOnAndroidForANetworkTheConfigNames() {
-    var folder = AdsScenario.writeConfigs("rewarded", AdNetwork.RevMob);
+    var folder = AdsScenario.writeConfigs(new[] { "rewarded" }, new[] { AdNetwork.RevMob });
     var cfg = new LORVARELConfig(
       com.beltelor.LORVARELLib.Configuration.Config.parseJson(File.ReadAllText(Path.Combine(folder, "obrovia.json"))).rightValue.get,
       Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance
