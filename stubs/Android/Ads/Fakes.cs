@@ -10,7 +10,7 @@ namespace Android.Ads {
   public static class Fakes {
     // SDKs whose loads all end in their "no fill" callback: "InMobi", "Inneractive", "MobFox", "LoopMe" (all eight),
     // "Aerserv" (all eight), "Amazon", "RevMob", "AppNext", "OGury", "InLocoMedia", "YouAPPi" (with its video ads),
-    // "Mobvista" (with MobvistaVideo) and "AppLovin" (its Java banner).
+    // "Mobvista" (with MobvistaVideo) and "AppLovin" (its Java banner); JavaAdsFake.noFill names them all.
     public static readonly HashSet<string> noFill = new();
     // The ad objects the SDKs made since reset, in order.
     public static readonly List<Ad> ads = new();
@@ -41,6 +41,13 @@ namespace Android.Ads {
     }
   }
 
+  // Not Android API: the host's switches for every SDK in this folder, as the other ad SDK stand-ins have them.
+  // They stay until changed.
+  public static class JavaAdsFake {
+    public static bool noFill;    // loads end in the SDK's "failed" or "no fill" callback
+    public static bool userSkips; // rewarded ads are closed before their end: no reward callback
+  }
+
   // Not Android API: an ad object of an SDK fake. It records the arguments it was made with, keeps its listener and
   // holds at most one loaded ad, which a show uses up.
   public abstract class Ad {
@@ -64,13 +71,22 @@ namespace Android.Ads {
     // What the listener hears when a show plays the loaded ad, or when there was none.
     protected abstract void played(bool hadAd);
 
+    // What the listener hears when the loaded ad expires; SDKs that only answer ready checks tell nothing.
+    protected virtual void expired() {}
+
+    // Not SDK API: the host lets the loaded ad expire; the SDK tells it on the next frame.
+    public void expire() {
+      m_HasAd = false;
+      Fakes.nextFrame(() => { if (!destroyed) expired(); });
+    }
+
     protected void call(string callback, params object[] args) => listener?.Invoke(callback, args);
 
     protected void startLoad() {
       loads++;
       Fakes.nextFrame(() => {
         if (destroyed) return;
-        m_HasAd = !Fakes.noFill.Contains(sdk);
+        m_HasAd = !JavaAdsFake.noFill && !Fakes.noFill.Contains(sdk);
         loaded(m_HasAd);
       });
     }

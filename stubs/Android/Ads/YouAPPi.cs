@@ -34,6 +34,7 @@ namespace Android.com.lorvarel.youappi_bridge {
       : base(YouAppiBridge.SDK, listener, init, listener, adUnitId) {}
 
     protected override void loaded(bool filled) => call(filled ? "onLoadSuccess" : "onNoFill");
+    protected override void expired() => call("onAdExpired");
     protected override void played(bool hadAd) {
       if (!hadAd) { call("onShowFailure", "AD_NOT_READY", ""); return; }
       call("onAdStarted");
@@ -60,6 +61,10 @@ namespace Android.com.lorvarel.youappi_bridge.InterstitialVideo {
 namespace Android.com.lorvarel.youappi_bridge.Rewarded {
   public class Rewarded : YouAppiAd {
     public Rewarded(YouAppiBridge.Init init, AndroidJavaProxy listener, string adUnitId) : base(init, listener, adUnitId) {}
-    protected override void playVideo() { call("onVideoStart"); call("onVideoEnd"); call("onRewarded"); }
+    protected override void playVideo() {
+      call("onVideoStart");
+      if (JavaAdsFake.userSkips) { call("onVideoSkipped", 0); return; }
+      call("onVideoEnd"); call("onRewarded");
+    }
   }
 }
