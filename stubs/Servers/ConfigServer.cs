@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -45,14 +44,7 @@ namespace Servers {
 
     public ConfigServer(string folder) {
       this.folder = Path.GetFullPath(folder);
-      var probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-      probe.Stop();
-      url = $"http://127.0.0.1:{port}/";
-      listener.Prefixes.Add(url);
-      listener.Start();
-      Task.Run(serve);
+      url = LocalServer.start(listener, serve);
     }
 
     async Task serve() {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -29,14 +28,7 @@ namespace Servers {
 
     public CrunchyCollector(byte[] hmacKey) {
       this.hmacKey = hmacKey;
-      var probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-      probe.Stop();
-      url = $"http://127.0.0.1:{port}/";
-      listener.Prefixes.Add(url);
-      listener.Start();
-      Task.Run(serve);
+      url = LocalServer.start(listener, serve);
     }
 
     async Task serve() {

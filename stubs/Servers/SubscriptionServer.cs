@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -24,14 +23,7 @@ namespace Servers {
     public IReadOnlyList<Request> requests { get { lock (received) return received.ToArray(); } }
 
     public SubscriptionServer() {
-      var probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-      probe.Stop();
-      url = $"http://127.0.0.1:{port}/";
-      listener.Prefixes.Add(url);
-      listener.Start();
-      Task.Run(serve);
+      url = LocalServer.start(listener, serve);
     }
 
     public static string hashEmail(string email) => Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(email)));

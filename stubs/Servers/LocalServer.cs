@@ -1,0 +1,22 @@
+// The maker's servers' stand-ins listen here: an HttpListener on 127.0.0.1 at a free port.
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+
+namespace Servers {
+  static class LocalServer {
+    // Starts the listener and its serving loop; gives the server's base URL.
+    public static string start(HttpListener listener, Func<Task> serve) {
+      var probe = new TcpListener(IPAddress.Loopback, 0);
+      probe.Start();
+      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+      probe.Stop();
+      var url = $"http://127.0.0.1:{port}/";
+      listener.Prefixes.Add(url);
+      listener.Start();
+      Task.Run(serve);
+      return url;
+    }
+  }
+}
