@@ -25,7 +25,7 @@ public class AdBuddizBinding : MonoBehaviour {
   public static void ShowAd() {
     if (!s.ad) { s.run(0, () => AdBuddizManager.failedToShow("NO_MORE_AVAILABLE_CACHED_ADS")); return; }
     s.ad = false;
-    s.run(0, AdBuddizManager.shown, AdBuddizManager.hidden);
+    s.run(0, AdBuddizManager.shown, AdBuddizFake.userClicks ? AdBuddizManager.clicked : null, AdBuddizManager.hidden);
   }
 
   public class RewardedVideo {
@@ -44,7 +44,6 @@ public class AdBuddizBinding : MonoBehaviour {
   }
 }
 
-#pragma warning disable 67 // events the fake has no cause to raise (clicks)
 public class AdBuddizManager : MonoBehaviour {
   public static event Action didCacheAd, didShowAd, didClick, didHideAd;
   public static event Action<string> didFailToShowAd;
@@ -52,9 +51,9 @@ public class AdBuddizManager : MonoBehaviour {
   internal static void cached() => didCacheAd?.Invoke();
   internal static void shown() => didShowAd?.Invoke();
   internal static void hidden() => didHideAd?.Invoke();
+  internal static void clicked() => didClick?.Invoke();
   internal static void failedToShow(string error) => didFailToShowAd?.Invoke(error);
 }
-#pragma warning restore 67
 
 public class AdBuddizRewardedVideoManager : MonoBehaviour {
   public static event Action didFetch, didComplete, didNotComplete;
@@ -71,6 +70,7 @@ public sealed class AdBuddizFake : MonoBehaviour {
   public static bool noFill;           // nothing gets cached; a rewarded fetch ends in didFail
   public static float loadDelay = .5f; // seconds on the frame clock from a cache or fetch to its event
   public static bool userSkips;        // rewarded videos end in didNotComplete
+  public static bool userClicks;       // interstitials are clicked while they show
 
   static AdBuddizFake s_Session;
   public static AdBuddizFake session { get {

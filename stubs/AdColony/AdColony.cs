@@ -17,7 +17,7 @@ namespace AdColony {
     internal InterstitialAd(string id, string zoneId) { Id = id; ZoneId = zoneId; }
   }
 
-  #pragma warning disable 67 // events the fake has no cause to raise
+  #pragma warning disable 67 // events the fake has no cause to raise (custom messages)
   public class Ads : MonoBehaviour {
     public static event Action<InterstitialAd> OnRequestInterstitial, OnOpened, OnClosed, OnExpiring;
     public static event Action<string> OnRequestInterstitialFailedWithZone;
@@ -35,8 +35,12 @@ namespace AdColony {
     public static void RequestInterstitialAd(string zoneId) =>
       s.run(AdColonyFake.loadDelay, () => {
         if (AdColonyFake.noFill || s.zoneIds == null || Array.IndexOf(s.zoneIds, zoneId) < 0) OnRequestInterstitialFailedWithZone?.Invoke(zoneId);
-        else OnRequestInterstitial?.Invoke(new InterstitialAd((++s.requests).ToString(), zoneId));
+        else OnRequestInterstitial?.Invoke(s.add(new InterstitialAd((++s.requests).ToString(), zoneId)));
       });
+
+    internal static void expire() {
+      foreach (var ad in s.ads.FindAll(a => !a.shown && !a.Expired)) { ad.Expired = true; OnExpiring?.Invoke(ad); }
+    }
 
     // An ad shows once; a rewarded zone grants its reward, or reports it withheld when the user skips.
     public static void ShowAd(InterstitialAd ad) {
@@ -75,6 +79,11 @@ namespace AdColony {
     // Null until configured; ads are only had for these zones.
     public string[] zoneIds { get; internal set; }
     internal int requests;
+    internal readonly List<InterstitialAd> ads = new();
+    internal InterstitialAd add(InterstitialAd ad) { ads.Add(ad); return ad; }
+
+    // The ads given and not yet shown expire now (OnExpiring).
+    public static void expire() => Ads.expire();
 
     // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
     internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));

@@ -22,7 +22,7 @@ public class AppLovin {
   public void showInterstitial() {
     if (!s.interstitial) return;
     s.interstitial = false;
-    s.run(0, () => send("DISPLAYEDINTER"), () => send("HIDDENINTER"));
+    s.run(0, () => send("DISPLAYEDINTER"), AppLovinFake.userClicks ? () => send("CLICKED") : null, () => send("HIDDENINTER"));
   }
 
   public void loadIncentInterstitial() =>
@@ -54,6 +54,7 @@ public sealed class AppLovinFake : MonoBehaviour {
   public static bool noFill;           // loads end in LOADINTERFAILED / LOADREWARDEDFAILED
   public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
   public static bool userSkips;        // incentivized ads are closed early: USERCLOSEDEARLY instead of REWARDAPPROVED
+  public static bool userClicks;       // interstitials are clicked while they show
 
   static AppLovinFake s_Session;
   public static AppLovinFake session { get {

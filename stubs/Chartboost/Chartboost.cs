@@ -58,6 +58,7 @@ namespace ChartboostSDK {
       if (!s.interstitials.Remove(location)) { cache(s.interstitials, location, false, () => showInterstitial(location)); return; }
       s.run(0,
         () => didDisplayInterstitial?.Invoke(location),
+        ChartboostFake.userClicks ? () => didClickInterstitial?.Invoke(location) : null,
         () => didCloseInterstitial?.Invoke(location),
         () => didDismissInterstitial?.Invoke(location)
       );
@@ -98,6 +99,7 @@ namespace ChartboostSDK {
     public static bool noFill;           // caches fail with CBImpressionError.NoAdFound
     public static float loadDelay = .5f; // seconds on the frame clock from a cache to its event
     public static bool userSkips;        // rewarded videos are closed before didCompleteRewardedVideo
+    public static bool userClicks;       // interstitials are clicked while they show
     public static int rewardAmount = 1;  // the reward that didCompleteRewardedVideo reports
 
     static ChartboostFake s_Session;

@@ -48,7 +48,7 @@ namespace GoogleMobileAds.Api {
     public double Amount { get; set; }
   }
 
-  #pragma warning disable 67 // events the fake has no cause to raise (clicks)
+  #pragma warning disable 67 // events the fake has no cause to raise (banner and rewarded clicks)
   public class BannerView {
     public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
     public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
@@ -103,7 +103,11 @@ namespace GoogleMobileAds.Api {
     public void Show() {
       if (!loaded || destroyed) return;
       loaded = false;
-      AdMobFake.session.run(0, () => OnAdOpening?.Invoke(this, EventArgs.Empty), () => OnAdClosed?.Invoke(this, EventArgs.Empty));
+      AdMobFake.session.run(0,
+        () => OnAdOpening?.Invoke(this, EventArgs.Empty),
+        AdMobFake.userClicks ? () => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty) : null,
+        () => OnAdClosed?.Invoke(this, EventArgs.Empty)
+      );
     }
     public void Destroy() { destroyed = true; loaded = false; }
   }
@@ -147,6 +151,7 @@ namespace GoogleMobileAds.Api {
     public static bool noFill;            // loads end in OnAdFailedToLoad ("No fill")
     public static float loadDelay = .5f;  // seconds on the frame clock from a load to its event
     public static bool userSkips;         // rewarded videos are closed before OnAdRewarded
+    public static bool userClicks;        // interstitials are clicked while they show (OnAdLeavingApplication)
     // The reward set up for the rewarded ad unit.
     public static string rewardType = "reward";
     public static double rewardAmount = 1;

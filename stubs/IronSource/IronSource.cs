@@ -57,7 +57,18 @@ public class IronSourceEvents : MonoBehaviour {
   internal static void showInterstitial() {
     if (!s.interstitial) { s.run(0, () => onInterstitialAdShowFailedEvent?.Invoke(error)); return; }
     s.interstitial = false;
-    s.run(0, () => onInterstitialAdOpenedEvent?.Invoke(), () => onInterstitialAdShowSucceededEvent?.Invoke(), () => onInterstitialAdClosedEvent?.Invoke());
+    s.run(0,
+      () => onInterstitialAdOpenedEvent?.Invoke(), () => onInterstitialAdShowSucceededEvent?.Invoke(),
+      IronSourceFake.userClicks ? () => onInterstitialAdClickedEvent?.Invoke() : null, () => onInterstitialAdClosedEvent?.Invoke()
+    );
+  }
+
+  // The loaded rewarded video goes unavailable, and loads again.
+  internal static void expireRewardedVideo() {
+    if (!s.rewardedVideo) return;
+    s.rewardedVideo = false;
+    onRewardedVideoAvailabilityChangedEvent?.Invoke(false);
+    loadRewardedVideo();
   }
 
   internal static void showRewardedVideo(string placementName) {
@@ -118,6 +129,7 @@ public sealed class IronSourceFake : MonoBehaviour {
   public static bool noFill;           // loads end unavailable (onInterstitialAdLoadFailedEvent, availability false)
   public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
   public static bool userSkips;        // rewarded videos are closed before their end: no onRewardedVideoAdRewardedEvent
+  public static bool userClicks;       // interstitials are clicked while they show
   // The reward set up for the rewarded video placements.
   public static string rewardName = "Virtual Item";
   public static int rewardAmount = 1;
@@ -127,6 +139,9 @@ public sealed class IronSourceFake : MonoBehaviour {
     if (!s_Session) { var go = new GameObject("IronSource (stand-in)"); DontDestroyOnLoad(go); s_Session = go.AddComponent<IronSourceFake>(); }
     return s_Session;
   } }
+
+  // The rewarded video loaded and not yet shown expires now.
+  public static void expire() => IronSourceEvents.expireRewardedVideo();
 
   public string appKey { get; internal set; }
   public bool paused { get; internal set; }

@@ -8,7 +8,7 @@ public enum MoPubAdPosition { TopLeft, TopCenter, TopRight, Centered, BottomLeft
 
 public class MoPubMediationSetting : Dictionary<string, object> {}
 
-#pragma warning disable 67 // events the fake has no cause to raise (clicks, expanding, expiry)
+#pragma warning disable 67 // events the fake has no cause to raise (banner clicks, expanding)
 public class MoPubManager : MonoBehaviour {
   public class RewardedVideoData {
     public readonly string adUnitId, currencyType;
@@ -41,7 +41,18 @@ public class MoPubManager : MonoBehaviour {
   });
   internal static void showInterstitial(string adUnitId) {
     if (!s.interstitials.Remove(adUnitId)) return;
-    s.run(0, () => onInterstitialShownEvent?.Invoke(adUnitId), () => onInterstitialDismissedEvent?.Invoke(adUnitId));
+    s.run(0,
+      () => onInterstitialShownEvent?.Invoke(adUnitId),
+      MoPubFake.userClicks ? () => onInterstitialClickedEvent?.Invoke(adUnitId) : null,
+      () => onInterstitialDismissedEvent?.Invoke(adUnitId)
+    );
+  }
+
+  internal static void expire() {
+    foreach (var id in s.interstitials) onInterstitialExpiredEvent?.Invoke(id);
+    foreach (var id in s.rewardedVideos) onRewardedVideoExpiredEvent?.Invoke(id);
+    s.interstitials.Clear();
+    s.rewardedVideos.Clear();
   }
 
   internal static void loadRewardedVideo(string adUnitId) => s.run(MoPubFake.loadDelay, () => {
@@ -95,6 +106,7 @@ public sealed class MoPubFake : MonoBehaviour {
   public static bool noFill;              // loads end in onAdFailedEvent / on…FailedEvent
   public static float loadDelay = .5f;    // seconds on the frame clock from a load to its event
   public static bool userSkips;           // rewarded videos are closed before the reward
+  public static bool userClicks;          // interstitials are clicked while they show
   public static float bannerHeight = 50f; // what onAdLoadedEvent reports
   // The reward set up for the rewarded ad units.
   public static string rewardCurrency = "reward";
@@ -105,6 +117,9 @@ public sealed class MoPubFake : MonoBehaviour {
     if (!s_Session) { var go = new GameObject("MoPub (stand-in)"); DontDestroyOnLoad(go); s_Session = go.AddComponent<MoPubFake>(); }
     return s_Session;
   } }
+
+  // The interstitials and rewarded videos loaded and not yet shown expire now.
+  public static void expire() => MoPubManager.expire();
 
   public IReadOnlyCollection<string> pluginAdUnits => plugins;
   // Ad unit id → where the banner is and whether it shows.

@@ -93,6 +93,7 @@ namespace tv.superawesome.sdk.publisher {
       var ends = typeof(Self) == typeof(SAVideoAd) && !SuperAwesomeFake.userSkips;
       SuperAwesomeFake.run(session, 0,
         () => s_Callback(placementId, SAEvent.adShown),
+        SuperAwesomeFake.userClicks ? () => s_Callback(placementId, SAEvent.adClicked) : null,
         ends ? () => s_Callback(placementId, SAEvent.adEnded) : null,
         () => s_Callback(placementId, SAEvent.adClosed)
       );
@@ -122,6 +123,7 @@ namespace tv.superawesome.sdk.publisher {
     public static bool noFill;           // loads end in adEmpty
     public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
     public static bool userSkips;        // videos are closed before adEnded
+    public static bool userClicks;       // full-screen ads are clicked while they show
 
     // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
     internal static void run(MonoBehaviour owner, float delay, params Action[] steps) => owner.StartCoroutine(running(delay, steps));

@@ -95,7 +95,10 @@ namespace com.beltelor.ObroVia.AdNetworks {
             NETWORK,
             cache: // we don't have a way to get network callback on presentation
               () => {},
-            show: _ => Advertisement.Show(cfg.zoneId, interstitialShowOptions),
+            show: report => Advertisement.Show(cfg.zoneId, new ShowOptions { resultCallback = result => {
+              interstitialShowOptions.resultCallback(result);
+              if (result != ShowResult.Failed) { report(AdEvent.Shown); report(AdEvent.Closed); }
+            }}),
             cacheResult: initStateChecker(
               () => Advertisement.GetPlacementState(cfg.zoneId), "interstitial"
             ),

@@ -173,9 +173,11 @@ namespace com.beltelor.ObroVia.AdNetworks {
               Action<string> onFail = _ => p.complete(false);
               MoPubManager.onRewardedVideoReceivedRewardEvent += onReward;
               MoPubManager.onRewardedVideoFailedEvent += onFail;
+              MoPubManager.onRewardedVideoClosedEvent += onFail;
               f.onComplete(_ => {
                 MoPubManager.onRewardedVideoReceivedRewardEvent -= onReward;
                 MoPubManager.onRewardedVideoFailedEvent -= onFail;
+                MoPubManager.onRewardedVideoClosedEvent -= onFail;
               });
 
               MoPub.showRewardedVideo(adUnitId);

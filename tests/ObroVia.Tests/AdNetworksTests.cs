@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AdColony;
+using ChartboostSDK;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.dispose;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Utilities;
+using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
+using com.beltelor.ObroVia.Analytics;
+using com.beltelor.ObroVia.Configuration;
+using com.beltelor.ObroVia.Data;
+using GoogleMobileAds.Api;
+using KidozSDK;
+using Newtonsoft.Json.Linq;
+using tv.superawesome.sdk.publisher;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+using static com.beltelor.ObroVia.AdNetworks.waterfall_controller.AdFetchReportState;
+
+public class AdNetworksTests {
+  public AdNetworksTests() {
+    AndroidScenario.startOnDevice();
+    EngineHost.printLogs = false;
+  }
+
+  // Each network's keys as the served config gives them; SuperAwesome has one slot per tier.
+  static readonly JObject keys = JObject.Parse(@"{
+    'admob': { 'interstitial-id': 'am-i', 'banner-id': 'am-b', 'rewarded-id': 'am-r' },
+    'adcolony': { 'app-id': 'ac-app', 'interstitial-zone-id': 'ac-i', 'rewarded-zone-id': 'ac-r' },
+    'adbuddiz': { 'publisher-key': 'ab-key' },
+    'applovin': { 'sdk-key': 'al-key' },
+    'chartboost': { 'app-id': 'cb-app', 'app-signature': 'cb-sig' },
+    'unityads': { 'game-id': 'ua-game', 'zone-id': 'video', 'inc-zone-id': 'rewardedVideo', 'inc-reward-key': 'coins' },
+    'supersonic': { 'app-key': 'ss-key', 'incentivized-name': 'ss-inc', 'video-name': 'ss-video' },
+    'kidoz': { 'publisher-id': 'kz-pub', 'security-token': 'kz-token', 'panel-type': 'bottom', 'handle-position': 'center' },
+    'mopub': { 'banner-ad-id': 'mp-b', 'tablet-banner-ad-id': 'mp-tb', 'interstitial-ad-id': 'mp-i',
+      'tablet-interstitial-ad-id': 'mp-ti', 'rewarded-ad-id': 'mp-r', 'tablet-rewarded-ad-id': 'mp-tr', 'preload-banners': true }
+  }");
+  static AdNetworksTests() {
+    foreach (var n in Enumerable.Range(1, 8)) keys[$"superawesome{n}"] = JObject.FromObject(new Dictionary<string, object> {
+      ["interstitial-id"] = n * 10 + 1, ["rewarded-id"] = n * 10 + 2, ["interstitial-video-id"] = n * 10 + 3,
+      ["banners"] = new[] { new Dictionary<string, object> { ["id"] = n * 10 + 4, ["size"] = "LEADER_320_50" } },
+      ["is-parental-gate-enabled"] = false
+    });
+  }
+
+  // The networks whose SDKs have no click event.
+  static readonly AdNetwork[] noClicks = { AdNetwork.AdColony, AdNetwork.UnityAds, AdNetwork.Kidoz };
+
+  static void host(bool noFill = false, bool skips = false) {
+    AdMobFake.noFill = ChartboostFake.noFill = AppLovinFake.noFill = AdColonyFake.noFill = UnityAdsFake.noFill =
+      IronSourceFake.noFill = SuperAwesomeFake.noFill = KidozFake.noFill = MoPubFake.noFill = AdBuddizFake.noFill = noFill;
+    AdMobFake.userSkips = ChartboostFake.userSkips = AppLovinFake.userSkips = AdColonyFake.userSkips = UnityAdsFake.userSkips =
+      IronSourceFake.userSkips = SuperAwesomeFake.userSkips = KidozFake.userSkips = MoPubFake.userSkips = AdBuddizFake.userSkips = skips;
+    AdMobFake.userClicks = ChartboostFake.userClicks = AppLovinFake.userClicks = IronSourceFake.userClicks =
+      SuperAwesomeFake.userClicks = MoPubFake.userClicks = AdBuddizFake.userClicks = true;
+    AdColonyFake.rewardedZones.Add("ac-r");
+  }
+
+  // The served config with the network alone in the kind's waterfall.
+  static LORVARELConfig config(AdNetwork network, AdType kind) {
+    var json = JObject.Parse(File.ReadAllText(Path.Combine(GameScenario.configsFolder, "obrovia.json")));
+    json.Merge(keys);
+    foreach (var section in new[] { "interstitials", "banners", "rewarded" }) json[section]["waterfall"]["networks"] = new JArray();
+    var entry = new JObject { ["ad-net"] = network.name(), ["times"] = 1 };
+    if (kind == AdType.Offerwall) json["offerwalls"] = new JArray(new JObject { ["name"] = network.name(), ["weight"] = 1 });
+    else ((JArray) json[kind == AdType.Banner ? "banners" : kind == AdType.Interstitial ? "interstitials" : "rewarded"]["waterfall"]["networks"]).Add(entry);
+    return new LORVARELConfig(
+      Config.parseJson(json.ToString()).rightValue.get, Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance
+    );
+  }
+
+  static Option<IAdNetworkProvider> create(AdNetwork network, AdType kind) =>
+    AdNetworkProvider.factories.Single(f => f.adNetwork == network).create(new AdNetworkProvider.FactoryInitDependencies(
+      config(network, kind), new LORVARELAnalyticsStackDevel(Option<CrunchyParams>.None, Log.d),
+      new AdTargetingData(Option<Gender>.None, Option<Age>.None), new DisposableTracker()
+    ), TimingNoOp.instance);
+
+  // The network's provider from the factories, fetched through a waterfall of it alone, and its ad shown as the game
+  // does: what the waterfall reported and what the show brought back, in order.
+  static List<string> serve(AdNetwork network, AdType kind, Action afterFetch = null) {
+    var provider = create(network, kind).get;
+    var seen = new List<string>();
+    var fetching = true;
+    void fetch<A>(AdWaterfallInit<A> init, Act<A> show) {
+      var waterfall = new AdWaterfallController<A>(
+        new[] { init }, new AdWaterfallControllerConfig(new Duration(8000), new Duration(30000)),
+        (n, state) => { if (fetching) seen.Add(state.ToString()); }, Log.d, () => Option<A>.None, TimingNoOp.instance
+      );
+      EngineHost.frames(360);
+      afterFetch?.Invoke();
+      EngineHost.frames(60);
+      fetching = false;
+      foreach (var ad in waterfall.retrieveAd()) { show(ad.value); ad.consumed(); }
+    }
+    var watched = Option<Future<bool>>.None;
+    if (kind == AdType.Interstitial)
+      fetch(provider.interstitialFns.get.strict.init, show => seen.Add(show(evt => seen.Add(evt.ToString())).result.isRight ? "show" : "show failed"));
+    if (kind == AdType.Rewarded) fetch(provider.rewardedFns.get.strict.init, show => watched = show().result.rightValue);
+    if (kind == AdType.Banner)
+      fetch(provider.bannerFns.get.strict.init, banner => {
+        seen.Add(banner.show().result.isRight ? "show" : "show failed");
+        banner.hide();
+      });
+    EngineHost.frames(30);
+    foreach (var w in watched) seen.Add($"watched {w.value}");
+    return seen;
+  }
+
+  [Theory]
+  [InlineData(AdNetwork.AdMob, AdType.Banner, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.Chartboost, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.AppLovin, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.AdColony, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.UnityAds, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.Supersonic, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.SuperAwesome3, AdType.Banner, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.SuperAwesomeVideo5, AdType.Interstitial)]
+  [InlineData(AdNetwork.Kidoz, AdType.Banner, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.MoPub, AdType.Banner, AdType.Interstitial, AdType.Rewarded)]
+  [InlineData(AdNetwork.AdBuddiz, AdType.Interstitial, AdType.Rewarded)]
+  public void eachNetworkFillsAndShowsItsKinds(AdNetwork network, params AdType[] kinds) {
+    host();
+    foreach (var kind in kinds) {
+      AndroidScenario.startOnDevice();
+      var clicked = noClicks.Contains(network) ? new string[0] : new[] { "Clicked" };
+      var shown = kind == AdType.Interstitial ? new[] { "show", "Shown" }.Concat(clicked).Append("Closed")
+        : new[] { kind == AdType.Banner ? "show" : "watched Some(True)" };
+      Assert.Equal(new[] { "Start", "Done" }.Concat(shown), serve(network, kind));
+    }
+  }
+
+  [Theory]
+  [InlineData(AdNetwork.AdMob, AdType.Interstitial, "Fail")]
+  [InlineData(AdNetwork.Chartboost, AdType.Interstitial, "Fail")]
+  [InlineData(AdNetwork.Chartboost, AdType.Rewarded, "NoFill")]
+  [InlineData(AdNetwork.AppLovin, AdType.Rewarded, "Fail")]
+  [InlineData(AdNetwork.AdColony, AdType.Interstitial, "Fail")]
+  [InlineData(AdNetwork.UnityAds, AdType.Rewarded, "NoFill")]
+  [InlineData(AdNetwork.Supersonic, AdType.Rewarded, "Fail")]
+  [InlineData(AdNetwork.SuperAwesome, AdType.Banner, "NoFill")]
+  [InlineData(AdNetwork.Kidoz, AdType.Interstitial, "NoFill")]
+  [InlineData(AdNetwork.MoPub, AdType.Banner, "Fail")]
+  [InlineData(AdNetwork.AdBuddiz, AdType.Rewarded, "Fail")]
+  public void aNetworkWithNoAdReportsItAndShowsNothing(AdNetwork network, AdType kind, string report) {
+    host(noFill: true);
+    Assert.Equal(new[] { "Start", report }, serve(network, kind));
+  }
+
+  [Theory]
+  [InlineData(AdNetwork.AdMob)]
+  [InlineData(AdNetwork.Chartboost)]
+  [InlineData(AdNetwork.AppLovin)]
+  [InlineData(AdNetwork.AdColony)]
+  [InlineData(AdNetwork.UnityAds)]
+  [InlineData(AdNetwork.Supersonic)]
+  [InlineData(AdNetwork.SuperAwesome2)]
+  [InlineData(AdNetwork.Kidoz)]
+  [InlineData(AdNetwork.MoPub)]
+  [InlineData(AdNetwork.AdBuddiz)]
+  public void aSkippedRewardedVideoIsNotWatched(AdNetwork network) {
+    host(skips: true);
+    Assert.Equal(new[] { "Start", "Done", "watched Some(False)" }, serve(network, AdType.Rewarded));
+  }
+
+  [Theory]
+  [InlineData(AdNetwork.AdColony, AdType.Interstitial)]
+  [InlineData(AdNetwork.MoPub, AdType.Rewarded)]
+  [InlineData(AdNetwork.Supersonic, AdType.Rewarded)]
+  public void anExpiredAdIsFetchedAgain(AdNetwork network, AdType kind) {
+    host();
+    Action expire = network == AdNetwork.AdColony ? AdColonyFake.expire : network == AdNetwork.MoPub ? MoPubFake.expire : IronSourceFake.expire;
+    Assert.Equal(new[] { "Start", "Done", "AdExpired", "Start", "Done" }, serve(network, kind, expire).Take(5));
+  }
+
+  [Fact]
+  public void onIosOnlyUnityAdsAndSupersonicAreCreated() {
+    Application.platform = RuntimePlatform.IPhonePlayer;
+    Assert.True(create(AdNetwork.UnityAds, AdType.Rewarded).isSome);
+    Assert.True(create(AdNetwork.Supersonic, AdType.Rewarded).isSome);
+    Assert.True(create(AdNetwork.AdMob, AdType.Rewarded).isNone);
+  }
+
+  [Fact]
+  public void eachSuperAwesomeTierLoadsItsOwnSlot() {
+    host();
+    serve(AdNetwork.SuperAwesome6, AdType.Banner);
+    Assert.Equal(new int?[] { 64 }, UnityEngine.Object.FindObjectsOfType<SABannerAd>().Select(b => b.placementId).Distinct());
+  }
+
+  [Fact]
+  public void theKidozOfferwallPanelIsAddedAndShows() {
+    host();
+    var offerwall = create(AdNetwork.Kidoz, AdType.Offerwall).get.offerwall.get.strict;
+    offerwall.fns.rightValue.get.enable();
+    EngineHost.frames(60);
+    Assert.Equal((Kidoz.PANEL_TYPE.BOTTOM, Kidoz.HANDLE_POSITION.CENTER), KidozFake.session.panel);
+    Assert.True(KidozFake.session.panelVisible);
+  }
+}
