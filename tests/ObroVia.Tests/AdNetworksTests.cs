@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using AdColony;
 using ChartboostSDK;
+using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.dispose;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Utilities;
@@ -179,6 +181,30 @@ public class AdNetworksTests {
     host();
     Action expire = network == AdNetwork.AdColony ? AdColonyFake.expire : network == AdNetwork.MoPub ? MoPubFake.expire : IronSourceFake.expire;
     Assert.Equal(new[] { "Start", "Done", "AdExpired", "Start", "Done" }, serve(network, kind, expire).Take(5));
+  }
+
+  // The network's debug console entries: loading ("|" between steps), asking whether it has an ad, showing it.
+  [Theory]
+  [InlineData(AdNetwork.AdMob, "Create Interstitial|Load Interstitial", "Has Interstitial?", "Show Interstitial")]
+  [InlineData(AdNetwork.Chartboost, "Cache Interstitial", "Has Interstitial?", "Show Interstitial")]
+  [InlineData(AdNetwork.AppLovin, "Preload interstitial", "Interstitial loaded?", "Show Interstitial")]
+  [InlineData(AdNetwork.AdColony, "Load interstitial", "Has interstitial?", "Show interstitial")]
+  [InlineData(AdNetwork.UnityAds, "Interstitial state", "Interstitial Ready?", "Show Interstitial")]
+  [InlineData(AdNetwork.Supersonic, "Load Interstitial", "Has Interstitial?", "Show Interstitial")]
+  [InlineData(AdNetwork.SuperAwesome, "banner create id = AdId(id: 14)", "banner hasAdAvailable", "banner play")]
+  [InlineData(AdNetwork.Kidoz, "Load Interstitial", "Interstitial loaded?", "Show Interstitial")]
+  [InlineData(AdNetwork.MoPub, "Request interstitial", null, "Show interstitial")]
+  [InlineData(AdNetwork.AdBuddiz, "Fetch Rewarded", "Has Rewarded?", "Show Rewarded")]
+  public void theDebugConsoleLoadsAndShowsTheNetworksAds(AdNetwork network, string load, string has, string show) {
+    host();
+    create(network, AdType.Interstitial).get.interstitialFns.get.strict.forSideEffects();
+    DConsole.instance.show();
+    object run(string name) => DConsole.instance.run(network.ToString(), name).get;
+    foreach (var step in load.Split('|')) run(step);
+    EngineHost.frames(360);
+    if (has != null) Assert.Contains("True", run(has).ToString());
+    run(show);
+    EngineHost.frames(60);
   }
 
   [Fact]
