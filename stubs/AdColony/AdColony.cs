@@ -46,7 +46,7 @@ namespace AdColony {
     public static void ShowAd(InterstitialAd ad) {
       if (ad.shown || ad.Expired) return;
       ad.shown = true;
-      var rewarded = AdColonyFake.rewardedZones.Contains(ad.ZoneId);
+      var rewarded = !AdColonyFake.interstitialZones.Contains(ad.ZoneId);
       var skips = AdColonyFake.userSkips;
       s.run(0,
         () => OnOpened?.Invoke(ad),
@@ -63,8 +63,8 @@ namespace AdColony {
     public static bool noFill;           // requests end in OnRequestInterstitialFailedWithZone
     public static float loadDelay = .5f; // seconds on the frame clock from a request to its event
     public static bool userSkips;        // rewarded ads are closed before their end: OnRewardGranted reports no success
-    // The zones set up as rewarded on AdColony's dashboard, with the reward they grant.
-    public static readonly HashSet<string> rewardedZones = new();
+    // The zones set up as plain interstitials on AdColony's dashboard; the others are rewarded, with this reward.
+    public static readonly HashSet<string> interstitialZones = new();
     public static string rewardName = "reward";
     public static int rewardAmount = 1;
 

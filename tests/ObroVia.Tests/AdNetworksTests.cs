@@ -33,27 +33,6 @@ public class AdNetworksTests {
     EngineHost.printLogs = false;
   }
 
-  // Each network's keys as the served config gives them; SuperAwesome has one slot per tier.
-  static readonly JObject keys = JObject.Parse(@"{
-    'admob': { 'interstitial-id': 'am-i', 'banner-id': 'am-b', 'rewarded-id': 'am-r' },
-    'adcolony': { 'app-id': 'ac-app', 'interstitial-zone-id': 'ac-i', 'rewarded-zone-id': 'ac-r' },
-    'adbuddiz': { 'publisher-key': 'ab-key' },
-    'applovin': { 'sdk-key': 'al-key' },
-    'chartboost': { 'app-id': 'cb-app', 'app-signature': 'cb-sig' },
-    'unityads': { 'game-id': 'ua-game', 'zone-id': 'video', 'inc-zone-id': 'rewardedVideo', 'inc-reward-key': 'coins' },
-    'supersonic': { 'app-key': 'ss-key', 'incentivized-name': 'ss-inc', 'video-name': 'ss-video' },
-    'kidoz': { 'publisher-id': 'kz-pub', 'security-token': 'kz-token', 'panel-type': 'bottom', 'handle-position': 'center' },
-    'mopub': { 'banner-ad-id': 'mp-b', 'tablet-banner-ad-id': 'mp-tb', 'interstitial-ad-id': 'mp-i',
-      'tablet-interstitial-ad-id': 'mp-ti', 'rewarded-ad-id': 'mp-r', 'tablet-rewarded-ad-id': 'mp-tr', 'preload-banners': true }
-  }");
-  static AdNetworksTests() {
-    foreach (var n in Enumerable.Range(1, 8)) keys[$"superawesome{n}"] = JObject.FromObject(new Dictionary<string, object> {
-      ["interstitial-id"] = n * 10 + 1, ["rewarded-id"] = n * 10 + 2, ["interstitial-video-id"] = n * 10 + 3,
-      ["banners"] = new[] { new Dictionary<string, object> { ["id"] = n * 10 + 4, ["size"] = "LEADER_320_50" } },
-      ["is-parental-gate-enabled"] = false
-    });
-  }
-
   // The networks whose SDKs have no click event.
   static readonly AdNetwork[] noClicks = { AdNetwork.AdColony, AdNetwork.UnityAds, AdNetwork.Kidoz };
 
@@ -64,13 +43,14 @@ public class AdNetworksTests {
       IronSourceFake.userSkips = SuperAwesomeFake.userSkips = KidozFake.userSkips = MoPubFake.userSkips = AdBuddizFake.userSkips = skips;
     AdMobFake.userClicks = ChartboostFake.userClicks = AppLovinFake.userClicks = IronSourceFake.userClicks =
       SuperAwesomeFake.userClicks = MoPubFake.userClicks = AdBuddizFake.userClicks = true;
-    AdColonyFake.rewardedZones.Add("ac-r");
+    AdColonyFake.interstitialZones.Add("vz-interstitial");
   }
 
-  // The served config with the network alone in the kind's waterfall.
+  // The served config with the network's keys, and the network alone in the kind's waterfall.
   static LORVARELConfig config(AdNetwork network, AdType kind) {
-    var json = JObject.Parse(File.ReadAllText(Path.Combine(GameScenario.configsFolder, "obrovia.json")));
-    json.Merge(keys);
+    JObject read(params string[] path) => JObject.Parse(File.ReadAllText(Path.Combine(path.Prepend(GameScenario.configsFolder).ToArray())));
+    var json = read("obrovia.json");
+    if (File.Exists(Path.Combine(GameScenario.configsFolder, "ad-networks", network.name() + ".json"))) json.Merge(read("ad-networks", network.name() + ".json"));
     foreach (var section in new[] { "interstitials", "banners", "rewarded" }) json[section]["waterfall"]["networks"] = new JArray();
     var entry = new JObject { ["ad-net"] = network.name(), ["times"] = 1 };
     if (kind == AdType.Offerwall) json["offerwalls"] = new JArray(new JObject { ["name"] = network.name(), ["weight"] = 1 });
