@@ -21,7 +21,7 @@ using com.beltelor.ObroVia.Init;
 using Servers;
 using UnityEngine;
 
-// The game starts as in `game`, then shows ads as a game would. With `--network <name> --kind <kind> [--no-fill]` the
+// The game starts as in `game`, then shows ads as a game would. With `--network <name> --kind <kind> [--no-fill] [--skip]` the
 // config server serves an obrovia config whose <kind> waterfall (or offerwall list) holds only that network, merged
 // with Servers/configs/ad-networks/<config name>.json (the network's own keys) when that file exists.
 public static class AdsScenario {
@@ -87,6 +87,12 @@ public static class AdsScenario {
     foreach (var type in typeof(ConfigServer).Assembly.GetTypes().Where(t => t.Name.EndsWith("Fake")))
       foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.Name == "noFill"))
         field.SetValue(null, noFill);
+  }
+
+  // Every ad SDK stand-in's `userSkips` switch: rewarded videos are closed before their end.
+  public static void setUserSkips(bool skips) {
+    foreach (var type in typeof(ConfigServer).Assembly.GetTypes().Where(t => t.Name.EndsWith("Fake")))
+      type.GetField("userSkips", BindingFlags.Public | BindingFlags.Static)?.SetValue(null, skips);
   }
 
   public static FallbackAdsCfg fallbackAds(LORVARELAnalytics analytics) {
@@ -194,6 +200,7 @@ public static class AdsScenario {
     var kind = opt("--kind") ?? "interstitial";
     if (name != null) {
       if (!kinds.Contains(kind)) { Console.WriteLine($"--kind is one of {string.Join(", ", kinds)}"); return 1; }
+      setUserSkips(args.Contains("--skip"));
       runNetwork(name, kind, args.Contains("--no-fill"));
       return 0;
     }

@@ -11,7 +11,7 @@ static class Program {
       case "game": GameScenario.run(); return 0;
       case "ads": return AdsScenario.run(args);
       default:
-        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, ads [--network <name> --kind <interstitial|rewarded|banner|offerwall> [--no-fill]] [--logs]");
+        Console.WriteLine("usage: dotnet run --project example -- <scenario>\nscenarios: components, analytics, legal-gates, android, game, ads [--network <name> --kind <interstitial|rewarded|banner|offerwall> [--no-fill] [--skip]] [--logs]");
         return 1;
     }
   }
