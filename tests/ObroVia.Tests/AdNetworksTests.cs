@@ -36,6 +36,14 @@ public class AdNetworksTests {
   // The networks whose SDKs have no click event.
   static readonly AdNetwork[] noClicks = { AdNetwork.AdColony, AdNetwork.UnityAds, AdNetwork.Kidoz };
 
+  // What each SDK stand-in recorded from the adapter's init.
+  static readonly Dictionary<AdNetwork, Fn<string>> initValue = new() {
+    [AdNetwork.Chartboost] = () => ChartboostFake.session.appId, [AdNetwork.AppLovin] = () => AppLovinFake.session.sdkKey,
+    [AdNetwork.AdColony] = () => AdColonyFake.session.appId, [AdNetwork.UnityAds] = () => UnityAdsFake.session.gameId,
+    [AdNetwork.Supersonic] = () => IronSourceFake.session.appKey, [AdNetwork.Kidoz] = () => KidozFake.session.publisherID,
+    [AdNetwork.MoPub] = () => MoPubFake.session.pluginAdUnits.First(), [AdNetwork.AdBuddiz] = () => AdBuddizFake.session.publisherKey
+  };
+
   static void host(bool noFill = false, bool skips = false) {
     AdMobFake.noFill = ChartboostFake.noFill = AppLovinFake.noFill = AdColonyFake.noFill = UnityAdsFake.noFill =
       IronSourceFake.noFill = SuperAwesomeFake.noFill = KidozFake.noFill = MoPubFake.noFill = AdBuddizFake.noFill = noFill;
@@ -117,6 +125,8 @@ public class AdNetworksTests {
       var shown = kind == AdType.Interstitial ? new[] { "show", "Shown" }.Concat(clicked).Append("Closed")
         : new[] { kind == AdType.Banner ? "show" : "watched Some(True)" };
       Assert.Equal(new[] { "Start", "Done" }.Concat(shown), serve(network, kind));
+      foreach (var recorded in initValue.GetValueOrDefault(network).opt())
+        Assert.Contains($"\"{recorded()}\"", File.ReadAllText(Path.Combine(GameScenario.configsFolder, "ad-networks", network.name() + ".json")));
     }
   }
 
