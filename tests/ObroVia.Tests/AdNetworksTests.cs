@@ -25,7 +25,6 @@ using tv.superawesome.sdk.publisher;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
-using static com.beltelor.ObroVia.AdNetworks.waterfall_controller.AdFetchReportState;
 
 public class AdNetworksTests {
   public AdNetworksTests() {
