@@ -208,7 +208,8 @@ public static class AdsScenario {
     var net = network(name);
     session($"{net} ({AdNetwork_.map[net]}) as {kind}{(noFill ? ", no fill" : "")}", new[] { kind }, new[] { net }, (ads, analytics) => {
       say($"   {net} initialized: {ads.get.networkInitialized(net)}");
-      if (kind != "offerwall") say($"   fetch ended: {waitForFetch(analytics, net)}");
+      if (kind != "offerwall" && !waitForFetch(analytics, net))
+        say($"   no fetch ended (see --logs); the network's keys go in Servers/configs/ad-networks/{AdNetwork_.map[net]}.json");
       show(ads.get, kind);
     }, () => setNoFill(noFill));
   }
@@ -225,7 +226,8 @@ public static class AdsScenario {
     if (name != null) {
       if (!kinds.Contains(kind)) { Console.WriteLine($"--kind is one of {string.Join(", ", kinds)}"); return 1; }
       setUserSkips(args.Contains("--skip"));
-      runNetwork(name, kind, args.Contains("--no-fill"));
+      try { runNetwork(name, kind, args.Contains("--no-fill")); }
+      catch (ArgumentException e) { Console.WriteLine(e.Message); return 1; }
       return 0;
     }
     AdsJobs.run();
@@ -237,6 +239,11 @@ public static class AdsScenario {
 public static class AdsJobs {
   static void say(string msg) => Console.WriteLine($"[{Time.realtimeSinceStartup,6:0.00}s] {msg}");
   static readonly AdNetwork[] test = { AdNetwork.TestNetwork };
+  // ironSource gives ad signals on iOS.
+  public static readonly Action onIPhone = () => Application.platform = RuntimePlatform.IPhonePlayer;
+  public static readonly Act<JsonObject> supersonicKeys = cfg => cfg["supersonic"] = new JsonObject {
+    ["app-key"] = "85460dcd", ["incentivized-name"] = "DefaultRewardedVideo", ["video-name"] = "Video"
+  };
 
   // The last registration wins: earlier starts of the game registered theirs too.
   static Option<object> dconsole(string group, string name) {
@@ -366,8 +373,7 @@ public static class AdsJobs {
         waitFetch(analytics, AdFetchReportState.Done);
         state("before");
         say($"   showInterstitial: {ads.get.showInterstitial("menu")}");
-        EngineHost.frame();
-        EngineHost.frames(6);
+        EngineHost.frames(2);
         state("while the ad shows");
         EngineHost.frames(30);
         state("after it closed");
@@ -379,12 +385,10 @@ public static class AdsJobs {
         dconsole("ObroVia", $"disable ui input={AdNetworkSignals.DisableUIInput.False}");
         EngineHost.frames(30);
         state("debug toggles back");
-      }, () => Application.platform = RuntimePlatform.IPhonePlayer, cfg => cfg["supersonic"] = new JsonObject {
-        ["app-key"] = "85460dcd", ["incentivized-name"] = "DefaultRewardedVideo", ["video-name"] = "Video"
-      });
+      }, onIPhone, supersonicKeys);
 
     AdsScenario.session("9. the debug console", new[] { "interstitial" }, test, (ads, _) => {
-      say($"   AdNet Factory commands: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "AdNet Factory" && c.name.StartsWith("Test")).Select(c => c.name))}");
+      say($"   AdNet Factory commands: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "AdNet Factory" && c.name.StartsWith("Test")).Select(c => c.name).Distinct())}");
       say($"   TestNetwork initialized?: {dconsole("AdNet Factory", "TestNetwork initialized?")}");
       say($"   TestNetwork init: {dconsole("AdNet Factory", "TestNetwork init")}");
       say($"   Display fallback interstitial: {dconsole("FallbackAdView", "Display fallback interstitial")}");

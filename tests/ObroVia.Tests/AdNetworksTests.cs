@@ -26,11 +26,13 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
 
-public class AdNetworksTests {
+public class AdNetworksTests : IDisposable {
   public AdNetworksTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
   }
+
+  public void Dispose() => host(clicks: false);
 
   // The networks whose SDKs have no click event.
   static readonly AdNetwork[] noClicks = { AdNetwork.AdColony, AdNetwork.UnityAds, AdNetwork.Kidoz };
@@ -43,13 +45,13 @@ public class AdNetworksTests {
     [AdNetwork.MoPub] = () => MoPubFake.session.pluginAdUnits.First(), [AdNetwork.AdBuddiz] = () => AdBuddizFake.session.publisherKey
   };
 
-  static void host(bool noFill = false, bool skips = false) {
+  static void host(bool noFill = false, bool skips = false, bool clicks = true) {
     AdMobFake.noFill = ChartboostFake.noFill = AppLovinFake.noFill = AdColonyFake.noFill = UnityAdsFake.noFill =
       IronSourceFake.noFill = SuperAwesomeFake.noFill = KidozFake.noFill = MoPubFake.noFill = AdBuddizFake.noFill = noFill;
     AdMobFake.userSkips = ChartboostFake.userSkips = AppLovinFake.userSkips = AdColonyFake.userSkips = UnityAdsFake.userSkips =
       IronSourceFake.userSkips = SuperAwesomeFake.userSkips = KidozFake.userSkips = MoPubFake.userSkips = AdBuddizFake.userSkips = skips;
     AdMobFake.userClicks = ChartboostFake.userClicks = AppLovinFake.userClicks = IronSourceFake.userClicks =
-      SuperAwesomeFake.userClicks = MoPubFake.userClicks = AdBuddizFake.userClicks = true;
+      SuperAwesomeFake.userClicks = MoPubFake.userClicks = AdBuddizFake.userClicks = clicks;
     AdColonyFake.interstitialZones.Add("vz-interstitial");
   }
 

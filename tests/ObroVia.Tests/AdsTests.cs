@@ -47,12 +47,14 @@ public class AdsTests {
 
   [Fact]
   public void theAdsStartWithTheEnabledNetworksButNotAfterAPurchaseNorInTheEditor() {
-    game(interstitial, test, (ads, events) => {
+    // AdMob has no keys in the config: it fails to start and is skipped.
+    game(interstitial, new[] { AdNetwork.AdMob, AdNetwork.TestNetwork }, (ads, events) => {
       Assert.IsType<LorvarelAdsImpl>(ads);
       Assert.True(ads.networkInitialized(AdNetwork.TestNetwork));
       Assert.False(ads.networkInitialized(AdNetwork.Kidoz));
       Assert.Contains(events, e => e is AE_LORVARELAds_AdNetworkInit i && i.network == AdNetwork.TestNetwork);
-    });
+      Assert.True(waitFetches(events, AdNetwork.TestNetwork, 1));
+    }, edit: cfg => cfg.Remove("admob"));
     AdsScenario.session("purchased", interstitial, test, (ads, _) => Assert.True(ads.isNone), somethingEverPurchased: true);
     game(interstitial, test, (ads, _) => Assert.IsType<LorvarelAdsLoggerImpl>(ads), () => Application.isEditor = true);
   }
@@ -175,9 +177,7 @@ public class AdsTests {
       Assert.False(AdsJobs.onScreen<ObroViaBlockUI>().get.spinner.gameObject.activeSelf);
       DConsole.instance.commands.Last(c => c.name == "disable ui input=False").run();
       Assert.True(AdsJobs.onScreen<ObroViaBlockUI>().isNone);
-    }, () => Application.platform = RuntimePlatform.IPhonePlayer, cfg => cfg["supersonic"] = new JsonObject {
-      ["app-key"] = "85460dcd", ["incentivized-name"] = "DefaultRewardedVideo", ["video-name"] = "Video"
-    });
+    }, AdsJobs.onIPhone, AdsJobs.supersonicKeys);
   }
 
   [Fact]
