@@ -54,7 +54,7 @@ public class AdsTests {
       Assert.False(ads.networkInitialized(AdNetwork.Kidoz));
       Assert.Contains(events, e => e is AE_LORVARELAds_AdNetworkInit i && i.network == AdNetwork.TestNetwork);
       Assert.True(waitFetches(events, AdNetwork.TestNetwork, 1));
-    });
+    }, edit: cfg => cfg.Remove("admob"));
     AdsScenario.session("purchased", interstitial, test, (ads, _) => Assert.True(ads.isNone), somethingEverPurchased: true);
     game(interstitial, test, (ads, _) => Assert.IsType<LorvarelAdsLoggerImpl>(ads), () => Application.isEditor = true);
   }
