@@ -1,6 +1,5 @@
 // Stand-in for the AdBuddiz Unity SDK (global AdBuddizBinding and its managers): cached interstitials and rewarded videos, on the engine's frame clock.
 using System;
-using System.Collections;
 using UnityEngine;
 
 public class AdBuddizBinding : MonoBehaviour {
@@ -66,7 +65,7 @@ public class AdBuddizRewardedVideoManager : MonoBehaviour {
 
 // Not AdBuddiz API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has
 // cached lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-public sealed class AdBuddizFake : MonoBehaviour {
+public sealed class AdBuddizFake : AdSdkFake {
   public static bool noFill;           // nothing gets cached; a rewarded fetch ends in didFail
   public static float loadDelay = .5f; // seconds on the frame clock from a cache or fetch to its event
   public static bool userSkips;        // rewarded videos end in didNotComplete
@@ -85,15 +84,4 @@ public sealed class AdBuddizFake : MonoBehaviour {
   public bool ad { get; internal set; }
   public bool rewardedVideo { get; internal set; }
 
-  // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-  internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-  static IEnumerator running(float delay, Action[] steps) {
-    var until = Time.realtimeSinceStartup + delay;
-    do yield return null; while (Time.realtimeSinceStartup < until);
-    foreach (var step in steps) {
-      if (step == null) continue;
-      try { step(); } catch (Exception e) { Debug.LogException(e); }
-      yield return null;
-    }
-  }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the AdColony Unity SDK (namespace AdColony): configured zones whose interstitial ads are requested and shown on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -59,7 +58,7 @@ namespace AdColony {
 
   // Not AdColony API: the host's side of the stand-in. The settings stay until changed; what the SDK was told lives on
   // a hidden object, made on first use, that EngineHost.reset() destroys.
-  public sealed class AdColonyFake : MonoBehaviour {
+  public sealed class AdColonyFake : AdSdkFake {
     public static bool noFill;           // requests end in OnRequestInterstitialFailedWithZone
     public static float loadDelay = .5f; // seconds on the frame clock from a request to its event
     public static bool userSkips;        // rewarded ads are closed before their end: OnRewardGranted reports no success
@@ -85,16 +84,5 @@ namespace AdColony {
     // The ads given and not yet shown expire now (OnExpiring).
     public static void expire() => Ads.expire();
 
-    // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-    internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-    static IEnumerator running(float delay, Action[] steps) {
-      var until = Time.realtimeSinceStartup + delay;
-      do yield return null; while (Time.realtimeSinceStartup < until);
-      foreach (var step in steps) {
-        if (step == null) continue;
-        try { step(); } catch (Exception e) { Debug.LogException(e); }
-        yield return null;
-      }
-    }
   }
 }

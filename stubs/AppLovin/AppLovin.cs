@@ -1,6 +1,5 @@
 // Stand-in for the AppLovin Unity plugin (global AppLovin): interstitials and incentivized ads, whose events reach the listener object by SendMessage on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Linq;
 using UnityEngine;
 
@@ -50,7 +49,7 @@ public class AppLovin {
 
 // Not AppLovin API: the host's side of the stand-in. The settings stay until changed; what the plugin was told and has
 // loaded lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-public sealed class AppLovinFake : MonoBehaviour {
+public sealed class AppLovinFake : AdSdkFake {
   public static bool noFill;           // loads end in LOADINTERFAILED / LOADREWARDEDFAILED
   public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
   public static bool userSkips;        // incentivized ads are closed early: USERCLOSEDEARLY instead of REWARDAPPROVED
@@ -69,15 +68,4 @@ public sealed class AppLovinFake : MonoBehaviour {
   public bool interstitial { get; internal set; }
   public bool incentivized { get; internal set; }
 
-  // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-  internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-  static IEnumerator running(float delay, Action[] steps) {
-    var until = Time.realtimeSinceStartup + delay;
-    do yield return null; while (Time.realtimeSinceStartup < until);
-    foreach (var step in steps) {
-      if (step == null) continue;
-      try { step(); } catch (Exception e) { Debug.LogException(e); }
-      yield return null;
-    }
-  }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Chartboost Unity SDK (ChartboostSDK): settings, the Chartboost object, cached interstitials and rewarded videos, on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -95,7 +94,7 @@ namespace ChartboostSDK {
 
   // Not Chartboost API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has
   // cached lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-  public sealed class ChartboostFake : MonoBehaviour {
+  public sealed class ChartboostFake : AdSdkFake {
     public static bool noFill;           // caches fail with CBImpressionError.NoAdFound
     public static float loadDelay = .5f; // seconds on the frame clock from a cache to its event
     public static bool userSkips;        // rewarded videos are closed before didCompleteRewardedVideo
@@ -115,16 +114,5 @@ namespace ChartboostSDK {
     public bool autoCacheAds { get; internal set; } = true;
     internal readonly HashSet<CBLocation> interstitials = new(), rewardedVideos = new();
 
-    // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-    internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-    static IEnumerator running(float delay, Action[] steps) {
-      var until = Time.realtimeSinceStartup + delay;
-      do yield return null; while (Time.realtimeSinceStartup < until);
-      foreach (var step in steps) {
-        if (step == null) continue;
-        try { step(); } catch (Exception e) { Debug.LogException(e); }
-        yield return null;
-      }
-    }
   }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Google Mobile Ads Unity plugin, v3 API (GoogleMobileAds.Api, with the maker's additions): banners, interstitials and rewarded videos, on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -147,7 +146,7 @@ namespace GoogleMobileAds.Api {
 
   // Not plugin API: the host's side of the stand-in. The settings stay until changed; the rewarded video's state lives
   // on a hidden object, made on first use, that EngineHost.reset() destroys (and with it every load in progress).
-  public sealed class AdMobFake : MonoBehaviour {
+  public sealed class AdMobFake : AdSdkFake {
     public static bool noFill;            // loads end in OnAdFailedToLoad ("No fill")
     public static float loadDelay = .5f;  // seconds on the frame clock from a load to its event
     public static bool userSkips;         // rewarded videos are closed before OnAdRewarded
@@ -171,16 +170,5 @@ namespace GoogleMobileAds.Api {
         if (noFill) failed("No fill"); else loaded();
       });
 
-    // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-    internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-    static IEnumerator running(float delay, Action[] steps) {
-      var until = Time.realtimeSinceStartup + delay;
-      do yield return null; while (Time.realtimeSinceStartup < until);
-      foreach (var step in steps) {
-        if (step == null) continue;
-        try { step(); } catch (Exception e) { Debug.LogException(e); }
-        yield return null;
-      }
-    }
   }
 }

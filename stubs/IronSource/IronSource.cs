@@ -1,6 +1,5 @@
 // Stand-in for the ironSource (formerly Supersonic) Unity SDK (global IronSource, IronSourceEvents): interstitials, rewarded videos and the offerwall, on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -125,7 +124,7 @@ public class IronSource {
 
 // Not ironSource API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has
 // loaded lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-public sealed class IronSourceFake : MonoBehaviour {
+public sealed class IronSourceFake : AdSdkFake {
   public static bool noFill;           // loads end unavailable (onInterstitialAdLoadFailedEvent, availability false)
   public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
   public static bool userSkips;        // rewarded videos are closed before their end: no onRewardedVideoAdRewardedEvent
@@ -153,15 +152,4 @@ public sealed class IronSourceFake : MonoBehaviour {
 
   internal static bool fill => session.appKey != null && !noFill;
 
-  // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-  internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-  static IEnumerator running(float delay, Action[] steps) {
-    var until = Time.realtimeSinceStartup + delay;
-    do yield return null; while (Time.realtimeSinceStartup < until);
-    foreach (var step in steps) {
-      if (step == null) continue;
-      try { step(); } catch (Exception e) { Debug.LogException(e); }
-      yield return null;
-    }
-  }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the KIDOZ Unity SDK (KidozSDK, with the maker's additions): its panel, feed, banner, interstitial and rewarded ads, on the engine's frame clock.
 using System;
-using System.Collections;
 using UnityEngine;
 
 namespace KidozSDK {
@@ -105,7 +104,7 @@ namespace KidozSDK {
 
   // Not KIDOZ API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has
   // loaded lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-  public sealed class KidozFake : MonoBehaviour {
+  public sealed class KidozFake : AdSdkFake {
     public static bool noFill;           // loads end in "no offers" (the banner in bannerError)
     public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
     public static bool userSkips;        // rewarded ads are closed before onRewardedDone
@@ -126,17 +125,6 @@ namespace KidozSDK {
     public bool interstitial { get; internal set; }
     public bool rewarded { get; internal set; }
 
-    // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-    internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-    static IEnumerator running(float delay, Action[] steps) {
-      var until = Time.realtimeSinceStartup + delay;
-      do yield return null; while (Time.realtimeSinceStartup < until);
-      foreach (var step in steps) {
-        if (step == null) continue;
-        try { step(); } catch (Exception e) { Debug.LogException(e); }
-        yield return null;
-      }
-    }
   }
 }
 

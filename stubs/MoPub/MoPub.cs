@@ -1,6 +1,5 @@
 // Stand-in for the MoPub Unity SDK, 4.x (global MoPub, MoPubManager): banners, interstitials and rewarded videos by ad unit id, on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -102,7 +101,7 @@ public class MoPub {
 
 // Not MoPub API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has
 // loaded lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-public sealed class MoPubFake : MonoBehaviour {
+public sealed class MoPubFake : AdSdkFake {
   public static bool noFill;              // loads end in onAdFailedEvent / on…FailedEvent
   public static float loadDelay = .5f;    // seconds on the frame clock from a load to its event
   public static bool userSkips;           // rewarded videos are closed before the reward
@@ -129,15 +128,4 @@ public sealed class MoPubFake : MonoBehaviour {
   public bool rewardedVideoInitialized { get; internal set; }
   internal readonly HashSet<string> interstitials = new(), rewardedVideos = new();
 
-  // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-  internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-  static IEnumerator running(float delay, Action[] steps) {
-    var until = Time.realtimeSinceStartup + delay;
-    do yield return null; while (Time.realtimeSinceStartup < until);
-    foreach (var step in steps) {
-      if (step == null) continue;
-      try { step(); } catch (Exception e) { Debug.LogException(e); }
-      yield return null;
-    }
-  }
 }

@@ -62,7 +62,7 @@ namespace Servers {
       var q = raw.IndexOf('?');
       var path = Uri.UnescapeDataString(q < 0 ? raw : raw[..q]).TrimStart('/');
       var rawQuery = q < 0 ? "" : raw[(q + 1)..];
-      var query = decode(rawQuery);
+      var query = LocalServer.decode(rawQuery);
       TimeSpan delay; int? errorStatus; bool sendOrganization; string geocode;
       lock (settingsLock) { delay = m_Delay; errorStatus = m_ErrorStatus; sendOrganization = m_SendOrganizationHeader; geocode = m_IpGeocode; }
 
@@ -83,15 +83,6 @@ namespace Servers {
       }
       var common = Path.Combine(folder, path);
       return File.Exists(common) ? common : null;
-    }
-
-    static Dictionary<string, string> decode(string urlEncoded) {
-      var result = new Dictionary<string, string>();
-      foreach (var pair in urlEncoded.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
-        var eq = pair.IndexOf('=');
-        result[WebUtility.UrlDecode(eq < 0 ? pair : pair[..eq])] = eq < 0 ? "" : WebUtility.UrlDecode(pair[(eq + 1)..]);
-      }
-      return result;
     }
 
     static void answer(HttpListenerContext ctx, int status, string contentType, string body, bool sendOrganization, string geocode) {

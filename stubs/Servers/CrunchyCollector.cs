@@ -49,27 +49,18 @@ namespace Servers {
       lock (recorded) { fail = m_FailRequests > 0; if (fail) m_FailRequests--; }
       if (fail) { answer(ctx, 500, "error"); return; }
 
-      var query = decode(rawQuery);
+      var query = LocalServer.decode(rawQuery);
       string body;
       using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
       var expected = sign($"{query.GetValueOrDefault("crunchy_ver")};{rawQuery};salt={query.GetValueOrDefault("app")}");
       var authOk = ctx.Request.Headers["X-Crunchy-Auth"] == expected;
-      lock (recorded) recorded.Add(new Event(Uri.UnescapeDataString(path["/evt/".Length..]), query, rawQuery, decode(body), authOk));
+      lock (recorded) recorded.Add(new Event(Uri.UnescapeDataString(path["/evt/".Length..]), query, rawQuery, LocalServer.decode(body), authOk));
       if (authOk) answer(ctx, 200, "OK"); else answer(ctx, 403, "bad auth");
     }
 
     string sign(string text) {
       var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
       return Convert.ToHexStringLower(HMACMD5.HashData(hmacKey, Encoding.UTF8.GetBytes(base64)));
-    }
-
-    static Dictionary<string, string> decode(string urlEncoded) {
-      var result = new Dictionary<string, string>();
-      foreach (var pair in urlEncoded.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
-        var eq = pair.IndexOf('=');
-        result[WebUtility.UrlDecode(eq < 0 ? pair : pair[..eq])] = eq < 0 ? "" : WebUtility.UrlDecode(pair[(eq + 1)..]);
-      }
-      return result;
     }
 
     static void answer(HttpListenerContext ctx, int status, string body) {

@@ -1,5 +1,6 @@
 // The maker's servers' stand-ins listen here: an HttpListener on 127.0.0.1 at a free port.
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -17,6 +18,16 @@ namespace Servers {
       listener.Start();
       Task.Run(serve);
       return url;
+    }
+
+    // A query string or form body, each name with its (last) value.
+    public static Dictionary<string, string> decode(string urlEncoded) {
+      var result = new Dictionary<string, string>();
+      foreach (var pair in urlEncoded.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
+        var eq = pair.IndexOf('=');
+        result[WebUtility.UrlDecode(eq < 0 ? pair : pair[..eq])] = eq < 0 ? "" : WebUtility.UrlDecode(pair[(eq + 1)..]);
+      }
+      return result;
     }
   }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the SuperAwesome Unity SDK (tv.superawesome.sdk.publisher): banners, interstitials, videos and the app wall, on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -125,16 +124,6 @@ namespace tv.superawesome.sdk.publisher {
     public static bool userSkips;        // videos are closed before adEnded
     public static bool userClicks;       // full-screen ads are clicked while they show
 
-    // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-    internal static void run(MonoBehaviour owner, float delay, params Action[] steps) => owner.StartCoroutine(running(delay, steps));
-    static IEnumerator running(float delay, Action[] steps) {
-      var until = Time.realtimeSinceStartup + delay;
-      do yield return null; while (Time.realtimeSinceStartup < until);
-      foreach (var step in steps) {
-        if (step == null) continue;
-        try { step(); } catch (Exception e) { Debug.LogException(e); }
-        yield return null;
-      }
-    }
+    internal static void run(MonoBehaviour owner, float delay, params Action[] steps) => owner.StartCoroutine(AdSdkFake.running(delay, steps));
   }
 }

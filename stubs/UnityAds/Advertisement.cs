@@ -1,6 +1,5 @@
 // Stand-in for Unity Ads 2.x (UnityEngine.Advertisements): placements that load by themselves once initialized and show on the engine's frame clock.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements {
@@ -45,7 +44,7 @@ namespace UnityEngine.Advertisements {
 
   // Not Unity Ads API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has
   // loaded lives on a hidden object, made on first use, that EngineHost.reset() destroys.
-  public sealed class UnityAdsFake : MonoBehaviour {
+  public sealed class UnityAdsFake : AdSdkFake {
     public static bool noFill;           // placements end in PlacementState.NoFill
     public static float loadDelay = .5f; // seconds on the frame clock a placement waits before it is ready
     public static bool userSkips;        // shows end in ShowResult.Skipped
@@ -60,16 +59,5 @@ namespace UnityEngine.Advertisements {
     public bool testMode { get; internal set; }
     internal readonly Dictionary<string, PlacementState> placements = new();
 
-    // After the delay (at least the next frame), each step on a frame of its own; null steps are left out.
-    internal void run(float delay, params Action[] steps) => StartCoroutine(running(delay, steps));
-    static IEnumerator running(float delay, Action[] steps) {
-      var until = Time.realtimeSinceStartup + delay;
-      do yield return null; while (Time.realtimeSinceStartup < until);
-      foreach (var step in steps) {
-        if (step == null) continue;
-        try { step(); } catch (Exception e) { Debug.LogException(e); }
-        yield return null;
-      }
-    }
   }
 }
