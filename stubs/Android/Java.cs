@@ -5,7 +5,6 @@ namespace Android.java.lang {
   public class Integer {
     readonly int value;
     public Integer(int value) { this.value = value; }
-    public int intValue() => value;
     public override string ToString() => value.ToString();
   }
 
@@ -27,7 +26,6 @@ namespace Android.java.util {
       return previous;
     }
     public object get(object key) => entries.TryGetValue(key, out var v) ? v : null;
-    public bool containsKey(object key) => entries.ContainsKey(key);
     public int size() => entries.Count;
   }
 

@@ -15,7 +15,6 @@ namespace Android.android.telephony {
 
 namespace Android.android.location {
   public class LocationManager {
-    public const string GPS_PROVIDER = "gps", NETWORK_PROVIDER = "network", PASSIVE_PROVIDER = "passive";
 
     // Needs a location permission, as on Android; every provider knows Device.lastKnownLocation.
     public Location getLastKnownLocation(string provider) {
@@ -29,7 +28,6 @@ namespace Android.android.location {
     internal string provider;
     internal double latitude, longitude;
     public Location(string provider) { this.provider = provider; }
-    public string getProvider() => provider;
     public double getLatitude() => latitude;
     public double getLongitude() => longitude;
   }

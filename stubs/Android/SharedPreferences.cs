@@ -41,7 +41,6 @@ namespace Android.android.content {
     public long getLong(string key, long defValue) => get(key, defValue);
     public float getFloat(string key, float defValue) => get(key, defValue);
     public bool getBoolean(string key, bool defValue) => get(key, defValue);
-    public bool contains(string key) => values.ContainsKey(key);
     public Editor edit() => new(this);
 
     // SharedPreferences$Editor: changes are kept until apply() or commit(), which write the file; null stands for remove.
@@ -54,7 +53,6 @@ namespace Android.android.content {
       public Editor putString(string key, string value) => put(key, value);
       public Editor putInt(string key, int value) => put(key, value);
       public Editor putLong(string key, long value) => put(key, value);
-      public Editor putFloat(string key, float value) => put(key, value);
       public Editor putBoolean(string key, bool value) => put(key, value);
       public Editor remove(string key) => put(key, null);
       public void apply() => commit();

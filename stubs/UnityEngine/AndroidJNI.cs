@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine {
   public delegate void AndroidJavaRunnable();
@@ -71,8 +70,6 @@ namespace UnityEngine {
   public class AndroidJavaObject : IDisposable {
     internal object fake;
     internal Type type;
-    static readonly ConditionalWeakTable<object, object> s_Ids = new();
-    static long s_NextId;
 
     protected AndroidJavaObject() {}
     internal static AndroidJavaObject wrap(object fake) =>
@@ -117,7 +114,6 @@ namespace UnityEngine {
     public void Set<T>(string fieldName, T val) => set(false, fieldName, val);
     public T GetStatic<T>(string fieldName) => AndroidFakes.result<T>(get(true, fieldName));
     public void SetStatic<T>(string fieldName, T val) => set(true, fieldName, val);
-    public IntPtr GetRawObject() => fake == null ? IntPtr.Zero : (IntPtr)(long)s_Ids.GetValue(fake, _ => ++s_NextId);
     public void Dispose() {}
   }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Concurrent {
@@ -21,7 +22,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
       float seconds, Action action, MonoBehaviour behaviour = null, TimeScale timeScale = TimeScale.Unity
     ) => (behaviour ? behaviour : ASync.behaviour).StartCoroutine(withDelayEnum(seconds, action, timeScale));
 
-    static IEnumerator withDelayEnum(float seconds, Action action, TimeScale timeScale) {
+    internal static IEnumerator withDelayEnum(float seconds, Action action, TimeScale timeScale) {
       var end = timeScale.now() + seconds;
       while (timeScale.now() < end) yield return null;
       action();
@@ -53,7 +54,10 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     public static void OnMainThread(Action action) => mainThreadQueue.Enqueue(action);
 
     internal static void runQueued() {
-      while (mainThreadQueue.TryDequeue(out var action)) action();
+      while (mainThreadQueue.TryDequeue(out var action)) {
+        try { action(); }
+        catch (Exception e) { Log.d.error("Main thread action failed", e); }
+      }
     }
 
     // Calls f every frame until it returns false.

@@ -13,7 +13,6 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     readonly Act<A, Promise<B>> execute;
     readonly int maxConcurrency;
     public int running { get; private set; }
-    public int queued => queue.Count;
 
     public ASyncNAtATimeQueue(Act<A, Promise<B>> execute, int maxConcurrency) {
       this.execute = execute;

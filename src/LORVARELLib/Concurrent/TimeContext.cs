@@ -50,13 +50,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
 
     public Coroutine after(Duration duration, Action act, string name) =>
-      new Coroutine(ASync.behaviour, afterEnum(duration, act));
-
-    IEnumerator afterEnum(Duration duration, Action act) {
-      var end = timeScale.now() + duration.seconds;
-      while (timeScale.now() < end) yield return null;
-      act();
-    }
+      new Coroutine(ASync.behaviour, ASync.withDelayEnum(duration.seconds, act, timeScale));
   }
 
   public static class ITimeContextExts {

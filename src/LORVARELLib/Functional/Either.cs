@@ -51,8 +51,6 @@ namespace com.beltelor.LORVARELLib.Functional {
     public bool isA => which == 0;
     public bool isB => which == 1;
     public bool isC => which == 2;
-    public Option<A> aValue => isA ? a.some() : Option<A>.None;
-    public Option<B> bValue => isB ? b.some() : Option<B>.None;
     public Option<C> cValue => isC ? c.some() : Option<C>.None;
 
     public R fold<R>(Fn<A, R> onA, Fn<B, R> onB, Fn<C, R> onC) => isA ? onA(a) : isB ? onB(b) : onC(c);

@@ -35,8 +35,6 @@ namespace com.beltelor.LORVARELLib.Reactive {
 
     public Subscription(Action onUnsubscribe) { this.onUnsubscribe = onUnsubscribe; }
 
-    public bool isSubscribed => onUnsubscribe != null;
-
     public void Dispose() {
       var f = onUnsubscribe;
       onUnsubscribe = null;

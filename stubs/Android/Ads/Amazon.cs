@@ -21,8 +21,6 @@ namespace Android.com.amazon.device.ads {
       SIZE_1024x50 = new(1024, 50), SIZE_AUTO = new(0, 0), SIZE_AUTO_NO_SCALE = new(0, 0);
     readonly int width, height;
     AdSize(int width, int height) { this.width = width; this.height = height; }
-    public int getWidth() => width;
-    public int getHeight() => height;
   }
 
   public class AdTargetingOptions {

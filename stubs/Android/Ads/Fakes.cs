@@ -8,10 +8,6 @@ namespace Android.Ads {
   // Not Android API. A load or show is answered on the next engine frame, through the listener proxy, as the SDK's
   // Java side would call it; reset() forgets everything.
   public static class Fakes {
-    // SDKs whose loads all end in their "no fill" callback: "InMobi", "Inneractive", "MobFox", "LoopMe" (all eight),
-    // "Aerserv" (all eight), "Amazon", "RevMob", "AppNext", "OGury", "InLocoMedia", "YouAPPi" (with its video ads),
-    // "Mobvista" (with MobvistaVideo) and "AppLovin" (its Java banner); JavaAdsFake.noFill names them all.
-    public static readonly HashSet<string> noFill = new();
     // The ad objects the SDKs made since reset, in order.
     public static readonly List<Ad> ads = new();
     // The static calls on the SDKs' bridge classes since reset: SDK, method and arguments.
@@ -20,7 +16,6 @@ namespace Android.Ads {
     static List<Action> s_Due = new();
 
     public static void reset() {
-      noFill.Clear();
       ads.Clear();
       calls.Clear();
       lock (s_Lock) s_Due = new();
@@ -86,7 +81,7 @@ namespace Android.Ads {
       loads++;
       Fakes.nextFrame(() => {
         if (destroyed) return;
-        m_HasAd = !JavaAdsFake.noFill && !Fakes.noFill.Contains(sdk);
+        m_HasAd = !JavaAdsFake.noFill;
         loaded(m_HasAd);
       });
     }
