@@ -78,8 +78,6 @@ public static class IapScenario {
   public static void startDevice() {
     EngineHost.reset();
     PlayerPrefs.DeleteAll();
-    AppStore.reset();
-    SweetPricingSdk.reset();
     Application.platform = RuntimePlatform.Android;
     Application.isEditor = false;
     Application.identifier = "com.example.game";

@@ -10,7 +10,8 @@ using Android.android.telephony;
 
 namespace Android {
   // Not Android API: what the host sets up the device with and reads back what the app did. reset() restores a blank
-  // device (no SIM, no location, nothing declared or granted); shared preferences stay in their files.
+  // device (no SIM, no location, no accounts, nothing declared or granted, the default external storage); shared
+  // preferences stay in their files.
   public static class Device {
     public enum PermissionAnswer { Grant, Deny, DenyAndDontAskAgain }
 
@@ -62,6 +63,8 @@ namespace Android {
       advertisingId = "38400000-8cf0-11bd-b23e-10b96e40000d";
       limitAdTrackingEnabled = false;
       shownDialog = null;
+      android.accounts.AccountManager.accounts.Clear();
+      android.os.Environment.reset();
     }
 
     // Called by EngineHost.frame: answers the permission requests the user has an answer for.

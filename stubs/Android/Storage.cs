@@ -5,7 +5,10 @@ namespace Android.android.os {
   public static class Environment {
     public const string DIRECTORY_DOWNLOADS = "Download";
     // Not Android API: the folder that plays the shared external storage; public directories are made inside it.
-    public static string externalStorageDirectory = Path.Combine(Path.GetTempPath(), "obrovia-sdcard");
+    public static string externalStorageDirectory;
+
+    static Environment() => reset();
+    internal static void reset() => externalStorageDirectory = Path.Combine(Path.GetTempPath(), "obrovia-sdcard");
 
     public static java.io.File getExternalStoragePublicDirectory(string type) =>
       new(Path.Combine(externalStorageDirectory, type));

@@ -56,6 +56,8 @@ namespace UnityEngine {
       global::Android.Device.reset();
       global::Android.SDKs.Fakes.reset();
       global::Android.Ads.Fakes.reset();
+      global::Android.com.sweetpricing.SweetPricing.reset();
+      global::OnePF.AppStore.reset();
       global::InControl.InputManager.reset();
     }
 

@@ -55,7 +55,8 @@ namespace UnityEngine {
     public delegate void LogCallback(string condition, string stackTrace, LogType type);
     public static event LogCallback logMessageReceived;
 
-    static string s_PersistentDataPath;
+    // The device's storage: a reset, like a restart, keeps it and what is in it.
+    static string s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "obrovia-persistent");
     public static RuntimePlatform platform { get; set; }
     public static bool isEditor { get; set; }
     public static bool isPlaying => true;
@@ -75,7 +76,6 @@ namespace UnityEngine {
       productName = "ObroVia";
       identifier = "com.beltelor.obrovia";
       version = "1.0";
-      s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "obrovia-persistent");
     }
 
     public static void OpenURL(string url) {

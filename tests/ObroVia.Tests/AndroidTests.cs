@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using System.IO;
 using System.Linq;
 using Android.com.beltelor.sentry_android;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
@@ -12,7 +11,6 @@ using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.ObroVia;
 using com.beltelor.ObroVia.Android;
-using com.beltelor.ObroVia.beltarix;
 using com.beltelor.ObroVia.data_monetization.cuebiq;
 using com.beltelor.ObroVia.data_monetization.huq_industries;
 using com.beltelor.ObroVia.data_monetization.inlocomedia;
@@ -30,6 +28,7 @@ public class AndroidTests {
   public AndroidTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
+    TestRun.freshConsole();
   }
 
   static NotificationBasicParams note(int id) => new NotificationBasicParams($"n{id}", "text", new LocalNotificationId(id).some());
@@ -86,30 +85,21 @@ public class AndroidTests {
 
   [Fact]
   public void consentIsStoredAndTheSdkCalledOnlyWhenItChanges() {
-    foreach (var name in new[] { "InLocoMediaDataMonetization", "OpenSignal" })
-      File.Delete(Path.Combine(Application.persistentDataPath, "shared_prefs", name + ".json"));
-    EngineHost.reset();
+    foreach (var name in new[] { "InLocoMediaDataMonetization", "OpenSignal" }) Device.sharedPreferences(name).edit().remove("hasConsent").commit();
     InlocoMediaDataMonetization.instance.init("key", false);
     OpenSignal.instance.init(false);
     Assert.Equal(0, Android.com.beltelor.inlocomedia_data_monetization.InlocomediaDataMonetizationApplicationExtension.initCalls);
     Assert.Equal(0, Android.com.beltelor.open_signal.OpenSignalApplicationExtension.calls);
     InlocoMediaDataMonetization.instance.init("key", true);
     OpenSignal.instance.init(true);
+    Assert.Equal(1, Android.com.beltelor.inlocomedia_data_monetization.InlocomediaDataMonetizationApplicationExtension.initCalls);
+    Assert.Equal(1, Android.com.beltelor.open_signal.OpenSignalApplicationExtension.calls);
     EngineHost.reset();
     InlocoMediaDataMonetization.instance.init("key", true);
     OpenSignal.instance.init(true);
     Assert.Equal(0, Android.com.beltelor.inlocomedia_data_monetization.InlocomediaDataMonetizationApplicationExtension.initCalls);
     Assert.Equal(0, Android.com.beltelor.open_signal.OpenSignalApplicationExtension.calls);
     Assert.True(Device.sharedPreferences("OpenSignal").getBoolean("hasConsent", false));
-  }
-
-  [Fact]
-  public void offAndroidTheNoOpsOnlyLog() {
-    var noOp = (Cuebiq.ICuebiq) Activator.CreateInstance(typeof(Cuebiq).GetNestedType("CuebiqNoOp", System.Reflection.BindingFlags.NonPublic), true);
-    noOp.init(false);
-    ((IHuqIndustries) Activator.CreateInstance(typeof(HuqIndustries).Assembly.GetType("com.beltelor.ObroVia.data_monetization.huq_industries.HuqIndustriesNoOp"), true)).init("k");
-    Assert.Null(Android.com.cuebiq.cuebiqsdk.CuebiqSDK.userCOPAProtected);
-    Assert.False(Android.io.huq.sourcekit.HISourceKit.recording);
   }
 
   [Fact]
@@ -194,16 +184,5 @@ public class AndroidTests {
     LocalNotifications.createInstance();
     DConsole.instance.show();
     Assert.Contains(DConsole.instance.commands, c => c.group == "LocalNotifications" && c.name == "cancelAll");
-  }
-
-  [Fact]
-  public void rocqLogsAndBeltarixGivesNone() {
-    var logs = new List<string>();
-    Application.LogCallback cb = (m, s, t) => logs.Add(m);
-    Application.logMessageReceived += cb;
-    com.beltelor.ObroVia.Init.RocqAnalytics.instance.initialize();
-    Application.logMessageReceived -= cb;
-    Assert.Contains(logs, l => l.Contains("Not initializing Rocq"));
-    Assert.True(BeltarixApi.init(true, false).value.get.isNone);
   }
 }

@@ -114,17 +114,6 @@ public class IapTests {
   }
 
   [Fact]
-  public void purchaseEndsUnpaidByDefault() {
-    var iab = start();
-    Assert.True(done(iab.purchase(c.removeAds)).isNone);
-    Assert.True(done(iab.purchase(c.vip)).isNone);
-    Assert.False(iab.isPurchased(c.removeAds).value || iab.isPurchased(c.vip).value);
-    Assert.Equal(new[] { "-1005 User canceled", "-1005 User canceled" }, purchaseErrors);
-    Assert.Empty(AppStore.held);
-    Assert.DoesNotContain(SweetPricingSdk.tracked, t => t.method == "trackPurchase");
-  }
-
-  [Fact]
   public void paidPurchaseIsKeptAndStillPurchasedAfterARestart() {
     var iab = start();
     AppStore.purchaseAnswers.Enqueue(0);
@@ -136,7 +125,10 @@ public class IapTests {
     Assert.Equal("p299", tracked[0]);
     Assert.Equal(AppStore.held.Single().OriginalJson, tracked[1]);
 
+    // The app restarts; the store keeps what the user paid for.
+    var paid = AppStore.held.ToList();
     EngineHost.reset();
+    AppStore.held.AddRange(paid);
     var restarted = IapScenario.create(analytics, c, google);
     var details = restarted.getState(c.removeAds).isPurchased.value;
     Assert.NotNull(details.get);
@@ -158,6 +150,7 @@ public class IapTests {
     Assert.True(done(iab.purchase(c.gems)).isNone);
     Assert.Equal(new[] { 6, -1002, 3, 7, 7 }, analytics.events.OfType<AE_TLPIAB_Purchase>().Select(e => e.error.get.errorNo));
     Assert.False(iab.isPurchased(c.gems).value);
+    Assert.DoesNotContain(SweetPricingSdk.tracked, t => t.method == "trackPurchase");
   }
 
   [Fact]

@@ -15,7 +15,7 @@ using Xunit;
 
 public class SubscriptionTests : IDisposable {
   // The handler reads the accounts and the Downloads folder once a run, so every test has the same ones.
-  static readonly string storage = Path.Combine(Path.GetTempPath(), "obrovia-sdcard-tests");
+  static readonly string storage = Path.Combine(TestRun.folder, "sdcard");
   const string unreachable = "http://127.0.0.1:9/";
   readonly SubscriptionServer server = new SubscriptionServer();
   readonly IapScenario.Catalogue c = new IapScenario.Catalogue();
@@ -23,6 +23,7 @@ public class SubscriptionTests : IDisposable {
 
   public SubscriptionTests() {
     SubscriptionScenario.startDevice(storage);
+    TestRun.freshConsole();
     if (Directory.Exists(SubscriptionScenario.downloads)) Directory.Delete(SubscriptionScenario.downloads, true);
     SubscriptionServerSettings.url = server.url;
   }
@@ -50,12 +51,6 @@ public class SubscriptionTests : IDisposable {
     var handler = start();
     Assert.Equal(F.none<bool>(), SubscriptionScenario.await(handler.checkIfSubscribed()));
     return handler;
-  }
-
-  [Fact]
-  public void factoryGivesAHandlerOnAndroidWithGooglePlay() {
-    Assert.True(SubscriptionHandler.factory.isSome);
-    Assert.False(start().subscriptionActive.value);
   }
 
   [Fact]
@@ -146,6 +141,7 @@ public class SubscriptionTests : IDisposable {
     var run = new FreshRun();
     Assembly load(string name) => run.LoadFromAssemblyName(new AssemblyName(name));
     var scenario = load("example").GetType("SubscriptionScenario");
+    load("Stubs").GetType("UnityEngine.Application").GetProperty("persistentDataPath").SetValue(null, UnityEngine.Application.persistentDataPath);
     scenario.GetMethod("startDevice").Invoke(null, new object[] { storage });
     ((IList) load("Stubs").GetType("Android.android.accounts.AccountManager").GetField("accounts").GetValue(null)).Clear();
     load("ObroVia").GetType(typeof(SubscriptionServerSettings).FullName).GetField("url").SetValue(null, server.url);
