@@ -69,14 +69,16 @@ namespace com.beltelor.LORVARELLib.Data {
       })
     );
 
-    // Length-prefixed UTF-8.
+    // Length-prefixed UTF-8; null has the length -1.
     public static readonly ISerializedRW<string> str = new Lambda<string>(
       s => {
+        if (s == null) return integer.serialize(-1);
         var utf8 = Encoding.UTF8.GetBytes(s);
         return integer.serialize(utf8.Length).Concat(utf8).ToArray();
       },
       (bytes, i) => integer.deserialize(bytes, i).flatMap(len =>
-        len.value >= 0 && i + 4 + len.value <= bytes.Length
+        len.value == -1 ? new DeserializeInfo<string>(null, 4).some()
+        : len.value >= 0 && i + 4 + len.value <= bytes.Length
           ? new DeserializeInfo<string>(Encoding.UTF8.GetString(bytes, i + 4, len.value), 4 + len.value).some()
           : Option<DeserializeInfo<string>>.None
       )
