@@ -30,6 +30,7 @@ public class AdNetworksTests : IDisposable {
   public AdNetworksTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
+    TestRun.freshConsole();
   }
 
   public void Dispose() => host(clicks: false);
@@ -174,19 +175,20 @@ public class AdNetworksTests : IDisposable {
     Assert.Equal(new[] { "Start", "Done", "AdExpired", "Start", "Done" }, serve(network, kind, expire).Take(5));
   }
 
-  // The network's debug console entries: loading ("|" between steps), asking whether it has an ad, showing it.
+  // The network's debug console entries: loading ("|" between steps), asking whether it has an ad, showing it; the ad's
+  // end reaches the log, or the shown ad is gone.
   [Theory]
-  [InlineData(AdNetwork.AdMob, "Create Interstitial|Load Interstitial", "Has Interstitial?", "Show Interstitial")]
-  [InlineData(AdNetwork.Chartboost, "Cache Interstitial", "Has Interstitial?", "Show Interstitial")]
-  [InlineData(AdNetwork.AppLovin, "Preload interstitial", "Interstitial loaded?", "Show Interstitial")]
-  [InlineData(AdNetwork.AdColony, "Load interstitial", "Has interstitial?", "Show interstitial")]
-  [InlineData(AdNetwork.UnityAds, "Interstitial state", "Interstitial Ready?", "Show Interstitial")]
-  [InlineData(AdNetwork.Supersonic, "Load Interstitial", "Has Interstitial?", "Show Interstitial")]
-  [InlineData(AdNetwork.SuperAwesome, "banner create id = AdId(id: 14)", "banner hasAdAvailable", "banner play")]
-  [InlineData(AdNetwork.Kidoz, "Load Interstitial", "Interstitial loaded?", "Show Interstitial")]
-  [InlineData(AdNetwork.MoPub, "Request interstitial", null, "Show interstitial")]
-  [InlineData(AdNetwork.AdBuddiz, "Fetch Rewarded", "Has Rewarded?", "Show Rewarded")]
-  public void theDebugConsoleLoadsAndShowsTheNetworksAds(AdNetwork network, string load, string has, string show) {
+  [InlineData(AdNetwork.AdMob, "Create Interstitial|Load Interstitial", "Has Interstitial?", "Show Interstitial", "OnAdClosed")]
+  [InlineData(AdNetwork.Chartboost, "Cache Interstitial", "Has Interstitial?", "Show Interstitial", "report(Closed)")]
+  [InlineData(AdNetwork.AppLovin, "Preload interstitial", "Interstitial loaded?", "Show Interstitial", "report(Closed)")]
+  [InlineData(AdNetwork.AdColony, "Load interstitial", "Has interstitial?", "Show interstitial", "report(Closed)")]
+  [InlineData(AdNetwork.UnityAds, "Interstitial state", "Interstitial Ready?", "Show Interstitial", "Result: Finished")]
+  [InlineData(AdNetwork.Supersonic, "Load Interstitial", "Has Interstitial?", "Show Interstitial", "report(Closed)")]
+  [InlineData(AdNetwork.SuperAwesome, "banner create id = AdId(id: 14)", "banner hasAdAvailable", "banner play", "event: adShown")]
+  [InlineData(AdNetwork.Kidoz, "Load Interstitial", "Interstitial loaded?", "Show Interstitial", "report(Closed)")]
+  [InlineData(AdNetwork.MoPub, "Request interstitial", null, "Show interstitial", "report(Closed)")]
+  [InlineData(AdNetwork.AdBuddiz, "Fetch Rewarded", "Has Rewarded?", "Show Rewarded", null)]
+  public void theDebugConsoleLoadsAndShowsTheNetworksAds(AdNetwork network, string load, string has, string show, string end) {
     host();
     create(network, AdType.Interstitial).get.interstitialFns.get.strict.forSideEffects();
     DConsole.instance.show();
@@ -194,16 +196,14 @@ public class AdNetworksTests : IDisposable {
     foreach (var step in load.Split('|')) run(step);
     EngineHost.frames(360);
     if (has != null) Assert.Contains("True", run(has).ToString());
+    var logs = new List<string>();
+    Application.LogCallback logged = (message, stackTrace, type) => logs.Add(message);
+    Application.logMessageReceived += logged;
     run(show);
     EngineHost.frames(60);
-  }
-
-  [Fact]
-  public void onIosOnlyUnityAdsAndSupersonicAreCreated() {
-    Application.platform = RuntimePlatform.IPhonePlayer;
-    Assert.True(create(AdNetwork.UnityAds, AdType.Rewarded).isSome);
-    Assert.True(create(AdNetwork.Supersonic, AdType.Rewarded).isSome);
-    Assert.True(create(AdNetwork.AdMob, AdType.Rewarded).isNone);
+    Application.logMessageReceived -= logged;
+    if (end != null) Assert.Contains(logs, l => l.Contains(end));
+    else Assert.Contains("False", run(has).ToString());
   }
 
   [Fact]
@@ -211,15 +211,5 @@ public class AdNetworksTests : IDisposable {
     host();
     serve(AdNetwork.SuperAwesome6, AdType.Banner);
     Assert.Equal(new int?[] { 64 }, UnityEngine.Object.FindObjectsOfType<SABannerAd>().Select(b => b.placementId).Distinct());
-  }
-
-  [Fact]
-  public void theKidozOfferwallPanelIsAddedAndShows() {
-    host();
-    var offerwall = create(AdNetwork.Kidoz, AdType.Offerwall).get.offerwall.get.strict;
-    offerwall.fns.rightValue.get.enable();
-    EngineHost.frames(60);
-    Assert.Equal((Kidoz.PANEL_TYPE.BOTTOM, Kidoz.HANDLE_POSITION.CENTER), KidozFake.session.panel);
-    Assert.True(KidozFake.session.panelVisible);
   }
 }

@@ -31,6 +31,7 @@ public class AdsTests {
   public AdsTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
+    TestRun.freshConsole();
   }
 
   // One start of the game; the body's asserts run while the ads live.
@@ -127,6 +128,7 @@ public class AdsTests {
       Assert.Equal(AdNetwork.Kidoz, offerwall.network);
       offerwall.fns.rightValue.get.enable();
       Assert.True(AnalyticsScenario.waitFor(() => KidozSDK.KidozFake.session.panelVisible));
+      Assert.Equal((KidozSDK.Kidoz.PANEL_TYPE.BOTTOM, KidozSDK.Kidoz.HANDLE_POSITION.CENTER), KidozSDK.KidozFake.session.panel);
     }, edit: cfg => cfg["offerwalls"].AsArray().Add(new JsonObject { ["name"] = "supersonic", ["weight"] = 0 }));
   }
 

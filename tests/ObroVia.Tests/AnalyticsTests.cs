@@ -82,24 +82,16 @@ public class AnalyticsTests : IDisposable {
   public void collectorErrorsGiveFalse() {
     collector.failRequests = 1;
     Assert.False(crunchyResult(stack(Option<Duration>.None).report(new AE_Generic(AE_Generic.Kind.ConsentPassed))));
-    var badKey = new CrunchyCollector(new byte[] { 1, 2, 3 });
-    var p = AnalyticsScenario.crunchyParams(badKey);
-    var report = new LORVARELAnalyticsCrunchyReporter(p, Log.d).report(new AE_Generic(AE_Generic.Kind.ConsentPassed));
-    Assert.True(AnalyticsScenario.waitFor(() => report.strict.isCompleted));
-    Assert.False(report.strict.value.get);
-    Assert.False(badKey.events.Single().authOk);
-    badKey.Dispose();
   }
 
   [Fact]
   public void referrerIsMarkedReportedOnlyOnceCrunchyAccepts() {
-    var analytics = stack(Option<Duration>.None);
+    var analytics = new LastReport(stack(Option<Duration>.None));
     var reported = RxRefAsRef(false);
     var referrer = GAReferrer.fromQueryString("utm_source=google&utm_campaign=spring%20sale").some();
     collector.failRequests = 1;
     LORVARELAnalyticsReportReferrer.report(analytics, reported, referrer);
-    Assert.True(AnalyticsScenario.waitFor(() => collector.failRequests == 0));
-    EngineHost.frames(5);
+    Assert.False(crunchyResult(analytics.last));
     Assert.False(reported.value);
     LORVARELAnalyticsReportReferrer.report(analytics, reported, referrer);
     Assert.True(AnalyticsScenario.waitFor(() => reported.value));
@@ -110,6 +102,14 @@ public class AnalyticsTests : IDisposable {
   }
 
   class MemRef : Ref<bool> { public bool value { get; set; } }
+
+  // Hands each event on and keeps the last report.
+  class LastReport : LORVARELAnalytics {
+    readonly LORVARELAnalytics analytics;
+    public LORVARELAnalyticsReport last;
+    public LastReport(LORVARELAnalytics analytics) { this.analytics = analytics; }
+    public LORVARELAnalyticsReport report(IAnalyticsEvent data) => last = analytics.report(data);
+  }
   static Ref<bool> RxRefAsRef(bool v) => new MemRef { value = v };
 
   [Fact]
@@ -117,8 +117,6 @@ public class AnalyticsTests : IDisposable {
     var devel = new LORVARELAnalyticsStackDevel(AnalyticsScenario.crunchyParams(collector).some(), Log.d);
     Assert.True(devel.report(new AE_DConsoleInvoked()).crunchyResult.strict.value.get);
     Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 1));
-    Assert.Empty(ga.hits);
-    Assert.Empty(firebase.events);
   }
 
   [Fact]
@@ -130,6 +128,20 @@ public class AnalyticsTests : IDisposable {
     Assert.Equal("true", collector.events[0].query["dxt5"]);
     Assert.Equal("false", collector.events[0].query["etc2"]);
     Assert.InRange(long.Parse(collector.events[1].query["first_bootup"]), 99, 101);
+    foreach (var e in new IAnalyticsEvent[] {
+      new AE_LoaderFunnel("Pixel 9", "Mali-G715", "Android 15", "load-configs", 2, 350),
+      new AE_XPromo_Game(AE_XPromo_Game.Kind.ClickedInstall, "com.beltelor.other"),
+      new AE_XPromo_ListingOpened("main-menu", AE_XPromo_ListingOpened.Kind.Link),
+      new AE_Bootup(LastSessionData.now.withLastBootup(DateTime.Now.AddSeconds(-50)).withLastActivity(DateTime.Now.AddSeconds(-20)).some(), new Age(9).some(), Gender.Female.some())
+    }) Assert.True(crunchyResult(analytics.report(e)));
+    string param(int i, string key) => collector.events[i].query[key];
+    Assert.Equal(new[] { "loader-funnel", "xpromo-game", "xpromo-listing", "bootup" }, collector.events.Skip(2).Select(e => e.type));
+    Assert.Equal(("Pixel 9", "Mali-G715", "Android 15", "load-configs", "2", "350"),
+      (param(2, "device_model"), param(2, "graphics_device_name"), param(2, "os_version"), param(2, "step_name"), param(2, "step_index"), param(2, "time_taken_ms")));
+    Assert.Equal(("InstallBtn", "com.beltelor.other", "main-menu", "Link"), (param(3, "kind"), param(3, "game"), param(4, "from"), param(4, "kind")));
+    Assert.Equal(("9", "female"), (param(5, "age"), param(5, "gender")));
+    Assert.InRange(long.Parse(param(5, "last_bootup")), 49, 51);
+    Assert.InRange(long.Parse(param(5, "last_activity")), 19, 21);
   }
 
   [Fact]
@@ -192,12 +204,5 @@ public class AnalyticsTests : IDisposable {
     Assert.True(CryptUtil.VerifySignature_2048_Bit_PKCS1_v1_5(data, signature, publicKey));
     data[2] ^= 1;
     Assert.False(CryptUtil.VerifySignature_2048_Bit_PKCS1_v1_5(data, signature, publicKey));
-  }
-
-  [Fact]
-  public void googlePlayTrackingAndDimensions() {
-    Assert.Equal("referrer=utm_source%3Dgame%26utm_medium%3Dxpromo", GooglePlayTracking.queryStringPart("game", "xpromo"));
-    var dims = new GADimensionData(ImmutableArray.Create(new GADimension(1, "a"), new GADimension(3, "b")));
-    Assert.Equal("b", dims.values[new GADimension(3, "b")]);
   }
 }

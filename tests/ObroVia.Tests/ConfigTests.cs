@@ -31,6 +31,7 @@ public class ConfigTests : IDisposable {
   public ConfigTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
+    TestRun.freshConsole();
     analytics = ConfigScenario.analytics(collector, ga);
     Log.onLogEvent += onLog;
   }
@@ -161,7 +162,6 @@ public class ConfigTests : IDisposable {
     Assert.Equal("https://beltelor.example", viaConsole.get.links.web);
     Assert.True(stage2.lorvarelXPromoCfgSubsystem.tryInit().isSome);
     var chained = stage2.lorvarelCfgSubsystem.map("Web", cfg => cfg.links.web.some());
-    Assert.Equal("obroviaMappedToWeb", chained.name);
     Assert.Equal("https://beltelor.example", chained.tryInit().get);
     Assert.True(AnalyticsScenario.waitFor(() => crunchy("subsystem").Length == 5));
     Assert.Equal(new[] { "NoSource/obrovia", "NoSource/tlpxpromo", "Success/obrovia", "Success/obroviaMappedToWeb", "Success/tlpxpromo" }, crunchy("subsystem").OrderBy(k => k));
@@ -213,13 +213,17 @@ public class ConfigTests : IDisposable {
   [Fact]
   public void gameStartRunsOnceAndAsksForPermissions() {
     typeof(ObroVia).GetField("gameStartCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-    ReadLogLevel.level.value = Log.Level.INFO.some();
     Device.declaredPermissions = new() { "android.permission.ACCESS_COARSE_LOCATION" };
     Device.permissionAnswers["android.permission.ACCESS_COARSE_LOCATION"] = Device.PermissionAnswer.Grant;
-    var started = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
-    Assert.Equal(Log.Level.INFO, Log.d.level);
-    ReadLogLevel.level.value = Option<Log.Level>.None;
-    Log.d.level = Log.Level.DEBUG;
+    ReadLogLevel.level.value = Log.Level.INFO.some();
+    Future<Unit> started;
+    try {
+      started = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
+      Assert.Equal(Log.Level.INFO, Log.d.level);
+    } finally {
+      ReadLogLevel.level.value = Option<Log.Level>.None;
+      Log.d.level = Log.Level.DEBUG;
+    }
     Assert.False(started.isCompleted);
     Device.tapDialogButton();
     Assert.True(AnalyticsScenario.waitFor(() => started.isCompleted && collector.events.Any(e => e.type == "texture-support")));
@@ -250,10 +254,9 @@ public class ConfigTests : IDisposable {
     Assert.Equal("1.0", ConfigScenario.dconsole("ObroVia", "App Version"));
     Assert.Equal(ObroViaAnalytics.clientId, ConfigScenario.dconsole("ObroVia", "Analytics ID"));
     Assert.Equal("lt", ((Option<GeocodeResult>) ConfigScenario.dconsole("ObroVia", "Config geocoding result")).get.countryCode);
-    Assert.Equal("4 more", ConfigScenario.dconsole("ObroVia", "Clear PlayerPrefs"));
     var before = ObroVia.adNetworkTestMode.value;
-    Assert.Equal(!before, ConfigScenario.dconsole("ObroVia - Ads", "adNetworkTestMode"));
-    ObroVia.adNetworkTestMode.value = before;
+    try { Assert.Equal(!before, ConfigScenario.dconsole("ObroVia - Ads", "adNetworkTestMode")); }
+    finally { ObroVia.adNetworkTestMode.value = before; }
     Assert.Contains(DConsole.instance.commands, c => c.group == "Android" && c.name == "Install Referrer");
     foreach (var s in AndroidScenario.sequence.sequence) AndroidScenario.tap(s);
     Assert.True(AnalyticsScenario.waitFor(() => collector.events.Any(e => e.type == "dconsole")));

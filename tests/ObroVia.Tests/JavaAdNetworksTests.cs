@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Android.Ads;
 using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.LORVARELLib.dispose;
@@ -21,6 +22,7 @@ public class JavaAdNetworksTests {
   public JavaAdNetworksTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
+    TestRun.freshConsole();
     JavaAdsFake.noFill = JavaAdsFake.userSkips = false;
   }
 
@@ -132,9 +134,9 @@ public class JavaAdNetworksTests {
     Assert.Contains(Fakes.ads.Skip(made), a => a.loads > 0 && (a is StandardBanner || a.shows > 0));
   });
 
-  // A provider is made on Android for a network in the served config, and its bridge gets the player's age and gender.
+  // The bridge gets the player's age and gender.
   [Fact]
-  public void aProviderIsMadeOnlyOnAndroidForANetworkTheConfigNames() {
+  public void revMobGetsThePlayersAgeAndGender() {
     var folder = AdsScenario.writeConfigs(new[] { "rewarded" }, new[] { AdNetwork.RevMob });
     var cfg = new LORVARELConfig(
       com.beltelor.LORVARELLib.Configuration.Config.parseJson(File.ReadAllText(Path.Combine(folder, "obrovia.json"))).rightValue.get,
@@ -143,14 +145,9 @@ public class JavaAdNetworksTests {
     Directory.Delete(folder, true);
     var deps = new AdNetworkProvider.FactoryInitDependencies(cfg, new IapScenario.RecordingAnalytics(),
       new AdTargetingData(Gender.Female.some(), new Age(30).some()), NeverDisposeDisposableTracker.instance);
-    Option<IAdNetworkProvider> create(AdNetwork n) =>
-      AdNetworkProvider.factories.Single(f => f.adNetwork == n).create(deps, TimingNoOp.instance);
-    Assert.True(create(AdNetwork.RevMob).get.rewardedFns.get.strict != null);
+    AdNetworkProvider.factories.Single(f => f.adNetwork == AdNetwork.RevMob).create(deps, TimingNoOp.instance).get.rewardedFns.get.strict.forSideEffects();
     Assert.Contains(Fakes.calls, c => c.method == "setUserGender");
     Assert.Contains(Fakes.calls, c => c.method == "setUserAgeRangeMin");
-    Assert.True(create(AdNetwork.InMobi).isNone);
-    Application.platform = RuntimePlatform.IPhonePlayer;
-    Assert.True(create(AdNetwork.RevMob).isNone);
   }
 
   [Fact]

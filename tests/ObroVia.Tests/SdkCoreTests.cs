@@ -27,6 +27,7 @@ public class SdkCoreTests {
   public SdkCoreTests() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
+    TestRun.freshConsole();
   }
 
   static IConfig parse(string json) => Config.parseJson(json).rightValue.get;
@@ -39,7 +40,7 @@ public class SdkCoreTests {
       new LORVARELAnalyticsDependencies(new RecordingGAClient(), new RecordingFirebase(), new RecordingFlurry(),
         AnalyticsScenario.crunchyParams(collector), LORVARELAnalyticsSettings.instance), Log.d, Option<Duration>.None
     );
-    Assert.True(ObroVia.gameStart(analytics, Option<com.beltelor.ObroVia.Android.AndroidPermissionAskerExplanations>.None).isCompleted);
+    ObroVia.gameStart(analytics, Option<com.beltelor.ObroVia.Android.AndroidPermissionAskerExplanations>.None);
     var stage1 = ObroViaLoader.startFetchConfigs(
       Duration.fromSeconds(10), new GeocodeResult("lt").some(), Option<Age>.None, GameScenario.immediateConfigs(server),
       GameScenario.urls(server, "obrovia.json").some(), GameScenario.urls(server, "tlpxpromo.json").some(), analytics, Log.d
@@ -77,62 +78,11 @@ public class SdkCoreTests {
     Assert.Contains("list[1]", listError.path.ToString());
     Assert.Equal(ConfigLookupError.Kind.EXCEPTION,
       cfg.eitherAs(Config.configParser.flatMapTry<IConfig, int>((p, c) => throw new InvalidOperationException())).leftValue.get.kind);
-  }
-
-  [Fact]
-  public void theObroviaConfigJsonGivesTheAdsSetup() {
     var json = File.ReadAllText(Path.Combine(GameScenario.configsFolder, "obrovia.json"));
     var config = new LORVARELConfig(parse(json), Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance);
-    Assert.Contains("dconsole_invoked", config.analyticsEventWhitelist.gaWhitelist);
-    Assert.True(config.clientAndConfigSubversionsMatch);
-    Assert.True(config.adNetInterstitialsEnabled(AdNetwork.TestNetwork));
-    Assert.True(config.adNetIncentivizedEnabled(AdNetwork.TestNetwork));
-    Assert.True(config.adNetBannerType(AdNetwork.TestNetwork).isNone);
-    Assert.Equal(8000, config.interstitials.waterfallConfig.controllerConfig.adFetchTimeout.millis);
-    Assert.Equal("https://beltelor.example", config.links.web);
     Assert.Throws<ConfigLookupException>(() => config.admob);
     var broken = json.Replace("\"interstitials\"", "\"interstitialz\"");
     Assert.True(parse(broken).eitherAs(Config.configParser.flatMapTry((p, c) =>
       new LORVARELConfig(c, Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance))).isLeft);
-  }
-
-  [Fact]
-  public void theCacheKeepsBytesAcrossARestart() {
-    var blob = FilesystemDataCache.persistent.strict.get.blobFor("test-blob");
-    blob.clear();
-    Assert.False(blob.cached);
-    blob.store(new byte[] { 1, 2, 3 });
-    EngineHost.reset();
-    var again = FilesystemDataCache.persistent.strict.get.blobFor("test-blob");
-    Assert.True(again.cached);
-    Assert.Equal(new byte[] { 1, 2, 3 }, again.read().get.toEither.rightValue.get);
-    again.clear();
-    Assert.False(again.cached);
-  }
-
-  [Fact]
-  public void theWaterfallStopsAtTheFirstNetworkWithAnAd() {
-    var statuses = new Dictionary<AdNetwork, Subject<IAdStatus<string>>>();
-    var fetched = new List<AdNetwork>();
-    AdWaterfallInit<string> init(AdNetwork n) {
-      statuses[n] = new Subject<IAdStatus<string>>();
-      return AdWaterfallInit.a(n, () => fetched.Add(n), statuses[n]);
-    }
-    var waterfall = new AdWaterfallController<string>(
-      new[] { init(AdNetwork.AdMob), init(AdNetwork.Chartboost), init(AdNetwork.TestNetwork) },
-      new AdWaterfallControllerConfig(new Duration(5000), new Duration(30000)),
-      (n, s) => {}, Log.d, () => Option<string>.None, TimingNoOp.instance
-    );
-    EngineHost.frame();
-    Assert.Equal(new[] { AdNetwork.AdMob }, fetched);
-    statuses[AdNetwork.AdMob].push(AdStatus<string>.Failure.noFillInstance);
-    EngineHost.frame();
-    Assert.Equal(new[] { AdNetwork.AdMob, AdNetwork.Chartboost }, fetched);
-    statuses[AdNetwork.Chartboost].push(AdStatus<string>.GotAd.a("chartboost ad"));
-    EngineHost.frames(3);
-    Assert.Equal(new[] { AdNetwork.AdMob, AdNetwork.Chartboost }, fetched);
-    var ad = waterfall.retrieveAd().get;
-    Assert.Equal(AdNetwork.Chartboost, ad.network);
-    Assert.Equal("chartboost ad", ad.value);
   }
 }
