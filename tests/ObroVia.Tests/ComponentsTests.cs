@@ -8,6 +8,7 @@ using Assets.modules.code_events.Triggers;
 using Assets.modules.legacy_block_bar;
 using Assets.modules.module_sounds;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.LORVARELLib.unity_serialization;
 using com.beltelor.ObroVia.Components;
@@ -31,6 +32,11 @@ public class ComponentsTests {
 
   CodeEvent[] probe(string label) =>
     new CodeEvent[] { events.add<CodeEventToUnityEvent>(("unityEvent", Scene.unityEvent(() => fired.Add(label)))) };
+
+  // The code events that the SDK keeps internal, named as a scene does.
+  static System.Type type(string name) => typeof(CodeEvent).Assembly.GetType("Assets.modules.code_events.Events." + name);
+  CodeEvent add(string name, params (string, object)[] fields) => (CodeEvent) events.add(type(name).FullName, fields);
+  static Transform[] clones(string name) => Object.FindObjectsOfType<Transform>().Where(t => t.name == name + "(Clone)").ToArray();
 
   [Fact]
   public void codeEventsDoTheirActions() {
@@ -318,5 +324,191 @@ public class ComponentsTests {
     crate.SendMessage("Reset");
     bodyType.onEvent();
     Assert.Equal(RigidbodyType2D.Static, body.bodyType);
+  }
+
+  [Fact]
+  public void randomDelayedRunsInItsRangeAndStopsWithItsObject() {
+    events.add<CodeEventRandomDelayed>(("codeEvents", probe("delayed")), ("delaySecondsFrom", 0.2f), ("delaySecondsTo", 0.4f)).onEvent();
+    var doomed = Scene.obj("Doomed").wake();
+    foreach (var label in new[] { "doomed", "detached" })
+      doomed.add<CodeEventRandomDelayed>(("codeEvents", probe(label)), ("delaySecondsFrom", 0.1f), ("delaySecondsTo", 0.1f),
+        ("runOnSelf", label == "doomed")).onEvent();
+    Object.Destroy(doomed);
+    run(0.15f);
+    Assert.Equal(new[] { "detached" }, fired);
+    run(0.3f);
+    Assert.Equal(new[] { "detached", "delayed" }, fired);
+  }
+
+  [Fact]
+  public void bodyEventsSetTypesAndVelocities() {
+    var a = Scene.obj("A").add<Rigidbody2D>(("velocity", new Vector2(1, 0)));
+    var b = Scene.obj("B").add<Rigidbody2D>(("velocity", new Vector2(0, 2)));
+    events.add<CodeEventBodyTypeMultiple>(("bodies", new[] { a, b }), ("type", RigidbodyType2D.Kinematic)).onEvent();
+    Assert.True(a.isKinematic && b.isKinematic);
+    add("InheritVelocityFromOtherRigidbody2D", ("bodyToInheritFrom", a), ("bodyToInheritFor", b)).onEvent();
+    Assert.Equal(new Vector2(1, 2), b.velocity);
+
+    var own = events.add<Rigidbody2D>();
+    add("RandomForce", ("from", new Vector2(1, 1)), ("to", new Vector2(2, 2))).onEvent();
+    add("RandomForce", ("forceToApply", a), ("from", new Vector2(-1, 0)), ("to", new Vector2(-1, 0))).onEvent();
+    add("RandomForceMultiple", ("forceToApply", new[] { b, b }), ("from", new Vector2(0, 5)), ("to", new Vector2(0, 10))).onEvent();
+    var dt = Time.fixedDeltaTime;
+    Assert.All(new[] { own.velocity.x, own.velocity.y }, v => Assert.InRange(v, dt, 2 * dt));
+    Assert.Equal(new Vector2(1 - dt, 0), a.velocity);
+    Assert.InRange(b.velocity.y - 2, 10 * dt, 20 * dt);
+  }
+
+  [Fact]
+  public void transformEventsPlaceAndDetachTheirTargets() {
+    var parent = Scene.obj("Parent", position: new Vector3(10, 0, 0)).wake();
+    var child = Scene.obj("Child", parent.transform);
+    var kept = Scene.obj("Kept", parent.transform);
+    events.add<CodeEventSetLocalPosition>(("target", child.transform), ("localPosition", new Vector3(1, 2, 3))).onEvent();
+    var holder = Scene.obj("Holder").wake();
+    holder.add<CodeEventSetNullParent>(("target", child.transform), ("destroyTargetWhenThisGetsDestroyed", true)).onEvent();
+    holder.add<CodeEventSetNullParent>(("target", kept.transform)).onEvent();
+    Assert.True(child.transform.parent == null && kept.transform.parent == null);
+    Assert.Equal(new Vector3(11, 2, 3), child.transform.position);
+    Object.Destroy(holder);
+    run(0.02f);
+    Assert.True(child == null && kept != null);
+  }
+
+  [Fact]
+  public void enableDisableAndParticleEventsSwitchTheirTargets() {
+    var collider2D = events.add<BoxCollider2D>();
+    var collider = events.add<BoxCollider>();
+    var audio = events.add<AudioSource>();
+    events.add<EnableDisableBehaviour>(("Behaviour", audio)).onEvent();
+    events.add<EnableDisableCollider>(("Collider", collider)).onEvent();
+    events.add<EnableDisableCollider2D>(("Collider", collider2D)).onEvent();
+    Assert.Equal(new[] { false, false, false }, new[] { audio.enabled, collider.enabled, collider2D.enabled });
+    var target = Scene.obj("Inactive");
+    var enable = events.add<EnableDisableGameObject>(("_gameObject", target), ("_enabled", true));
+    enable.onEvent();
+    enable.onEvent();
+    Assert.True(target.activeSelf);
+
+    var particles = events.add<ParticleSystem>();
+    events.add<CodeEventParticlesGravityModifier>(("target", particles), ("value", 0.25f)).onEvent();
+    events.add<ParticleSystemStartStop>(("ParticleSystem", particles), ("ShouldStart", true)).onEvent();
+    Assert.True(particles.isPlaying && particles.main.gravityModifierMultiplier == 0.25f);
+    events.add<ParticleSystemStartStop>(("ParticleSystem", particles)).onEvent();
+    Assert.False(particles.isPlaying);
+  }
+
+  [Fact]
+  public void blockRunsAllSelectRandomOneAndCooldownThrottles() {
+    events.add<EventBlock>(("events", probe("a").Concat(probe("b")).ToArray())).onEvent();
+    var select = events.add<SelectRandom>(("events", probe("x").Concat(probe("y")).ToArray()));
+    for (var i = 0; i < 20; i++) select.onEvent();
+    Assert.Equal(new[] { "a", "b" }, fired.Take(2));
+    Assert.Equal(new[] { 2, 20 }, new[] { fired.Skip(2).Distinct().Count(), fired.Count - 2 });
+
+    fired.Clear();
+    var cooldown = events.add<UnityEventWithCooldown>(("cooldownSeconds", 1f), ("evt", Scene.unityEvent(() => fired.Add("cool"))));
+    foreach (var wait in new[] { 1.1f, 0.5f, 0.6f }) {
+      run(wait);
+      cooldown.onEvent();
+    }
+    Assert.Equal(2, fired.Count);
+  }
+
+  [Fact]
+  public void logOffsetDestroyAndVibrateEventsReachTheHost() {
+    var logs = new List<(string, LogType)>();
+    Application.LogCallback cb = (m, _, t) => logs.Add((m, t));
+    Application.logMessageReceived += cb;
+    events.add<LogMessage>(("Message", "careful"), ("Level", Log.Level.WARN)).onEvent();
+    Application.logMessageReceived -= cb;
+    Assert.Contains(("[WARN] careful", LogType.Warning), logs);
+
+    var move = events.add<MoveCameraOffsetOverTime>();
+    var pushed = new List<MoveCameraOffsetOverTime>();
+    var sub = MoveCameraOffsetOverTime.onEvent_.subscribe(pushed.Add);
+    move.onEvent();
+    sub.Dispose();
+    Assert.Same(move, pushed.Single());
+
+    var doomed = Scene.obj("Doomed").wake();
+    doomed.add(type("OnDestroyEvent").FullName, ("codeEvents", probe("destroyed")));
+    Object.Destroy(doomed);
+    run(0.02f);
+    Assert.Equal(new[] { "destroyed" }, fired);
+
+    add("VibrateDeviceEvent").onEvent();
+    Assert.Equal(1, EngineHost.vibrations);
+  }
+
+  [Fact]
+  public void randomSpawnsCloneFromTheirPools() {
+    var (coin, gem, spot) = (Scene.obj("Coin").wake(), Scene.obj("Gem").wake(), Scene.obj("Spot", position: Vector3.up).wake().transform);
+    events.transform.position = new Vector3(5, 0, 0);
+    add("RandomSpawn", ("toSpawn", new[] { coin, gem }), ("counToSpawnFrom", 2), ("counToSpawnTo", 4), ("inObject", true)).onEvent();
+    var spawned = clones("Coin").Concat(clones("Gem")).ToArray();
+    Assert.InRange(spawned.Length, 2, 3);
+    Assert.Single(spawned.Select(t => t.name).Distinct());
+    Assert.All(spawned, t => Assert.True(t.parent == events.transform && t.position == events.transform.position));
+
+    var (red, blue) = (Scene.obj("Red").wake(), Scene.obj("Blue").wake());
+    var at = Scene.make(type("RandomSpawnOnlyOnce"), "SpawnInfo", ("position", spot));
+    add("RandomSpawnOnlyOnce", ("objectPool", new[] { red, blue }), ("spawnTimes", new[] { at, at })).onEvent();
+    Assert.Equal(new[] { 1, 1 }, new[] { clones("Red").Length, clones("Blue").Length });
+    var specific = Scene.make(type("RandomSpawnSpecific"), "SpecifiedObject", ("toSpawn", new[] { blue }), ("counToSpawnFrom", 1),
+      ("counToSpawnTo", 3), ("position", spot));
+    add("RandomSpawnSpecific", ("objects", new[] { specific })).onEvent();
+    Assert.InRange(clones("Blue").Length, 2, 3);
+    Assert.All(clones("Red").Concat(clones("Blue")), t => Assert.Equal(spot.position, t.position));
+  }
+
+  [Fact]
+  public void spawnFillsItsAreaAndSpawnBodyPushesAlongTheSpot() {
+    events.transform.position = new Vector3(5, 0, 0);
+    events.add<Spawn>(("toSpawn", Scene.obj("Coin").wake()), ("counToSpawnFrom", 3), ("counToSpawnTo", 4), ("scaleSpawnedObject", true),
+      ("scaleTo", 2f), ("inArea", new UnityOptionVector3(Some.a(new Vector3(1, 1, 0))))).onEvent();
+    Assert.Equal(3, clones("Coin").Length);
+    var area = new Bounds(events.transform.position, new Vector3(2, 2, 0));
+    Assert.All(clones("Coin"), t => Assert.True(area.Contains(t.position) && t.position != area.center && t.localScale == Vector3.one * 2));
+
+    var spot = Scene.obj("Spot", position: Vector3.up).wake().transform;
+    spot.rotation = Quaternion.Euler(0, 0, 90);
+    add("SpawnBodyWithForce", ("go", Scene.obj("Ball").wake().add<Rigidbody2D>()), ("position", spot),
+      ("forceMode", ForceMode2D.Impulse), ("forceFrom", 3f), ("forceTo", 3f)).onEvent();
+    var shot = clones("Ball").Single().GetComponent<Rigidbody2D>();
+    Assert.Equal(spot.position, shot.transform.position);
+    Assert.True((shot.velocity - new Vector2(0, 3)).magnitude < 0.001f);
+  }
+
+  [Fact]
+  public void tagCollisionAndTriggerTagEventsFireForTheTag() {
+    var zone = Scene.obj("Zone");
+    var zoneCollider = zone.add<BoxCollider2D>();
+    zone.add<UnityEventOnTagCollisionEnter>(("tag", "Player"), ("onlyOnce", false), ("codeEvents", probe("enter")));
+    zone.add<UnityEventOnTagCollisionExit>(("tag", "Player"), ("codeEvents", probe("exit")));
+    var spark = events.add("Assets.modules.code_events.EventsGameObject.Spawn", ("toSpawn", Scene.obj("Spark").wake()), ("inCollidingObject", true));
+    zone.add<UnityEventOnTriggerTag>(("tag", "Player"), ("unityEvent", Scene.unityEvent(() => fired.Add("trigger"))),
+      ("codeEvents", probe("trigger code")), ("codeEventCollision", new[] { spark }));
+    zone.wake();
+    var player = Scene.obj("Player", position: new Vector3(3, 0, 0)).wake();
+    player.tag = "Player";
+    var playerCollider = player.add<BoxCollider2D>();
+    foreach (var c in new[] { Scene.obj("Rock").wake().add<BoxCollider2D>(), playerCollider, playerCollider }) {
+      EngineHost.collisionEnter2D(c, zoneCollider);
+      EngineHost.collisionExit2D(c, zoneCollider);
+      EngineHost.triggerEnter2D(c, zoneCollider);
+    }
+    Assert.Equal(new[] { "enter", "exit", "trigger code", "trigger", "enter" }, fired);
+    Assert.True(playerCollider.bounds.Contains(clones("Spark").Single().position));
+  }
+
+  [Fact]
+  public void soundEffectPlayerPlaysOnEnableAtItsPositionsVolume() {
+    Scene.obj("Quiet").add<SoundEffectPlayer>(("soundInfo", sound("quiet", 0.2f))).gameObject.wake();
+    var far = Scene.obj("Far", position: new Vector3(10, 0, 0)).add<SoundEffectPlayer>(("soundInfo", sound("far", 0.2f)), ("playOnEnable", true));
+    SoundEffectPlayer.volumeFromPosition = p => 1 - p.x / 20;
+    try { far.gameObject.wake(); }
+    finally { SoundEffectPlayer.volumeFromPosition = _ => 1f; }
+    Assert.Equal(0.5f, playing().Single().volume, 3);
   }
 }
