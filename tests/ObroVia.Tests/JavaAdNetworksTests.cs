@@ -150,6 +150,12 @@ public class JavaAdNetworksTests {
     Assert.Contains(Fakes.calls, c => c.method == "setUserAgeRangeMin");
   }
 
+  // The served skip mode reaches the interstitial bridge.
+  [Fact]
+  public void inneractiveInterstitialsTakeTheSkipMode() => withAds("inneractive", "interstitial", (ads, analytics, net) =>
+    Assert.Equal((int) InneractiveInterstitialSkip.Mode.MinTime, Fakes.ads.OfType<Android.com.beltelor.inneractive.interstitial.Interstitial>().Single().args.Last())
+  );
+
   [Fact]
   public void anExpandedInneractiveBannerBlocksUIInput() => withAds("inneractive", "banner", (ads, analytics, net) => {
     ads.showBanner("level");

@@ -94,7 +94,7 @@ namespace com.beltelor.ObroVia.Configuration {
     ));
     public InneractiveCfg inneractive => sub("inneractive", c => new InneractiveCfg(
       c.getString("banner-app-id"), c.getString("interstitial-app-id"), c.getInt("banner-refresh-interval"),
-      c.optString("keywords"), c.getBool("is-portrait"), enumValue<InneractiveInterstitialSkip.Mode>(c, "skip-mode"),
+      c.optString("keywords"), c.getBool("is-portrait"), InneractiveInterstitialSkip.parse(c.getString("skip-mode")),
       c.getBool("preload-banner")
     ));
     public InMobiCfg inMobi => sub("inmobi", c => new InMobiCfg(
