@@ -67,6 +67,13 @@ namespace Android {
       android.os.Environment.reset();
     }
 
+    // Runs a callback to the app on a thread of the Java side, as Android does, and waits for it.
+    internal static void onJavaThread(System.Action callback) {
+      var thread = new System.Threading.Thread(() => callback());
+      thread.Start();
+      thread.Join();
+    }
+
     // Called by EngineHost.frame: answers the permission requests the user has an answer for.
     internal static void frame() => com.unity3d.player.UnityPermissions.deliver();
   }

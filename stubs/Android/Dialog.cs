@@ -16,10 +16,10 @@ namespace Android.android.app {
     public void show() => Device.shownDialog = this;
     public void dismiss() { if (Device.shownDialog == this) Device.shownDialog = null; }
 
-    // Android dismisses the dialog when a button is tapped.
+    // Android dismisses the dialog when a button is tapped, and calls the listener on its UI thread.
     internal void tapPositive() {
       dismiss();
-      positiveListener?.Invoke("onClick", new object[] { this, BUTTON_POSITIVE });
+      Device.onJavaThread(() => positiveListener?.Invoke("onClick", new object[] { this, BUTTON_POSITIVE }));
     }
 
     public class Builder {

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Java permission helper (com.unity3d.player.UnityPermissions): answers requests on the next frame, from Device.permissionAnswers.
+// Stand-in for Unity's Java permission helper (com.unity3d.player.UnityPermissions): answers requests on the next frame,
+// from Device.permissionAnswers, on a Java thread.
 using System.Collections.Generic;
 using Android.android.app;
 using UnityEngine;
@@ -20,11 +21,11 @@ namespace Android.com.unity3d.player {
         pending.Remove((p, callbacks));
         var answer = granted ? Device.PermissionAnswer.Grant : Device.permissionAnswers[p];
         if (answer == Device.PermissionAnswer.Grant) Device.grantedPermissions.Add(p);
-        callbacks?.Invoke(answer switch {
+        Device.onJavaThread(() => callbacks?.Invoke(answer switch {
           Device.PermissionAnswer.Grant => "onPermissionGranted",
           Device.PermissionAnswer.Deny => "onPermissionDenied",
           _ => "onPermissionDeniedAndDontAskAgain"
-        }, new object[] { p });
+        }, new object[] { p }));
       }
     }
 

@@ -20,10 +20,12 @@ namespace com.beltelor.ObroVia.Android {
       if (notGranted.Length == 0) return Future.successful(F.unit);
 
       var future = Future<Unit>.async(out var promise);
+      // The answers are queued from Android's threads: the behaviour that runs them is made now, on the main thread.
+      _ = ASync.behaviour;
       void request() {
         var unanswered = notGranted.Length;
         var callbacks = new PermissionCallbacks();
-        void answered(string _) { if (--unanswered == 0) promise.complete(F.unit); }
+        void answered(string _) => ASync.OnMainThread(() => { if (--unanswered == 0) promise.complete(F.unit); });
         callbacks.PermissionGranted += answered;
         callbacks.PermissionDenied += answered;
         callbacks.PermissionDeniedAndDontAskAgain += answered;
@@ -33,7 +35,7 @@ namespace com.beltelor.ObroVia.Android {
         new AlertDialog.Builder(AndroidActivity.current)
           .setTitle(explanations.dialogTitle)
           .setMessage(content)
-          .setPositiveButton(explanations.dialogOkButtonText, request)
+          .setPositiveButton(explanations.dialogOkButtonText, () => ASync.OnMainThread(request))
           .setCancelable(false)
           .create().show()
       ));
