@@ -85,4 +85,14 @@ public class SdkCoreTests {
     Assert.True(parse(broken).eitherAs(Config.configParser.flatMapTry((p, c) =>
       new LORVARELConfig(c, Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance))).isLeft);
   }
+
+  // Off Android and the editor the app version tag is null: the fetched config is cached with it all the same.
+  [Fact]
+  public void aConfigFetchedWithoutAnAppVersionIsCached() {
+    var url = new ConfigFetcher.UrlWithContext(new Uri("http://127.0.0.1/obrovia.json"),
+      ImmutableArray.Create(F.t("app-ver", (string) null), F.t("build", "debug")), ImmutableArray<Tpl<string, string>>.Empty);
+    var cached = ConfigJsonWithURL.serializedRW.serialize(new ConfigJsonWithURL("{}", url));
+    var read = ConfigJsonWithURL.serializedRW.deserialize(cached, 0).get.value;
+    Assert.Equal(("{}", url), (read.json, read.url));
+  }
 }
