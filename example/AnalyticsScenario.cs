@@ -2,8 +2,11 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using com.beltelor.Cryptography;
 using com.beltelor.GoogleAnalytics;
+using com.beltelor.LORVARELLib.Android;
+using com.beltelor.LORVARELLib.Android.Bindings.com.google.android.gms.ads.identifier;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
@@ -51,10 +54,13 @@ public static class AnalyticsScenario {
   public static void run() {
     EngineHost.reset();
     using (var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray())) {
+      // The game came from a campaign link: the maker's receiver kept the install referrer, and the game's GA client
+      // is wrapped to carry it.
+      Android.Device.sharedPreferences("LORVAREL").edit().putString("referrer", "utm_source=google&utm_campaign=launch").commit();
       var ga = new RecordingGAClient();
       LORVARELAnalyticsSettings.instance.gaWhitelist.value = ImmutableHashSet.Create("dconsole_invoked");
       var stack = new LORVARELAnalyticsStack(
-        new LORVARELAnalyticsDependencies(ga, new RecordingFirebase(), new RecordingFlurry(), crunchyParams(collector),
+        new LORVARELAnalyticsDependencies(new LORVARELAnalyticsGAClient(ga), new RecordingFirebase(), new RecordingFlurry(), crunchyParams(collector),
           LORVARELAnalyticsSettings.instance),
         Log.d, 10.seconds().some()
       );
@@ -97,6 +103,10 @@ public static class AnalyticsScenario {
       report(stack, new AE_XPromo_ListingOpened("main-menu", AE_XPromo_ListingOpened.Kind.Normal));
       report(stack, new AE_Bootup(LastSessionData.now.some(), new Age(9).some(), Gender.Female.some()));
       report(stack, new AE_Retention(DateTime.Now.AddDays(-3), DateTime.Now.AddHours(-5).some()));
+      // The advertising id blocks, so the game asks for it off the main thread.
+      var adInfo = Task.Run(() => AdvertisingIdClient.getAdvertisingIdInfo(AndroidActivity.current)).Result;
+      foreach (var e in AE_DataMonetization.createForAndroid(adInfo, false, ImmutableArray.Create("Player@Example.com"), "Dalvik/2.1.0".some()))
+        report(stack, e);
       printCollected(collector, before);
 
       section("Devel stack: logs every event, sends only Crunchy");

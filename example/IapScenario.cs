@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Reflection;
+using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.ObroVia.Analytics;
@@ -11,6 +12,7 @@ using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.sweet_pricing;
 using com.beltelor.ObroVia.tlpiab;
 using OnePF;
+using Servers;
 using UnityEngine;
 using SweetPricingSdk = Android.com.sweetpricing.SweetPricing;
 
@@ -109,6 +111,12 @@ public static class IapScenario {
     startDevice();
     EngineHost.printLogs = false;
     var c = new Catalogue();
+    // The game's analytics stack, with the Crunchy collector; the config's GA whitelist names the billing events.
+    using var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
+    AdsScenario.PrintingAnalytics stack() {
+      LORVARELAnalyticsSettings.instance.gaWhitelist.value = ImmutableHashSet.Create("tlpiab_purchase", "tlpiab_query_skus_error");
+      return AdsScenario.analytics(collector);
+    }
 
     section("1. Catalogue");
     var broken = new PermanentIAP(new IAPListing { title = "  " }, new Price(50), " ", F.none<SweetPricingGroup>());
@@ -133,7 +141,7 @@ public static class IapScenario {
     say($"allSkusForStore(GooglePlay, sp off): {string.Join(", ", c.removeAds.allSkusForStore(google, false))}");
 
     section("3. Billing start");
-    var analytics = new RecordingAnalytics();
+    var analytics = stack();
     Application.isEditor = true;
     say($"in the editor: {describe(create(analytics, c, googlePlay.some()))}");
     Application.isEditor = false;
@@ -149,7 +157,7 @@ public static class IapScenario {
     section("4. Inventory");
     foreach (var iap in c.all) say($"{iap}: {await(iap == c.vip ? supported.get.getState(iap).storePrice : iab.getState(iap).storePrice, 300, 0.5f)}");
     say($"store calls (the first failed with response 6, tried again 2 s later): {string.Join("; ", AppStore.calls.Where(s => s.StartsWith("query")))}");
-    var failing = new RecordingAnalytics();
+    var failing = stack();
     startDevice();
     for (var i = 0; i < 5; i++) AppStore.queryFailures.Enqueue("(response: -1001:Remote exception during initialization)");
     await(create(failing, c, googlePlay.some()).billingSupported);
@@ -158,7 +166,7 @@ public static class IapScenario {
 
     section("5. Purchase");
     startDevice();
-    analytics = new RecordingAnalytics();
+    analytics = stack();
     iab = create(analytics, c, googlePlay.some());
     supported = await(iab.billingSupported).get;
     await(supported.get.getState(c.coins).storePrice);
@@ -169,6 +177,9 @@ public static class IapScenario {
     say($"second = {await(second)}");
     foreach (var e in analytics.events.OfType<AE_TLPIAB_Purchase>())
       say($"reported {e.eventName}: sku {e.sku}, error {e.error.map(err => $"{err.errorNo} {err.errorMsg}")}");
+    AnalyticsScenario.waitFor(() => collector.events.Count(e => e.type == "tlpiab-purchase") == 2);
+    foreach (var e in collector.events.Where(e => e.type.StartsWith("tlpiab")))
+      say($"Crunchy got {e.type}: {string.Join("&", e.query.Where(kv => kv.Key == "sku" || kv.Key == "errorNo").Select(kv => $"{kv.Key}={kv.Value}"))}");
 
     section("6. Consume and restore");
     say("consume: no purchase result to consume, every purchase ended unpaid");

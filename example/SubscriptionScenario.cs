@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.tlpiab;
 using com.beltelor.ObroVia.tlpiab.subscriptions;
@@ -31,7 +33,7 @@ public static class SubscriptionScenario {
   public static string downloads => Path.Combine(AndroidStorage.externalStorageDirectory, AndroidStorage.DIRECTORY_DOWNLOADS);
 
   // As the game starts it: billing first, then the handler for its subscriptions.
-  public static ISubscriptionHandler create(IapScenario.RecordingAnalytics analytics, IapScenario.Catalogue c, ITLPIAB iab = null) {
+  public static ISubscriptionHandler create(LORVARELAnalytics analytics, IapScenario.Catalogue c, ITLPIAB iab = null) {
     iab ??= IapScenario.create(analytics, c, IapScenario.googlePlay.some());
     var handler = SubscriptionHandler.factory.get(iab, "vip", new[] { c.vip }, analytics);
     DConsole.instance.onShow += handler.registerInDebugConsole;
@@ -51,7 +53,8 @@ public static class SubscriptionScenario {
     using var server = new SubscriptionServer();
     SubscriptionServerSettings.url = server.url;
     var c = new IapScenario.Catalogue();
-    var analytics = new IapScenario.RecordingAnalytics();
+    using var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
+    var analytics = AdsScenario.analytics(collector);
 
     section("1. Factory");
     say($"Android with {GeneratedBuildInfo.iapStore.get}: factory {(SubscriptionHandler.factory.isSome ? "given" : "none")}");

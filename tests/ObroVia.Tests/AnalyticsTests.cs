@@ -7,6 +7,8 @@ using System.Text;
 using Assets.modules.legal_gates;
 using com.beltelor.Cryptography;
 using com.beltelor.GoogleAnalytics;
+using com.beltelor.LORVARELLib.Android;
+using com.beltelor.LORVARELLib.Android.Bindings.com.google.android.gms.ads.identifier;
 using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Data;
@@ -132,16 +134,23 @@ public class AnalyticsTests : IDisposable {
       new AE_LoaderFunnel("Pixel 9", "Mali-G715", "Android 15", "load-configs", 2, 350),
       new AE_XPromo_Game(AE_XPromo_Game.Kind.ClickedInstall, "com.beltelor.other"),
       new AE_XPromo_ListingOpened("main-menu", AE_XPromo_ListingOpened.Kind.Link),
-      new AE_Bootup(LastSessionData.now.withLastBootup(DateTime.Now.AddSeconds(-50)).withLastActivity(DateTime.Now.AddSeconds(-20)).some(), new Age(9).some(), Gender.Female.some())
+      new AE_Bootup(LastSessionData.now.withLastBootup(DateTime.Now.AddSeconds(-50)).withLastActivity(DateTime.Now.AddSeconds(-20)).some(), new Age(9).some(), Gender.Female.some()),
+      new AE_TLPIAB_Subscription("vip_monthly"),
+      AE_DataMonetization.createForAndroid(AdvertisingIdClient.getAdvertisingIdInfo(AndroidActivity.current), false,
+        ImmutableArray.Create(" Player@Example.com"), "Dalvik".some()).get
     }) Assert.True(crunchyResult(analytics.report(e)));
     string param(int i, string key) => collector.events[i].query[key];
-    Assert.Equal(new[] { "loader-funnel", "xpromo-game", "xpromo-listing", "bootup" }, collector.events.Skip(2).Select(e => e.type));
+    Assert.Equal(new[] { "loader-funnel", "xpromo-game", "xpromo-listing", "bootup", "tlpiab-subscription", "data-monetization" }, collector.events.Skip(2).Select(e => e.type));
     Assert.Equal(("Pixel 9", "Mali-G715", "Android 15", "load-configs", "2", "350"),
       (param(2, "device_model"), param(2, "graphics_device_name"), param(2, "os_version"), param(2, "step_name"), param(2, "step_index"), param(2, "time_taken_ms")));
     Assert.Equal(("InstallBtn", "com.beltelor.other", "main-menu", "Link"), (param(3, "kind"), param(3, "game"), param(4, "from"), param(4, "kind")));
     Assert.Equal(("9", "female"), (param(5, "age"), param(5, "gender")));
     Assert.InRange(long.Parse(param(5, "last_bootup")), 49, 51);
     Assert.InRange(long.Parse(param(5, "last_activity")), 19, 21);
+    Assert.Equal(("tlpiab-subscription", "vip_monthly"), (collector.events[6].type, param(6, "sku")));
+    var body = collector.events[7].form;
+    Assert.Equal((Android.Device.advertisingId, "adid", "false", "Dalvik"), (body["id"], body["id_kind"], body["opted_out"], body["system_ua"]));
+    Assert.Equal(AE_DataMonetization.HashedEmail.fromEmail("player@example.com").asString(), body["hashed_emails"]);
   }
 
   [Fact]
@@ -166,6 +175,13 @@ public class AnalyticsTests : IDisposable {
     consent = LegalGatesScenario.consentGate();
     age = LegalGatesScenario.ageGate();
     Assert.Equal(new DateTime(1999, 12, 31), LegalGatesInitProcess.startConsentGate(consent, age, analytics).value.get);
+  }
+
+  [Fact]
+  public void theGamesGAClientCarriesTheInstallReferrer() {
+    var hits = new RecordingGAClient();
+    new LORVARELAnalyticsGAClient(hits).Event(new GAEvent("e"));
+    Assert.Equal("run", ((GAEvent) hits.hits.Single()).referrer.get.campaignName.get);
   }
 
   [Fact]

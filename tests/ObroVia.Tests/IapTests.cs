@@ -1,13 +1,18 @@
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Linq;
+using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.sweet_pricing;
 using com.beltelor.ObroVia.tlpiab;
 using OnePF;
+using Servers;
 using UnityEngine;
 using Xunit;
 using SweetPricingSdk = Android.com.sweetpricing.SweetPricing;
@@ -26,8 +31,8 @@ public class IapTests {
   static A done<A>(Future<A> f) => IapScenario.await(f).get;
 
   // Billing started on Google Play, with the inventory fetched.
-  ITLPSupportedIAB start() {
-    var iab = done(IapScenario.create(analytics, c, google).billingSupported).get;
+  ITLPSupportedIAB start(LORVARELAnalytics stack = null) {
+    var iab = done(IapScenario.create(stack ?? analytics, c, google).billingSupported).get;
     done(iab.getState(c.coins).storePrice);
     return iab;
   }
@@ -197,5 +202,21 @@ public class IapTests {
   public void storeViewReachesSweetPricing() {
     start().trackStoreView();
     Assert.Equal(new[] { "trackStoreView" }, SweetPricingSdk.tracked.Select(t => t.method));
+  }
+
+  [Fact]
+  public void aPurchaseReachesEveryBackEnd() {
+    using var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
+    var (ga, firebase, flurry) = (new RecordingGAClient(), new RecordingFirebase(), new RecordingFlurry());
+    LORVARELAnalyticsSettings.instance.gaWhitelist.value = ImmutableHashSet.Create("tlpiab_purchase");
+    var stack = new LORVARELAnalyticsStack(new LORVARELAnalyticsDependencies(
+      ga, firebase, flurry, AnalyticsScenario.crunchyParams(collector), LORVARELAnalyticsSettings.instance
+    ), Log.d, Option<Duration>.None);
+    done(start(stack).purchase(c.coins));
+    Assert.Equal("GAEvent[category: tlpiab_purchase, action: error, label: User canceled, referrer: None]", ga.hits.Single().ToString());
+    Assert.Equal("FirebaseEvent[tlpiab_purchase: sku='coins_small', errorNo=-1005, error='User canceled']", firebase.events.Single().ToString());
+    Assert.Equal("tlpiab_purchase sku=coins_small, errorNo=-1005, error=User canceled", flurry.events.Single());
+    Assert.True(AnalyticsScenario.waitFor(() => collector.events.Count == 1));
+    Assert.Equal(("tlpiab-purchase", "coins_small", "-1005"), (collector.events[0].type, collector.events[0].query["sku"], collector.events[0].query["errorNo"]));
   }
 }

@@ -12,6 +12,8 @@ static class TestRun {
   [ModuleInitializer]
   internal static void start() {
     Application.persistentDataPath = Path.Combine(folder, "persistent");
+    // The device was installed from a campaign link: the maker's receiver kept the install referrer.
+    Android.Device.sharedPreferences("LORVAREL").edit().putString("referrer", "utm_source=tests&utm_campaign=run").commit();
     AppDomain.CurrentDomain.ProcessExit += (_, _) => {
       try { Directory.Delete(folder, true); } catch (IOException) {}
     };
