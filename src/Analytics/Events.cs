@@ -3,6 +3,7 @@ using com.beltelor.GoogleAnalytics;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
 using static com.beltelor.ObroVia.AdNetworks.AdNetwork_;
+using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using static com.beltelor.LORVARELLib.Functional.F;

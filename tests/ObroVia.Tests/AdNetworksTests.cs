@@ -35,8 +35,8 @@ public class AdNetworksTests : IDisposable {
 
   public void Dispose() => host(clicks: false);
 
-  // The networks whose SDKs have no click event.
-  static readonly AdNetwork[] noClicks = { AdNetwork.AdColony, AdNetwork.UnityAds, AdNetwork.Kidoz };
+  // The networks whose interstitials tell no click, and Unity Ads, whose interstitials tell nothing.
+  static readonly AdNetwork[] noClicks = { AdNetwork.AdColony, AdNetwork.AppLovin, AdNetwork.Kidoz };
 
   // What each SDK stand-in recorded from the adapter's init.
   static readonly Dictionary<AdNetwork, Fn<string>> initValue = new() {
@@ -124,8 +124,8 @@ public class AdNetworksTests : IDisposable {
     foreach (var kind in kinds) {
       AndroidScenario.startOnDevice();
       var clicked = noClicks.Contains(network) ? new string[0] : new[] { "Clicked" };
-      var shown = kind == AdType.Interstitial ? new[] { "show", "Shown" }.Concat(clicked).Append("Closed")
-        : new[] { kind == AdType.Banner ? "show" : "watched Some(True)" };
+      var told = network == AdNetwork.UnityAds ? new string[0] : new[] { "Shown" }.Concat(clicked).Append("Closed");
+      var shown = kind == AdType.Interstitial ? told.Prepend("show") : new[] { kind == AdType.Banner ? "show" : "watched Some(True)" };
       Assert.Equal(new[] { "Start", "Done" }.Concat(shown), serve(network, kind));
       foreach (var recorded in initValue.GetValueOrDefault(network).opt())
         Assert.Contains($"\"{recorded()}\"", File.ReadAllText(Path.Combine(GameScenario.configsFolder, "ad-networks", network.name() + ".json")));

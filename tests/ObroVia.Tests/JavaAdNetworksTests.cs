@@ -55,9 +55,10 @@ public class JavaAdNetworksTests {
       if (kind == "interstitial") {
         Assert.Equal(net, ads.showInterstitial("menu").get);
         EngineHost.frames(5);
-        // Amazon tells only the dismissal of an interstitial.
-        Assert.Equal(net == AdNetwork.Amazon ? new[] { AdEvent.Closed } : new[] { AdEvent.Shown, AdEvent.Closed },
-          analytics.events.OfType<AE_LORVARELAds_InterstitialDisplayed>().Where(e => e.network == net).Select(e => e.evt));
+        // Amazon and Aerserv tell no interstitial events; a YouAPPi video tells its start, and its end only when skipped.
+        var told = name == "amazon" || name.StartsWith("aerserv") ? new AdEvent[0]
+          : name == "youappi-video" ? new[] { AdEvent.Shown } : new[] { AdEvent.Shown, AdEvent.Closed };
+        Assert.Equal(told, analytics.events.OfType<AE_LORVARELAds_InterstitialDisplayed>().Where(e => e.network == net).Select(e => e.evt));
       }
       else if (kind == "rewarded") Assert.True(watched(ads, net));
       else {

@@ -95,10 +95,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             NETWORK,
             cache: // we don't have a way to get network callback on presentation
               () => {},
-            show: report => Advertisement.Show(cfg.zoneId, new ShowOptions { resultCallback = result => {
-              interstitialShowOptions.resultCallback(result);
-              if (result != ShowResult.Failed) { report(AdEvent.Shown); report(AdEvent.Closed); }
-            }}),
+            show: _ => Advertisement.Show(cfg.zoneId, interstitialShowOptions),
             cacheResult: initStateChecker(
               () => Advertisement.GetPlacementState(cfg.zoneId), "interstitial"
             ),

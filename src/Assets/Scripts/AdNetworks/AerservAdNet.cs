@@ -94,11 +94,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
             data.cfg.interstitialPlacementId, data.interstitialListener,
   	        ObroVia.adNetworkTestMode.value
           );
-          var events = new SingleSubscriberAdEventListeners();
-          data.interstitialListener.otherEvent += evt => { if (evt == "AD_IMPRESSION") events.shown(); else if (evt == "AD_DISMISSED") events.closed(); };
           return standardInterstitialFns(
             NETWORK, interstitial,
-            createCacheResult(data.interstitialListener), events
+            createCacheResult(data.interstitialListener)
           );
         },
         setupRewarded: data => {

@@ -195,15 +195,11 @@ namespace com.beltelor.ObroVia.AdNetworks {
           data.cfg.preloadBanners,
           filterCacheResultsWhileShowing: false
         ),
-        setupInterstitials: data => {
-          var events = new SingleSubscriberAdEventListeners();
-          data.interstitialListener.adDismissed += events.closed;
-          return standardInterstitialFns(
-            NETWORK,
-            new AmazonInterstitial(data.interstitialListener, AdTargetingOptions.defaultOptions),
-            registerListeners(data.interstitialListener), events
-          );
-        }
+        setupInterstitials: data => standardInterstitialFns(
+          NETWORK,
+          new AmazonInterstitial(data.interstitialListener, AdTargetingOptions.defaultOptions),
+          registerListeners(data.interstitialListener)
+        )
       );
 
     static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {

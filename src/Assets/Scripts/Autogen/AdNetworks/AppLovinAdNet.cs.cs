@@ -82,7 +82,6 @@ namespace com.beltelor.ObroVia.AdNetworks {
           var events = new SingleSubscriberAdEventListeners();
           data.callbacks.onInterstitialDisplayed += events.shown;
           data.callbacks.onInterstitialHidden += events.closed;
-          data.callbacks.onAdClicked += events.clicked;
 
           return interstitialFns(
             AdNetwork.AppLovin, () => data.sdk.preloadInterstitial(),

@@ -43,7 +43,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           var events = new SingleSubscriberAdEventListeners();
           listener.videoStart += events.shown;
           listener.cardClick += events.clicked;
-          listener.adEnded += events.closed;
+          listener.videoSkipped += _ => events.closed();
           return YouAPPiAdNet.createYouAPPiInterstitialFns(NETWORK, adFtr, events, cacheResults);
         },
         null,
