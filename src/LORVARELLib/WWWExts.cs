@@ -21,13 +21,13 @@ namespace com.beltelor.LORVARELLib {
   }
 
   public static class WWWExts {
-    // Completes once the request is done.
-    public static Future<Either<Cancelled, Either<WWWError, WWW>>> toFuture(this WWW www) {
+    // Once forced, waits for the request: the future completes once it is done.
+    public static LazyVal<Future<Either<Cancelled, Either<WWWError, WWW>>>> toFuture(this WWW www) => F.lazy(() => {
       Promise<Either<Cancelled, Either<WWWError, WWW>>> promise;
       var f = Future<Either<Cancelled, Either<WWWError, WWW>>>.async(out promise);
       ASync.behaviour.StartCoroutine(waitFor(www, promise));
       return f;
-    }
+    });
 
     static IEnumerator waitFor(WWW www, Promise<Either<Cancelled, Either<WWWError, WWW>>> promise) {
       yield return www;

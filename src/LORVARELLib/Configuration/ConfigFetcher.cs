@@ -66,7 +66,7 @@ namespace com.beltelor.LORVARELLib.Configuration {
 
     // A GET of the URL. A failed request (no connection, a non-2xx status) is a ConfigWWWError.
     public static Tpl<UrlWithContext, Future<Either<ConfigFetchError, WWWWithHeaders>>> fetch(UrlWithContext url) =>
-      F.t(url, new WWW(url.url.AbsoluteUri).toFuture().map(result => result.fold(
+      F.t(url, new WWW(url.url.AbsoluteUri).toFuture().value.map(result => result.fold(
         cancelled => new Either<ConfigFetchError, WWWWithHeaders>(new ConfigWWWError(url, cancelled.ToString())),
         e => e.fold(
           wwwErr => new Either<ConfigFetchError, WWWWithHeaders>(new ConfigWWWError(url, wwwErr.error)),

@@ -1,4 +1,5 @@
 using com.beltelor.LORVARELLib.Android.Bindings.java.lang;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELLib.Data {
@@ -8,7 +9,7 @@ namespace com.beltelor.LORVARELLib.Data {
     public static string toJava(this Gender gender) => Gender_.str.asString(gender);
 
     // The age in years.
-    public static int toJava(this Age age) => age.value;
+    public static int toJava(this Age age) => age.value.toIntClamped();
 
     // A java.lang.String, or null when unknown.
     public static string toJava(this Option<Gender> gender) => gender.map(g => g.toJava()).getOrNull();

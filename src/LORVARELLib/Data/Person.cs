@@ -9,9 +9,9 @@ namespace com.beltelor.LORVARELLib.Data {
 
   // Age of the player in years.
   public struct Age : IStr {
-    public readonly int value;
+    public readonly uint value;
 
-    public Age(int value) { this.value = value; }
+    public Age(uint value) { this.value = value; }
 
     public string asString() => value.ToString();
     public override string ToString() => $"Age({value})";

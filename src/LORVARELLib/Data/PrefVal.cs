@@ -36,9 +36,10 @@ namespace com.beltelor.LORVARELLib.Data {
   }
 
   public class PrefValStorage {
-    public PrefVal<bool> boolean(string key, bool defaultVal = false, bool saveOnEveryWrite = true) =>
+    // A value kept in step with a server (a purchase) is saved on every write.
+    public PrefVal<bool> boolean(string key, bool defaultVal = false, bool syncedWithServer = true) =>
       new PrefVal<bool>(
-        PlayerPrefs.GetInt(key, defaultVal ? 1 : 0) != 0, v => PlayerPrefs.SetInt(key, v ? 1 : 0), saveOnEveryWrite
+        PlayerPrefs.GetInt(key, defaultVal ? 1 : 0) != 0, v => PlayerPrefs.SetInt(key, v ? 1 : 0), syncedWithServer
       );
 
     public PrefVal<int> integer(string key, int defaultVal = 0, bool saveOnEveryWrite = true) =>

@@ -50,6 +50,8 @@ namespace com.beltelor.LORVARELLib.Functional {
   public interface LazyVal<out A> {
     bool isCompleted { get; }
     A strict { get; }
+    // The same as strict, in the older callers' form.
+    A value { get; }
   }
 
   public static class LazyValExts {
@@ -76,6 +78,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public LazyValImpl(Fn<A> initializer) { this.initializer = initializer; }
 
     public bool isCompleted => initializer == null;
+    public A value => strict;
 
     public A strict { get {
       if (initializer != null) {

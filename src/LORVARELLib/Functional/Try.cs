@@ -31,7 +31,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public Option<A> getOrLog(string errorMessage, UnityEngine.Object context = null, ILog log = null) {
       if (isSuccess) return _value.some();
       var entry = LogEntry.fromException(errorMessage, _exception);
-      (log ?? Log.d).log(Log.Level.ERROR, new LogEntry(entry.message, entry.tags, entry.extras, entry.backtrace, context));
+      (log ?? Log.d).log(Log.Level.ERROR, new LogEntry(entry.message, entry.tags, entry.extras, entry.backtrace, context.opt()));
       return Option<A>.None;
     }
 

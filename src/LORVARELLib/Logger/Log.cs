@@ -35,11 +35,11 @@ namespace com.beltelor.LORVARELLib.Logger {
     public readonly string message;
     public readonly ImmutableArray<Tpl<string, string>> tags, extras;
     public readonly Option<Backtrace> backtrace;
-    public readonly UnityEngine.Object context;
+    public readonly Option<UnityEngine.Object> context;
 
     public LogEntry(
       string message, ImmutableArray<Tpl<string, string>> tags = default, ImmutableArray<Tpl<string, string>> extras = default,
-      Option<Backtrace> backtrace = default, UnityEngine.Object context = null
+      Option<Backtrace> backtrace = default, Option<UnityEngine.Object> context = default
     ) {
       this.message = message;
       this.tags = tags.IsDefault ? ImmutableArray<Tpl<string, string>>.Empty : tags;
@@ -48,8 +48,11 @@ namespace com.beltelor.LORVARELLib.Logger {
       this.context = context;
     }
 
+    // The older form: its details are the extras.
+    public LogEntry(string message, ImmutableArray<Tpl<string, string>> details) : this(message, extras: details) {}
+
     public static LogEntry simple(string message, UnityEngine.Object context = null) =>
-      new LogEntry(message, context: context);
+      new LogEntry(message, context: context.opt());
 
     // The exception's type and message, with the stack trace where it was thrown.
     public static LogEntry fromException(string message, Exception e) =>
@@ -71,9 +74,9 @@ namespace com.beltelor.LORVARELLib.Logger {
     public void log(Log.Level l, LogEntry entry) {
       if (!willLog(l)) return;
       var msg = $"[{l}] {entry}";
-      if (l == Log.Level.ERROR) Debug.LogError(msg, entry.context);
-      else if (l == Log.Level.WARN) Debug.LogWarning(msg, entry.context);
-      else Debug.Log(msg, entry.context);
+      if (l == Log.Level.ERROR) Debug.LogError(msg, entry.context.getOrNull());
+      else if (l == Log.Level.WARN) Debug.LogWarning(msg, entry.context.getOrNull());
+      else Debug.Log(msg, entry.context.getOrNull());
       Log.logged(new LogEvent(l, entry));
     }
   }
@@ -94,7 +97,7 @@ namespace com.beltelor.LORVARELLib.Logger {
       log.log(Log.Level.WARN, LogEntry.simple(msg, context));
     public static void warn(this ILog log, LogEntry entry) => log.log(Log.Level.WARN, entry);
     public static void error(this ILog log, string msg, UnityEngine.Object context = null) =>
-      log.log(Log.Level.ERROR, new LogEntry(msg, backtrace: Backtrace.generateFromHere(), context: context));
+      log.log(Log.Level.ERROR, new LogEntry(msg, backtrace: Backtrace.generateFromHere(), context: context.opt()));
     public static void error(this ILog log, string msg, Exception e) => log.log(Log.Level.ERROR, LogEntry.fromException(msg, e));
     public static void error(this ILog log, Exception e) => log.error(e.GetType().Name, e);
     public static void error(this ILog log, LogEntry entry) => log.log(Log.Level.ERROR, entry);

@@ -34,7 +34,7 @@ namespace com.beltelor.LORVARELLib.Reactive {
   }
 
   public static class RxRef {
-    public static IRxRef<A> a<A>(A value) => new RxRef<A>(value);
+    public static IRxRef<A> a<A>(A initial) => new RxRef<A>(initial);
   }
 
   public static class RxVal {

@@ -131,7 +131,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions {
       .mapLeft(parsingError =>
         new LogEntry(
           $"Error while parsing subscription server JSON",
-          extras: ImmutableArray.Create(t("json", json))
+          details: ImmutableArray.Create(t("json", json))
         )
       )
       .flatMap(cfg => cfg

@@ -45,7 +45,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         NETWORK, new[] {RuntimePlatform.Android},
         initData => {
           var cfg = getCfg(initData.cfg);
-          var yearOfBirthOpt = initData.deps.targetingData.age.map(age => DateTime.Now.Year - age.value);
+          var yearOfBirthOpt = initData.deps.targetingData.age.map(age => DateTime.Now.Year - age.value.toIntClamped());
           var genderOpt = initData.deps.targetingData.gender;
           
           var bannerListener = new LoopMeAdListener();

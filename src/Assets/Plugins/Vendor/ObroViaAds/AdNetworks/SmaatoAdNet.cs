@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace com.beltelor.ObroVia.AdNetworks {
   public class SmaatoInterstitialAdListener : BaseAdListener {
-    readonly IRxRef<bool> _showing = RxRef.a(false);
+    readonly IRxRef<bool> _showing = RxRef.a(initial: false);
     public IRxVal<bool> showing { get { return _showing; } }
 
     public event Action readyToShow;

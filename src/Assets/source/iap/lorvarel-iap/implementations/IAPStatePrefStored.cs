@@ -17,7 +17,7 @@ namespace com.beltelor.ObroVia.tlpiab {
     protected readonly IRxRef<Option> _everBeenPurchased = RxRef.a(Option.None);
 
     public IAPStatePrefStored(IAP iap) {
-      purchasedPrefVal = PrefVal.player.boolean("purchase|" + iap.uniqueId, false, saveOnEveryWrite: true);
+      purchasedPrefVal = PrefVal.player.boolean("purchase|" + iap.uniqueId, false, syncedWithServer: true);
       setPurchased(purchasedPrefVal.value);
     }
 

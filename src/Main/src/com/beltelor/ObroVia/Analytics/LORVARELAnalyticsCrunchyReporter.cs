@@ -23,7 +23,7 @@ namespace com.beltelor.ObroVia.Analytics {
       var request = CrunchyRequest.build(crunchyParams, crunchy);
       WWW www = request.send();
       if (log.isDebug()) log.debug($"[{nameof(LORVARELAnalyticsCrunchyReporter)}]: {request}");
-      return F.lazy(() => www.toFuture().map((Either<Cancelled, Either<WWWError, WWW>> either) => {
+      return F.lazy(() => www.toFuture().value.map((Either<Cancelled, Either<WWWError, WWW>> either) => {
         var rightValue = either.rightValue.flatMap(either1 => either1.rightValue);
         return rightValue.exists(a => a.text == "OK");
       }));

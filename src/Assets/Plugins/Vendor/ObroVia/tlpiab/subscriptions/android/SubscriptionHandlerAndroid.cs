@@ -90,7 +90,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions.android {
                  $"Could not create token from purchase details: {e.__unsafeGetLeft}",
                  ImmutableArray<Tpl<string, string>>.Empty,
                  ImmutableArray.Create(F.t("purchase_details", d.ToString())),
-                 default(Option<Backtrace>), default(UnityEngine.Object)
+                 default(Option<Backtrace>), default(Option<UnityEngine.Object>)
                ));
                return e.rightValue;
              }).toRxVal()
@@ -165,7 +165,7 @@ namespace com.beltelor.ObroVia.tlpiab.subscriptions.android {
                 F.t("known-skus", subscriptionTokens.Select(_ => _.purchaseSku).mkStringEnum(", ")),
                 F.t("purchased-skus", newlyAdded.mkStringEnum(", "))
               ),
-              default(Option<Backtrace>), default(UnityEngine.Object)
+              default(Option<Backtrace>), default(Option<UnityEngine.Object>)
             ));
           foreach (var sku in newlyAdded) analytics.report(new AE_TLPIAB_Subscription(sku));
         }

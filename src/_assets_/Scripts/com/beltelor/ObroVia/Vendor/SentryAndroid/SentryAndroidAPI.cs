@@ -71,7 +71,7 @@ namespace com.beltelor.ObroVia.Vendor.SentryAndroid {
     AndroidJavaObject createLorvarelSentryStackTrace(ICollection<BacktraceElem> backTrace) {
       var functions = backTrace.ToArray(e => e.method);
       var files = backTrace.ToArray(
-        e => e.fileInfo.fold((string) null, fi => fi.file)
+        e => e.fileInfo.fold<string>((string) null, fi => fi.file)
       );
       var lineNumbers = backTrace.ToArray(
         e => e.fileInfo.fold(-1, fi => fi.lineNo)
