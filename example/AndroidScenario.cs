@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
-using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.ObroVia;
+using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Android;
+using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.beltarix;
 using com.beltelor.ObroVia.data_monetization.cuebiq;
 using com.beltelor.ObroVia.data_monetization.huq_industries;
@@ -20,6 +21,7 @@ using com.beltelor.ObroVia.Init;
 using com.beltelor.ObroVia.LocalNotifications;
 using com.beltelor.ObroVia.Services;
 using UnityEngine;
+using UnityEngine.UI;
 using Device = Android.Device;
 
 // The Android services on the device stand-in, as a game calls them.
@@ -119,7 +121,7 @@ public static class AndroidScenario {
     say($"after ok: completed {asked.isCompleted}; granted: {string.Join(", ", Device.grantedPermissions)}");
     Device.declaredPermissions = new List<string> { "android.permission.ACCESS_COARSE_LOCATION" };
     var again = AndroidPermissionAsker.instance.askForDangerousPermissions(GeneratedBuildInfo.bundleIdentifier, explanations());
-    say($"nothing missing: completed {again.isCompleted}, a new dialog shown {Device.shownDialog != dialog}");
+    say($"nothing missing: completed {again.isCompleted}, a new dialog shown {Device.shownDialog != null}");
   }
 
   // A fresh LORVARELGeocoder, as on a new start of the game.
@@ -168,20 +170,49 @@ public static class AndroidScenario {
     EngineHost.frames(2);
   }
 
+  // The debug console on screen, read and clicked as a developer does.
+  public static DConsoleView consoleView => UnityEngine.Object.FindObjectsOfType<DConsoleView>().SingleOrDefault();
+  public static Button[] entries => consoleView.GetComponentsInChildren<Button>().Where(b => b.name != "Close").ToArray();
+  public static string label(Button b) => b.GetComponentInChildren<Text>().text;
+  public static string consoleOutput => consoleView.GetComponentsInChildren<Text>().Single(t => t.name == "Output").text;
+  // The last button of that name: each start of the game registers its own entries.
+  public static void click(string entry) =>
+    LegalGatesScenario.click(consoleView.GetComponentsInChildren<Button>().Last(b => b.name == entry));
+
+  // Entries "a | b | c" on lines of about 110 characters.
+  static string wrap(string line) {
+    var lines = new List<string>();
+    foreach (var part in line.Split(" | "))
+      if (lines.Count == 0 || lines[^1].Length + part.Length > 110) lines.Add(lines.Count == 0 ? part : "      " + part);
+      else lines[^1] += " | " + part;
+    return string.Join("\n", lines);
+  }
+
+  // The SDK started as a game starts it (new ObroVia with its debug sequence, the ads signals, a subscription), then the
+  // console opened by the sequence and every entry clicked once through it.
   static void debugConsole() {
     section("Debug console");
-    var tracker = new DisposableTracker();
-    var opened = 0;
-    DConsole.registerDebugSequence(tracker, sequence).subscribe(tracker, _ => opened++);
+    using var configs = new Servers.ConfigServer(GameScenario.configsFolder);
+    using var subscriptions = new Servers.SubscriptionServer();
+    com.beltelor.ObroVia.tlpiab.subscriptions.SubscriptionServerSettings.url = subscriptions.url;
+    AdsScenario.boot(configs, new LORVARELAnalyticsStackDevel(Option<CrunchyParams>.None, Log.d), FallbackAdsCfg.empty);
+    SubscriptionScenario.create(new IapScenario.RecordingAnalytics(), new IapScenario.Catalogue());
     foreach (var s in new[] { 0, 1, 2 }) tap(s);
-    say($"a wrong sequence: opened {opened} time(s)");
+    say($"a wrong sequence: console {(consoleView ? "shown" : "not shown")}");
     foreach (var s in sequence.sequence) tap(s);
-    say($"the right sequence: opened {opened} time(s)");
-    DConsole.instance.show();
-    say("commands: " + string.Join(", ", DConsole.instance.commands));
-    say($"run ITLPGeocoderExts/us: {DConsole.instance.run("ITLPGeocoderExts", "us")}; geocode gives {LORVARELGeocoder.instance.geocode().value}");
-    DConsole.instance.run("ITLPGeocoderExts", "reset");
-    say($"run LocalNotifications/post: {DConsole.instance.run("LocalNotifications", "post")}");
-    tracker.Dispose();
+    say($"the right sequence: the console shows {entries.Length} entries; what each gave, clicked once:");
+    var gave = entries.Select(b => {
+      LegalGatesScenario.click(b);
+      var shown = consoleOutput.Substring(b.name.Length).TrimStart(':', ' ');
+      return (entry: b.name, shown: shown.Length > 40 ? shown.Substring(0, 40) + "..." : shown);
+    }).ToArray();
+    foreach (var g in gave.GroupBy(e => e.entry.Substring(0, e.entry.LastIndexOf('/'))))
+      say(wrap($"  {g.Key}: " + string.Join(" | ", g.Select(e => $"{e.entry.Substring(g.Key.Length + 1)} = {e.shown}"))));
+    var toggles = entries.Where(b => label(b) != b.name).ToArray();
+    foreach (var b in toggles) LegalGatesScenario.click(b);
+    click("ITLPGeocoderExts/reset");
+    say($"{toggles.Length} toggles clicked again to set them back, e.g. {label(toggles[0])}; the geocoder reset");
+    click("Close");
+    say($"closed: console {(consoleView ? "shown" : "not shown")}");
   }
 }

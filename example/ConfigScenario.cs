@@ -88,6 +88,10 @@ public static class ConfigScenario {
   public static object dconsole(string group, string name) =>
     DConsole.instance.commands.Last(c => c.group == group && c.name == name).run();
 
+  // What the Errors In Your Face overlay shows, while it is on screen.
+  public static string[] overlay =>
+    UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.name == "ErrorsInYourFace").Select(t => t.text).ToArray();
+
   public static void run() {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
@@ -122,7 +126,7 @@ public static class ConfigScenario {
       say($"Crunchy got {e.type}: {e.rawQuery.Split("&crunchy_ver")[0]}");
     DConsole.instance.show();
     say($"ErrorsInYourFace entries: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "ErrorsInYourFace").Select(c => c.name))}");
-    say($"toggle 'Enabled now' (on in a debug build): now {dconsole("ErrorsInYourFace", "Enabled now")}");
+    say($"Errors In Your Face overlay (on in a debug build): {(overlay.Length > 0 ? "shown" : "hidden")}");
     var again = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
     say($"second gameStart: completed at once {again.isCompleted}, Crunchy texture-support events {collector.events.Count(e => e.type == "texture-support")}");
     ReadLogLevel.level.value = Option<Log.Level>.None;
@@ -255,26 +259,34 @@ public static class ConfigScenario {
     stage2.lorvarelCfgSubsystem.tryInit();
     say($"GA whitelist after: [{string.Join(", ", LORVARELAnalyticsSettings.instance.gaWhitelist.value)}]");
     analytics.report(new AE_DConsoleInvoked());
-    DConsole.instance.show();
-    foreach (var group in new[] { "ObroVia", "ObroVia - Errors", "ObroVia - Ads", "devForceInitAdNetworks", "Android" }) {
-      var commands = DConsole.instance.commands.Where(c => c.group == group).ToArray();
-      say($"{group}: {string.Join(", ", commands.Take(8).Select(c => c.name))}{(commands.Length > 8 ? $" (+{commands.Length - 8})" : "")}");
-    }
-    var (testMode, forced) = (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value);
-    foreach (var (g, n) in new[] {
-      ("ObroVia", "App Version"), ("ObroVia", "LORVARELConfig Version"), ("ObroVia", "Analytics ID"), ("ObroVia", "Config geocoding result"),
-      ("ObroVia", "GA whitelist"), ("ObroVia", "Clear PlayerPrefs"), ("ObroVia", "Send test referrer first"), ("ObroVia - Errors", "Log error msg"),
-      ("ObroVia - Ads", "adNetworkTestMode"), ("devForceInitAdNetworks", "TestNetwork"), ("Android", "Install Referrer")
-    }) {
-      var r = dconsole(g, n);
-      say($"run {g}/{n}: {(r is Future<bool> f && AnalyticsScenario.waitFor(() => f.isCompleted) ? f.value : r)}");
-    }
-    say($"devForceInitAdNetworks now [{string.Join(", ", com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value)}]");
-    (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value) = (testMode, forced);
-    try { dconsole("ObroVia - Errors", "Throw exception"); } catch (Exception e) { say($"run Throw exception: {e.Message}"); }
+    AnalyticsScenario.waitFor(() => collector.events.Count(e => e.type == "dconsole") == 2);
     var from = collector.events.Count;
     foreach (var s in AndroidScenario.sequence.sequence) AndroidScenario.tap(s);
     AnalyticsScenario.waitFor(() => collector.events.Skip(from).Any(e => e.type == "dconsole"));
-    say($"after the debug mouse sequence Crunchy got: {string.Join(", ", collector.events.Skip(from).Select(e => e.type))}");
+    say($"the debug mouse sequence opens the console ({AndroidScenario.entries.Length} entries); Crunchy got: " +
+      string.Join(", ", collector.events.Skip(from).Select(e => e.type)));
+    foreach (var group in new[] { "ObroVia", "ObroVia - Errors", "ObroVia - Ads", "devForceInitAdNetworks", "Android" }) {
+      var labels = AndroidScenario.entries.Where(b => b.name.StartsWith(group + "/")).Select(b => AndroidScenario.label(b).Substring(group.Length + 1)).ToArray();
+      say($"{group}: {string.Join(", ", labels.Take(8))}{(labels.Length > 8 ? $" (+{labels.Length - 8})" : "")}");
+    }
+    var (testMode, forced) = (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value);
+    foreach (var entry in new[] {
+      "ObroVia/App Version", "ObroVia/LORVARELConfig Version", "ObroVia/Analytics ID", "ObroVia/Config geocoding result",
+      "ObroVia/GA whitelist", "ObroVia/Clear PlayerPrefs", "ObroVia - Errors/Throw exception", "ObroVia - Ads/adNetworkTestMode",
+      "devForceInitAdNetworks/TestNetwork", "Android/Install Referrer"
+    }) {
+      AndroidScenario.click(entry);
+      say($"click {AndroidScenario.consoleOutput}");
+    }
+    say($"devForceInitAdNetworks now [{string.Join(", ", com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value)}]");
+    (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value) = (testMode, forced);
+    AndroidScenario.click("ObroVia - Errors/Log error msg");
+    say($"Errors In Your Face overlay, last of {overlay.Single().Split('\n', StringSplitOptions.RemoveEmptyEntries).Length} lines: " +
+      overlay.Single().TrimEnd().Split('\n').Last());
+    AndroidScenario.click("ErrorsInYourFace/Enabled now");
+    say($"click ErrorsInYourFace/Enabled now, which reads [{AndroidScenario.label(AndroidScenario.entries.Last(b => b.name == "ErrorsInYourFace/Enabled now"))}]: " +
+      $"overlay {(overlay.Length > 0 ? "shown" : "hidden")}");
+    AndroidScenario.click("Close");
+    say($"Close: console {(AndroidScenario.consoleView ? "shown" : "gone")}");
   }
 }

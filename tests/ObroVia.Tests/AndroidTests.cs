@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using System.Threading;
 using Android.com.beltelor.sentry_android;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
@@ -107,12 +108,16 @@ public class AndroidTests {
     Device.declaredPermissions = new List<string> { "android.permission.INTERNET", "android.permission.ACCESS_FINE_LOCATION" };
     Device.permissionAnswers["android.permission.ACCESS_FINE_LOCATION"] = Device.PermissionAnswer.Grant;
     var asked = AndroidPermissionAsker.instance.askForDangerousPermissions(GeneratedBuildInfo.bundleIdentifier, AndroidScenario.explanations());
+    // The device answers on its Java threads; the game hears it on the main one.
+    Thread answeredOn = null;
+    asked.onComplete(_ => answeredOn = Thread.CurrentThread);
     Assert.Contains("Location: to show offers", Device.shownDialog.message);
     EngineHost.frames(3);
     Assert.False(asked.isCompleted);
     Device.tapDialogButton();
     EngineHost.frames(2);
     Assert.True(asked.isCompleted);
+    Assert.Same(Thread.CurrentThread, answeredOn);
     Assert.Contains("android.permission.ACCESS_FINE_LOCATION", Device.grantedPermissions);
     var dialog = Device.shownDialog;
     Assert.True(AndroidPermissionAsker.instance.askForDangerousPermissions(GeneratedBuildInfo.bundleIdentifier, AndroidScenario.explanations()).isCompleted);
@@ -184,5 +189,30 @@ public class AndroidTests {
     LocalNotifications.createInstance();
     DConsole.instance.show();
     Assert.Contains(DConsole.instance.commands, c => c.group == "LocalNotifications" && c.name == "cancelAll");
+  }
+
+  [Fact]
+  public void theSequenceShowsTheConsoleWhoseButtonsRunTheEntries() {
+    var on = false;
+    DConsole.instance.onShow += dc => {
+      var r = dc.registrarFor("Test");
+      r.register("answer", () => 42);
+      r.register("fail", () => { throw new InvalidOperationException("broken"); });
+      r.registerToggle("flag", () => on, v => on = v);
+    };
+    var tracker = new DisposableTracker();
+    DConsole.registerDebugSequence(tracker, AndroidScenario.sequence);
+    foreach (var s in AndroidScenario.sequence.sequence) AndroidScenario.tap(s);
+    Assert.Equal(new[] { "Test/answer", "Test/fail", "Test/flag: False" }, AndroidScenario.entries.Select(AndroidScenario.label));
+    AndroidScenario.click("Test/answer");
+    Assert.Equal("Test/answer: 42", AndroidScenario.consoleOutput);
+    AndroidScenario.click("Test/fail");
+    Assert.Equal("Test/fail threw InvalidOperationException: broken", AndroidScenario.consoleOutput);
+    AndroidScenario.click("Test/flag");
+    Assert.True(on);
+    Assert.Equal("Test/flag: True", AndroidScenario.label(AndroidScenario.entries[2]));
+    AndroidScenario.click("Close");
+    Assert.False(AndroidScenario.consoleView);
+    tracker.Dispose();
   }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
+using com.beltelor.LORVARELLib.Components.errors_in_your_face;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
@@ -260,5 +261,14 @@ public class ConfigTests : IDisposable {
     Assert.Contains(DConsole.instance.commands, c => c.group == "Android" && c.name == "Install Referrer");
     foreach (var s in AndroidScenario.sequence.sequence) AndroidScenario.tap(s);
     Assert.True(AnalyticsScenario.waitFor(() => collector.events.Any(e => e.type == "dconsole")));
+  }
+
+  [Fact]
+  public void errorsInYourFaceShowsTheLoggedErrorsWhileEnabled() {
+    var eiyf = new ErrorsInYourFace.Init(1000) { enabled = true };
+    Debug.LogError("the level is broken");
+    Assert.Contains("[Error] the level is broken", Assert.Single(ConfigScenario.overlay));
+    eiyf.enabled = false;
+    Assert.Empty(ConfigScenario.overlay);
   }
 }

@@ -17,11 +17,14 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     public struct Command {
       public readonly string group, name;
       public readonly Fn<object> run;
+      // A toggle's current value, which the console shows beside its name.
+      public readonly Option<Fn<bool>> toggle;
 
-      public Command(string group, string name, Fn<object> run) {
+      public Command(string group, string name, Fn<object> run, Option<Fn<bool>> toggle = default(Option<Fn<bool>>)) {
         this.group = group;
         this.name = name;
         this.run = run;
+        this.toggle = toggle;
       }
 
       public override string ToString() => $"{group}/{name}";
@@ -51,21 +54,24 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
 
     readonly List<Command> _commands = new List<Command>();
     public IReadOnlyList<Command> commands => _commands;
+    DConsoleView view;
 
     public DConsoleRegistrar registrarFor(string group) => new DConsoleRegistrar(this, group);
 
     internal void add(Command command) => _commands.Add(command);
 
-    // Lets the game register its commands anew.
+    // Lets the game register its commands anew, and shows them on screen.
     public void show() {
       _commands.Clear();
       onShow?.Invoke(this);
+      if (!view) view = DConsoleView.create();
+      view.show(_commands);
     }
 
     public Option<object> run(string group, string name) =>
       _commands.Where(c => c.group == group && c.name == name).Select(c => c.run().some()).FirstOrDefault();
 
-    // Fires when the player taps the sectors in the order of the sequence.
+    // Shows the console, then fires, when the player taps the sectors in the order of the sequence.
     public static Reactive.IObservable<Unit> registerDebugSequence(IDisposableTracker tracker, DebugSequenceMouseData data) {
       var subject = new Subject<Unit>();
       var taps = new List<int>();
@@ -77,6 +83,7 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
         if (taps.Count > data.sequence.Count) taps.RemoveAt(0);
         if (taps.SequenceEqual(data.sequence)) {
           taps.Clear();
+          instance.show();
           subject.push(Unit.instance);
         }
       };
@@ -111,10 +118,10 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     public void register<A, B>(string name, HasObjFn<A> obj, Fn<A, B> f) => register(name, () => obj().map(f));
 
     public void registerToggle(string name, Fn<bool> current, Act<bool> set) =>
-      register(name, () => {
+      console.add(new DConsole.Command(group, name, () => {
         set(!current());
         return current();
-      });
+      }, current.some()));
 
     public void registerToggle(string name, Ref<bool> r) => registerToggle(name, () => r.value, v => r.value = v);
 
