@@ -194,7 +194,7 @@ public static class AndroidScenario {
     section("Debug console");
     using var configs = new Servers.ConfigServer(GameScenario.configsFolder);
     using var subscriptions = new Servers.SubscriptionServer();
-    com.beltelor.ObroVia.tlpiab.subscriptions.SubscriptionServerSettings.url = subscriptions.url;
+    EngineHost.servers[Servers.SubscriptionServer.host] = subscriptions.url;
     AdsScenario.boot(configs, new LORVARELAnalyticsStackDevel(Option<CrunchyParams>.None, Log.d), FallbackAdsCfg.empty);
     SubscriptionScenario.create(new IapScenario.RecordingAnalytics(), new IapScenario.Catalogue());
     foreach (var s in new[] { 0, 1, 2 }) tap(s);

@@ -51,7 +51,7 @@ public static class SubscriptionScenario {
   public static void run() {
     startDevice(Path.Combine(Path.GetTempPath(), "obrovia-sdcard"));
     using var server = new SubscriptionServer();
-    SubscriptionServerSettings.url = server.url;
+    EngineHost.servers[SubscriptionServer.host] = server.url;
     var c = new IapScenario.Catalogue();
     using var collector = new CrunchyCollector(CryptoHash.crunchyKey.ToArray());
     var analytics = AdsScenario.analytics(collector);
@@ -69,17 +69,17 @@ public static class SubscriptionScenario {
     say($"checkIfSubscribed = {result}; posted {string.Join(", ", form.Select(kv => $"{kv.Key}: [{string.Join(", ", kv.Value)}]"))}");
     say($"({EMAIL} hashes to {SubscriptionServer.hashEmail(EMAIL)}; vip is not purchased, so no token was sent)");
     say($"subscriptionActive {handler.subscriptionActive.value}, contactingServer {handler.contactingServer.value}");
-    SubscriptionServerSettings.url = "http://127.0.0.1:9/";
+    EngineHost.servers[SubscriptionServer.host] = "http://127.0.0.1:9/";
     say($"with no server to reach: checkIfSubscribed = {await(handler.checkIfSubscribed())}, subscriptionActive {handler.subscriptionActive.value}");
-    SubscriptionServerSettings.url = server.url;
+    EngineHost.servers[SubscriptionServer.host] = server.url;
 
     section("3. Offline");
-    SubscriptionServerSettings.url = "http://127.0.0.1:9/";
+    EngineHost.servers[SubscriptionServer.host] = "http://127.0.0.1:9/";
     var offline = create(analytics, c);
     AnalyticsScenario.waitFor(() => !offline.contactingServer.value);
     say($"shared data files in {downloads}: {offlineData.Length}; a handler with no server says subscriptionActive " +
       $"{offline.subscriptionActive.value} (the data counts only with its self-hash right, {EMAIL} in it and a date to come)");
-    SubscriptionServerSettings.url = server.url;
+    EngineHost.servers[SubscriptionServer.host] = server.url;
 
     section("4. Debug console (of the handler made last)");
     DConsole.instance.show();

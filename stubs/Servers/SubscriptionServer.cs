@@ -19,6 +19,9 @@ namespace Servers {
     readonly Dictionary<string, DateTimeOffset> subscribed = new();
     readonly HashSet<string> knownTokens = new();
 
+    // The maker's host, which the host's network (EngineHost.servers) sends to this server.
+    public const string host = "subscriptions-server.example";
+
     public string url { get; }
     public IReadOnlyList<Request> requests { get { lock (received) return received.ToArray(); } }
 

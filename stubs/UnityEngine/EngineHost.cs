@@ -14,6 +14,8 @@ namespace UnityEngine {
     public static readonly List<string> openedUrls = new();
     public static int vibrations;
     public static string[] layerNames = defaultLayers();
+    // The network as the host lays it out: a request to a host named here goes to the server at that URL instead.
+    public static readonly Dictionary<string, string> servers = new();
 
     internal static readonly List<Object> objects = new();
     internal static readonly List<Component> components = new();

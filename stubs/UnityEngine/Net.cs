@@ -36,7 +36,9 @@ namespace UnityEngine {
     public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
       this.url = url;
       var sent = headers?.ToArray() ?? Array.Empty<KeyValuePair<string, string>>();
-      m_Task = Task.Run(() => send(url, postData, sent, m_Cancel.Token));
+      var uri = new Uri(url);
+      var to = EngineHost.servers.TryGetValue(uri.Host, out var server) ? server.TrimEnd('/') + uri.PathAndQuery : url;
+      m_Task = Task.Run(() => send(to, postData, sent, m_Cancel.Token));
       s_Pending.Add(this);
     }
 

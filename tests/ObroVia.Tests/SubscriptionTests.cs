@@ -11,6 +11,7 @@ using com.beltelor.ObroVia.tlpiab;
 using com.beltelor.ObroVia.tlpiab.subscriptions;
 using OnePF;
 using Servers;
+using UnityEngine;
 using Xunit;
 
 public class SubscriptionTests : IDisposable {
@@ -25,7 +26,7 @@ public class SubscriptionTests : IDisposable {
     SubscriptionScenario.startDevice(storage);
     TestRun.freshConsole();
     if (Directory.Exists(SubscriptionScenario.downloads)) Directory.Delete(SubscriptionScenario.downloads, true);
-    SubscriptionServerSettings.url = server.url;
+    EngineHost.servers[SubscriptionServer.host] = server.url;
   }
 
   public void Dispose() => server.Dispose();
@@ -47,7 +48,7 @@ public class SubscriptionTests : IDisposable {
   // A restart of the app, with the shared files left as they are; the server stays unreachable.
   ISubscriptionHandler restartOffline() {
     SubscriptionScenario.startDevice(storage);
-    SubscriptionServerSettings.url = unreachable;
+    EngineHost.servers[SubscriptionServer.host] = unreachable;
     var handler = start();
     Assert.Equal(F.none<bool>(), SubscriptionScenario.await(handler.checkIfSubscribed()));
     return handler;
@@ -115,11 +116,11 @@ public class SubscriptionTests : IDisposable {
 
   [Fact]
   public void tokenFileKeptOnFailureReadOnRestartAndDeletedOnSuccess() {
-    SubscriptionServerSettings.url = unreachable;
+    EngineHost.servers[SubscriptionServer.host] = unreachable;
     Assert.Equal(F.none<bool>(), SubscriptionScenario.await(startPaid().checkIfSubscribed()));
     Assert.True(File.Exists(tokenFile));
     SubscriptionScenario.startDevice(storage);
-    SubscriptionServerSettings.url = server.url;
+    EngineHost.servers[SubscriptionServer.host] = server.url;
     Assert.Equal(false.some(), SubscriptionScenario.await(start().checkIfSubscribed()));
     Assert.StartsWith("token-vip_monthly", server.requests.Last().form["purchaseToken"][0]);
     Assert.False(File.Exists(tokenFile));
@@ -144,7 +145,8 @@ public class SubscriptionTests : IDisposable {
     load("Stubs").GetType("UnityEngine.Application").GetProperty("persistentDataPath").SetValue(null, UnityEngine.Application.persistentDataPath);
     scenario.GetMethod("startDevice").Invoke(null, new object[] { storage });
     ((IList) load("Stubs").GetType("Android.android.accounts.AccountManager").GetField("accounts").GetValue(null)).Clear();
-    load("ObroVia").GetType(typeof(SubscriptionServerSettings).FullName).GetField("url").SetValue(null, server.url);
+    ((System.Collections.Generic.Dictionary<string, string>) load("Stubs").GetType("UnityEngine.EngineHost").GetField("servers").GetValue(null))
+      [SubscriptionServer.host] = server.url;
     var handler = scenario.GetMethod("create").Invoke(null, new[] {
       Activator.CreateInstance(load("example").GetType("IapScenario+RecordingAnalytics")),
       Activator.CreateInstance(load("example").GetType("IapScenario+Catalogue")), null

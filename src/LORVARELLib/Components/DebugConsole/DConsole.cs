@@ -17,10 +17,10 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     public struct Command {
       public readonly string group, name;
       public readonly Fn<object> run;
-      // A toggle's current value, which the console shows beside its name.
-      public readonly Option<Fn<bool>> toggle;
+      // What a toggle shows beside its name: its current value, and its comment.
+      public readonly Option<Fn<string>> toggle;
 
-      public Command(string group, string name, Fn<object> run, Option<Fn<bool>> toggle = default(Option<Fn<bool>>)) {
+      public Command(string group, string name, Fn<object> run, Option<Fn<string>> toggle = default(Option<Fn<string>>)) {
         this.group = group;
         this.name = name;
         this.run = run;
@@ -117,11 +117,11 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     public void register<A>(string name, HasObjFn<A> obj, Act<A> f) => register(name, () => obj().map(a => { f(a); return F.unit; }));
     public void register<A, B>(string name, HasObjFn<A> obj, Fn<A, B> f) => register(name, () => obj().map(f));
 
-    public void registerToggle(string name, Fn<bool> current, Act<bool> set) =>
+    public void registerToggle(string name, Fn<bool> current, Act<bool> set, string comment = null) =>
       console.add(new DConsole.Command(group, name, () => {
         set(!current());
         return current();
-      }, current.some()));
+      }, F.some<Fn<string>>(() => comment == null ? $"{current()}" : $"{current()} ({comment})")));
 
     public void registerToggle(string name, Ref<bool> r) => registerToggle(name, () => r.value, v => r.value = v);
 

@@ -18,8 +18,8 @@ using static com.beltelor.LORVARELLib.Functional.F;
 
 namespace com.beltelor.ObroVia.tlpiab.subscriptions {
   static class ServerSubscriptionValidator {
-    static string LORVAREL_SUBSCRIPTIONS_SERVER => SubscriptionServerSettings.url;
-    static string CHECK_URL => LORVAREL_SUBSCRIPTIONS_SERVER + "check-v2";
+    const string LORVAREL_SUBSCRIPTIONS_SERVER = "https://subscriptions-server.example/";
+    const string CHECK_URL = LORVAREL_SUBSCRIPTIONS_SERVER + "check-v2";
 
     static readonly Config.Parser<DateTime> timestampParser =
       Config.longParser.flatMapTry((_, milliseconds) =>

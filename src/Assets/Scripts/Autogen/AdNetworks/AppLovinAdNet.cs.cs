@@ -47,7 +47,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
           DConsole.instance.onShow += dc => {
             var registrar = dc.registrarFor(NETWORK.ToString());
             var isTopBanner = false;
-            registrar.registerToggle("top banner", () => isTopBanner, v => isTopBanner = v);
+            registrar.registerToggle("top banner", () => isTopBanner, v => isTopBanner = v, null);
             registerBannerDConsole(
               registrar, "banner",
               () => {
