@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Immutable;
 using System.Security.Cryptography;
 using System.Text;
@@ -22,17 +23,20 @@ namespace com.beltelor.Cryptography {
 
     public static CryptoHash calculate(byte[] data, Kind kind) {
       switch (kind) {
-        case Kind.MD5: return new CryptoHash(ImmutableArray.Create(MD5.HashData(data)));
-        case Kind.SHA1: return new CryptoHash(ImmutableArray.Create(SHA1.HashData(data)));
-        case Kind.SHA256: return new CryptoHash(ImmutableArray.Create(SHA256.HashData(data)));
-        case Kind.HmacMd5:
-          return new CryptoHash(ImmutableArray.Create(HMACMD5.HashData(crunchyKey.AsSpan(), data)));
+        case Kind.MD5: return calculate(data, MD5.Create());
+        case Kind.SHA1: return calculate(data, SHA1.Create());
+        case Kind.SHA256: return calculate(data, SHA256.Create());
+        case Kind.HmacMd5: return calculate(data, new HMACMD5(crunchyKey.ToArray()));
         default: throw new ArgumentOutOfRangeException(nameof(kind), kind, null);
       }
     }
 
+    static CryptoHash calculate(byte[] data, HashAlgorithm algorithm) {
+      using (algorithm) return new CryptoHash(ImmutableArray.Create(algorithm.ComputeHash(data)));
+    }
+
     // Lowercase hex.
-    public string asString() => Convert.ToHexStringLower(bytes.AsSpan());
+    public string asString() => BitConverter.ToString(bytes.ToArray()).Replace("-", "").ToLowerInvariant();
     public override string ToString() => asString();
   }
 

@@ -11,11 +11,12 @@ namespace com.beltelor.LORVARELLib.Android {
     static Context _appContext;
 
     // Unity's activity.
-    public static Activity current => _current ??= new Activity(
+    public static Activity current => _current ?? (_current = new Activity(
       new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity")
-    );
+    ));
     public static Activity activity => current;
-    public static Context appContext => _appContext ??= new Context(current.java.cjo("getApplicationContext"));
+    public static Context appContext =>
+      _appContext ?? (_appContext = new Context(current.java.cjo("getApplicationContext")));
 
     // Runs the action on Android's UI thread.
     public static void runOnUI(Action action) => current.java.Call("runOnUiThread", new AndroidJavaRunnable(action));

@@ -72,6 +72,19 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     static IEnumerator everyFrameEnum(Fn<bool> f) {
       do yield return null; while (f());
     }
+
+    static readonly Reactive.Subject<bool> appPause = new Reactive.Subject<bool>();
+    static AppPauseListener appPauseListener;
+
+    // true when the app goes to the background, false when it comes back (Unity's OnApplicationPause).
+    public static Reactive.IObservable<bool> onAppPause { get {
+      if (!appPauseListener) appPauseListener = behaviour.gameObject.AddComponent<AppPauseListener>();
+      return appPause;
+    } }
+
+    class AppPauseListener : MonoBehaviour {
+      void OnApplicationPause(bool paused) => appPause.push(paused);
+    }
   }
 
   class ASyncHelperBehaviour : MonoBehaviour {

@@ -20,6 +20,13 @@ namespace com.beltelor.LORVARELLib.Concurrent {
       return f;
     }
 
+    // The body gets the promise to complete and the future it completes.
+    public static Future<A> async(Act<Promise<A>, Future<A>> body) {
+      var f = new Future<A>();
+      body(f, f);
+      return f;
+    }
+
     public static Future<A> async(out Promise<A> promise) {
       var f = new Future<A>();
       promise = f;
@@ -83,6 +90,13 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     public static Future<A> unfulfilled<A>() => Future<A>.unfulfilled;
     public static Future<A> a<A>(Act<Promise<A>> body) => Future<A>.async(body);
     public static Future<A> async<A>(out Promise<A> promise) => Future<A>.async(out promise);
+
+    // Completes with the value once the duration has passed.
+    public static Future<A> delay<A>(Duration duration, A value, ITimeContext timeContext = null) {
+      var f = Future<A>.unfulfilled;
+      timeContext.orDefault().after(duration, () => f.complete(value), nameof(delay));
+      return f;
+    }
 
     // The first future that succeeds wins; when all fail, their errors are collected.
     public static Future<Either<C, A>> firstOfSuccessfulCollect<B, A, C>(

@@ -25,7 +25,9 @@ namespace com.beltelor.LORVARELLib.Configuration {
       public bool Equals(UrlWithContext other) =>
         Equals(url, other.url) && tags.SequenceEqual(other.tags) && extras.SequenceEqual(other.extras);
       public override bool Equals(object obj) => obj is UrlWithContext u && Equals(u);
-      public override int GetHashCode() => HashCode.Combine(url, tags.Length, extras.Length);
+      public override int GetHashCode() {
+        unchecked { return (((url?.GetHashCode() ?? 0) * 397) ^ tags.Length) * 397 ^ extras.Length; }
+      }
 
       public override string ToString() =>
         $"{nameof(UrlWithContext)}({url}, {nameof(tags)}: [{string.Join(", ", tags)}], {nameof(extras)}: [{string.Join(", ", extras)}])";

@@ -134,13 +134,14 @@ namespace com.beltelor.LORVARELLib.Data {
         o => o.fold(a => new byte[] { 0 }.Concat(aRW.serialize(a)), b => new byte[] { 1 }.Concat(bRW.serialize(b)), c => new byte[] { 2 }.Concat(cRW.serialize(c))).ToArray(),
         (bytes, i) => {
           if (i >= bytes.Length) return Option<DeserializeInfo<OneOf<A, B, C>>>.None;
-          DeserializeInfo<OneOf<A, B, C>> tagged<X>(DeserializeInfo<X> info, Fn<X, OneOf<A, B, C>> f) => new(f(info.value), info.bytesRead + 1);
-          return bytes[i] switch {
-            0 => aRW.deserialize(bytes, i + 1).map(info => tagged(info, a => new OneOf<A, B, C>(a))),
-            1 => bRW.deserialize(bytes, i + 1).map(info => tagged(info, b => new OneOf<A, B, C>(b))),
-            2 => cRW.deserialize(bytes, i + 1).map(info => tagged(info, c => new OneOf<A, B, C>(c))),
-            _ => Option<DeserializeInfo<OneOf<A, B, C>>>.None
-          };
+          DeserializeInfo<OneOf<A, B, C>> tagged<X>(DeserializeInfo<X> info, Fn<X, OneOf<A, B, C>> f) =>
+            new DeserializeInfo<OneOf<A, B, C>>(f(info.value), info.bytesRead + 1);
+          switch (bytes[i]) {
+            case 0: return aRW.deserialize(bytes, i + 1).map(info => tagged(info, a => new OneOf<A, B, C>(a)));
+            case 1: return bRW.deserialize(bytes, i + 1).map(info => tagged(info, b => new OneOf<A, B, C>(b)));
+            case 2: return cRW.deserialize(bytes, i + 1).map(info => tagged(info, c => new OneOf<A, B, C>(c)));
+            default: return Option<DeserializeInfo<OneOf<A, B, C>>>.None;
+          }
         }
       );
 

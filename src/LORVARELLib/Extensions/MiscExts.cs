@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
@@ -54,8 +53,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
   }
 
   public static class ImmutableArrayExts {
-    // The array behind it, without a copy.
-    public static A[] internalArray<A>(this ImmutableArray<A> arr) => ImmutableCollectionsMarshal.AsArray(arr);
+    // Its items in a plain array.
+    public static A[] internalArray<A>(this ImmutableArray<A> arr) => arr.ToArray();
   }
 
   public static class DateTimeExts {

@@ -15,7 +15,11 @@ namespace com.beltelor.LORVARELLib.Functional {
     public bool Equals(Tpl<P1, P2> other) =>
       EqualityComparer<P1>.Default.Equals(_1, other._1) && EqualityComparer<P2>.Default.Equals(_2, other._2);
     public override bool Equals(object obj) => obj is Tpl<P1, P2> t && Equals(t);
-    public override int GetHashCode() => HashCode.Combine(_1, _2);
+    public override int GetHashCode() {
+      unchecked {
+        return (EqualityComparer<P1>.Default.GetHashCode(_1) * 397) ^ EqualityComparer<P2>.Default.GetHashCode(_2);
+      }
+    }
     public override string ToString() => $"({_1}, {_2})";
 
     // Maps both items at once.

@@ -3,6 +3,6 @@ using System.Linq;
 
 namespace com.beltelor.LORVARELLib.Utilities {
   public static class EnumUtils {
-    public static T[] GetValues<T>() where T : Enum => Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+    public static T[] GetValues<T>() where T : struct => Enum.GetValues(typeof(T)).Cast<T>().ToArray();
   }
 }

@@ -1,6 +1,6 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
+using System.Linq;
+using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Reactive;
 
@@ -15,7 +15,7 @@ namespace com.beltelor.ObroVia {
 
     // The A/B segment of this install, 0 to 99, from its client id, so it stays the same between runs.
     public static readonly Val<int> segment = RxVal.cached(
-      (int) (BitConverter.ToUInt32(MD5.HashData(Encoding.UTF8.GetBytes(clientId)), 0) % 100)
+      (int) (BitConverter.ToUInt32(clientId.calculate(CryptoHash.Kind.MD5).bytes.ToArray(), 0) % 100)
     );
 
     static string initClientId() {

@@ -1,3 +1,4 @@
+using System;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
@@ -38,7 +39,14 @@ namespace com.beltelor.ObroVia.sweet_pricing {
     }
   }
 
-  public readonly record struct SPSku(string sku) {
+  public struct SPSku : IEquatable<SPSku> {
+    public readonly string sku;
+    public SPSku(string sku) { this.sku = sku; }
+    public bool Equals(SPSku other) => string.Equals(sku, other.sku);
+    public override bool Equals(object obj) => obj is SPSku && Equals((SPSku) obj);
+    public override int GetHashCode() => sku != null ? sku.GetHashCode() : 0;
+    public static bool operator ==(SPSku left, SPSku right) => left.Equals(right);
+    public static bool operator !=(SPSku left, SPSku right) => !left.Equals(right);
     public override string ToString() => $"{nameof(SPSku)}({sku})";
   }
 
@@ -61,7 +69,14 @@ namespace com.beltelor.ObroVia.sweet_pricing {
   }
 
   // In euro-cents.
-  public readonly record struct Price(int cents) {
+  public struct Price : IEquatable<Price> {
+    public readonly int cents;
+    public Price(int cents) { this.cents = cents; }
+    public bool Equals(Price other) => cents == other.cents;
+    public override bool Equals(object obj) => obj is Price && Equals((Price) obj);
+    public override int GetHashCode() => cents;
+    public static bool operator ==(Price left, Price right) => left.Equals(right);
+    public static bool operator !=(Price left, Price right) => !left.Equals(right);
     public override string ToString() => $"{cents / 100d:F2}€";
   }
 }
