@@ -3,6 +3,36 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.ObroVia.AdNetworks.waterfall_controller {
+  // What an ad network says about its ad.
+  public interface IAdStatus<A> {}
+
+  public abstract class AdStatus<A> : IAdStatus<A> {
+    AdStatus() {}
+
+    public sealed class GotAd : AdStatus<A> {
+      public readonly A value;
+      GotAd(A value) { this.value = value; }
+      public static IAdStatus<A> a(A value) => new GotAd(value);
+      public override string ToString() => $"GotAd({value})";
+    }
+
+    public sealed class Failure : AdStatus<A> {
+      public static readonly Failure
+        generalInstance = new Failure(AdFetchReportState.Fail),
+        noFillInstance = new Failure(AdFetchReportState.NoFill);
+
+      public readonly AdFetchReportState reportState;
+      Failure(AdFetchReportState reportState) { this.reportState = reportState; }
+      public override string ToString() => $"Failure({reportState})";
+    }
+
+    public sealed class AdExpired : AdStatus<A> {
+      public static readonly AdExpired instance = new AdExpired();
+      AdExpired() {}
+      public override string ToString() => nameof(AdExpired);
+    }
+  }
+
   public static class AdStatus {
     public static Option<A> gotAdValue<A>(this IAdStatus<A> state) =>
       (state as AdStatus<A>.GotAd).opt().map(got => got.value);

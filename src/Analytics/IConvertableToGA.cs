@@ -3,6 +3,9 @@ using com.beltelor.LORVARELLib.Functional;
 using static com.beltelor.LORVARELLib.Functional.F;
 
 namespace com.beltelor.ObroVia.Analytics {
+  // An event that Google Analytics takes, in one of the IConvertableToGA* forms.
+  public interface IConvertableToGA : IAnalyticsEvent {}
+
   public static class IConvertableToGAExts {
     public static void submit(this IConvertableToGA convertable, IGAClient client) {
       foreach (var c in opt(convertable as IConvertableToGAEvent))

@@ -34,13 +34,15 @@ namespace com.beltelor.LORVARELLib.Data {
 
   public static class DurationExts {
     public static Duration seconds(this float v) => new Duration((int) Math.Round(v * 1000));
-    public static Duration second(int v) => new Duration(v * 1000);
-    public static Duration seconds(int v) => new Duration(v * 1000);
+    public static Duration second(int v) => Duration.fromSeconds(v);
+    public static Duration seconds(int v) => Duration.fromSeconds(v);
+    public static Duration toDuration(this TimeSpan ts) => new Duration((int) ts.TotalMilliseconds);
   }
 
   public static class IntDurationExts {
-    public static Duration second(this int v) => new Duration(v * 1000);
-    public static Duration seconds(this int v) => new Duration(v * 1000);
+    public static Duration second(this int v) => Duration.fromSeconds(v);
+    public static Duration seconds(this int v) => Duration.fromSeconds(v);
+    public static Duration millis(this int v) => new Duration(v);
   }
 
   // Inclusive range of integers.
@@ -74,9 +76,7 @@ namespace com.beltelor.LORVARELLib.Data {
       return (int) (range.from + (long) (((x * 0x2545F4914F6CDD1DUL) >> 32) % width));
     }
   }
-}
 
-namespace com.beltelor.LORVARELLib.Data {
   public struct Size {
     public readonly int width, height;
 

@@ -63,9 +63,7 @@ namespace com.beltelor.LORVARELLib.Data {
     public PrefVal<ImmutableHashSet<A>> hashSet<A>(string key, ISerializedRW<A> rw, bool saveOnEveryWrite = true) =>
       custom(key, ImmutableHashSet<A>.Empty, SerializedRW.hashSet(rw), saveOnEveryWrite);
   }
-}
 
-namespace com.beltelor.LORVARELLib.Data {
   // How a PrefVal keeps its value.
   public class PrefValRW<A> {
     public readonly ISerializedRW<A> rw;

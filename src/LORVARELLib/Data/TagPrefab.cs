@@ -14,9 +14,3 @@ namespace com.beltelor.LORVARELLib.Data {
     public static TagPrefab<A> asTag<A>(this A prefab) where A : Object => new TagPrefab<A>(prefab);
   }
 }
-
-namespace com.beltelor.LORVARELLib.Extensions {
-  public static class CloneExts {
-    public static A clone<A>(this A obj) where A : Object => Object.Instantiate(obj);
-  }
-}

@@ -17,9 +17,4 @@ namespace com.beltelor.LORVARELLib.Data {
     public string asString() => url;
     public override string ToString() => $"Url({url})";
   }
-
-  // A value that can be read and written.
-  public interface Ref<A> : Val<A> {
-    new A value { get; set; }
-  }
 }

@@ -88,8 +88,4 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static bool isNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
     public static bool nonEmpty(this string s) => s.Length != 0;
   }
-
-  public static class AnyExts {
-    public static void forSideEffects<A>(this A any) {}
-  }
 }

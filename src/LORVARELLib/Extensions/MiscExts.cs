@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using com.beltelor.LORVARELLib.Functional;
@@ -39,7 +40,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static string mkString<A>(this IEnumerable<A> e, string separator, string start = "", string end = "") =>
       start + string.Join(separator, e) + end;
 
-    public static string mkString<A>(this IEnumerable<A> e, char separator) => string.Join(separator, e);
+    public static string mkString<A>(this IEnumerable<A> e, char separator) => string.Join(separator.ToString(), e);
 
     // The first n characters at most.
     public static string trimTo(this string s, int n) => s.Length > n ? s.Substring(0, n) : s;
@@ -50,6 +51,11 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static string asDebugString(this object o, bool includeBrackets = true) =>
       o == null ? "null" : o is string s ? s : o is System.Collections.IEnumerable e
         ? e.Cast<object>().mkString(", ", includeBrackets ? "[" : "", includeBrackets ? "]" : "") : o.ToString();
+
+    public static Either<string, int> parseInt(this string s) =>
+      int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i)
+        ? new Either<string, int>(i)
+        : new Either<string, int>($"Can't parse '{s}' as int");
   }
 
   public static class ImmutableArrayExts {

@@ -62,9 +62,7 @@ namespace com.beltelor.LORVARELLib.Functional {
       else onC(c);
     }
   }
-}
 
-namespace com.beltelor.LORVARELLib.Functional {
   public static class Either {
     // Left when the condition holds, else Right.
     public static Either<A, B> opt<A, B>(bool condition, A left, Fn<B> right) =>

@@ -24,9 +24,7 @@ namespace com.beltelor.LORVARELLib.Functional {
       throw new ArgumentOutOfRangeException(paramName, value, $"Unknown {paramName} value");
 
     static class EmptyArray<A> { public static readonly A[] instance = new A[0]; }
-  }
 
-  public static partial class F {
     public static readonly IDisposable emptyDisposable = Reactive.Subscription.empty;
 
     public static System.Collections.Immutable.ImmutableArray<A> iArrayFill<A>(int count, Fn<int, A> f) {
@@ -40,6 +38,19 @@ namespace com.beltelor.LORVARELLib.Functional {
       foreach (var p in pairs) d.Add(p._1, p._2);
       return d;
     }
+
+    public static Tpl<P1, P2> t<P1, P2>(P1 p1, P2 p2) => new Tpl<P1, P2>(p1, p2);
+    public static Tpl<P1, P2, P3> t<P1, P2, P3>(P1 p1, P2 p2, P3 p3) => new Tpl<P1, P2, P3>(p1, p2, p3);
+
+    public static Try<A> doTry<A>(Fn<A> f) {
+      try { return new Try<A>(f()); }
+      catch (Exception e) { return new Try<A>(e); }
+    }
+
+    public static Try<Unit> doTry(Action a) => doTry(() => { a(); return unit; });
+
+    // Throws e; usable where a value of type A is expected.
+    public static A throws<A>(Exception e) => throw e;
   }
 
   public struct Unit {

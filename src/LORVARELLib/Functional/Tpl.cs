@@ -41,11 +41,6 @@ namespace com.beltelor.LORVARELLib.Functional {
     public override string ToString() => $"({_1}, {_2}, {_3})";
   }
 
-  public static partial class F {
-    public static Tpl<P1, P2> t<P1, P2>(P1 p1, P2 p2) => new Tpl<P1, P2>(p1, p2);
-    public static Tpl<P1, P2, P3> t<P1, P2, P3>(P1 p1, P2 p2, P3 p3) => new Tpl<P1, P2, P3>(p1, p2, p3);
-  }
-
   // A collection that has at least one element.
   public struct NonEmpty<A> {
     public readonly A a;

@@ -37,13 +37,4 @@ namespace com.beltelor.LORVARELLib.Functional {
 
     public override string ToString() => isError ? $"Error({_exception})" : $"Success({_value})";
   }
-
-  public static partial class F {
-    public static Try<A> doTry<A>(Fn<A> f) {
-      try { return new Try<A>(f()); }
-      catch (Exception e) { return new Try<A>(e); }
-    }
-
-    public static Try<Unit> doTry(Action a) => doTry(() => { a(); return unit; });
-  }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using com.beltelor.LORVARELLib.Components.Forwarders;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Reactive {
@@ -50,10 +51,25 @@ namespace com.beltelor.LORVARELLib.Reactive {
       return sub;
     }
 
-  }
-}
+    // Passes an event only when it differs from the one passed before it.
+    public static IObservable<A> changedValues<A>(this IObservable<A> o) => new ChangedValues<A>(o);
 
-namespace com.beltelor.LORVARELLib.Reactive {
+    class ChangedValues<A> : IObservable<A> {
+      readonly IObservable<A> source;
+
+      public ChangedValues(IObservable<A> source) { this.source = source; }
+
+      public Subscription subscribe(Act<A> onEvent) {
+        var last = Option<A>.None;
+        return source.subscribe(a => {
+          if (last.isSome && EqualityComparer<A>.Default.Equals(last.get, a)) return;
+          last = a.some();
+          onEvent(a);
+        });
+      }
+    }
+  }
+
   public static class ObservableOps {
     class Lambda<A> : IObservable<A> {
       readonly Fn<Act<A>, Subscription> subscribeFn;

@@ -1,6 +1,9 @@
-using System;
-
 namespace com.beltelor.LORVARELLib.Data {
+  // A value that can be read and written.
+  public interface Ref<A> : Val<A> {
+    new A value { get; set; }
+  }
+
   // A plain mutable cell.
   public static class Ref {
     class Simple<A> : Ref<A> {
@@ -10,10 +13,5 @@ namespace com.beltelor.LORVARELLib.Data {
     }
 
     public static Ref<A> a<A>(A value) => new Simple<A>(value);
-  }
-
-  public static class DurationAdapterExts {
-    public static Duration millis(this int v) => new Duration(v);
-    public static Duration toDuration(this TimeSpan ts) => new Duration((int) ts.TotalMilliseconds);
   }
 }

@@ -1,9 +1,9 @@
 using System;
-using System.Globalization;
-using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELLib.Extensions {
-  public static class AdapterExts {
+  public static class AnyExts {
+    public static void forSideEffects<A>(this A any) {}
+
     // A one-element array.
     public static A[] a<A>(this A a) => new[] { a };
 
@@ -15,11 +15,6 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
     // `x.cast<A>().to<B>()` casts x to B.
     public static CastBuilder<A> cast<A>(this A a) => new CastBuilder<A>(a);
-
-    public static Either<string, int> parseInt(this string s) =>
-      int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i)
-        ? new Either<string, int>(i)
-        : new Either<string, int>($"Can't parse '{s}' as int");
   }
 
   public struct CastBuilder<A> {
