@@ -19,9 +19,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
     readonly LORVARELAnalytics analytics;
     readonly InterstitialsCfg interstitialsCfg;
     readonly ImmutableList<IAdNetworkProvider> providers;
-    readonly Option<AdWaterfallController<ShowInterstitialFn>> interstitials;
-    readonly Option<AdWaterfallController<ShowRewardedFn>> rewarded;
-    readonly Option<AdWaterfallController<BannerShowHideFns>> banners;
+    readonly AdWaterfallController<ShowInterstitialFn> interstitials;
+    readonly AdWaterfallController<ShowRewardedFn> rewarded;
+    readonly AdWaterfallController<BannerShowHideFns> banners;
     readonly IRxRef<Option<AdNetwork>> _bannerShowing = RxRef.a(Option<AdNetwork>.None);
     readonly float startedAt = Time.realtimeSinceStartup;
     Option<BannerShowHideFns> shownBanner = Option<BannerShowHideFns>.None;
@@ -58,7 +58,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
 
     // The providers' fetch and show functions, in the config's order, as the slots of one waterfall.
-    Option<AdWaterfallController<A>> waterfall<A>(
+    AdWaterfallController<A> waterfall<A>(
       AdWaterfallConfig config, AdType type, Fn<IAdNetworkProvider, Option<AdWaterfallInit<A>>> init,
       Fn<Option<A>> retrieveFallback, ITiming timing
     ) {
@@ -77,7 +77,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       }).ToList();
       return new AdWaterfallController<A>(
         slots, config.controllerConfig, AdFetchReport_.create(analytics, type), Log.d, retrieveFallback, timing
-      ).some();
+      );
     }
 
     bool interstitialCooledDown {
@@ -95,53 +95,50 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     public Option<AdNetwork> showInterstitial(string analyticsScreenName) {
       if (suicided || !interstitialCooledDown) return Option<AdNetwork>.None;
-      foreach (var controller in interstitials)
-        foreach (var ad in controller.retrieveAd()) {
-          var result = ad.value(evt => analytics.report(new AE_LORVARELAds_InterstitialDisplayed(ad.network, analyticsScreenName, evt)));
-          ad.consumed();
-          reportTry(AdFormat.Interstitial, analyticsScreenName, ad.network.some(), result.result.leftValue);
-          if (result.result.isLeft) return Option<AdNetwork>.None;
-          lastInterstitialAt = Time.realtimeSinceStartup.some();
-          return ad.network.some();
-        }
+      foreach (var ad in interstitials.retrieveAd()) {
+        var result = ad.value(evt => analytics.report(new AE_LORVARELAds_InterstitialDisplayed(ad.network, analyticsScreenName, evt)));
+        ad.consumed();
+        reportTry(AdFormat.Interstitial, analyticsScreenName, ad.network.some(), result.result.leftValue);
+        if (result.result.isLeft) return Option<AdNetwork>.None;
+        lastInterstitialAt = Time.realtimeSinceStartup.some();
+        return ad.network.some();
+      }
       reportTry(AdFormat.Interstitial, analyticsScreenName, Option<AdNetwork>.None, Option<AdShowFailure>.None);
       return Option<AdNetwork>.None;
     }
 
-    public IRxVal<bool> rewardedAdAvailable => rewarded.fold(RxVal.cached(false), c => c.hasAd);
+    public IRxVal<bool> rewardedAdAvailable => rewarded.hasAd;
 
     public Option<RewardedAdResult> showRewarded(string analyticsScreenName) {
       if (suicided) return Option<RewardedAdResult>.None;
-      foreach (var controller in rewarded)
-        foreach (var ad in controller.retrieveAd()) {
-          var result = ad.value();
-          ad.consumed();
-          reportTry(AdFormat.Rewarded, analyticsScreenName, ad.network.some(), result.result.leftValue);
-          return result.result.rightValue.map(watched => {
-            watched.onComplete(full => analytics.report(new AE_LORVARELAds_IncentivizedView(ad.network, full, analyticsScreenName)));
-            return new RewardedAdResult(ad.network, watched);
-          });
-        }
+      foreach (var ad in rewarded.retrieveAd()) {
+        var result = ad.value();
+        ad.consumed();
+        reportTry(AdFormat.Rewarded, analyticsScreenName, ad.network.some(), result.result.leftValue);
+        return result.result.rightValue.map(watched => {
+          watched.onComplete(full => analytics.report(new AE_LORVARELAds_IncentivizedView(ad.network, full, analyticsScreenName)));
+          return new RewardedAdResult(ad.network, watched);
+        });
+      }
       reportTry(AdFormat.Rewarded, analyticsScreenName, Option<AdNetwork>.None, Option<AdShowFailure>.None);
       return Option<RewardedAdResult>.None;
     }
 
-    public bool bannerLoaded => banners.exists(c => c.hasAd.value);
+    public bool bannerLoaded => banners.hasAd.value;
     public IRxVal<Option<AdNetwork>> bannerShowing => _bannerShowing;
 
     public Option<AdNetwork> showBanner(string analyticsScreenName) {
       if (suicided) return Option<AdNetwork>.None;
       if (_bannerShowing.value.isSome) return _bannerShowing.value;
-      foreach (var controller in banners)
-        foreach (var ad in controller.retrieveAd()) {
-          var result = ad.value.show();
-          ad.consumed();
-          reportTry(AdFormat.Banner, analyticsScreenName, ad.network.some(), result.result.leftValue);
-          if (result.result.isLeft) return Option<AdNetwork>.None;
-          shownBanner = ad.value.some();
-          _bannerShowing.value = ad.network.some();
-          return _bannerShowing.value;
-        }
+      foreach (var ad in banners.retrieveAd()) {
+        var result = ad.value.show();
+        ad.consumed();
+        reportTry(AdFormat.Banner, analyticsScreenName, ad.network.some(), result.result.leftValue);
+        if (result.result.isLeft) return Option<AdNetwork>.None;
+        shownBanner = ad.value.some();
+        _bannerShowing.value = ad.network.some();
+        return _bannerShowing.value;
+      }
       reportTry(AdFormat.Banner, analyticsScreenName, Option<AdNetwork>.None, Option<AdShowFailure>.None);
       return Option<AdNetwork>.None;
     }

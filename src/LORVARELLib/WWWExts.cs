@@ -6,7 +6,6 @@ using UnityEngine;
 namespace com.beltelor.LORVARELLib {
   // The request was stopped before it finished.
   public struct Cancelled {
-    public static readonly Cancelled instance = new Cancelled();
     public override string ToString() => nameof(Cancelled);
   }
 

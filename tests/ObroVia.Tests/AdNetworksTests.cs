@@ -95,11 +95,11 @@ public class AdNetworksTests : IDisposable {
     }
     var watched = Option<Future<bool>>.None;
     if (kind == AdType.Interstitial)
-      fetch(provider.interstitialFns.get.strict.init, show => seen.Add(show(evt => seen.Add(evt.ToString())).result.isRight ? "show" : "show failed"));
+      fetch(provider.interstitialFns.get.strict.init, show => seen.Add(show(evt => seen.Add(evt.ToString())).result.isLeft ? "show failed" : "show"));
     if (kind == AdType.Rewarded) fetch(provider.rewardedFns.get.strict.init, show => watched = show().result.rightValue);
     if (kind == AdType.Banner)
       fetch(provider.bannerFns.get.strict.init, banner => {
-        seen.Add(banner.show().result.isRight ? "show" : "show failed");
+        seen.Add(banner.show().result.isLeft ? "show failed" : "show");
         banner.hide();
       });
     EngineHost.frames(30);

@@ -187,7 +187,7 @@ public class AnalyticsTests : IDisposable {
   [Fact]
   public void firebaseEventRules() {
     var p = FirebaseEvent.createEmptyParams();
-    Assert.True(FirebaseEvent.a("level_up", p).isRight);
+    Assert.False(FirebaseEvent.a("level_up", p).isLeft);
     Assert.True(FirebaseEvent.a("1level", p).isLeft);
     Assert.True(FirebaseEvent.a("firebase_x", p).isLeft);
     Assert.True(FirebaseEvent.a("level-up", p).isLeft);

@@ -83,7 +83,7 @@ public class ConfigTests : IDisposable {
     var game = ConfigScenario.urls(true, server.url + "game.json");
     server.sendOrganizationHeader = false;
     Assert.IsType<ConfigWrongHeaderError>(ConfigScenario.fetchGame(analytics, game, Duration.fromSeconds(5)).get.leftValue.get.errors.Single());
-    Assert.True(ConfigScenario.fetchGame(analytics, ConfigScenario.urls(false, server.url + "game.json"), Duration.fromSeconds(5)).get.isRight);
+    Assert.False(ConfigScenario.fetchGame(analytics, ConfigScenario.urls(false, server.url + "game.json"), Duration.fromSeconds(5)).get.isLeft);
     server.sendOrganizationHeader = true;
     server.delay = TimeSpan.FromSeconds(2);
     Assert.IsType<ConfigTimeoutError>(ConfigScenario.fetchGame(analytics, game, new Duration(300)).get.leftValue.get.errors.Single());

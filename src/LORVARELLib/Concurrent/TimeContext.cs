@@ -28,8 +28,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
   public class TimeContext : ITimeContext {
     public static readonly TimeContext
       playMode = new TimeContext(TimeScale.Unity),
-      unscaledTime = new TimeContext(TimeScale.UnscaledTime),
-      realTime = new TimeContext(TimeScale.Realtime);
+      unscaledTime = new TimeContext(TimeScale.UnscaledTime);
 
     public static ITimeContext DEFAULT => playMode;
 

@@ -64,7 +64,6 @@ namespace com.beltelor.LORVARELLib.Configuration {
 
   // A JSON object of the config, looked up by keys. A key may be a dotted path ("ads.banner.size").
   public interface IConfig {
-    ConfigPath scope { get; }
     Either<ConfigLookupError, A> eitherAs<A>(Config.Parser<A> parser);
     Either<ConfigLookupError, A> eitherGet<A>(string key, Config.Parser<A> parser);
   }
@@ -166,7 +165,7 @@ namespace com.beltelor.LORVARELLib.Configuration {
 
     class JsonConfig : IConfig {
       readonly JObject obj;
-      public ConfigPath scope { get; }
+      readonly ConfigPath scope;
 
       public JsonConfig(JObject obj, ConfigPath scope) {
         this.obj = obj;

@@ -32,38 +32,14 @@ namespace com.beltelor.LORVARELLib.Configuration {
       public override string ToString() =>
         $"{nameof(UrlWithContext)}({url}, {nameof(tags)}: [{string.Join(", ", tags)}], {nameof(extras)}: [{string.Join(", ", extras)}])";
 
-      static readonly ISerializedRW<ImmutableArray<Tpl<string, string>>> pairsRW = new PairsRW();
+      static readonly ISerializedRW<ImmutableArray<Tpl<string, string>>> pairsRW =
+        SerializedRW.immutableArray(SerializedRW.tpl(SerializedRW.str, SerializedRW.str));
 
       public static readonly ISerializedRW<UrlWithContext> serializedRW = SerializedRW.and(
         SerializedRW.mapTry(SerializedRW.str, s => new Uri(s), u => u.OriginalString),
         SerializedRW.and(pairsRW, pairsRW, (tags, extras) => F.t(tags, extras), t => t._1, t => t._2),
         (url, t) => new UrlWithContext(url, t._1, t._2), u => u.url, u => F.t(u.tags, u.extras)
       );
-
-      // A count, then the pairs as strings.
-      class PairsRW : ISerializedRW<ImmutableArray<Tpl<string, string>>> {
-        public byte[] serialize(ImmutableArray<Tpl<string, string>> pairs) =>
-          SerializedRW.integer.serialize(pairs.Length)
-            .Concat(pairs.SelectMany(p => SerializedRW.str.serialize(p._1).Concat(SerializedRW.str.serialize(p._2))))
-            .ToArray();
-
-        public Option<DeserializeInfo<ImmutableArray<Tpl<string, string>>>> deserialize(byte[] bytes, int startIndex) {
-          var none = Option<DeserializeInfo<ImmutableArray<Tpl<string, string>>>>.None;
-          var count = SerializedRW.integer.deserialize(bytes, startIndex);
-          if (count.isNone || count.get.value < 0) return none;
-          var builder = ImmutableArray.CreateBuilder<Tpl<string, string>>(count.get.value);
-          var read = count.get.bytesRead;
-          for (var i = 0; i < count.get.value; i++) {
-            var k = SerializedRW.str.deserialize(bytes, startIndex + read);
-            if (k.isNone) return none;
-            var v = SerializedRW.str.deserialize(bytes, startIndex + read + k.get.bytesRead);
-            if (v.isNone) return none;
-            builder.Add(F.t(k.get.value, v.get.value));
-            read += k.get.bytesRead + v.get.bytesRead;
-          }
-          return new DeserializeInfo<ImmutableArray<Tpl<string, string>>>(builder.MoveToImmutable(), read).some();
-        }
-      }
     }
 
     // A GET of the URL. A failed request (no connection, a non-2xx status) is a ConfigWWWError.

@@ -17,10 +17,7 @@ namespace com.beltelor.LORVARELLib.Data {
 
     public static Duration fromSeconds(int seconds) => new Duration(seconds * 1000);
 
-    public static Duration operator +(Duration a, Duration b) => new Duration(a.millis + b.millis);
     public static Duration operator -(Duration a, Duration b) => new Duration(a.millis - b.millis);
-    public static bool operator <(Duration a, Duration b) => a.millis < b.millis;
-    public static bool operator >(Duration a, Duration b) => a.millis > b.millis;
     public static bool operator <=(Duration a, Duration b) => a.millis <= b.millis;
     public static bool operator >=(Duration a, Duration b) => a.millis >= b.millis;
 

@@ -12,10 +12,8 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static implicit operator Either<A, B>(A a) => new Either<A, B>(a);
     public static implicit operator Either<A, B>(B b) => new Either<A, B>(b);
 
-    public bool isRight => !isLeft;
     public A __unsafeGetLeft => _leftValue;
     public Either<C, B> mapLeft<C>(Fn<A, C> f) => isLeft ? new Either<C, B>(f(_leftValue)) : new Either<C, B>(_rightValue);
-    public Either<A, C> map<C>(Fn<B, C> f) => isLeft ? new Either<A, C>(_leftValue) : new Either<A, C>(f(_rightValue));
     public Either<C, D> map<C, D>(Fn<A, C> fl, Fn<B, D> fr) =>
       isLeft ? new Either<C, D>(fl(_leftValue)) : new Either<C, D>(fr(_rightValue));
     public Either<A, C> flatMapRight<C>(Fn<B, Either<A, C>> f) => isLeft ? new Either<A, C>(_leftValue) : f(_rightValue);

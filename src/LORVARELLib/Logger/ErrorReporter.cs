@@ -7,11 +7,6 @@ namespace com.beltelor.LORVARELLib.Logger {
 
     public struct AppInfo {
       public readonly string bundleIdentifier, productName;
-
-      public AppInfo(string bundleIdentifier, string productName) {
-        this.bundleIdentifier = bundleIdentifier;
-        this.productName = productName;
-      }
     }
 
     // Sends each error that a log writes to onError.

@@ -9,7 +9,6 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
   public static class SentryAPI {
     public struct DSN {
       public readonly string url;
-      public DSN(string url) { this.url = url; }
       public override string ToString() => $"DSN({url})";
     }
 
@@ -28,7 +27,6 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
 
     public struct IpAddress {
       public readonly string value;
-      public IpAddress(string value) { this.value = value; }
     }
 
     public struct UserInterface {

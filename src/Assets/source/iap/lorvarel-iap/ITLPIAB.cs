@@ -21,7 +21,6 @@ namespace com.beltelor.ObroVia.tlpiab {
   }
 
   public interface ITLPSupportedIAB : IAPStateProvider {
-    IAP.Store store { get; }
     void trackStoreView();
     // None when the purchase did not happen.
     Future<Option<PurchaseResult>> purchase(IAP iap);

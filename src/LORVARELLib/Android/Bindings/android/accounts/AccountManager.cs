@@ -24,6 +24,5 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.android.accounts {
     public Account(AndroidJavaObject java) : base(java) {}
 
     public string name => java.Get<string>("name");
-    public string type => java.Get<string>("type");
   }
 }
