@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
@@ -29,7 +30,8 @@ using UnityEngine;
 
 // The game starts as in `game`, then shows ads as a game would. With `--network <name> --kind <kind> [--no-fill] [--skip]` the
 // config server serves an obrovia config whose <kind> waterfall (or offerwall list) holds only that network, merged
-// with Servers/configs/ad-networks/<config name>.json (the network's own keys) when that file exists.
+// with Servers/configs/ad-networks/<family>.json (the network's own keys, e.g. loopme.json for loopme3 and youappi.json
+// for youappi-video) when that file exists.
 public static class AdsScenario {
   public static readonly string[] kinds = { "interstitial", "rewarded", "banner", "offerwall" };
 
@@ -80,7 +82,7 @@ public static class AdsScenario {
       cfg[key]["waterfall"]["networks"] = kinds.Contains(kind) ? entries(n => new JsonObject { ["ad-net"] = n, ["times"] = 1 }) : new JsonArray();
     if (kinds.Contains("offerwall")) cfg["offerwalls"] = entries(n => new JsonObject { ["name"] = n, ["weight"] = 1 });
     foreach (var n in networks) {
-      var own = Path.Combine(GameScenario.configsFolder, "ad-networks", AdNetwork_.map[n] + ".json");
+      var own = networkConfigFile(n);
       if (File.Exists(own))
         foreach (var kv in JsonNode.Parse(File.ReadAllText(own)).AsObject().ToList()) cfg[kv.Key] = kv.Value.DeepClone();
     }
@@ -88,6 +90,11 @@ public static class AdsScenario {
     File.WriteAllText(Path.Combine(folder, "obrovia.json"), cfg.ToJsonString());
     return folder;
   }
+
+  // The served file of the network's keys, one for its family.
+  public static string networkConfigFile(AdNetwork n) => Path.Combine(
+    GameScenario.configsFolder, "ad-networks", Regex.Replace(AdNetwork_.map[n], "(-video)?[0-9]*$", "") + ".json"
+  );
 
   // Every ad SDK stand-in's `noFill` switch (the XxxFake classes).
   public static void setNoFill(bool noFill) => setSwitch("noFill", noFill);
@@ -207,7 +214,7 @@ public static class AdsScenario {
     session($"{net} ({AdNetwork_.map[net]}) as {kind}{(noFill ? ", no fill" : "")}", new[] { kind }, new[] { net }, (ads, analytics) => {
       say($"   {net} initialized: {ads.get.networkInitialized(net)}");
       if (kind != "offerwall" && !waitForFetch(analytics, net))
-        say($"   no fetch ended (see --logs); the network's keys go in Servers/configs/ad-networks/{AdNetwork_.map[net]}.json");
+        say($"   no fetch ended (see --logs); the network's keys go in Servers/configs/ad-networks/{Path.GetFileName(networkConfigFile(net))}");
       show(ads.get, kind);
     }, () => setNoFill(noFill));
   }

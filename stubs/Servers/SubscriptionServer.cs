@@ -46,12 +46,7 @@ namespace Servers {
       if (ctx.Request.HttpMethod != "POST" || ctx.Request.Url?.AbsolutePath != "/check-v2") { answer(ctx, 404, "not found"); return; }
       string body;
       using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-      var form = new Dictionary<string, List<string>>();
-      foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
-        var eq = pair.IndexOf('=');
-        var key = WebUtility.UrlDecode(eq < 0 ? pair : pair[..eq]);
-        (form.TryGetValue(key, out var l) ? l : form[key] = new()).Add(eq < 0 ? "" : WebUtility.UrlDecode(pair[(eq + 1)..]));
-      }
+      var form = LocalServer.decodeAll(body);
       List<string> field(string key) => form.GetValueOrDefault(key) ?? new();
       lock (received) {
         received.Add(new Request(form));

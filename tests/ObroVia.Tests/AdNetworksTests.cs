@@ -60,7 +60,7 @@ public class AdNetworksTests : IDisposable {
   static LORVARELConfig config(AdNetwork network, AdType kind) {
     JObject read(params string[] path) => JObject.Parse(File.ReadAllText(Path.Combine(path.Prepend(GameScenario.configsFolder).ToArray())));
     var json = read("obrovia.json");
-    if (File.Exists(Path.Combine(GameScenario.configsFolder, "ad-networks", network.name() + ".json"))) json.Merge(read("ad-networks", network.name() + ".json"));
+    if (File.Exists(AdsScenario.networkConfigFile(network))) json.Merge(JObject.Parse(File.ReadAllText(AdsScenario.networkConfigFile(network))));
     foreach (var section in new[] { "interstitials", "banners", "rewarded" }) json[section]["waterfall"]["networks"] = new JArray();
     var entry = new JObject { ["ad-net"] = network.name(), ["times"] = 1 };
     if (kind == AdType.Offerwall) json["offerwalls"] = new JArray(new JObject { ["name"] = network.name(), ["weight"] = 1 });
@@ -128,7 +128,7 @@ public class AdNetworksTests : IDisposable {
       var shown = kind == AdType.Interstitial ? told.Prepend("show") : new[] { kind == AdType.Banner ? "show" : "watched Some(True)" };
       Assert.Equal(new[] { "Start", "Done" }.Concat(shown), serve(network, kind));
       foreach (var recorded in initValue.GetValueOrDefault(network).opt())
-        Assert.Contains($"\"{recorded()}\"", File.ReadAllText(Path.Combine(GameScenario.configsFolder, "ad-networks", network.name() + ".json")));
+        Assert.Contains($"\"{recorded()}\"", File.ReadAllText(AdsScenario.networkConfigFile(network)));
     }
   }
 
