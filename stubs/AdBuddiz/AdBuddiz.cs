@@ -6,13 +6,12 @@ public class AdBuddizBinding : MonoBehaviour {
   public enum ABLogLevel { Info, Error, Silent }
 
   static AdBuddizFake s => AdBuddizFake.session;
-  // AdBuddiz's error names.
-  static string error => s.publisherKey == null ? "MISSING_PUBLISHER_KEY" : "NO_MORE_AVAILABLE_ADS";
+  static string error => s.publisherKey == null ? "no publisher key" : "no ad";
 
-  public static void SetLogLevel(ABLogLevel level) => s.logLevel = level;
+  public static void SetLogLevel(ABLogLevel level) {}
   public static void SetAndroidPublisherKey(string publisherKey) => s.publisherKey = publisherKey;
-  public static void SetIOSPublisherKey(string publisherKey) => s.iosPublisherKey = publisherKey;
-  public static void SetTestModeActive() => s.testMode = true;
+  public static void SetIOSPublisherKey(string publisherKey) {}
+  public static void SetTestModeActive() {}
 
   // The SDK has no event for an ad it could not cache.
   public static void CacheAds() => s.run(AdBuddizFake.loadDelay, () => {
@@ -22,7 +21,7 @@ public class AdBuddizBinding : MonoBehaviour {
   });
   public static bool IsReadyToShowAd() => s.ad;
   public static void ShowAd() {
-    if (!s.ad) { s.run(0, () => AdBuddizManager.failedToShow("NO_MORE_AVAILABLE_CACHED_ADS")); return; }
+    if (!s.ad) { s.run(0, () => AdBuddizManager.failedToShow("no ad cached")); return; }
     s.ad = false;
     s.run(0, AdBuddizManager.shown, AdBuddizFake.userClicks ? AdBuddizManager.clicked : null, AdBuddizManager.hidden);
   }
@@ -77,10 +76,7 @@ public sealed class AdBuddizFake : AdSdkFake {
     return s_Session;
   } }
 
-  public AdBuddizBinding.ABLogLevel logLevel { get; internal set; }
   public string publisherKey { get; internal set; }
-  public string iosPublisherKey { get; internal set; }
-  public bool testMode { get; internal set; }
   public bool ad { get; internal set; }
   public bool rewardedVideo { get; internal set; }
 

@@ -27,7 +27,6 @@ namespace AdColony {
 
     public static void Configure(string appId, AppOptions appOptions, params string[] zoneIds) {
       s.appId = appId;
-      s.options = appOptions;
       s.zoneIds = zoneIds;
     }
 
@@ -74,7 +73,6 @@ namespace AdColony {
     } }
 
     public string appId { get; internal set; }
-    public AppOptions options { get; internal set; }
     // Null until configured; ads are only had for these zones.
     public string[] zoneIds { get; internal set; }
     internal int requests;

@@ -4,15 +4,11 @@ using UnityEngine;
 
 namespace AdvancedInspector {
   public enum HelpType { None, Info, Warning, Error }
-  public enum TextFieldType { Standard, Password, Area, Tag, File, Folder }
+  public enum TextFieldType { Tag }
 
   [AttributeUsage(AttributeTargets.Class)]
   public class AdvancedInspectorAttribute : Attribute {
-    public bool inspectDefaultItems, hidePrefab;
-    public AdvancedInspectorAttribute(bool inspectDefaultItems = false, bool hidePrefab = false) {
-      this.inspectDefaultItems = inspectDefaultItems;
-      this.hidePrefab = hidePrefab;
-    }
+    public AdvancedInspectorAttribute(bool inspectDefaultItems = false, bool hidePrefab = false) {}
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public class CreateDerivedAttribute : Attribute {}
@@ -20,11 +16,9 @@ namespace AdvancedInspector {
 
   [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
   public class HelpAttribute : Attribute {
-    public readonly HelpType type;
-    public readonly string message, methodName;
-    public HelpAttribute(HelpType type, string message) { this.type = type; this.message = message; }
+    public HelpAttribute(HelpType type, string message) {}
     // The named member gives a HelpItem.
-    public HelpAttribute(string methodName) { this.methodName = methodName; }
+    public HelpAttribute(string methodName) {}
   }
 
   public class HelpItem {
@@ -35,37 +29,28 @@ namespace AdvancedInspector {
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method)]
   public class InspectAttribute : Attribute {
-    public readonly string methodName;
-    public InspectAttribute(string methodName = null) { this.methodName = methodName; }
+    public InspectAttribute(string methodName = null) {}
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method)]
   public class GroupAttribute : Attribute {
-    public readonly string name;
-    public GroupAttribute(string name) { this.name = name; }
+    public GroupAttribute(string name) {}
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
   public class TextFieldAttribute : Attribute {
-    public readonly TextFieldType type;
-    public TextFieldAttribute(TextFieldType type) { this.type = type; }
+    public TextFieldAttribute(TextFieldType type) {}
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
   public class ExpandableAttribute : Attribute {
-    public readonly bool expandable;
-    public bool alwaysExpanded;
-    public bool AlwaysExpanded { get => alwaysExpanded; set => alwaysExpanded = value; }
-    public ExpandableAttribute(bool expandable = true, bool alwaysExpanded = false) {
-      this.expandable = expandable;
-      this.alwaysExpanded = alwaysExpanded;
-    }
+    public bool AlwaysExpanded { get; set; }
+    public ExpandableAttribute(bool expandable = true, bool alwaysExpanded = false) {}
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
   public class RangeValueAttribute : Attribute {
-    public readonly float min, max;
-    public RangeValueAttribute(float min, float max) { this.min = min; this.max = max; }
+    public RangeValueAttribute(float min, float max) {}
   }
 
   [Serializable]

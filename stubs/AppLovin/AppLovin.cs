@@ -9,7 +9,7 @@ public class AppLovin {
 
   static AppLovinFake s => AppLovinFake.session;
 
-  public static void SetTestAdsEnabled(string enabled) => s.testAds = enabled == "true";
+  public static void SetTestAdsEnabled(string enabled) {}
 
   public void setAdListener(string gameObject) => s.listener = gameObject;
   public void setSdkKey(string sdkKey) => s.sdkKey = sdkKey;
@@ -64,7 +64,6 @@ public sealed class AppLovinFake : AdSdkFake {
   public string listener { get; internal set; }
   public string sdkKey { get; internal set; }
   public bool initialized { get; internal set; }
-  public bool testAds { get; internal set; }
   public bool interstitial { get; internal set; }
   public bool incentivized { get; internal set; }
 

@@ -6,27 +6,26 @@ using UnityEngine;
 namespace ChartboostSDK {
   // An enum here, not a class as in the SDK: the code declares its locations as constants.
   public enum CBLocation { Default }
-  public enum CBImpressionError { Internal, NoAdFound, SessionNotStarted }
-  public enum CBClickError { UriInvalid, UriUnrecognized, AgeGateFailure, NoHostActivity, Internal }
+  public enum CBImpressionError { NoAdFound, SessionNotStarted }
+  public enum CBClickError {}
 
   public class CBSettings : ScriptableObject {
     static CBSettings s_Instance;
     public static CBSettings Instance => s_Instance ? s_Instance : s_Instance = CreateInstance<CBSettings>();
 
-    string iOSAppId, iOSAppSecret, androidAppId, androidAppSecret, amazonAppId, amazonAppSecret;
+    string androidAppId, amazonAppId;
     int androidPlatformIndex;
 
-    public void SetIOSAppId(string id) => iOSAppId = id;
-    public void SetIOSAppSecret(string secret) => iOSAppSecret = secret;
+    public void SetIOSAppId(string id) {}
+    public void SetIOSAppSecret(string secret) {}
     public void SetAndroidAppId(string id) => androidAppId = id;
-    public void SetAndroidAppSecret(string secret) => androidAppSecret = secret;
+    public void SetAndroidAppSecret(string secret) {}
     public void SetAmazonAppId(string id) => amazonAppId = id;
-    public void SetAmazonAppSecret(string secret) => amazonAppSecret = secret;
+    public void SetAmazonAppSecret(string secret) {}
     // 0: Google Play, 1: Amazon.
     public void SetAndroidPlatformIndex(int index) => androidPlatformIndex = index;
 
-    internal (string id, string secret) selectedAndroidApp =>
-      androidPlatformIndex == 1 ? (amazonAppId, amazonAppSecret) : (androidAppId, androidAppSecret);
+    internal string selectedAndroidAppId => androidPlatformIndex == 1 ? amazonAppId : androidAppId;
   }
 
   #pragma warning disable 67 // events the fake has no cause to raise
@@ -45,7 +44,7 @@ namespace ChartboostSDK {
 
     void Awake() {
       if (s.started) return;
-      (s.appId, s.appSignature) = CBSettings.Instance.selectedAndroidApp;
+      s.appId = CBSettings.Instance.selectedAndroidAppId;
       s.started = true;
     }
 
@@ -110,7 +109,6 @@ namespace ChartboostSDK {
     // Set when a Chartboost component wakes.
     public bool started { get; internal set; }
     public string appId { get; internal set; }
-    public string appSignature { get; internal set; }
     public bool autoCacheAds { get; internal set; } = true;
     internal readonly HashSet<CBLocation> interstitials = new(), rewardedVideos = new();
 

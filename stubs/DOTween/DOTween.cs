@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace DG.Tweening {
   public enum Ease { Linear, InQuad, OutQuad, InOutQuad, InBack, OutBounce }
-  public enum LoopType { Restart, Yoyo, Incremental }
+  public enum LoopType { Restart, Yoyo }
   public enum RotateMode { Fast, FastBeyond360 }
 
   public delegate void TweenCallback();

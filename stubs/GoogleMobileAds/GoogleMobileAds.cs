@@ -1,6 +1,5 @@
 // Stand-in for the Google Mobile Ads Unity plugin, v3 API (GoogleMobileAds.Api, with the maker's additions): banners, interstitials and rewarded videos, on the engine's frame clock.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace GoogleMobileAds.Common {
@@ -14,27 +13,16 @@ namespace GoogleMobileAds.Api {
   public enum AdPosition { Top, Bottom, TopLeft, TopRight, BottomLeft, BottomRight, Center }
 
   public class AdSize {
-    public static readonly AdSize
-      Banner = new(320, 50), MediumRectangle = new(300, 250), IABBanner = new(468, 60), Leaderboard = new(728, 90),
-      SmartBanner = new(0, 0);
-    public int Width { get; }
-    public int Height { get; }
-    AdSize(int width, int height) { Width = width; Height = height; }
+    public static readonly AdSize Banner = new(), MediumRectangle = new(), IABBanner = new(), Leaderboard = new(), SmartBanner = new();
+    AdSize() {}
   }
 
   public class AdRequest {
-    public List<string> TestDevices { get; } = new();
-    public bool? TagForChildDirectedTreatment { get; private set; }
-
     public class Builder {
-      readonly AdRequest request = new();
-      public Builder AddTestDevice(string deviceId) { request.TestDevices.Add(deviceId); return this; }
+      public Builder AddTestDevice(string deviceId) => this;
       [Obsolete("Use RequestConfiguration")]
-      public Builder TagForChildDirectedTreatment(bool tagForChildDirectedTreatment) {
-        request.TagForChildDirectedTreatment = tagForChildDirectedTreatment;
-        return this;
-      }
-      public AdRequest Build() => request;
+      public Builder TagForChildDirectedTreatment(bool tagForChildDirectedTreatment) => this;
+      public AdRequest Build() => new();
     }
   }
 
@@ -44,7 +32,6 @@ namespace GoogleMobileAds.Api {
 
   public class Reward : EventArgs {
     public string Type { get; set; }
-    public double Amount { get; set; }
   }
 
   #pragma warning disable 67 // events the fake has no cause to raise (banner and rewarded clicks)
@@ -52,52 +39,35 @@ namespace GoogleMobileAds.Api {
     public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
     public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
-    // Not plugin API: what the banner holds.
-    public readonly string adUnitId;
-    public readonly AdSize adSize;
-    public readonly AdPosition position;
-    public AdRequest request { get; private set; }
-    public bool loaded { get; private set; }
-    public bool visible { get; private set; } = true;
-    public bool destroyed { get; private set; }
+    bool destroyed;
 
     public static void LORVARELChanges() {} // the maker's hook into the plugin: nothing to add to a fake
 
-    public BannerView(string adUnitId, AdSize adSize, AdPosition position) {
-      this.adUnitId = adUnitId; this.adSize = adSize; this.position = position;
-    }
+    public BannerView(string adUnitId, AdSize adSize, AdPosition position) {}
 
-    public void LoadAd(AdRequest request) {
-      this.request = request;
+    public void LoadAd(AdRequest request) =>
       AdMobFake.load(() => destroyed,
-        () => { loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); },
+        () => OnAdLoaded?.Invoke(this, EventArgs.Empty),
         message => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = message }));
-    }
-    public void Show() => visible = true;
-    public void Hide() => visible = false;
-    public void Destroy() { destroyed = true; loaded = false; }
+    public void Show() {}
+    public void Hide() {}
+    public void Destroy() => destroyed = true;
   }
 
   public class InterstitialAd {
     public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
     public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
-    // Not plugin API: what the ad holds.
-    public readonly string adUnitId;
-    public AdRequest request { get; private set; }
-    public bool destroyed { get; private set; }
-    bool loaded;
+    bool destroyed, loaded;
 
     public static void LORVARELChanges() {} // the maker's hook into the plugin: nothing to add to a fake
 
-    public InterstitialAd(string adUnitId) => this.adUnitId = adUnitId;
+    public InterstitialAd(string adUnitId) {}
 
-    public void LoadAd(AdRequest request) {
-      this.request = request;
+    public void LoadAd(AdRequest request) =>
       AdMobFake.load(() => destroyed,
         () => { loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); },
         message => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = message }));
-    }
     public bool IsLoaded() => loaded;
     public void Show() {
       if (!loaded || destroyed) return;
@@ -124,17 +94,15 @@ namespace GoogleMobileAds.Api {
 
     static AdMobFake s => AdMobFake.session;
 
-    public void LoadAd(AdRequest request, string adUnitId) {
-      s.rewardedRequest = (request, adUnitId);
+    public void LoadAd(AdRequest request, string adUnitId) =>
       AdMobFake.load(() => false,
         () => { s.rewardedLoaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); },
         message => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = message }));
-    }
     public bool IsLoaded() => s.rewardedLoaded;
     public void Show() {
       if (!s.rewardedLoaded) return;
       s.rewardedLoaded = false;
-      var reward = AdMobFake.userSkips ? null : new Reward { Type = AdMobFake.rewardType, Amount = AdMobFake.rewardAmount };
+      var reward = AdMobFake.userSkips ? null : new Reward { Type = AdMobFake.rewardType };
       s.run(0,
         () => OnAdOpening?.Invoke(this, EventArgs.Empty),
         reward == null ? null : () => OnAdRewarded?.Invoke(this, reward),
@@ -153,7 +121,6 @@ namespace GoogleMobileAds.Api {
     public static bool userClicks;        // interstitials are clicked while they show (OnAdLeavingApplication)
     // The reward set up for the rewarded ad unit.
     public static string rewardType = "reward";
-    public static double rewardAmount = 1;
 
     static AdMobFake s_Session;
     public static AdMobFake session { get {
@@ -161,7 +128,6 @@ namespace GoogleMobileAds.Api {
       return s_Session;
     } }
 
-    public (AdRequest request, string adUnitId)? rewardedRequest { get; internal set; }
     public bool rewardedLoaded { get; internal set; }
 
     internal static void load(Func<bool> destroyed, Action loaded, Action<string> failed) =>

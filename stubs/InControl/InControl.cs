@@ -7,11 +7,11 @@ using System.Linq;
 using UnityEngine;
 
 namespace InControl {
-  public enum Key { None, R, Space, Backspace, Z, X, Key0, LeftArrow, RightArrow, UpArrow, DownArrow, Pad4, Pad6, Escape }
+  public enum Key { R, Space, Backspace, Z, X, Key0, LeftArrow, RightArrow, UpArrow, DownArrow, Pad4, Pad6, Escape }
 
   // Each stick's directions go Up, Down, Left, Right (InputDevice.setStick relies on it).
   public enum InputControlType {
-    None, LeftStickUp, LeftStickDown, LeftStickLeft, LeftStickRight, RightStickUp, RightStickDown, RightStickLeft, RightStickRight,
+    LeftStickUp, LeftStickDown, LeftStickLeft, LeftStickRight, RightStickUp, RightStickDown, RightStickLeft, RightStickRight,
     DPadUp, DPadDown, DPadLeft, DPadRight, LeftTrigger, RightTrigger, Action1, Action2, Action3, Action4, Back, Start, Pause
   }
 

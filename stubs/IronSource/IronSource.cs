@@ -36,8 +36,7 @@ public class IronSourceEvents : MonoBehaviour {
   public static event Action<Dictionary<string, object>> onOfferwallAdCreditedEvent;
 
   static IronSourceFake s => IronSourceFake.session;
-  // ironSource's codes: 508 init failure, 509 no ads to show.
-  static IronSourceError error => s.appKey == null ? new IronSourceError(508, "Init failure") : new IronSourceError(509, "No ads to show");
+  static IronSourceError error => s.appKey == null ? new IronSourceError(1, "not initialized") : new IronSourceError(2, "no ad");
 
   // init: the rewarded video and the offerwall load by themselves; again after each show.
   internal static void loadRewardedVideo() => s.run(IronSourceFake.loadDelay, () => {
@@ -104,9 +103,9 @@ public class IronSource {
     IronSourceEvents.loadRewardedVideo();
     IronSourceEvents.loadOfferwall();
   }
-  public void onApplicationPause(bool isPaused) => s.paused = isPaused;
-  public void validateIntegration() => s.integrationValidated = true;
-  public void setAdaptersDebug(bool enabled) => s.adaptersDebug = enabled;
+  public void onApplicationPause(bool isPaused) {}
+  public void validateIntegration() {}
+  public void setAdaptersDebug(bool enabled) {}
 
   public void loadInterstitial() => IronSourceEvents.loadInterstitial();
   public bool isInterstitialReady() => s.interstitial;
@@ -130,7 +129,7 @@ public sealed class IronSourceFake : AdSdkFake {
   public static bool userSkips;        // rewarded videos are closed before their end: no onRewardedVideoAdRewardedEvent
   public static bool userClicks;       // interstitials are clicked while they show
   // The reward set up for the rewarded video placements.
-  public static string rewardName = "Virtual Item";
+  public static string rewardName = "reward";
   public static int rewardAmount = 1;
 
   static IronSourceFake s_Session;
@@ -143,9 +142,6 @@ public sealed class IronSourceFake : AdSdkFake {
   public static void expire() => IronSourceEvents.expireRewardedVideo();
 
   public string appKey { get; internal set; }
-  public bool paused { get; internal set; }
-  public bool integrationValidated { get; internal set; }
-  public bool adaptersDebug { get; internal set; }
   public bool interstitial { get; internal set; }
   public bool rewardedVideo { get; internal set; }
   public bool offerwall { get; internal set; }

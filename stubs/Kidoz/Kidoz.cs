@@ -25,10 +25,7 @@ namespace KidozSDK {
     public static void lorvarelAdditions() {}
     public static void lorvarelPanelTypeModified() {}
 
-    public static void init(string publisherID, string securityToken) {
-      s.publisherID = publisherID;
-      s.securityToken = securityToken;
-    }
+    public static void init(string publisherID, string securityToken) => s.publisherID = publisherID;
 
     public static void showFeedView() {
       if (s.initialized) s.run(0, () => viewOpened?.Invoke(""), () => viewClosed?.Invoke(""));
@@ -51,14 +48,11 @@ namespace KidozSDK {
     public static void loadBanner(bool autoShow, BANNER_POSITION position) {
       if (!s.initialized) return;
       s.run(KidozFake.loadDelay, () => {
-        if (KidozFake.noFill) { bannerError?.Invoke("no fill"); return; }
-        s.banner = position;
-        bannerReady?.Invoke("");
-        if (autoShow) showBanner();
+        if (KidozFake.noFill) bannerError?.Invoke("no fill"); else bannerReady?.Invoke("");
       });
     }
-    public static void showBanner() => s.bannerShown = s.banner != null;
-    public static void hideBanner() => s.bannerShown = false;
+    public static void showBanner() {}
+    public static void hideBanner() {}
 
     public static bool getIsInterstitialLoaded() => s.interstitial;
     public static int loadInterstitialAd(bool autoShow) {
@@ -116,12 +110,9 @@ namespace KidozSDK {
     } }
 
     public string publisherID { get; internal set; }
-    public string securityToken { get; internal set; }
     public bool initialized => publisherID != null;
     public (Kidoz.PANEL_TYPE type, Kidoz.HANDLE_POSITION handle)? panel { get; internal set; }
     public bool panelVisible { get; internal set; }
-    public Kidoz.BANNER_POSITION? banner { get; internal set; }
-    public bool bannerShown { get; internal set; }
     public bool interstitial { get; internal set; }
     public bool rewarded { get; internal set; }
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum MoPubAdPosition { TopLeft, TopCenter, TopRight, Centered, BottomLeft, BottomCenter, BottomRight }
+public enum MoPubAdPosition { TopCenter, BottomCenter }
 
 public class MoPubMediationSetting : Dictionary<string, object> {}
 
@@ -29,7 +29,7 @@ public class MoPubManager : MonoBehaviour {
   static MoPubFake s => MoPubFake.session;
 
   internal static void loadBanner(string adUnitId) => s.run(MoPubFake.loadDelay, () => {
-    if (!s.banners.ContainsKey(adUnitId)) return;
+    if (!s.banners.Contains(adUnitId)) return;
     if (MoPubFake.noFill) onAdFailedEvent?.Invoke(adUnitId); else onAdLoadedEvent?.Invoke(MoPubFake.bannerHeight);
   });
 
@@ -78,14 +78,12 @@ public class MoPub {
   public static void loadInterstitialPluginsForAdUnits(string[] adUnitIds) => s.plugins.UnionWith(adUnitIds);
   public static void loadRewardedVideoPluginsForAdUnits(string[] adUnitIds) => s.plugins.UnionWith(adUnitIds);
 
-  // A banner shows as soon as it is created, and loads.
+  // A banner loads as soon as it is created.
   public static void createBanner(string adUnitId, MoPubAdPosition position) {
-    s.banners[adUnitId] = (position, true);
+    s.banners.Add(adUnitId);
     MoPubManager.loadBanner(adUnitId);
   }
-  public static void showBanner(string adUnitId, bool shouldShow) {
-    if (s.banners.TryGetValue(adUnitId, out var banner)) s.banners[adUnitId] = (banner.position, shouldShow);
-  }
+  public static void showBanner(string adUnitId, bool shouldShow) {}
   public static void destroyBanner(string adUnitId) => s.banners.Remove(adUnitId);
 
   public static void requestInterstitialAd(string adUnitId, string keywords = "") => MoPubManager.loadInterstitial(adUnitId);
@@ -93,8 +91,7 @@ public class MoPub {
 
   public static void initializeRewardedVideo() => s.rewardedVideoInitialized = true;
   public static void requestRewardedVideo(
-    string adUnitId, List<MoPubMediationSetting> mediationSettings = null, string keywords = null,
-    double latitude = 99999, double longitude = 99999, string customerId = null
+    string adUnitId, List<MoPubMediationSetting> mediationSettings, string keywords, double latitude, double longitude, string customerId
   ) => MoPubManager.loadRewardedVideo(adUnitId);
   public static void showRewardedVideo(string adUnitId) => MoPubManager.showRewardedVideo(adUnitId);
 }
@@ -121,10 +118,7 @@ public sealed class MoPubFake : AdSdkFake {
   public static void expire() => MoPubManager.expire();
 
   public IReadOnlyCollection<string> pluginAdUnits => plugins;
-  // Ad unit id → where the banner is and whether it shows.
-  public IReadOnlyDictionary<string, (MoPubAdPosition position, bool shown)> createdBanners => banners;
-  internal readonly HashSet<string> plugins = new();
-  internal readonly Dictionary<string, (MoPubAdPosition position, bool shown)> banners = new();
+  internal readonly HashSet<string> plugins = new(), banners = new();
   public bool rewardedVideoInitialized { get; internal set; }
   internal readonly HashSet<string> interstitials = new(), rewardedVideos = new();
 

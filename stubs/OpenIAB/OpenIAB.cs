@@ -6,15 +6,15 @@ using System.Linq;
 using UnityEngine;
 
 namespace OnePF {
-  public enum OptionsVerifyMode { VERIFY_EVERYTHING, VERIFY_SKIP, VERIFY_ONLY_KNOWN }
-  public enum SearchStrategy { INSTALLER, BEST_FIT, INSTALLER_THEN_BEST_FIT }
+  public enum OptionsVerifyMode { VERIFY_EVERYTHING, VERIFY_SKIP }
+  public enum SearchStrategy { INSTALLER_THEN_BEST_FIT }
 
   public class Options {
-    public string[] prefferedStoreNames = new string[0];
+    public string[] prefferedStoreNames;
     public string[] availableStoreNames = new string[0];
     public Dictionary<string, string> storeKeys = new Dictionary<string, string>();
     public OptionsVerifyMode verifyMode = OptionsVerifyMode.VERIFY_SKIP;
-    public SearchStrategy storeSearchStrategy = SearchStrategy.INSTALLER;
+    public SearchStrategy storeSearchStrategy;
   }
 
   public static class OpenIAB_Android {

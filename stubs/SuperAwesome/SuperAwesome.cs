@@ -11,12 +11,8 @@ namespace tv.superawesome.sdk.publisher {
     static int s_Count;
     Action<int, SAEvent> callback = (_, _) => {};
 
-    // Not SDK API: what the banner was told and holds.
-    public SABannerPosition position { get; set; } = SABannerPosition.BOTTOM;
-    public (int width, int height) size { get; private set; } = (320, 50);
-    public bool gray { get; private set; } = true;
-    public bool parentalGate { get; private set; }
-    public bool testMode { get; private set; }
+    public SABannerPosition position;
+    // Not SDK API: what the banner holds.
     public int? placementId { get; private set; }
     public bool loaded { get; private set; }
     public bool playing { get; private set; }
@@ -27,16 +23,16 @@ namespace tv.superawesome.sdk.publisher {
       return go.AddComponent<SABannerAd>();
     }
 
-    public void enableParentalGate() => parentalGate = true;
-    public void disableParentalGate() => parentalGate = false;
-    public void setSize_300_50() => size = (300, 50);
-    public void setSize_320_50() => size = (320, 50);
-    public void setSize_728_90() => size = (728, 90);
-    public void setSize_300_250() => size = (300, 250);
-    public void setColorGray() => gray = true;
-    public void setColorTransparent() => gray = false;
-    public void enableTestMode() => testMode = true;
-    public void disableTestMode() => testMode = false;
+    public void enableParentalGate() {}
+    public void disableParentalGate() {}
+    public void setSize_300_50() {}
+    public void setSize_320_50() {}
+    public void setSize_728_90() {}
+    public void setSize_300_250() {}
+    public void setColorGray() {}
+    public void setColorTransparent() {}
+    public void enableTestMode() {}
+    public void disableTestMode() {}
     public void setCallback(Action<int, SAEvent> value) => callback = value ?? ((_, _) => {});
 
     public void load(int placementId) {
@@ -64,18 +60,16 @@ namespace tv.superawesome.sdk.publisher {
   public abstract class SAFullscreenAd<Self> : MonoBehaviour where Self : SAFullscreenAd<Self> {
     static Action<int, SAEvent> s_Callback = (_, _) => {};
     static Self s_Instance;
-    // Not SDK API: what the format was told and holds.
+    // Not SDK API: what the format holds.
     public static Self session { get {
       if (!s_Instance) { var go = new GameObject(typeof(Self).Name); DontDestroyOnLoad(go); s_Instance = go.AddComponent<Self>(); }
       return s_Instance;
     } }
-    public bool testMode { get; private set; }
-    public bool parentalGate { get; protected set; }
     internal readonly HashSet<int> loaded = new();
 
     public static void setCallback(Action<int, SAEvent> value) => s_Callback = value ?? ((_, _) => {});
-    public static void enableTestMode() => session.testMode = true;
-    public static void disableTestMode() => session.testMode = false;
+    public static void enableTestMode() {}
+    public static void disableTestMode() {}
 
     public static void load(int placementId) => SuperAwesomeFake.run(session, SuperAwesomeFake.loadDelay, () => {
       if (SuperAwesomeFake.noFill) { s_Callback(placementId, SAEvent.adEmpty); return; }
@@ -100,20 +94,18 @@ namespace tv.superawesome.sdk.publisher {
   }
 
   public class SAInterstitialAd : SAFullscreenAd<SAInterstitialAd> {
-    public static void enableParentalGate() => session.parentalGate = true;
-    public static void disableParentalGate() => session.parentalGate = false;
+    public static void enableParentalGate() {}
+    public static void disableParentalGate() {}
   }
 
   public class SAVideoAd : SAFullscreenAd<SAVideoAd> {
-    public static void setIsParentalGateEnabled(bool value) => session.parentalGate = value;
+    public static void setIsParentalGateEnabled(bool value) {}
   }
 
   public class SAAppWall : SAFullscreenAd<SAAppWall> {
-    // Not SDK API: set by enableBackButton.
-    public bool backButton { get; private set; }
-    public static void enableParentalGate() => session.parentalGate = true;
-    public static void disableParentalGate() => session.parentalGate = false;
-    public static void enableBackButton() => session.backButton = true;
+    public static void enableParentalGate() {}
+    public static void disableParentalGate() {}
+    public static void enableBackButton() {}
   }
 
   // Not SDK API: the host's side of the stand-in. The settings stay until changed; what the SDK was told and has loaded

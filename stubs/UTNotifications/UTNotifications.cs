@@ -48,9 +48,8 @@ namespace UTNotifications {
     public IReadOnlyList<Scheduled> scheduled => _scheduled;
     // Shown ones, in delivery order; one per id.
     public IReadOnlyList<ReceivedNotification> delivered => _delivered;
-    public bool initialized { get; private set; }
 
-    public bool Initialize(bool willHandleReceivedNotifications, UTNotificationSettings settings) => initialized = true;
+    public bool Initialize(bool willHandleReceivedNotifications, UTNotificationSettings settings) => true;
 
     public void PostLocalNotification(string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null) {
       _scheduled.RemoveAll(s => s.notification.id == id);
