@@ -29,7 +29,6 @@ namespace UnityEngine {
 
     public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.start(this, routine);
     public void StopCoroutine(Coroutine routine) => Coroutines.stop(this, c => ReferenceEquals(c, routine));
-    public void StopCoroutine(IEnumerator routine) => Coroutines.stop(this, c => ReferenceEquals(c.m_Routine, routine));
     public void StopAllCoroutines() => Coroutines.stop(this, c => true);
   }
 

@@ -16,27 +16,11 @@ namespace UnityEngine {
     public abstract bool keepWaiting { get; }
     public object Current => null;
     public bool MoveNext() => keepWaiting;
-    public virtual void Reset() {}
-  }
-
-  public class WaitForSecondsRealtime : CustomYieldInstruction {
-    float m_WaitUntilTime = -1;
-    public float waitTime { get; set; }
-    public WaitForSecondsRealtime(float time) => waitTime = time;
-    public override bool keepWaiting {
-      get {
-        if (m_WaitUntilTime < 0) m_WaitUntilTime = Time.realtimeSinceStartup + waitTime;
-        bool wait = Time.realtimeSinceStartup < m_WaitUntilTime;
-        if (!wait) Reset();
-        return wait;
-      }
-    }
-    public override void Reset() => m_WaitUntilTime = -1;
+    public void Reset() {}
   }
 
   public sealed class Coroutine : YieldInstruction {
     internal MonoBehaviour m_Owner;
-    internal IEnumerator m_Routine;
     internal readonly Stack<IEnumerator> m_Stack = new();
     internal object m_Wait;
     internal int m_Kind;
@@ -55,12 +39,12 @@ namespace UnityEngine {
     internal static void clear() { s_Running.Clear(); s_FixedSteps = s_EndPasses = 0; }
 
     internal static Coroutine start(MonoBehaviour owner, IEnumerator routine) {
-      if (routine == null) throw new NullReferenceException("routine is null");
+      if (routine == null) throw new NullReferenceException("no routine to start");
       if (!owner.gameObject.activeInHierarchy) {
-        Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!", owner);
+        Debug.LogError($"{owner.name} is inactive: it cannot start a coroutine", owner);
         return null;
       }
-      var c = new Coroutine { m_Owner = owner, m_Routine = routine };
+      var c = new Coroutine { m_Owner = owner };
       c.m_Stack.Push(routine);
       s_Running.Add(c);
       step(c);

@@ -12,17 +12,14 @@ namespace UnityEngine.EventSystems {
   public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 
   public class BaseEventData {
-    protected readonly EventSystem m_EventSystem;
-    public BaseEventData(EventSystem eventSystem) => m_EventSystem = eventSystem;
+    public BaseEventData(EventSystem eventSystem) {}
   }
 
   public class PointerEventData : BaseEventData {
-    public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+    public enum InputButton { Left }
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) {}
     public Vector2 position { get; set; }
     public InputButton button { get; set; }
-    public GameObject pointerPress { get; set; }
-    public int clickCount { get; set; }
   }
 
   public class EventSystem : MonoBehaviour {
@@ -38,15 +35,13 @@ namespace UnityEngine.EventSystems {
           if (!g.raycastTarget || !g.isActiveAndEnabled || g.GetComponentInParent<Canvas>() != canvas) continue;
           if (RectTransformUtility.ScreenPointToLocalPointInRectangle(g.rectTransform, eventData.position, canvas.worldCamera, out var local)
               && g.rectTransform.rect.Contains(local))
-            raycastResults.Add(new RaycastResult { gameObject = g.gameObject, screenPosition = eventData.position });
+            raycastResults.Add(new RaycastResult { gameObject = g.gameObject });
         }
     }
   }
 
   public struct RaycastResult {
     public GameObject gameObject { get; set; }
-    public float distance;
-    public Vector2 screenPosition;
   }
 
   public static class ExecuteEvents {

@@ -6,11 +6,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace UnityEngine {
-  public class UnityException : Exception {
-    public UnityException() {}
-    public UnityException(string message) : base(message) {}
-  }
-
   public static class Time {
     internal static double s_Time, s_UnscaledTime, s_FixedTime, s_Realtime;
     internal static float s_DeltaTime, s_UnscaledDeltaTime;

@@ -12,7 +12,6 @@ namespace UnityEngine {
     readonly List<(string name, string value)> m_Fields = new();
 
     public void AddField(string fieldName, string value) => m_Fields.Add((fieldName, value ?? ""));
-    public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
     public Dictionary<string, string> headers => new() { ["Content-Type"] = "application/x-www-form-urlencoded" };
     public byte[] data => Encoding.ASCII.GetBytes(string.Join("&",
@@ -31,8 +30,6 @@ namespace UnityEngine {
     Result m_Result;
 
     public WWW(string url) : this(url, null, null) {}
-    public WWW(string url, WWWForm form) : this(url, form.data, form.headers) {}
-    public WWW(string url, byte[] postData) : this(url, postData, null) {}
     public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
       this.url = url;
       var sent = headers?.ToArray() ?? Array.Empty<KeyValuePair<string, string>>();
@@ -73,7 +70,6 @@ namespace UnityEngine {
 
     public string url { get; }
     public bool isDone => m_Result != null;
-    public float progress => isDone ? 1f : 0f;
     public byte[] bytes => m_Result?.bytes ?? Array.Empty<byte>();
     public string text => Encoding.UTF8.GetString(bytes);
     public string error => m_Result?.error;

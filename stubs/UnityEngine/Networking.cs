@@ -6,19 +6,15 @@ namespace UnityEngine.Networking {
     readonly WWW www;
     internal DownloadHandler(WWW www) { this.www = www; }
     public string text => www == null ? null : www.text;
-    public byte[] data => www?.bytes;
   }
 
   public class UnityWebRequestAsyncOperation : CustomYieldInstruction {
-    public readonly UnityWebRequest webRequest;
-    internal UnityWebRequestAsyncOperation(UnityWebRequest webRequest) { this.webRequest = webRequest; }
-    public bool isDone => webRequest.isDone;
-    public override bool keepWaiting => !isDone;
+    readonly UnityWebRequest request;
+    internal UnityWebRequestAsyncOperation(UnityWebRequest request) { this.request = request; }
+    public override bool keepWaiting => !request.isDone;
   }
 
   public class UnityWebRequest : System.IDisposable {
-    public const string kHttpVerbPOST = "POST";
-
     readonly byte[] data;
     readonly Dictionary<string, string> headers;
     WWW www;
@@ -34,7 +30,7 @@ namespace UnityEngine.Networking {
     }
 
     public static UnityWebRequest Post(string uri, WWWForm formData) =>
-      new UnityWebRequest(uri, kHttpVerbPOST, formData.data, formData.headers);
+      new UnityWebRequest(uri, "POST", formData.data, formData.headers);
 
     public UnityWebRequestAsyncOperation SendWebRequest() {
       www = new WWW(url, data, headers);

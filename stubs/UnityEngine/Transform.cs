@@ -24,19 +24,12 @@ namespace UnityEngine {
       set => m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
     }
     public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-    public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
     public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
     public Vector3 forward => rotation * Vector3.forward;
 
     public Transform parent { get => m_Parent; set => SetParent(value, true); }
     public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
-    public int childCount => m_Children.Count;
-    public Transform GetChild(int index) =>
-      index >= 0 && index < m_Children.Count ? m_Children[index] : throw new UnityException("Transform child out of bounds");
 
-    public void SetParent(Transform p) => SetParent(p, true);
     public void SetParent(Transform parent, bool worldPositionStays) {
       for (var t = parent; t != null; t = t.m_Parent)
         if (ReferenceEquals(t, this)) { Debug.LogError("Cannot parent a Transform to itself or to one of its children.", this); return; }
@@ -61,8 +54,6 @@ namespace UnityEngine {
       var q = Quaternion.Euler(eulers);
       if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q; else rotation = q * rotation;
     }
-    public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-      position += relativeTo == Space.Self ? rotation * translation : translation;
 
     public Vector3 TransformPoint(Vector3 position) {
       var p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, position);
@@ -78,16 +69,11 @@ namespace UnityEngine {
   }
 
   public sealed class RectTransform : Transform {
-    [SerializeField] Vector2 m_AnchoredPosition, m_SizeDelta = new(100, 100);
-    [SerializeField] Vector2 m_AnchorMin = new(0.5f, 0.5f), m_AnchorMax = new(0.5f, 0.5f), m_Pivot = new(0.5f, 0.5f);
+    [SerializeField] Vector2 m_SizeDelta = new(100, 100), m_Pivot = new(0.5f, 0.5f);
 
     internal RectTransform() {}
 
-    public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
     public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-    public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-    public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
-    public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
     public Rect rect => new(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
   }
 
