@@ -13,10 +13,7 @@ namespace UnityEngine.Advertisements {
   public static class Advertisement {
     static UnityAdsFake s => UnityAdsFake.session;
 
-    public static void Initialize(string gameId, bool testMode) {
-      s.gameId = gameId;
-      s.testMode = testMode;
-    }
+    public static void Initialize(string gameId, bool testMode) => s.gameId = gameId;
 
     // A placement starts loading when first asked about, and again after each show.
     public static PlacementState GetPlacementState(string placementId) {
@@ -56,7 +53,6 @@ namespace UnityEngine.Advertisements {
     } }
 
     public string gameId { get; internal set; }
-    public bool testMode { get; internal set; }
     internal readonly Dictionary<string, PlacementState> placements = new();
 
   }

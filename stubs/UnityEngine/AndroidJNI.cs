@@ -11,14 +11,10 @@ namespace UnityEngine {
     public AndroidJavaException(string message) : base(message) {}
   }
 
-  // Not Unity API: Java class name → fake C# class. `a.b.C$D` is `Android.a.b.C+D` unless registered otherwise.
-  public static class AndroidFakes {
-    static readonly Dictionary<string, Type> s_Registered = new();
-    public static void register(string javaName, Type fake) => s_Registered[javaName] = fake;
-    public static Type find(string javaName) =>
-      s_Registered.TryGetValue(javaName, out var t) ? t : typeof(AndroidFakes).Assembly.GetType("Android." + javaName.Replace('$', '+'));
-    internal static Type resolve(string javaName) =>
-      find(javaName) ?? throw new AndroidJavaException($"java.lang.ClassNotFoundException: {javaName}");
+  // Java class name → fake C# class: `a.b.C$D` is `Android.a.b.C+D`.
+  static class AndroidFakes {
+    internal static Type resolve(string javaName) => typeof(AndroidFakes).Assembly.GetType("Android." + javaName.Replace('$', '+'))
+      ?? throw new AndroidJavaException($"java.lang.ClassNotFoundException: {javaName}");
 
     const BindingFlags Instance = BindingFlags.Public | BindingFlags.Instance, Static = BindingFlags.Public | BindingFlags.Static;
     internal static BindingFlags flags(bool isStatic) => isStatic ? Static : Instance;
@@ -98,22 +94,12 @@ namespace UnityEngine {
       FieldInfo f => f.GetValue(isStatic ? null : fake), var p => ((PropertyInfo)p).GetValue(isStatic ? null : fake)
     };
 
-    void set(bool isStatic, string field, object value) {
-      var m = member(isStatic, field);
-      var t = m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
-      var v = AndroidFakes.fit(new[] { t }, new[] { value }, true) is { } fitted ? fitted[0]
-        : throw new AndroidJavaException($"java.lang.IllegalArgumentException: {type.FullName}.{field}");
-      if (m is FieldInfo fi) fi.SetValue(isStatic ? null : fake, v); else ((PropertyInfo)m).SetValue(isStatic ? null : fake, v);
-    }
-
     public void Call(string methodName, params object[] args) => call(false, methodName, args);
     public T Call<T>(string methodName, params object[] args) => AndroidFakes.result<T>(call(false, methodName, args));
     public void CallStatic(string methodName, params object[] args) => call(true, methodName, args);
     public T CallStatic<T>(string methodName, params object[] args) => AndroidFakes.result<T>(call(true, methodName, args));
     public T Get<T>(string fieldName) => AndroidFakes.result<T>(get(false, fieldName));
-    public void Set<T>(string fieldName, T val) => set(false, fieldName, val);
     public T GetStatic<T>(string fieldName) => AndroidFakes.result<T>(get(true, fieldName));
-    public void SetStatic<T>(string fieldName, T val) => set(true, fieldName, val);
     public void Dispose() {}
   }
 
@@ -123,10 +109,8 @@ namespace UnityEngine {
   }
 
   public class AndroidJavaProxy {
-    public readonly AndroidJavaClass javaInterface;
-    // A Java interface needs no fake of its own.
-    public AndroidJavaProxy(string javaInterface) : this(new AndroidJavaClass(AndroidFakes.find(javaInterface) ?? typeof(object))) {}
-    public AndroidJavaProxy(AndroidJavaClass javaInterface) { this.javaInterface = javaInterface; }
+    // The Java side calls it by method name: a Java interface needs no fake of its own.
+    public AndroidJavaProxy(string javaInterface) {}
 
     public virtual AndroidJavaObject Invoke(string methodName, object[] args) {
       const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
@@ -136,6 +120,5 @@ namespace UnityEngine {
       if (m == null) throw new Exception($"No such proxy method: {GetType()}.{methodName} with {args?.Length ?? 0} args");
       return AndroidFakes.result<AndroidJavaObject>(AndroidFakes.invoke(m, this, fitted));
     }
-    public virtual AndroidJavaObject Invoke(string methodName, AndroidJavaObject[] javaArgs) => Invoke(methodName, (object[])javaArgs);
   }
 }

@@ -13,17 +13,11 @@ namespace UnityEngine.Android {
   }
 
   public struct Permission {
-    public const string Camera = "android.permission.CAMERA", Microphone = "android.permission.RECORD_AUDIO",
-      FineLocation = "android.permission.ACCESS_FINE_LOCATION", CoarseLocation = "android.permission.ACCESS_COARSE_LOCATION",
-      ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE", ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
-
     static AndroidJavaObject activity =>
       new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
 
     public static bool HasUserAuthorizedPermission(string permission) =>
       activity.Call<int>("checkSelfPermission", permission) == 0;  // PackageManager.PERMISSION_GRANTED
-
-    public static void RequestUserPermission(string permission) => RequestUserPermissions(new[] { permission }, null);
 
     // The answers come on a later frame, one callback per permission.
     public static void RequestUserPermissions(string[] permissions, PermissionCallbacks callbacks) {

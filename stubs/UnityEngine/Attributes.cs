@@ -8,89 +8,36 @@ namespace UnityEngine {
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class HideInInspector : Attribute {}
 
-  [AttributeUsage(AttributeTargets.Field, Inherited = true)]
-  public abstract class PropertyAttribute : Attribute {
-    public int order { get; set; }
-  }
-
   [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-  public class HeaderAttribute : PropertyAttribute {
-    public readonly string header;
-    public HeaderAttribute(string header) => this.header = header;
+  public class HeaderAttribute : Attribute {
+    public HeaderAttribute(string header) {}
   }
 
   [AttributeUsage(AttributeTargets.Field, Inherited = true)]
-  public class TooltipAttribute : PropertyAttribute {
-    public readonly string tooltip;
-    public TooltipAttribute(string tooltip) => this.tooltip = tooltip;
-  }
-
-  [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class | AttributeTargets.Struct, Inherited = true, AllowMultiple = true)]
-  public class SpaceAttribute : PropertyAttribute {
-    public readonly float height;
-    public SpaceAttribute() => height = 8;
-    public SpaceAttribute(float height) => this.height = height;
-  }
-
-  [AttributeUsage(AttributeTargets.Field, Inherited = true)]
-  public sealed class RangeAttribute : PropertyAttribute {
-    public readonly float min, max;
-    public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-  }
-
-  [AttributeUsage(AttributeTargets.Field, Inherited = true)]
-  public sealed class TextAreaAttribute : PropertyAttribute {
-    public readonly int minLines, maxLines;
-    public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-    public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
-  }
-
-  [AttributeUsage(AttributeTargets.Field, Inherited = true)]
-  public sealed class MultilineAttribute : PropertyAttribute {
-    public readonly int lines;
-    public MultilineAttribute() => lines = 3;
-    public MultilineAttribute(int lines) => this.lines = lines;
+  public sealed class TextAreaAttribute : Attribute {
+    public TextAreaAttribute(int minLines, int maxLines) {}
   }
 
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class AddComponentMenu : Attribute {
-    public string componentMenu { get; }
-    public AddComponentMenu(string menuName) => componentMenu = menuName;
+    public AddComponentMenu(string menuName) {}
   }
 
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class CreateAssetMenuAttribute : Attribute {
     public string menuName { get; set; }
-    public string fileName { get; set; }
-    public int order { get; set; }
   }
 
   [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
   public sealed class RequireComponent : Attribute {
-    public Type m_Type0, m_Type1, m_Type2;
-    public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-    public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
-    public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) =>
-      m_Type2 = requiredComponent3;
-  }
-
-  [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-  public sealed class DisallowMultipleComponent : Attribute {}
-
-  [AttributeUsage(AttributeTargets.Class)]
-  public sealed class ExecuteInEditMode : Attribute {}
-
-  [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-  public sealed class ContextMenu : Attribute {
-    public readonly string menuItem;
-    public ContextMenu(string itemName) => menuItem = itemName;
+    internal readonly Type type;
+    public RequireComponent(Type requiredComponent) => type = requiredComponent;
   }
 }
 
 namespace UnityEngine.Serialization {
   [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
   public class FormerlySerializedAsAttribute : Attribute {
-    public string oldName { get; }
-    public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName;
+    public FormerlySerializedAsAttribute(string oldName) {}
   }
 }

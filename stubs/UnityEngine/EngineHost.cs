@@ -13,7 +13,6 @@ namespace UnityEngine {
     public static bool printLogs = true;
     public static readonly List<string> openedUrls = new();
     public static int vibrations;
-    public static string[] layerNames = defaultLayers();
     // The network as the host lays it out: a request to a host named here goes to the server at that URL instead.
     public static readonly Dictionary<string, string> servers = new();
 
@@ -21,12 +20,6 @@ namespace UnityEngine {
     internal static readonly List<Component> components = new();
     internal static readonly List<(Object obj, double due)> pendingDestroys = new();
     internal static readonly HashSet<(Collider2D, Collider2D)> touching = new();
-
-    static string[] defaultLayers() {
-      var names = new string[32];
-      names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI";
-      return names;
-    }
 
     public static void reset() {
       for (int pass = 0; pass < 10 && objects.Any(o => !o.m_Destroyed); pass++) {

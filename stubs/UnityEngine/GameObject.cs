@@ -72,8 +72,7 @@ namespace UnityEngine {
       }
       if (typeof(Transform).IsAssignableFrom(componentType)) return componentType == typeof(RectTransform) ? makeRect() : m_Transform;
       foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-        foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-          if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
+        if (!r.type.IsAbstract && GetComponent(r.type) == null) AddComponent(r.type);
       var c = (Component)Activator.CreateInstance(componentType, true);
       Cloner.fillNulls(c);
       attach(c);
@@ -125,13 +124,12 @@ namespace UnityEngine {
       return default;
     }
 
-    public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
     public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
       bool received = false;
       if (activeInHierarchy)
         foreach (var c in m_Components.ToArray())
           if (c is MonoBehaviour && !c.m_Destroyed) received |= Messages.send(c, methodName, value, true);
-      if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!", this);
+      if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError($"No method {methodName} on {name} to take the message.", this);
     }
 
     internal override void destroyNow() {
@@ -161,7 +159,6 @@ namespace UnityEngine {
     public Transform transform => m_GameObject?.m_Transform;
     internal override string getName() => m_GameObject != null ? m_GameObject.name : base.getName();
     internal override void setName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.setName(value); }
-    public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
     public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
     public T GetComponent<T>() => m_GameObject.GetComponent<T>();
@@ -171,9 +168,6 @@ namespace UnityEngine {
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
     public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => m_GameObject.GetComponentsInChildren(includeInactive, result);
     public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
-    public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
-    public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-      m_GameObject.SendMessage(methodName, value, options);
 
     internal void refreshState() {
       if (m_Destroyed) return;
@@ -183,7 +177,7 @@ namespace UnityEngine {
     }
 
     internal override void destroyNow() {
-      if (this is Transform) { Debug.LogError("Destroying the transform component is not allowed.", this); return; }
+      if (this is Transform) { Debug.LogError($"The transform of {name} can't be destroyed on its own.", this); return; }
       if (m_Dying) return;
       m_Dying = true;
       if (this is Behaviour b) b.refreshEnabled();

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace UnityEngine {
   public static class Time {
@@ -41,10 +40,7 @@ namespace UnityEngine {
     }
   }
 
-  public enum RuntimePlatform {
-    OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13,
-    LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, tvOS = 31
-  }
+  public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer }
 
   public static class Application {
     public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -55,9 +51,7 @@ namespace UnityEngine {
     public static RuntimePlatform platform { get; set; }
     public static bool isEditor { get; set; }
     public static bool isPlaying => true;
-    public static string productName { get; set; }
     public static string identifier { get; set; }
-    public static string version { get; set; }
     public static string unityVersion => "2017.4.40f1";
     public static string persistentDataPath {
       get { Directory.CreateDirectory(s_PersistentDataPath); return s_PersistentDataPath; }
@@ -68,16 +62,13 @@ namespace UnityEngine {
     internal static void reset() {
       platform = RuntimePlatform.Android;
       isEditor = false;
-      productName = "ObroVia";
       identifier = "com.beltelor.obrovia";
-      version = "1.0";
     }
 
     public static void OpenURL(string url) {
       EngineHost.openedUrls.Add(url);
       Debug.Log("Application.OpenURL(" + url + ")");
     }
-    public static void Quit() => Debug.Log("Application.Quit()");
     internal static void raiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
   }
 
@@ -97,9 +88,6 @@ namespace UnityEngine {
     public static void LogWarning(object message, Object context) => write(LogType.Warning, message);
     public static void LogError(object message) => write(LogType.Error, message);
     public static void LogError(object message, Object context) => write(LogType.Error, message);
-    public static void LogFormat(string format, params object[] args) => write(LogType.Log, string.Format(format, args));
-    public static void LogWarningFormat(string format, params object[] args) => write(LogType.Warning, string.Format(format, args));
-    public static void LogErrorFormat(string format, params object[] args) => write(LogType.Error, string.Format(format, args));
     public static void LogException(Exception exception) => LogException(exception, null);
     public static void LogException(Exception exception, Object context) {
       string text = $"{exception.GetType().Name}: {exception.Message}";
@@ -112,12 +100,10 @@ namespace UnityEngine {
   public static class PlayerPrefs {
     internal sealed class Store {
       public Dictionary<string, int> ints { get; set; } = new();
-      public Dictionary<string, float> floats { get; set; } = new();
       public Dictionary<string, string> strings { get; set; } = new();
     }
     internal static Store s_Store;
     static string s_Path;
-    static readonly JsonSerializerOptions s_Json = new() { NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals };
 
     static Store store {
       get {
@@ -125,27 +111,24 @@ namespace UnityEngine {
         if (s_Store != null && path == s_Path) return s_Store;
         s_Path = path;
         s_Store = new Store();
-        try { if (File.Exists(path)) s_Store = JsonSerializer.Deserialize<Store>(File.ReadAllText(path), s_Json) ?? new Store(); }
+        try { if (File.Exists(path)) s_Store = JsonSerializer.Deserialize<Store>(File.ReadAllText(path)) ?? new Store(); }
         catch (Exception e) { Debug.LogWarning("PlayerPrefs: unreadable " + path + ": " + e.Message); }
         return s_Store;
       }
     }
     static void changed() => Save();
-    static void removeKey(Store s, string key) { s.ints.Remove(key); s.floats.Remove(key); s.strings.Remove(key); }
+    static void removeKey(Store s, string key) { s.ints.Remove(key); s.strings.Remove(key); }
 
     public static void SetInt(string key, int value) { var s = store; removeKey(s, key); s.ints[key] = value; changed(); }
-    public static void SetFloat(string key, float value) { var s = store; removeKey(s, key); s.floats[key] = value; changed(); }
     public static void SetString(string key, string value) { var s = store; removeKey(s, key); s.strings[key] = value ?? ""; changed(); }
     public static int GetInt(string key, int defaultValue) => store.ints.TryGetValue(key, out var v) ? v : defaultValue;
     public static int GetInt(string key) => GetInt(key, 0);
-    public static float GetFloat(string key, float defaultValue) => store.floats.TryGetValue(key, out var v) ? v : defaultValue;
-    public static float GetFloat(string key) => GetFloat(key, 0f);
     public static string GetString(string key, string defaultValue) => store.strings.TryGetValue(key, out var v) ? v : defaultValue;
     public static string GetString(string key) => GetString(key, "");
-    public static bool HasKey(string key) { var s = store; return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); }
+    public static bool HasKey(string key) { var s = store; return s.ints.ContainsKey(key) || s.strings.ContainsKey(key); }
     public static void DeleteKey(string key) { removeKey(store, key); changed(); }
-    public static void DeleteAll() { s_Store = store; s_Store.ints.Clear(); s_Store.floats.Clear(); s_Store.strings.Clear(); changed(); }
-    public static void Save() { var s = store; File.WriteAllText(s_Path, JsonSerializer.Serialize(s, s_Json)); }
+    public static void DeleteAll() { s_Store = store; s_Store.ints.Clear(); s_Store.strings.Clear(); changed(); }
+    public static void Save() { var s = store; File.WriteAllText(s_Path, JsonSerializer.Serialize(s)); }
   }
 
   public static class Random {
@@ -156,14 +139,6 @@ namespace UnityEngine {
     public static float value => (float)(s_Random.Next() / (double)(int.MaxValue - 1));
     public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
     public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : s_Random.Next(minInclusive, maxExclusive);
-    public static Vector2 insideUnitCircle {
-      get {
-        while (true) {
-          var v = new Vector2(value * 2f - 1f, value * 2f - 1f);
-          if (v.sqrMagnitude <= 1f) return v;
-        }
-      }
-    }
   }
 
   public static class Screen {
@@ -179,7 +154,7 @@ namespace UnityEngine {
   }
 
   public static class SleepTimeout {
-    public const int NeverSleep = -1, SystemSetting = -2;
+    public const int SystemSetting = -2;
   }
 
   public static class Handheld {
@@ -190,14 +165,5 @@ namespace UnityEngine {
     // Set by the host; the default is a modern Android GPU.
     public static HashSet<TextureFormat> supportedTextureFormats { get; set; } = new() { TextureFormat.ETC2_RGBA8, TextureFormat.ASTC_RGBA_8x8 };
     public static bool SupportsTextureFormat(TextureFormat format) => supportedTextureFormats.Contains(format);
-
-    // Generated once and kept in <persistentDataPath>/deviceUniqueIdentifier.
-    public static string deviceUniqueIdentifier {
-      get {
-        var path = Path.Combine(Application.persistentDataPath, "deviceUniqueIdentifier");
-        if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString("N"));
-        return File.ReadAllText(path);
-      }
-    }
   }
 }

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine {
-  public enum Space { World, Self }
+  public enum Space { Self }
   public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
   public class Object {
@@ -41,15 +41,14 @@ namespace UnityEngine {
     public static void DontDestroyOnLoad(Object target) {
       var go = target as GameObject ?? (target as Component)?.gameObject;
       if (isNull(go)) return;
-      if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+      if (go.transform.parent != null) { Debug.LogWarning($"DontDestroyOnLoad: {go.name} has a parent, so it stays with its scene."); return; }
       go.m_Scene = SceneManagement.SceneManager.dontDestroyOnLoadScene;
     }
 
     public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-      (T)Cloner.clone(original, null, t => { t.position = position; t.rotation = rotation; });
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.clone(original, parent, null);
-    public static Object Instantiate(Object original) => Cloner.clone(original, null, null);
+      (T)Cloner.clone(original, t => { t.position = position; t.rotation = rotation; });
+    public static Object Instantiate(Object original) => Cloner.clone(original, null);
 
     public static T[] FindObjectsOfType<T>() where T : Object => EngineHost.objects.OfType<T>()
       .Where(o => !o.m_Destroyed && (o is not Component c || c.gameObject.activeInHierarchy)).ToArray();
@@ -60,8 +59,8 @@ namespace UnityEngine {
     static readonly object Skip = new object();
     static readonly Dictionary<Type, FieldInfo[]> s_Fields = new();
 
-    internal static Object clone(Object original, Transform parent, Action<Transform> place) {
-      if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
+    internal static Object clone(Object original, Action<Transform> place) {
+      if (!original) throw new ArgumentException("Instantiate: the original is null or destroyed.");
       var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
       var rootSrc = original as GameObject ?? (original as Component)?.gameObject;
       if (rootSrc == null) {
@@ -76,11 +75,8 @@ namespace UnityEngine {
       var root = cloneTree(rootSrc, null, map, pairs);
       foreach (var (src, dst) in pairs) copyFields(src, dst, map);
       root.name = rootSrc.name + "(Clone)";
-      if (parent != null) root.transform.attach(parent, false);
-      else {
-        root.m_Scene = SceneManagement.SceneManager.GetActiveScene();
-        if (rootSrc.transform.parent != null) { root.transform.position = rootSrc.transform.position; root.transform.rotation = rootSrc.transform.rotation; }
-      }
+      root.m_Scene = SceneManagement.SceneManager.GetActiveScene();
+      if (rootSrc.transform.parent != null) { root.transform.position = rootSrc.transform.position; root.transform.rotation = rootSrc.transform.rotation; }
       place?.Invoke(root.transform);
       root.refresh();
       return map[original];
