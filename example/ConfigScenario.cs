@@ -5,6 +5,7 @@ using System.Linq;
 using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.caching;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
+using com.beltelor.LORVARELLib.Components.errors_in_your_face;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
@@ -116,6 +117,11 @@ public static class ConfigScenario {
     Device.sharedPreferences("LORVAREL").edit().putString("referrer", "utm_source=config-scenario&utm_medium=cpc").commit();
     Device.declaredPermissions = new() { "android.permission.ACCESS_COARSE_LOCATION" };
     Device.permissionAnswers["android.permission.ACCESS_COARSE_LOCATION"] = Device.PermissionAnswer.Grant;
+    // The overlay as gameStart sets it up, here in a release build.
+    Debug.isDebugBuild = false;
+    new ErrorsInYourFace.Init(10000) { enabled = Application.isEditor || Debug.isDebugBuild || PrefVal.player.boolean("ErrorsInYourFace_enabled").value };
+    say($"Errors In Your Face overlay (off in a release build): {(overlay.Length > 0 ? "shown" : "hidden")}");
+    Debug.isDebugBuild = true;
     var started = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
     say($"log level read: {Log.d.level}; permissions asked with dialog '{Device.shownDialog?.title}', started: {started.isCompleted}");
     Device.tapDialogButton();
@@ -141,6 +147,9 @@ public static class ConfigScenario {
     var game = server.url + "game.json";
     say(shortly(fetchGame(analytics, urls(true, game), Duration.fromSeconds(5))));
     say($"query: {server.requests.Last().rawQuery}");
+    Debug.isDebugBuild = false;
+    say($"a release build fetches {fetchGame(analytics, urls(true, game), Duration.fromSeconds(5)).get.rightValue.get.configJson.url.url}");
+    Debug.isDebugBuild = true;
     say("a dead URL beside a live one: " + shortly(fetchGame(analytics, urls(true, dead.url + "game.json", game), Duration.fromSeconds(5))));
     server.ipGeocode = "DE";
     say("X-IP-Geocode DE: " + shortly(fetchGame(analytics, urls(true, game), Duration.fromSeconds(5))));

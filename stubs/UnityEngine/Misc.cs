@@ -62,6 +62,7 @@ namespace UnityEngine {
     internal static void reset() {
       platform = RuntimePlatform.Android;
       isEditor = false;
+      Debug.isDebugBuild = true;
       identifier = "com.beltelor.obrovia";
     }
 
@@ -75,7 +76,8 @@ namespace UnityEngine {
   public enum LogType { Error, Assert, Warning, Log, Exception }
 
   public static class Debug {
-    public static bool isDebugBuild => true;
+    // Set by the host; a debug build by default.
+    public static bool isDebugBuild { get; set; } = true;
 
     static void write(LogType type, object message) {
       string text = message == null ? "Null" : message.ToString();

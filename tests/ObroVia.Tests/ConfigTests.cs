@@ -68,6 +68,15 @@ public class ConfigTests : IDisposable {
   }
 
   [Fact]
+  public void aReleaseBuildSendsTheProdBuildTag() {
+    using var server = new ConfigServer(GameScenario.configsFolder);
+    Debug.isDebugBuild = false;
+    try { ConfigScenario.fetchGame(analytics, ConfigScenario.urls(true, server.url + "game.json"), Duration.fromSeconds(5)); }
+    finally { Debug.isDebugBuild = true; }
+    Assert.Equal("prod", server.requests.Single().query["build"]);
+  }
+
+  [Fact]
   public void theFirstSuccessAmongUrlsWinsBesideADeadOne() {
     using var server = new ConfigServer(GameScenario.configsFolder);
     var dead = new ConfigServer(GameScenario.configsFolder);
