@@ -5,7 +5,6 @@ using System.Linq;
 using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.caching;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
-using com.beltelor.LORVARELLib.Components.errors_in_your_face;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
@@ -117,12 +116,10 @@ public static class ConfigScenario {
     Device.sharedPreferences("LORVAREL").edit().putString("referrer", "utm_source=config-scenario&utm_medium=cpc").commit();
     Device.declaredPermissions = new() { "android.permission.ACCESS_COARSE_LOCATION" };
     Device.permissionAnswers["android.permission.ACCESS_COARSE_LOCATION"] = Device.PermissionAnswer.Grant;
-    // The overlay as gameStart sets it up, here in a release build.
+    // The game starts as a release build.
     Debug.isDebugBuild = false;
-    new ErrorsInYourFace.Init(10000) { enabled = Application.isEditor || Debug.isDebugBuild || PrefVal.player.boolean("ErrorsInYourFace_enabled").value };
-    say($"Errors In Your Face overlay (off in a release build): {(overlay.Length > 0 ? "shown" : "hidden")}");
-    Debug.isDebugBuild = true;
     var started = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
+    Debug.isDebugBuild = true;
     say($"log level read: {Log.d.level}; permissions asked with dialog '{Device.shownDialog?.title}', started: {started.isCompleted}");
     Device.tapDialogButton();
     AnalyticsScenario.waitFor(() => started.isCompleted && collector.events.Any(e => e.type == "referrer") && collector.events.Any(e => e.type == "texture-support"));
@@ -132,7 +129,8 @@ public static class ConfigScenario {
       say($"Crunchy got {e.type}: {e.rawQuery.Split("&crunchy_ver")[0]}");
     DConsole.instance.show();
     say($"ErrorsInYourFace entries: {string.Join(", ", DConsole.instance.commands.Where(c => c.group == "ErrorsInYourFace").Select(c => c.name))}");
-    say($"Errors In Your Face overlay (on in a debug build): {(overlay.Length > 0 ? "shown" : "hidden")}");
+    Debug.LogError("an error in a release build");
+    say($"Errors In Your Face overlay after an error, in a release build: {(overlay.Length > 0 ? "shown" : "hidden")}");
     var again = ObroVia.gameStart(analytics, AndroidScenario.explanations().some());
     say($"second gameStart: completed at once {again.isCompleted}, Crunchy texture-support events {collector.events.Count(e => e.type == "texture-support")}");
     ReadLogLevel.level.value = Option<Log.Level>.None;
@@ -289,6 +287,7 @@ public static class ConfigScenario {
     }
     say($"devForceInitAdNetworks now [{string.Join(", ", com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value)}]");
     (ObroVia.adNetworkTestMode.value, com.beltelor.ObroVia.AdNetworks.AdNetworkProvider.devForceInitAdNetworks.value) = (testMode, forced);
+    AndroidScenario.click("ErrorsInYourFace/Enabled now");
     AndroidScenario.click("ObroVia - Errors/Log error msg");
     say($"Errors In Your Face overlay, last of {overlay.Single().Split('\n', StringSplitOptions.RemoveEmptyEntries).Length} lines: " +
       overlay.Single().TrimEnd().Split('\n').Last());
