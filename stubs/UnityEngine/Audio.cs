@@ -18,7 +18,6 @@ namespace UnityEngine {
 
   public sealed class AudioListener : Behaviour {
     public static float volume { get; set; } = 1f;
-    public static bool pause { get; set; }
   }
 
   // A playing source keeps the DSP time at which its clip position was 0, so scheduled clips chain without gaps.

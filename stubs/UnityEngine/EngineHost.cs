@@ -39,7 +39,6 @@ namespace UnityEngine {
       Time.reset();
       AudioSettings.s_DspTime = 0;
       AudioListener.volume = 1;
-      AudioListener.pause = false;
       Random.InitState(Random.DefaultSeed);
       PlayerPrefs.s_Store = null;
       Application.reset();

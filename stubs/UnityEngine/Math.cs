@@ -19,7 +19,6 @@ namespace UnityEngine {
       Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
     public static bool Approximately(float a, float b) => Abs(a - b) < 1e-6f;
     public static float Floor(float f) => (float)Math.Floor(f);
-    public static float Round(float f) => (float)Math.Round(f);
     public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     public static float Sqrt(float f) => (float)Math.Sqrt(f);
     public static float Pow(float f, float p) => (float)Math.Pow(f, p);
@@ -38,7 +37,6 @@ namespace UnityEngine {
     public static Vector2 right => new(1, 0);
 
     public float magnitude => (float)Math.Sqrt(x * x + y * y);
-    public float sqrMagnitude => x * x + y * y;
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
@@ -77,8 +75,6 @@ namespace UnityEngine {
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
-    public static Vector3 Min(Vector3 a, Vector3 b) => new(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-    public static Vector3 Max(Vector3 a, Vector3 b) => new(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
     // A critically damped spring pulling current to target (rate 2 / smoothTime), stepped implicitly so that it settles
     // without swinging past; the step's speed is capped at maxSpeed.
     public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
