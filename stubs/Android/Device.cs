@@ -13,7 +13,7 @@ namespace Android {
   // device (no SIM, no location, no accounts, nothing declared or granted, the default external storage); shared
   // preferences stay in their files.
   public static class Device {
-    public enum PermissionAnswer { Grant, Deny, DenyAndDontAskAgain }
+    public enum PermissionAnswer { Grant, Deny }
 
     public static readonly Activity activity = new();
     public static readonly Application application = new();
@@ -59,8 +59,8 @@ namespace Android {
       permissionAnswers = new();
       isTablet = false;
       versionName = "1.0";
-      // The sample id from Google's documentation.
-      advertisingId = "38400000-8cf0-11bd-b23e-10b96e40000d";
+      // A made-up id.
+      advertisingId = "6f1c2e8a-4b7d-4e35-9a0c-d2b851f7e364";
       limitAdTrackingEnabled = false;
       shownDialog = null;
       android.accounts.AccountManager.accounts.Clear();
@@ -87,7 +87,6 @@ namespace Android.com.unity3d.player {
 
 namespace Android.android.content {
   public abstract class Context {
-    public const int MODE_PRIVATE = 0;
     public const string TELEPHONY_SERVICE = "phone", LOCATION_SERVICE = "location";
 
     public Context getApplicationContext() => Device.application;

@@ -10,7 +10,6 @@ namespace Android.android.app {
     public string title { get; private set; }
     public string message { get; private set; }
     public string positiveButtonText { get; private set; }
-    public bool cancelable { get; private set; } = true;
     AndroidJavaProxy positiveListener;
 
     public void show() => Device.shownDialog = this;
@@ -31,7 +30,7 @@ namespace Android.android.app {
       public Builder setPositiveButton(string text, AndroidJavaProxy listener) {
         dialog.positiveButtonText = text; dialog.positiveListener = listener; return this;
       }
-      public Builder setCancelable(bool cancelable) { dialog.cancelable = cancelable; return this; }
+      public Builder setCancelable(bool cancelable) => this;
       public AlertDialog create() => dialog;
       public AlertDialog show() { dialog.show(); return dialog; }
     }

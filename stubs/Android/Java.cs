@@ -34,7 +34,6 @@ namespace Android.java.util {
     public bool add(object item) { items.Add(item); return true; }
     public object get(int index) => items[index];
     public int size() => items.Count;
-    public bool isEmpty() => items.Count == 0;
   }
 }
 

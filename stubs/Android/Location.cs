@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Android.android.telephony {
   public class TelephonyManager {
-    public const int PHONE_TYPE_NONE = 0, PHONE_TYPE_GSM = 1, PHONE_TYPE_CDMA = 2, PHONE_TYPE_SIP = 3;
+    public const int PHONE_TYPE_NONE = 0;
     public string getSimCountryIso() => Device.simCountryIso;
     public string getNetworkCountryIso() => Device.networkCountryIso;
     public int getPhoneType() => Device.phoneType;
@@ -20,21 +20,18 @@ namespace Android.android.location {
     public Location getLastKnownLocation(string provider) {
       if (!new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" }.Any(Device.grantedPermissions.Contains))
         throw new AndroidJavaException($"java.lang.SecurityException: \"{provider}\" location provider requires ACCESS_COARSE_LOCATION or ACCESS_FINE_LOCATION permission.");
-      return Device.lastKnownLocation is var (lat, lon, _) ? new Location(provider) { latitude = lat, longitude = lon } : null;
+      return Device.lastKnownLocation is var (lat, lon, _) ? new Location { latitude = lat, longitude = lon } : null;
     }
   }
 
   public class Location {
-    internal string provider;
     internal double latitude, longitude;
-    public Location(string provider) { this.provider = provider; }
     public double getLatitude() => latitude;
     public double getLongitude() => longitude;
   }
 
   public class Geocoder {
     public Geocoder(Context context) {}
-    public static bool isPresent() => true;
 
     // The one place the device knows is its last known location.
     public ArrayList getFromLocation(double latitude, double longitude, int maxResults) {

@@ -21,11 +21,8 @@ namespace Android.com.unity3d.player {
         pending.Remove((p, callbacks));
         var answer = granted ? Device.PermissionAnswer.Grant : Device.permissionAnswers[p];
         if (answer == Device.PermissionAnswer.Grant) Device.grantedPermissions.Add(p);
-        Device.onJavaThread(() => callbacks?.Invoke(answer switch {
-          Device.PermissionAnswer.Grant => "onPermissionGranted",
-          Device.PermissionAnswer.Deny => "onPermissionDenied",
-          _ => "onPermissionDeniedAndDontAskAgain"
-        }, new object[] { p }));
+        Device.onJavaThread(() => callbacks?.Invoke(
+          answer == Device.PermissionAnswer.Grant ? "onPermissionGranted" : "onPermissionDenied", new object[] { p }));
       }
     }
 

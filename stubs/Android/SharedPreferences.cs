@@ -9,9 +9,6 @@ namespace Android.android.content {
     // The file's form: one map per value type.
     sealed class Stored {
       public Dictionary<string, string> strings { get; set; } = new();
-      public Dictionary<string, int> ints { get; set; } = new();
-      public Dictionary<string, long> longs { get; set; } = new();
-      public Dictionary<string, float> floats { get; set; } = new();
       public Dictionary<string, bool> booleans { get; set; } = new();
     }
 
@@ -23,27 +20,22 @@ namespace Android.android.content {
       if (!File.Exists(path)) return;
       var s = JsonSerializer.Deserialize<Stored>(File.ReadAllText(path));
       void add<T>(Dictionary<string, T> d) { foreach (var (k, v) in d) values[k] = v; }
-      add(s.strings); add(s.ints); add(s.longs); add(s.floats); add(s.booleans);
+      add(s.strings); add(s.booleans);
     }
 
     void save() {
       Dictionary<string, T> of<T>() => values.Where(kv => kv.Value is T).ToDictionary(kv => kv.Key, kv => (T)kv.Value);
       Directory.CreateDirectory(Path.GetDirectoryName(path));
-      File.WriteAllText(path, JsonSerializer.Serialize(new Stored {
-        strings = of<string>(), ints = of<int>(), longs = of<long>(), floats = of<float>(), booleans = of<bool>()
-      }));
+      File.WriteAllText(path, JsonSerializer.Serialize(new Stored { strings = of<string>(), booleans = of<bool>() }));
     }
 
     // A value of another type throws InvalidCastException, as Java's ClassCastException.
     T get<T>(string key, T defValue) => values.TryGetValue(key, out var v) ? (T)v : defValue;
     public string getString(string key, string defValue) => get(key, defValue);
-    public int getInt(string key, int defValue) => get(key, defValue);
-    public long getLong(string key, long defValue) => get(key, defValue);
-    public float getFloat(string key, float defValue) => get(key, defValue);
     public bool getBoolean(string key, bool defValue) => get(key, defValue);
     public Editor edit() => new(this);
 
-    // SharedPreferences$Editor: changes are kept until apply() or commit(), which write the file; null stands for remove.
+    // SharedPreferences$Editor: changes are kept until commit(), which writes the file; null stands for remove.
     public class Editor {
       readonly SharedPreferences prefs;
       readonly Dictionary<string, object> changes = new();
@@ -51,11 +43,8 @@ namespace Android.android.content {
 
       Editor put(string key, object value) { changes[key] = value; return this; }
       public Editor putString(string key, string value) => put(key, value);
-      public Editor putInt(string key, int value) => put(key, value);
-      public Editor putLong(string key, long value) => put(key, value);
       public Editor putBoolean(string key, bool value) => put(key, value);
       public Editor remove(string key) => put(key, null);
-      public void apply() => commit();
       public bool commit() {
         foreach (var (k, v) in changes) if (v == null) prefs.values.Remove(k); else prefs.values[k] = v;
         changes.Clear();

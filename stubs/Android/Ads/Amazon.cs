@@ -8,26 +8,22 @@ using Android.com.amazon.device.ads;
 
 namespace Android.com.amazon.device.ads {
   public static class AdRegistration {
-    internal const string SDK = "Amazon";
-    public static void setAppKey(string appKey) => Fakes.record(SDK, nameof(setAppKey), appKey);
-    public static void enableLogging(bool enable) => Fakes.record(SDK, nameof(enableLogging), enable);
-    public static void enableTesting(bool enable) => Fakes.record(SDK, nameof(enableTesting), enable);
-    public static void registerApp(Context context) => Fakes.record(SDK, nameof(registerApp), context);
+    public static void setAppKey(string appKey) => Fakes.record(nameof(setAppKey), appKey);
+    public static void enableLogging(bool enable) => Fakes.record(nameof(enableLogging), enable);
+    public static void enableTesting(bool enable) => Fakes.record(nameof(enableTesting), enable);
+    public static void registerApp(Context context) => Fakes.record(nameof(registerApp), context);
   }
 
   public class AdSize {
     public static readonly AdSize
-      SIZE_320x50 = new(320, 50), SIZE_300x250 = new(300, 250), SIZE_600x90 = new(600, 90), SIZE_728x90 = new(728, 90),
-      SIZE_1024x50 = new(1024, 50), SIZE_AUTO = new(0, 0), SIZE_AUTO_NO_SCALE = new(0, 0);
-    readonly int width, height;
-    AdSize(int width, int height) { this.width = width; this.height = height; }
+      SIZE_320x50 = new(), SIZE_300x250 = new(), SIZE_600x90 = new(), SIZE_728x90 = new(), SIZE_1024x50 = new(),
+      SIZE_AUTO = new(), SIZE_AUTO_NO_SCALE = new();
+    AdSize() {}
   }
 
   public class AdTargetingOptions {
-    public long floorPrice { get; private set; }
-    public bool geoLocation { get; private set; }
-    public AdTargetingOptions setFloorPrice(long price) { floorPrice = price; return this; }
-    public AdTargetingOptions enableGeoLocation(bool enable) { geoLocation = enable; return this; }
+    public AdTargetingOptions setFloorPrice(long price) => this;
+    public AdTargetingOptions enableGeoLocation(bool enable) => this;
   }
 
   public class AdError {
@@ -37,7 +33,6 @@ namespace Android.com.amazon.device.ads {
         INTERNAL_ERROR = new("INTERNAL_ERROR"), REQUEST_ERROR = new("REQUEST_ERROR");
       readonly string constName;
       ErrorCode(string name) { constName = name; }
-      public string name() => constName;
       public override string ToString() => constName;
     }
   }
@@ -48,7 +43,7 @@ namespace Android.com.beltelor.amazon_wrapper {
     public AmazonBanner(
       Activity activity, bool isTop, AndroidJavaProxy listener, AdSize size, AdTargetingOptions options, bool preload,
       int timeoutMillis
-    ) : base(AdRegistration.SDK, listener, activity, isTop, listener, size, options, preload, timeoutMillis) {}
+    ) : base(listener, activity, isTop, listener, size, options, preload, timeoutMillis) {}
 
     protected override void loaded(bool filled) {
       if (filled) call("onAdLoaded"); else call("onAdFailedToLoad", AdError.ErrorCode.NO_FILL, "No ad to show");
@@ -57,7 +52,7 @@ namespace Android.com.beltelor.amazon_wrapper {
 
   public class AmazonInterstitial : StandardInterstitial {
     public AmazonInterstitial(Activity activity, AndroidJavaProxy listener, AdTargetingOptions options, int timeoutMillis)
-      : base(AdRegistration.SDK, listener, activity, listener, options, timeoutMillis) {}
+      : base(listener, activity, listener, options, timeoutMillis) {}
 
     protected override void loaded(bool filled) {
       if (filled) call("onAdLoaded"); else call("onAdFailedToLoad", AdError.ErrorCode.NO_FILL, "No ad to show");

@@ -4,7 +4,7 @@ using Android.Ads;
 
 namespace Android.com.beltelor.applovin_wrapper.banner {
   public class Banner : StandardBanner {
-    public Banner(bool isTop, AndroidJavaProxy listener) : base("AppLovin", listener, isTop, listener) {}
+    public Banner(bool isTop, AndroidJavaProxy listener) : base(listener, isTop, listener) {}
     protected override void loaded(bool filled) => call(filled ? "onAdReceived" : "onNoFill");
   }
 }

@@ -5,15 +5,14 @@ using Android.Ads;
 
 namespace Android.com.beltelor.appnext_unity_adapter {
   public static class AppNextAdBridge {
-    internal const string SDK = "AppNext";
-    public static void init() => Fakes.record(SDK, nameof(init));
+    public static void init() => Fakes.record(nameof(init));
   }
 
   // What AppNextInterstitial and AppNextRewardedVideo share: ready(), load() and show().
   public abstract class AppNextAd : Ad {
     readonly string placementId;
     protected AppNextAd(string placementId, AndroidJavaProxy listener)
-      : base(AppNextAdBridge.SDK, listener, placementId, listener) { this.placementId = placementId; }
+      : base(listener, placementId, listener) { this.placementId = placementId; }
 
     public bool ready() => hasAd;
     public void load() => startLoad();
@@ -38,7 +37,7 @@ namespace Android.com.beltelor.appnext_unity_adapter {
 
   public class AppNextBanner : StandardBanner {
     public AppNextBanner(bool isTop, string placementId, AndroidJavaProxy listener)
-      : base(AppNextAdBridge.SDK, listener, isTop, placementId, listener) {}
+      : base(listener, isTop, placementId, listener) {}
     protected override void loaded(bool filled) { if (filled) call("loaded"); else call("error", "No Ads"); }
   }
 }

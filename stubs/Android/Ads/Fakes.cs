@@ -10,8 +10,8 @@ namespace Android.Ads {
   public static class Fakes {
     // The ad objects the SDKs made since reset, in order.
     public static readonly List<Ad> ads = new();
-    // The static calls on the SDKs' bridge classes since reset: SDK, method and arguments.
-    public static readonly List<(string sdk, string method, object[] args)> calls = new();
+    // The static calls on the SDKs' bridge classes since reset: method and arguments.
+    public static readonly List<(string method, object[] args)> calls = new();
     static readonly object s_Lock = new();
     static List<Action> s_Due = new();
 
@@ -20,10 +20,9 @@ namespace Android.Ads {
       calls.Clear();
       lock (s_Lock) s_Due = new();
       com.beltelor.ogury.OGuryBridge.reset();
-      com.lorvarel.youappi_bridge.YouAppiBridge.reset();
     }
 
-    internal static void record(string sdk, string method, params object[] args) => calls.Add((sdk, method, args));
+    internal static void record(string method, params object[] args) => calls.Add((method, args));
     internal static void nextFrame(Action action) { lock (s_Lock) s_Due.Add(action); }
 
     // Called by EngineHost.frame: answers what was asked before this frame. A callback that throws is logged, as Java would.
@@ -46,7 +45,6 @@ namespace Android.Ads {
   // Not Android API: an ad object of an SDK fake. It records the arguments it was made with, keeps its listener and
   // holds at most one loaded ad, which a show uses up.
   public abstract class Ad {
-    public readonly string sdk;
     public readonly object[] args;
     public AndroidJavaProxy listener { get; protected set; }
     public int loads { get; private set; }
@@ -56,8 +54,8 @@ namespace Android.Ads {
     public bool hasAd => m_HasAd;
     volatile bool m_HasAd;
 
-    protected Ad(string sdk, AndroidJavaProxy listener, params object[] args) {
-      this.sdk = sdk; this.listener = listener; this.args = args;
+    protected Ad(AndroidJavaProxy listener, params object[] args) {
+      this.listener = listener; this.args = args;
       Fakes.ads.Add(this);
     }
 
@@ -96,19 +94,17 @@ namespace Android.Ads {
 
   // Not Android API: a banner with the Java methods that the library's StandardBanner calls.
   public abstract class StandardBanner : Ad {
-    public bool visible { get; private set; }
-
-    protected StandardBanner(string sdk, AndroidJavaProxy listener, params object[] args) : base(sdk, listener, args) {}
+    protected StandardBanner(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
 
     public void load() => startLoad();
-    public void setVisibility(bool visible) => this.visible = visible;
-    public void destroy() { destroyed = true; visible = false; }
+    public void setVisibility(bool visible) {}
+    public void destroy() => destroyed = true;
     protected override void played(bool hadAd) {}
   }
 
   // Not Android API: an interstitial or rewarded ad with the Java methods that the library's StandardInterstitial calls.
   public abstract class StandardInterstitial : Ad {
-    protected StandardInterstitial(string sdk, AndroidJavaProxy listener, params object[] args) : base(sdk, listener, args) {}
+    protected StandardInterstitial(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
 
     public void load() => startLoad();
     public bool isReady() => hasAd;

@@ -4,19 +4,18 @@ using Android.Ads;
 
 namespace Android.com.beltelor.inlocomedia_unity_adapter {
   public static class Media {
-    internal const string SDK = "InLocoMedia";
     public static void init(string appId, bool logging, string[] testDeviceIds) =>
-      Fakes.record(SDK, nameof(init), appId, logging, testDeviceIds);
+      Fakes.record(nameof(init), appId, logging, testDeviceIds);
   }
 
   public class Banner : StandardBanner {
-    public Banner(bool isTop, bool preload, AndroidJavaProxy listener) : base(Media.SDK, listener, isTop, preload, listener) {}
+    public Banner(bool isTop, bool preload, AndroidJavaProxy listener) : base(listener, isTop, preload, listener) {}
     public bool isLoaded() => hasAd;
     protected override void loaded(bool filled) { if (filled) call("onAdViewReady", this); else call("onAdError", this, "NO_FILL"); }
   }
 
   public class Interstitial : Ad {
-    public Interstitial(AndroidJavaProxy listener) : base(Media.SDK, listener, listener) {}
+    public Interstitial(AndroidJavaProxy listener) : base(listener, listener) {}
     public void loadAd() => startLoad();
     public void show() => startShow();
     protected override void loaded(bool filled) { if (filled) call("onAdReady", this); else call("onAdError", this, "NO_FILL"); }

@@ -4,12 +4,11 @@ using Android.Ads;
 
 namespace Android.com.lorvarel.inmobi {
   public static class UnityBridge {
-    const string SDK = "InMobi";
-    public static void init(string accountId) => Fakes.record(SDK, nameof(init), accountId);
-    public static string getVersion() => "7.2.1";
-    public static void setLogLevel(int level) => Fakes.record(SDK, nameof(setLogLevel), level);
-    public static void setAge(object age) => Fakes.record(SDK, nameof(setAge), age);
-    public static void setGender(object gender) => Fakes.record(SDK, nameof(setGender), gender);
+    public static void init(string accountId) => Fakes.record(nameof(init), accountId);
+    public static string getVersion() => "1.0";
+    public static void setLogLevel(int level) => Fakes.record(nameof(setLogLevel), level);
+    public static void setAge(object age) => Fakes.record(nameof(setAge), age);
+    public static void setGender(object gender) => Fakes.record(nameof(setGender), gender);
 
     public static Banner createBanner(
       long placementId, bool isTop, int width, int height, int refreshInterval, bool preload, AndroidJavaProxy listener
@@ -20,7 +19,7 @@ namespace Android.com.lorvarel.inmobi {
   }
 
   public class Banner : StandardBanner {
-    internal Banner(AndroidJavaProxy listener, params object[] args) : base("InMobi", listener, args) {}
+    internal Banner(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
     protected override void loaded(bool filled) {
       if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", Interstitial.NO_FILL, "No fill");
     }
@@ -30,7 +29,7 @@ namespace Android.com.lorvarel.inmobi {
   public class Interstitial : StandardInterstitial {
     // InMobiAdRequestStatus.StatusCode.NO_FILL, by ordinal.
     internal const int NO_FILL = 1;
-    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base("InMobi", listener, args) {}
+    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
 
     protected override void loaded(bool filled) {
       if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", NO_FILL, "No fill");

@@ -4,12 +4,11 @@ using Android.Ads;
 
 namespace Android.com.beltelor.inneractive {
   public static class UnityBridge {
-    internal const string SDK = "Inneractive";
     // The listeners' failed(int) code for no fill.
     internal const int NO_FILL = 0;
-    public static void init() => Fakes.record(SDK, nameof(init));
-    public static void setVideoTestMode(bool enabled) => Fakes.record(SDK, nameof(setVideoTestMode), enabled);
-    public static void setLogLevel(int level) => Fakes.record(SDK, nameof(setLogLevel), level);
+    public static void init() => Fakes.record(nameof(init));
+    public static void setVideoTestMode(bool enabled) => Fakes.record(nameof(setVideoTestMode), enabled);
+    public static void setLogLevel(int level) => Fakes.record(nameof(setLogLevel), level);
 
     // Age and gender come as the library's toJava() gives them.
     public static banner.Banner createBanner(
@@ -26,7 +25,7 @@ namespace Android.com.beltelor.inneractive {
 
 namespace Android.com.beltelor.inneractive.banner {
   public class Banner : StandardBanner {
-    internal Banner(AndroidJavaProxy listener, params object[] args) : base(UnityBridge.SDK, listener, args) {}
+    internal Banner(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("loaded"); else call("failed", UnityBridge.NO_FILL); }
     // Not SDK API: the user opens the banner's rich media full screen, or closes it again.
     public void expand(bool expanded) => Fakes.nextFrame(() => call(expanded ? "expanded" : "collapsed"));
@@ -35,7 +34,7 @@ namespace Android.com.beltelor.inneractive.banner {
 
 namespace Android.com.beltelor.inneractive.interstitial {
   public class Interstitial : StandardInterstitial {
-    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base(UnityBridge.SDK, listener, args) {}
+    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("loaded"); else call("failed", UnityBridge.NO_FILL); }
     protected override void played(bool hadAd) { if (hadAd) { call("shown"); call("dismissed"); } }
   }

@@ -12,13 +12,13 @@ namespace Android.com.lorvarel.loopme {
   }
 
   public class Banner : StandardBanner {
-    internal Banner(AndroidJavaProxy listener, params object[] args) : base("LoopMe", listener, args) {}
+    internal Banner(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", "No ads found"); }
   }
 
   // Interstitial and rewarded app keys alike: a show reports the reward action before the dismissal.
   public class Interstitial : StandardInterstitial {
-    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base("LoopMe", listener, args) {}
+    internal Interstitial(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
     protected override void loaded(bool filled) { if (filled) call("onAdLoadSucceeded"); else call("onAdLoadFailed", "No ads found"); }
     protected override void expired() => call("onAdExpire");
     protected override void played(bool hadAd) {

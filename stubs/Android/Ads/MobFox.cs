@@ -6,12 +6,10 @@ using Android.java.lang;
 
 namespace Android.com.mobfox.sdk.interstitialads {
   public class InterstitialAd : Ad {
-    public string inventoryHash { get; private set; }
-
-    public InterstitialAd(Activity activity) : base("MobFox", null, activity) {}
+    public InterstitialAd(Activity activity) : base(null, activity) {}
 
     public void setListener(AndroidJavaProxy listener) => this.listener = listener;
-    public void setInventoryHash(string hash) => inventoryHash = hash;
+    public void setInventoryHash(string hash) {}
     public void load() => startLoad();
     public void show() => startShow();
 
@@ -27,7 +25,7 @@ namespace Android.com.mobfox.sdk.interstitialads {
 namespace Android.com.beltelor.mobfox {
   public class LORVARELBanner : StandardBanner {
     public LORVARELBanner(AndroidJavaProxy listener, string propertyId, int width, int height, bool isTop, bool preload)
-      : base("MobFox", listener, listener, propertyId, width, height, isTop, preload) {}
+      : base(listener, listener, propertyId, width, height, isTop, preload) {}
 
     protected override void loaded(bool filled) { if (filled) call("onBannerLoaded", this); else call("onNoFill", this); }
   }

@@ -7,15 +7,14 @@ using Android.android.content;
 
 namespace Android.com.generated.mobvista {
   public static class MobvistaBinding {
-    const string SDK = "Mobvista";
-    public static void _init(Context context, string appId, string appKey) => Fakes.record(SDK, nameof(_init), context, appId, appKey);
+    public static void _init(Context context, string appId, string appKey) => Fakes.record(nameof(_init), context, appId, appKey);
     public static Interstitial _interstitial(Activity activity, string unitId, AndroidJavaProxy listener) =>
       new(listener, activity, unitId, listener);
     public static Rewarded _rewarded(Activity activity, string unitId, AndroidJavaProxy listener) =>
       new(unitId, listener, activity, unitId, listener);
 
     public class Interstitial : StandardInterstitial {
-      internal Interstitial(AndroidJavaProxy listener, params object[] args) : base(SDK, listener, args) {}
+      internal Interstitial(AndroidJavaProxy listener, params object[] args) : base(listener, args) {}
       protected override void loaded(bool filled) {
         if (filled) call("onInterstitialLoadSuccess"); else call("onInterstitialLoadFail", "no fill");
       }
@@ -28,7 +27,7 @@ namespace Android.com.generated.mobvista {
     // onAdClose tells whether it was watched to the end, with the reward.
     public class Rewarded : StandardInterstitial {
       readonly string unitId;
-      internal Rewarded(string unitId, AndroidJavaProxy listener, params object[] args) : base(SDK, listener, args) {
+      internal Rewarded(string unitId, AndroidJavaProxy listener, params object[] args) : base(listener, args) {
         this.unitId = unitId;
       }
       protected override void loaded(bool filled) {

@@ -4,12 +4,11 @@ using Android.Ads;
 
 namespace Android.com.beltelor.ogury {
   public static class OGuryBridge {
-    internal const string SDK = "OGury";
     // The last handler made; canShow() tells of its ad. Read from the adapter's expiry thread too.
     static volatile AdHandler s_Handler;
 
-    public static void init() => Fakes.record(SDK, nameof(init));
-    public static void sendEulaAccepted() => Fakes.record(SDK, nameof(sendEulaAccepted));
+    public static void init() => Fakes.record(nameof(init));
+    public static void sendEulaAccepted() => Fakes.record(nameof(sendEulaAccepted));
     public static AdHandler createAdHandler(AndroidJavaProxy listener) => s_Handler = new AdHandler(listener);
     public static void load(AdHandler handler) => handler.load();
     public static bool canShow() => s_Handler?.hasAd ?? false;
@@ -17,7 +16,7 @@ namespace Android.com.beltelor.ogury {
     internal static void reset() => s_Handler = null;
 
     public class AdHandler : Ad {
-      internal AdHandler(AndroidJavaProxy listener) : base(SDK, listener, listener) {}
+      internal AdHandler(AndroidJavaProxy listener) : base(listener, listener) {}
       internal void load() => startLoad();
       internal void show() => startShow();
       protected override void loaded(bool filled) {

@@ -5,25 +5,24 @@ using Android.Ads;
 
 namespace Android.com.beltelor.revmob_wrapper {
   public static class UnityBridge {
-    internal const string SDK = "RevMob";
-    public static void init(string appId) => Fakes.record(SDK, nameof(init), appId);
+    public static void init(string appId) => Fakes.record(nameof(init), appId);
     // Gender and age come as the library's toJava() gives them.
-    public static void setUserGender(object gender) => Fakes.record(SDK, nameof(setUserGender), gender);
-    public static void setUserAgeRangeMin(object age) => Fakes.record(SDK, nameof(setUserAgeRangeMin), age);
+    public static void setUserGender(object gender) => Fakes.record(nameof(setUserGender), gender);
+    public static void setUserAgeRangeMin(object age) => Fakes.record(nameof(setUserAgeRangeMin), age);
   }
 }
 
 namespace Android.com.beltelor.revmob_wrapper.banner {
   public class Banner : StandardBanner {
     public Banner(string placementId, bool isTop, float widthPercentage, float heightPercentage, AndroidJavaProxy listener)
-      : base(UnityBridge.SDK, listener, placementId, isTop, widthPercentage, heightPercentage, listener) {}
+      : base(listener, placementId, isTop, widthPercentage, heightPercentage, listener) {}
     protected override void loaded(bool filled) { if (filled) call("onAdReceived"); else call("onAdNotReceived", "No ad"); }
   }
 }
 
 namespace Android.com.beltelor.revmob_wrapper.interstitial {
   public class Interstitial : StandardInterstitial {
-    public Interstitial(string placementId, AndroidJavaProxy listener) : base(UnityBridge.SDK, listener, placementId, listener) {}
+    public Interstitial(string placementId, AndroidJavaProxy listener) : base(listener, placementId, listener) {}
     protected override void loaded(bool filled) { if (filled) call("onAdReceived"); else call("onAdNotReceived", "No ad"); }
     protected override void played(bool hadAd) { if (hadAd) { call("onAdDisplayed"); call("onAdDismissed"); } }
   }
@@ -31,7 +30,7 @@ namespace Android.com.beltelor.revmob_wrapper.interstitial {
 
 namespace Android.com.beltelor.revmob_wrapper.rewarded {
   public class Rewarded : StandardInterstitial {
-    public Rewarded(string placementId, AndroidJavaProxy listener) : base(UnityBridge.SDK, listener, placementId, listener) {}
+    public Rewarded(string placementId, AndroidJavaProxy listener) : base(listener, placementId, listener) {}
     protected override void loaded(bool filled) { if (filled) call("onAdReceived"); else call("onAdNotReceived", "No ad"); }
     protected override void played(bool hadAd) {
       if (!hadAd) return;

@@ -6,12 +6,10 @@ using Android.android.app;
 
 namespace Android.com.beltelor.smaato {
   public class Banner : StandardBanner {
-    internal const string SDK = "Smaato";
-
     public Banner(
       Activity activity, int publisherId, int adSpaceId, bool isTop, string keywordList, string searchQuery, bool coppa,
       int reloadFrequency, bool locationUpdate, bool preload, AndroidJavaProxy listener, AndroidJavaProxy stateListener
-    ) : base(SDK, listener, activity, publisherId, adSpaceId, isTop, keywordList, searchQuery, coppa, reloadFrequency,
+    ) : base(listener, activity, publisherId, adSpaceId, isTop, keywordList, searchQuery, coppa, reloadFrequency,
       locationUpdate, preload, listener, stateListener) {}
 
     protected override void loaded(bool filled) => call(filled ? "onBannerReady" : "onNoFill");
@@ -19,7 +17,7 @@ namespace Android.com.beltelor.smaato {
 
   public class Interstitial : StandardInterstitial {
     public Interstitial(Activity activity, int publisherId, int adSpaceId, AndroidJavaProxy listener)
-      : base(Banner.SDK, listener, activity, publisherId, adSpaceId, listener) {}
+      : base(listener, activity, publisherId, adSpaceId, listener) {}
 
     protected override void loaded(bool filled) => call(filled ? "onReadyToShow" : "onFailedToLoadAd");
     protected override void played(bool hadAd) { if (hadAd) { call("onWillShow"); call("onWillClose"); } }
@@ -27,7 +25,7 @@ namespace Android.com.beltelor.smaato {
 
   public class Video : StandardInterstitial {
     public Video(Activity activity, int publisherId, int adSpaceId, AndroidJavaProxy listener)
-      : base(Banner.SDK, listener, activity, publisherId, adSpaceId, listener) {}
+      : base(listener, activity, publisherId, adSpaceId, listener) {}
 
     protected override void loaded(bool filled) => call(filled ? "onReadyToShow" : "onFailedToLoadAd");
     protected override void played(bool hadAd) { if (hadAd) { call("onWillShow"); call("onWillClose"); } }

@@ -5,33 +5,23 @@ using Android.Ads;
 
 namespace Android.com.lorvarel.youappi_bridge {
   public static class YouAppiBridge {
-    internal const string SDK = "YouAPPi";
-    public static AndroidJavaProxy logListener { get; private set; }
-
     // The SDK as the init callback gets it.
-    public class Init {
-      public readonly string appToken;
-      internal Init(string appToken) { this.appToken = appToken; }
-    }
+    public class Init { internal Init() {} }
 
     // Calls back (a com.beltelor.tlplib.fns.Act1) with the SDK on the next frame.
     public static void init(string appToken, AndroidJavaProxy onInit) {
-      Fakes.record(SDK, nameof(init), appToken, onInit);
-      Fakes.nextFrame(() => onInit.Invoke("run", new object[] { new Init(appToken) }));
+      Fakes.record(nameof(init), appToken, onInit);
+      Fakes.nextFrame(() => onInit.Invoke("run", new object[] { new Init() }));
     }
 
-    public static void enableYouAPPiLogging(Init init, AndroidJavaProxy listener) {
-      Fakes.record(SDK, nameof(enableYouAPPiLogging), init, listener);
-      logListener = listener;
-    }
-
-    internal static void reset() => logListener = null;
+    public static void enableYouAPPiLogging(Init init, AndroidJavaProxy listener) =>
+      Fakes.record(nameof(enableYouAPPiLogging), init, listener);
   }
 
   // What the three ad kinds share: the listener calls of YouAPPi's base ad listener.
   public abstract class YouAppiAd : StandardInterstitial {
     protected YouAppiAd(YouAppiBridge.Init init, AndroidJavaProxy listener, string adUnitId)
-      : base(YouAppiBridge.SDK, listener, init, listener, adUnitId) {}
+      : base(listener, init, listener, adUnitId) {}
 
     protected override void loaded(bool filled) => call(filled ? "onLoadSuccess" : "onNoFill");
     protected override void expired() => call("onAdExpired");

@@ -5,11 +5,10 @@ namespace Android.com.cuebiq.cuebiqsdk {
   public static class CuebiqSDK {
     // Null until the app tells it.
     public static bool? userCOPAProtected { get; private set; }
-    public static int integrationTests { get; private set; }
 
     public static void setUserCOPAProtected(Context context, bool isCOPAProtected) => userCOPAProtected = isCOPAProtected;
-    public static void testIntegration(Context context) => integrationTests++;
+    public static void testIntegration(Context context) {}
 
-    public static void reset() { userCOPAProtected = null; integrationTests = 0; }
+    public static void reset() => userCOPAProtected = null;
   }
 }

@@ -9,7 +9,6 @@ namespace Android.SDKs {
       com.mobknowsdk.sdk.MobKnowSdk.reset();
       com.oneaudience.sdk.OneAudience.reset();
       com.beltelor.open_signal.OpenSignalApplicationExtension.reset();
-      com.skydeo.skydeosdk.Skydeo.reset();
       com.beltelor.info_overlay.InfoOverlayExtension.reset();
       com.beltelor.sentry_android.SentryAndroidBridge.reset();
     }

@@ -6,14 +6,13 @@ namespace Android.io.huq.sourcekit {
     static readonly HISourceKit instance = new();
     public static bool recording { get; private set; }
     public static string apiKey { get; private set; }
-    public static Application application { get; private set; }
 
     HISourceKit() {}
     public static HISourceKit getInstance() => instance;
 
-    public void recordWithAPIKey(string key, Application app) { apiKey = key; application = app; recording = true; }
+    public void recordWithAPIKey(string key, Application app) { apiKey = key; recording = true; }
     public void stopRecording() => recording = false;
 
-    public static void reset() { recording = false; apiKey = null; application = null; }
+    public static void reset() { recording = false; apiKey = null; }
   }
 }

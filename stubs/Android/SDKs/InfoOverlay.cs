@@ -4,17 +4,16 @@ using Android.android.app;
 namespace Android.com.beltelor.info_overlay {
   public class InfoOverlayExtension {
     static readonly InfoOverlayExtension instance = new();
-    public static Activity activity { get; private set; }
     // Null while hidden.
     public static string shownInfo { get; private set; }
 
     InfoOverlayExtension() {}
     public static InfoOverlayExtension getInstance() => instance;
 
-    public void init(Activity unityActivity) => activity = unityActivity;
+    public void init(Activity unityActivity) {}
     public void showInfo(string text) => shownInfo = text;
     public void hideInfo() => shownInfo = null;
 
-    public static void reset() { activity = null; shownInfo = null; }
+    public static void reset() => shownInfo = null;
   }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Java side of the maker's Sentry bridge (com.beltelor.sentry_android.SentryAndroidBridge):
-// it keeps the static tags, extras and user, and records each report instead of sending it to Sentry.
+// it keeps the static tags and user, and records each report instead of sending it to Sentry.
 using System.Collections.Generic;
 using System.Linq;
 using Android.java.util;
@@ -17,17 +17,16 @@ namespace Android.com.beltelor.sentry_android {
       public Frame[] stackTrace;
       public string message, level;
       public Dictionary<object, object> tags, extras;
-      public string[] fingerprint;
     }
 
     public static string dsn = "https://public@sentry.example/1";
-    public static Dictionary<object, object> staticTags = new(), staticExtras = new();
+    public static Dictionary<object, object> staticTags = new();
     public static string[] user;
     public static readonly List<Report> reports = new();
 
     public static string getDSN() => dsn;
     public static void setStaticTags(HashMap tags) => staticTags = new(tags.entries);
-    public static void setStaticExtras(HashMap extras) => staticExtras = new(extras.entries);
+    public static void setStaticExtras(HashMap extras) {}
     public static void setUser(string id, string username, string ipAddress, string email, HashMap extras) =>
       user = new[] { id, username, ipAddress, email };
 
@@ -38,13 +37,11 @@ namespace Android.com.beltelor.sentry_android {
       Frame[] stackTrace, string message, io.sentry.@event.Event.Level level, object culprit,
       HashMap tags, HashMap extras, string[] fingerprint
     ) => reports.Add(new Report {
-      stackTrace = stackTrace, message = message, level = level.name(), tags = new(tags.entries), extras = new(extras.entries),
-      fingerprint = fingerprint
+      stackTrace = stackTrace, message = message, level = level.name(), tags = new(tags.entries), extras = new(extras.entries)
     });
 
     public static void reset() {
       staticTags = new();
-      staticExtras = new();
       user = null;
       reports.Clear();
     }
