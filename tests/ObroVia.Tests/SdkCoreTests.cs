@@ -81,6 +81,8 @@ public class SdkCoreTests {
     var json = File.ReadAllText(Path.Combine(GameScenario.configsFolder, "obrovia.json"));
     var config = new LORVARELConfig(parse(json), Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance);
     Assert.Throws<ConfigLookupException>(() => config.admob);
+    var oneTier = json.Replace("\"sub-version\"", "\"loopme1\": {\"banner-app-key\": \"b\", \"interstitial-app-key\": \"i\", \"rewarded-app-key\": \"r\"}, \"sub-version\"");
+    Assert.Equal("i", new LORVARELConfig(parse(oneTier), Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance).loopmes._1.interstitialAppKey);
     var broken = json.Replace("\"interstitials\"", "\"interstitialz\"");
     Assert.True(parse(broken).eitherAs(Config.configParser.flatMapTry((p, c) =>
       new LORVARELConfig(c, Option<GeocodeResult>.None, FallbackAdsCfg.empty, TimingNoOp.instance))).isLeft);

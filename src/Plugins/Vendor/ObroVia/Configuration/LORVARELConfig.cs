@@ -133,9 +133,9 @@ namespace com.beltelor.ObroVia.Configuration {
       c.getBool("preload-banner")
     ));
 
-    // Up to eight accounts of one network, "<key>1" to "<key>8".
+    // Up to eight accounts of one network, "<key>1" to "<key>8"; a tier that the config leaves out is the default value.
     TieredAdNet<A> tiers<A>(string key, Fn<IConfig, A> parse) {
-      A tier(int n) => sub($"{key}{n}", parse);
+      A tier(int n) => config.optGet($"{key}{n}", Config.configParser).fold(default(A), parse);
       return TieredAdNet.a(tier(1), tier(2), tier(3), tier(4), tier(5), tier(6), tier(7), tier(8));
     }
 
