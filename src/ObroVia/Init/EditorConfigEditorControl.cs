@@ -10,7 +10,7 @@ namespace com.beltelor.ObroVia.Init {
     public readonly Option<LORVARELConfigFetcherUrls> xpromo;
 
     public static readonly ImmutableArray<Url> PRODUCTION_URLS = F.iArrayFill(3, idx =>
-      new Url($"http://{idx+1}.config.configs-host.example/configs-v2/configs.json")
+      new Url($"https://{idx+1}.config.configs-host.example/configs-v2/configs.json")
     );
 
     public ConfigUrls(LORVARELConfigFetcherUrls gameCommon, LORVARELConfigFetcherUrls game, LORVARELConfigFetcherUrls obroVia, Option<LORVARELConfigFetcherUrls> xpromo) {

@@ -15,7 +15,7 @@ namespace com.beltelor.ObroVia.Configuration {
         e => {
           // Ignore disk full exceptions
           var ioE = e as IOException;
-          if (F.opt(ioE).exists(_e => !_e.Message.Contains("Disk full."))) {
+          if (!F.opt(ioE).exists(_e => _e.Message.Contains("Disk full."))) {
             if (log.isWarn()) log.warn($"Can't cache fetched config to {blob}: {e}");
           }
         }

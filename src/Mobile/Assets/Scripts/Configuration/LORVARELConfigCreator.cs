@@ -14,7 +14,7 @@ namespace com.beltelor.ObroVia.Configuration {
       return config_
         .mapLeft(err => (ApplyError) new ConfigParsingError(err))
         .flatMapRight(cfg => {
-          timing.openScope($"{nameof(IConfig)}_to_{nameof(A)}");
+          timing.openScope($"{nameof(IConfig)}_to_{typeof(A).Name}");
           var r = cfg.eitherAs(parser);
           timing.closeScope();
           return r.mapLeft(err => (ApplyError) new ConfigReadingError(cfg, err));

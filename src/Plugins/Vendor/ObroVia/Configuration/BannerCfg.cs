@@ -35,7 +35,7 @@ namespace com.beltelor.ObroVia.Configuration {
         public bool Equals(BannerCfg other) =>
             type.Equals(other.type) &&
             waterfallConfig.Equals(other.waterfallConfig) &&
-            retrieveFallbackBanner.Equals(other.retrieveFallbackBanner);
+            Equals(retrieveFallbackBanner, other.retrieveFallbackBanner);
 
         public override bool Equals(object obj) {
             if (ReferenceEquals(null, obj)) return false;

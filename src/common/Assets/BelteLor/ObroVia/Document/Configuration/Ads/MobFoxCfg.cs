@@ -15,7 +15,7 @@ namespace com.beltelor.ObroVia.Configuration {
     public readonly bool preloadBanner;
 
     public bool Equals(MobFoxCfg other) => 
-      string.Equals(propertyId, other.propertyId) && bannerSize.Equals(other.bannerSize);
+      string.Equals(propertyId, other.propertyId) && bannerSize.Equals(other.bannerSize) && preloadBanner == other.preloadBanner;
 
     public override bool Equals(object obj) {
       if (ReferenceEquals(null, obj)) return false;
@@ -24,7 +24,7 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public override int GetHashCode() {
       unchecked {
-        return ((propertyId != null ? propertyId.GetHashCode() : 0) * 397) ^ bannerSize.GetHashCode();
+        return ((((propertyId != null ? propertyId.GetHashCode() : 0) * 397) ^ bannerSize.GetHashCode()) * 397) ^ preloadBanner.GetHashCode();
       }
     }
 
