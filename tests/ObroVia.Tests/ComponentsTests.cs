@@ -445,7 +445,7 @@ public class ComponentsTests {
   public void randomSpawnsCloneFromTheirPools() {
     var (coin, gem, spot) = (Scene.obj("Coin").wake(), Scene.obj("Gem").wake(), Scene.obj("Spot", position: Vector3.up).wake().transform);
     events.transform.position = new Vector3(5, 0, 0);
-    add("RandomSpawn", ("toSpawn", new[] { coin, gem }), ("counToSpawnFrom", 2), ("counToSpawnTo", 4), ("inObject", true)).onEvent();
+    add("RandomSpawn", ("toSpawn", new[] { coin, gem }), ("counToSpawnFrom", 2), ("counToSpawnTo", 3), ("inObject", true)).onEvent();
     var spawned = clones("Coin").Concat(clones("Gem")).ToArray();
     Assert.InRange(spawned.Length, 2, 3);
     Assert.Single(spawned.Select(t => t.name).Distinct());
@@ -456,7 +456,7 @@ public class ComponentsTests {
     add("RandomSpawnOnlyOnce", ("objectPool", new[] { red, blue }), ("spawnTimes", new[] { at, at })).onEvent();
     Assert.Equal(new[] { 1, 1 }, new[] { clones("Red").Length, clones("Blue").Length });
     var specific = Scene.make(type("RandomSpawnSpecific"), "SpecifiedObject", ("toSpawn", new[] { blue }), ("counToSpawnFrom", 1),
-      ("counToSpawnTo", 3), ("position", spot));
+      ("counToSpawnTo", 2), ("position", spot));
     add("RandomSpawnSpecific", ("objects", new[] { specific })).onEvent();
     Assert.InRange(clones("Blue").Length, 2, 3);
     Assert.All(clones("Red").Concat(clones("Blue")), t => Assert.Equal(spot.position, t.position));
@@ -465,11 +465,16 @@ public class ComponentsTests {
   [Fact]
   public void spawnFillsItsAreaAndSpawnBodyPushesAlongTheSpot() {
     events.transform.position = new Vector3(5, 0, 0);
-    events.add<Spawn>(("toSpawn", Scene.obj("Coin").wake()), ("counToSpawnFrom", 3), ("counToSpawnTo", 4), ("scaleSpawnedObject", true),
+    events.add<Spawn>(("toSpawn", Scene.obj("Coin").wake()), ("counToSpawnFrom", 3), ("counToSpawnTo", 3), ("scaleSpawnedObject", true),
       ("scaleTo", 2f), ("inArea", new UnityOptionVector3(Some.a(new Vector3(1, 1, 0))))).onEvent();
     Assert.Equal(3, clones("Coin").Length);
     var area = new Bounds(events.transform.position, new Vector3(2, 2, 0));
     Assert.All(clones("Coin"), t => Assert.True(area.Contains(t.position) && t.position != area.center && t.localScale == Vector3.one * 2));
+    // The count is drawn from the range with both ends in it.
+    var sparks = (CodeEventGameObject) events.add("Assets.modules.code_events.EventsGameObject.Spawn", ("toSpawn", Scene.obj("Spark").wake()),
+      ("counToSpawnFrom", 1), ("counToSpawnTo", 2));
+    for (var i = 0; i < 40; i++) sparks.onEvent(events);
+    Assert.InRange(clones("Spark").Length, 41, 79);
 
     var spot = Scene.obj("Spot", position: Vector3.up).wake().transform;
     spot.rotation = Quaternion.Euler(0, 0, 90);

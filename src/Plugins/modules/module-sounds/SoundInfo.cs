@@ -94,7 +94,7 @@ namespace Assets.modules.module_sounds {
 
         activeSoundsCount++;
         activeSounds[soundId] = activeSoundsCount;
-        Destroy(go, audio.clip.length + 0.5f);
+        Destroy(go, audio.clip.length / Math.Min(Math.Abs(audio.pitch), 1f) + 0.5f);
         ASync.WithDelay(delayBetweenSounds, 
           () => activeSounds[soundId]--, timeScale: TimeScale.Unity);
 

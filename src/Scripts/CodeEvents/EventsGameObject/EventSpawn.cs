@@ -19,7 +19,7 @@ namespace Assets.modules.code_events.EventsGameObject {
 
 
     public override void onEvent(GameObject obj) {
-      var numberOfCounts = UnityEngine.Random.Range(counToSpawnFrom, counToSpawnTo);
+      var numberOfCounts = UnityEngine.Random.Range(counToSpawnFrom, counToSpawnTo + 1);
       for (int i = 0; i < numberOfCounts; i++) {
         var go = Instantiate(toSpawn,  targetPosition(obj), Quaternion.identity);
         if(inObject) go.transform.parent = gameObject.transform;

@@ -259,7 +259,7 @@ namespace Assets.modules.code_events.Events {
 
     public override void onEvent() {
       foreach (var go in toSpawn.random()) {
-        var roll = UnityEngine.Random.Range(counToSpawnFrom, counToSpawnTo);
+        var roll = UnityEngine.Random.Range(counToSpawnFrom, counToSpawnTo + 1);
         for (int i = 0; i < roll; i++) {
           var pos = position
               ? position.position
@@ -362,7 +362,7 @@ namespace Assets.modules.code_events.Events {
       foreach (var obj in objects.random()) {
         foreach (var go in obj.toSpawn.random()) {
           var amtToSpawn =
-            UnityEngine.Random.Range(obj.counToSpawnFrom, obj.counToSpawnTo);
+            UnityEngine.Random.Range(obj.counToSpawnFrom, obj.counToSpawnTo + 1);
           var pos = obj.position
             ? obj.position.position
             : gameObject.transform.position;
@@ -413,7 +413,7 @@ namespace Assets.modules.code_events.Events {
     Vector3 targetPosition => position ? position.position : gameObject.transform.position;
 
     public override void onEvent() {
-      var roll = UnityEngine.Random.Range(counToSpawnFrom, counToSpawnTo);
+      var roll = UnityEngine.Random.Range(counToSpawnFrom, counToSpawnTo + 1);
       for (int i = 0; i < roll; i++) {
         var pos = targetPosition;
         foreach (var range in inArea.value)
@@ -486,7 +486,7 @@ namespace Assets.modules.code_events.Events {
 
     [SerializeField, NotNull] UnityEvent evt;
 
-    float _savedTime;
+    float _savedTime = float.NegativeInfinity;
 
     public override void onEvent() {
       if (timeScale.now() >= _savedTime + cooldownSeconds) {
