@@ -11,7 +11,7 @@ namespace com.beltelor.ObroVia.Analytics {
             this.gaWhitelist = gaWhitelist;
         }
 
-        public bool Equals(AnalyticsEventWhitelist other) => gaWhitelist.SequenceEqual(other.gaWhitelist);
+        public bool Equals(AnalyticsEventWhitelist other) => gaWhitelist.SetEquals(other.gaWhitelist);
 
         public override bool Equals(object obj) {
             if (ReferenceEquals(null, obj)) return false;
@@ -19,7 +19,7 @@ namespace com.beltelor.ObroVia.Analytics {
         }
 
         public override int GetHashCode() {
-            return (gaWhitelist != null ? gaWhitelist.GetHashCode() : 0);
+            return (gaWhitelist != null ? gaWhitelist.Aggregate(0, (h, s) => h ^ s.GetHashCode()) : 0);
         }
 
         public static bool operator ==(AnalyticsEventWhitelist left, AnalyticsEventWhitelist right) {

@@ -23,7 +23,7 @@ namespace com.beltelor.ObroVia.Analytics {
         }
 
         public override int GetHashCode() {
-            return dimensions.GetHashCode();
+            unchecked { return dimensions.Aggregate(0, (h, d) => h * 397 ^ d.GetHashCode()); }
         }
 
         public static bool operator ==(GADimensionData left, GADimensionData right) {
