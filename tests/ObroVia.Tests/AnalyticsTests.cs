@@ -12,6 +12,7 @@ using com.beltelor.LORVARELLib.Android.Bindings.com.google.android.gms.ads.ident
 using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.ObroVia.Analytics;
@@ -151,6 +152,19 @@ public class AnalyticsTests : IDisposable {
     var body = collector.events[7].form;
     Assert.Equal((Android.Device.advertisingId, "adid", "false", "Dalvik"), (body["id"], body["id_kind"], body["opted_out"], body["system_ua"]));
     Assert.Equal(AE_DataMonetization.HashedEmail.fromEmail("player@example.com").asString(), body["hashed_emails"]);
+  }
+
+  [Fact]
+  public void secondsFromNowCountsFromAUtcTimeOutsideUtc() {
+    var tz = Environment.GetEnvironmentVariable("TZ");
+    Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+    TimeZoneInfo.ClearCachedData();
+    try {
+      Assert.NotEqual(TimeSpan.Zero, TimeZoneInfo.Local.BaseUtcOffset);
+      var utc = DateTimeOffset.UtcNow.AddSeconds(-100).ToUnixTimeMilliseconds().fromUnixTimestampInMilliseconds();
+      Assert.InRange(utc.secondsFromNow(), 99, 101);
+    }
+    finally { Environment.SetEnvironmentVariable("TZ", tz); TimeZoneInfo.ClearCachedData(); }
   }
 
   [Fact]

@@ -65,7 +65,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
   public static class DateTimeExts {
     // Whole seconds that passed since the given time.
-    public static long secondsFromNow(this DateTime dt) => (long) (DateTime.Now - dt).TotalSeconds;
+    public static long secondsFromNow(this DateTime dt) => (long) (DateTime.UtcNow - dt.ToUniversalTime()).TotalSeconds;
     public static DateTime fromUnixTimestampInMilliseconds(this long milliseconds) =>
       DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
   }
