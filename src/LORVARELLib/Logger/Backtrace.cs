@@ -47,7 +47,7 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static Option<Backtrace> fromException(Exception e) => from(new StackTrace(e, true));
 
     static Option<Backtrace> from(StackTrace trace) =>
-      NonEmpty.a(trace.GetFrames().Where(f => f.GetMethod() != null).Select(f => new BacktraceElem(
+      NonEmpty.a((trace.GetFrames() ?? new StackFrame[0]).Where(f => f.GetMethod() != null).Select(f => new BacktraceElem(
         $"{f.GetMethod().DeclaringType?.FullName}.{f.GetMethod().Name}",
         f.GetFileName() == null ? Option<BacktraceElem.FileInfo>.None
           : new BacktraceElem.FileInfo(f.GetFileName(), f.GetFileLineNumber()).some()
