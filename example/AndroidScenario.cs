@@ -133,7 +133,9 @@ public static class AndroidScenario {
     say($"SIM country: {newGeocoder().geocode().value}");
     Device.simCountryIso = "";
     Device.lastKnownLocation = (54.69, 25.28, "LV");
-    say($"no SIM, last known location: {newGeocoder().geocode().value}");
+    var fromLocation = newGeocoder().geocode();
+    AnalyticsScenario.waitFor(() => fromLocation.isCompleted);
+    say($"no SIM, last known location: {fromLocation.value}");
   }
 
   static void infoOverlay() {

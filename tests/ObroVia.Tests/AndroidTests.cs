@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
 using Android.com.beltelor.sentry_android;
+using com.beltelor.LORVARELLib.Android.Bindings.com.beltelor.tlplib;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.dispose;
@@ -143,13 +144,25 @@ public class AndroidTests {
     Device.grantedPermissions.Add("android.permission.ACCESS_COARSE_LOCATION");
     Assert.Equal("lt", AndroidScenario.newGeocoder().geocode().value.get.get.countryCode);
     Device.simCountryIso = "";
-    Assert.Equal("LV", AndroidScenario.newGeocoder().geocode().value.get.get.countryCode);
+    var fromLocation = AndroidScenario.newGeocoder().geocode();
+    Assert.True(AnalyticsScenario.waitFor(() => fromLocation.isCompleted));
+    Assert.Equal("LV", fromLocation.value.get.get.countryCode);
     DConsole.instance.show();
     DConsole.instance.run("ITLPGeocoderExts", "br");
     try { Assert.Equal("br", AndroidScenario.newGeocoder().geocode().value.get.get.countryCode); }
     finally { DConsole.instance.run("ITLPGeocoderExts", "reset"); }
     Application.platform = RuntimePlatform.LinuxPlayer;
     Assert.True(AndroidScenario.newGeocoder().geocode().value.get.isNone);
+  }
+
+  [Fact]
+  public void locationGeocodingAnswersOnALaterFrameNotAtOnce() {
+    Device.lastKnownLocation = (54.7, 25.3, "LV");
+    Device.grantedPermissions.Add("android.permission.ACCESS_COARSE_LOCATION");
+    var country = LORVARELBridge.countryCodeFromLastKnownLocation;
+    Assert.False(country.isCompleted);
+    Assert.True(AnalyticsScenario.waitFor(() => country.isCompleted));
+    Assert.Equal("LV", country.value.get.rightValue.get.get);
   }
 
   [Fact]
