@@ -36,10 +36,11 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.android.location {
 
     // Blocks on the network; throws AndroidJavaException (IOException) when the service is not there.
     public List<Address> getFromLocation(double latitude, double longitude, int maxResults) {
-      var list = java.cjo("getFromLocation", latitude, longitude, maxResults);
-      var addresses = new List<Address>();
-      for (int i = 0, size = list.Call<int>("size"); i < size; i++) addresses.Add(new Address(list.cjo("get", i)));
-      return addresses;
+      using (var list = java.cjo("getFromLocation", latitude, longitude, maxResults)) {
+        var addresses = new List<Address>();
+        for (int i = 0, size = list.Call<int>("size"); i < size; i++) addresses.Add(new Address(list.cjo("get", i)));
+        return addresses;
+      }
     }
   }
 

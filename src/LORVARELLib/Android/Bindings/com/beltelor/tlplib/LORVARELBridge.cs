@@ -19,11 +19,14 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.com.beltelor.tlplib {
         AndroidJNI.AttachCurrentThread();
         try {
           var activity = AndroidActivity.current;
-          var code = activity.locationManager.lastKnownLocation.flatMap(location =>
-            new Geocoder(activity).getFromLocation(location.latitude, location.longitude, 1)
-              .Select(address => address.countryCode).FirstOrDefault()
-          );
-          ASync.OnMainThread(() => promise.complete(new Either<ErrorMsg, Option<string>>(code)));
+          using (var locationManager = activity.locationManager) {
+            var code = locationManager.lastKnownLocation.flatMap(location => {
+              using (location) using (var geocoder = new Geocoder(activity))
+                return geocoder.getFromLocation(location.latitude, location.longitude, 1)
+                  .Select(address => { using (address) return address.countryCode; }).FirstOrDefault();
+            });
+            ASync.OnMainThread(() => promise.complete(new Either<ErrorMsg, Option<string>>(code)));
+          }
         }
         catch (AndroidJavaException e) {
           ASync.OnMainThread(() => promise.complete(new Either<ErrorMsg, Option<string>>(new ErrorMsg(e.Message))));
