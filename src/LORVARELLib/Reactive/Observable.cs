@@ -47,8 +47,8 @@ namespace com.beltelor.LORVARELLib.Reactive {
     // Subscription lives as long as the game object does.
     public static Subscription subscribe<A>(this IObservable<A> o, GameObject tracker, Act<A> onEvent) {
       var sub = o.subscribe(onEvent);
-      tracker.EnsureComponent<OnDestroyForwarder>().onEvent.subscribe(_ => sub.Dispose());
-      return sub;
+      var onDestroy = tracker.EnsureComponent<OnDestroyForwarder>().onEvent.subscribe(_ => sub.Dispose());
+      return new Subscription(() => { sub.Dispose(); onDestroy.Dispose(); });
     }
 
     // Passes an event only when it differs from the one passed before it.
