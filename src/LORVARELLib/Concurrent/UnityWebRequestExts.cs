@@ -37,14 +37,16 @@ namespace com.beltelor.LORVARELLib.Concurrent {
       Promise<Either<WebRequestError, A>> promise
     ) {
       yield return op;
-      if (req.isNetworkError)
-        promise.complete(new WebRequestError(req.url, new Either<LogEntry, NoInternetMessage>(new NoInternetMessage(req.error))));
-      else if (req.isHttpError)
-        promise.complete(new WebRequestError(req.url, new Either<LogEntry, NoInternetMessage>(
-          LogEntry.simple($"{req.method} {req.url} answered {req.responseCode}: {req.error}")
-        )));
-      else promise.complete(onSuccess(req));
-      req.Dispose();
+      try {
+        if (req.isNetworkError)
+          promise.complete(new WebRequestError(req.url, new Either<LogEntry, NoInternetMessage>(new NoInternetMessage(req.error))));
+        else if (req.isHttpError)
+          promise.complete(new WebRequestError(req.url, new Either<LogEntry, NoInternetMessage>(
+            LogEntry.simple($"{req.method} {req.url} answered {req.responseCode}: {req.error}")
+          )));
+        else promise.complete(onSuccess(req));
+      }
+      finally { req.Dispose(); }
     }
   }
 }
