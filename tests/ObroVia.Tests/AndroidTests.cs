@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
 using Android.com.beltelor.sentry_android;
-using com.beltelor.LORVARELLib.Android.Bindings.com.beltelor.tlplib;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.dispose;
@@ -144,7 +143,9 @@ public class AndroidTests {
     Device.grantedPermissions.Add("android.permission.ACCESS_COARSE_LOCATION");
     Assert.Equal("lt", AndroidScenario.newGeocoder().geocode().value.get.get.countryCode);
     Device.simCountryIso = "";
+    // The location is geocoded off the main thread: the answer comes on a later frame.
     var fromLocation = AndroidScenario.newGeocoder().geocode();
+    Assert.False(fromLocation.isCompleted);
     Assert.True(AnalyticsScenario.waitFor(() => fromLocation.isCompleted));
     Assert.Equal("LV", fromLocation.value.get.get.countryCode);
     DConsole.instance.show();
@@ -153,16 +154,6 @@ public class AndroidTests {
     finally { DConsole.instance.run("ITLPGeocoderExts", "reset"); }
     Application.platform = RuntimePlatform.LinuxPlayer;
     Assert.True(AndroidScenario.newGeocoder().geocode().value.get.isNone);
-  }
-
-  [Fact]
-  public void locationGeocodingAnswersOnALaterFrameNotAtOnce() {
-    Device.lastKnownLocation = (54.7, 25.3, "LV");
-    Device.grantedPermissions.Add("android.permission.ACCESS_COARSE_LOCATION");
-    var country = LORVARELBridge.countryCodeFromLastKnownLocation;
-    Assert.False(country.isCompleted);
-    Assert.True(AnalyticsScenario.waitFor(() => country.isCompleted));
-    Assert.Equal("LV", country.value.get.rightValue.get.get);
   }
 
   [Fact]

@@ -34,25 +34,27 @@ namespace com.beltelor.Cryptography {
       // create RSA CSP (Cryptographic Service Provider)
       // by calling the constructor of,.Net RSACryptoServiceProvider class.
       // The parameter which you pass to constructor is ,key size in bits
-      using (var rsa = new RSACryptoServiceProvider(2048)) {
-        // Get modulus and exponent from X509 public key certificate and import RSA parameters.
-        var rsaParams = GetRsaParameters_2048_Bit_PKCS1_v1_5(publicKey);
-        rsa.ImportParameters(rsaParams);
+      var rsa = new RSACryptoServiceProvider(2048);
 
-        // Create the deformater object using the RSA object we just created.
-        var f = new RSAPKCS1SignatureDeformatter(rsa);
+      // Get modulus and exponent from X509 public key certificate and import RSA parameters.
+      var rsaParams = GetRsaParameters_2048_Bit_PKCS1_v1_5(publicKey);
+      rsa.ImportParameters(rsaParams);
 
-        // We pass hash object to the signature formatter class so that
-        // it can extract ASN.1  structure from the hash and able to verify signature.
-        f.SetHashAlgorithm("SHA1");
+      // Create the deformater object using the RSA object we just created.
+      var f = new RSAPKCS1SignatureDeformatter(rsa);
 
-        // Verify the hash and the signature.
-        // If they verify to true then we have a winner.
-        // It will  employ a SHA-1 algorithm and the RSA algorithm for public-key encryption.
-        // For security, this hash must be independently generated on the
-        // client side (i.e., we can't have our caller pass a 20-byte hash for us to check).
-        return f.VerifySignature(base64Hash.internalArray(), signature);
-      }
+      // We pass hash object to the signature formatter class so that
+      // it can extract ASN.1  structure from the hash and able to verify signature.
+      f.SetHashAlgorithm("SHA1");
+
+      // Verify the hash and the signature.
+      // If they verify to true then we have a winner.
+      // It will  employ a SHA-1 algorithm and the RSA algorithm for public-key encryption.
+      // For security, this hash must be independently generated on the
+      // client side (i.e., we can't have our caller pass a 20-byte hash for us to check).
+      var verified = f.VerifySignature(base64Hash.internalArray(), signature);
+      rsa.Dispose();
+      return verified;
     }
   }
 }
