@@ -84,7 +84,7 @@ namespace KidozSDK {
       return OK;
     }
     public static int showRewarded() {
-      if (!s.rewarded) return NOT_READY;
+      if (!s.rewarded || KidozFake.showFails) return NOT_READY;
       s.rewarded = false;
       s.run(0,
         () => onRewardedVideoStarted?.Invoke(""),
@@ -102,6 +102,7 @@ namespace KidozSDK {
     public static bool noFill;           // loads end in "no offers" (the banner in bannerError)
     public static float loadDelay = .5f; // seconds on the frame clock from a load to its event
     public static bool userSkips;        // rewarded ads are closed before onRewardedDone
+    public static bool showFails;        // showRewarded returns an error status and shows nothing
 
     static KidozFake s_Session;
     public static KidozFake session { get {

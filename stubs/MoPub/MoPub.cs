@@ -60,7 +60,7 @@ public class MoPubManager : MonoBehaviour {
     onRewardedVideoLoadedEvent?.Invoke(adUnitId);
   });
   internal static void showRewardedVideo(string adUnitId) {
-    if (!s.rewardedVideos.Remove(adUnitId)) { s.run(0, () => onRewardedVideoFailedToPlayEvent?.Invoke(adUnitId)); return; }
+    if (MoPubFake.showFails || !s.rewardedVideos.Remove(adUnitId)) { s.run(0, () => onRewardedVideoFailedToPlayEvent?.Invoke(adUnitId)); return; }
     var reward = MoPubFake.userSkips ? null : new RewardedVideoData(adUnitId, MoPubFake.rewardCurrency, MoPubFake.rewardAmount);
     s.run(0,
       () => onRewardedVideoShownEvent?.Invoke(adUnitId),
@@ -102,6 +102,7 @@ public sealed class MoPubFake : AdSdkFake {
   public static bool noFill;              // loads end in onAdFailedEvent / on…FailedEvent
   public static float loadDelay = .5f;    // seconds on the frame clock from a load to its event
   public static bool userSkips;           // rewarded videos are closed before the reward
+  public static bool showFails;           // rewarded videos fail to play
   public static bool userClicks;          // interstitials are clicked while they show
   public static float bannerHeight = 50f; // what onAdLoadedEvent reports
   // The reward set up for the rewarded ad units.

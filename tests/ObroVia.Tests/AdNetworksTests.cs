@@ -46,13 +46,14 @@ public class AdNetworksTests : IDisposable {
     [AdNetwork.MoPub] = () => MoPubFake.session.pluginAdUnits.First(), [AdNetwork.AdBuddiz] = () => AdBuddizFake.session.publisherKey
   };
 
-  static void host(bool noFill = false, bool skips = false, bool clicks = true) {
+  static void host(bool noFill = false, bool skips = false, bool clicks = true, bool showFails = false) {
     AdMobFake.noFill = ChartboostFake.noFill = AppLovinFake.noFill = AdColonyFake.noFill = UnityAdsFake.noFill =
       IronSourceFake.noFill = SuperAwesomeFake.noFill = KidozFake.noFill = MoPubFake.noFill = AdBuddizFake.noFill = noFill;
     AdMobFake.userSkips = ChartboostFake.userSkips = AppLovinFake.userSkips = AdColonyFake.userSkips = UnityAdsFake.userSkips =
       IronSourceFake.userSkips = SuperAwesomeFake.userSkips = KidozFake.userSkips = MoPubFake.userSkips = AdBuddizFake.userSkips = skips;
     AdMobFake.userClicks = ChartboostFake.userClicks = AppLovinFake.userClicks = IronSourceFake.userClicks =
       SuperAwesomeFake.userClicks = MoPubFake.userClicks = AdBuddizFake.userClicks = clicks;
+    KidozFake.showFails = MoPubFake.showFails = showFails;
     AdColonyFake.interstitialZones.Add("vz-interstitial");
   }
 
@@ -160,8 +161,10 @@ public class AdNetworksTests : IDisposable {
   [InlineData(AdNetwork.Kidoz)]
   [InlineData(AdNetwork.MoPub)]
   [InlineData(AdNetwork.AdBuddiz)]
-  public void aSkippedRewardedVideoIsNotWatched(AdNetwork network) {
-    host(skips: true);
+  [InlineData(AdNetwork.Kidoz, true)]
+  [InlineData(AdNetwork.MoPub, true)]
+  public void aSkippedOrUnshownRewardedVideoIsNotWatched(AdNetwork network, bool showFails = false) {
+    host(skips: !showFails, showFails: showFails);
     Assert.Equal(new[] { "Start", "Done", "watched Some(False)" }, serve(network, AdType.Rewarded));
   }
 

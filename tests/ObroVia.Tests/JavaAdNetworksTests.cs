@@ -23,7 +23,7 @@ public class JavaAdNetworksTests {
     AndroidScenario.startOnDevice();
     EngineHost.printLogs = false;
     TestRun.freshConsole();
-    JavaAdsFake.noFill = JavaAdsFake.userSkips = false;
+    JavaAdsFake.noFill = JavaAdsFake.userSkips = JavaAdsFake.showFails = false;
   }
 
   // Starts the game with only this network in the kind's waterfall, waits for its first fetch to end, then runs `check`.
@@ -105,12 +105,14 @@ public class JavaAdNetworksTests {
     });
   }
 
-  // A skipped rewarded video completes unwatched, whichever callback the bridge ends it with.
+  // A skipped rewarded video completes unwatched, whichever callback the bridge ends it with; so does one the SDK fails to show.
   [Theory]
   [InlineData("inmobi")] [InlineData("loopme")] [InlineData("aerserv")] [InlineData("revmob")]
   [InlineData("appnext")] [InlineData("youappi")] [InlineData("mobvista")]
-  public void skipped(string name) {
-    JavaAdsFake.userSkips = true;
+  [InlineData("inmobi", true)] [InlineData("youappi", true)]
+  public void skippedOrUnshown(string name, bool showFails = false) {
+    JavaAdsFake.userSkips = !showFails;
+    JavaAdsFake.showFails = showFails;
     withAds(name, "rewarded", (ads, analytics, net) => Assert.False(watched(ads, net)));
   }
 

@@ -40,6 +40,7 @@ namespace Android.Ads {
   public static class JavaAdsFake {
     public static bool noFill;    // loads end in the SDK's "failed" or "no fill" callback
     public static bool userSkips; // rewarded ads are closed before their end: no reward callback
+    public static bool showFails; // shows end as with no loaded ad: in the SDK's show-failure callback
   }
 
   // Not Android API: an ad object of an SDK fake. It records the arguments it was made with, keeps its listener and
@@ -86,7 +87,7 @@ namespace Android.Ads {
 
     protected void startShow() {
       shows++;
-      var hadAd = m_HasAd;
+      var hadAd = m_HasAd && !JavaAdsFake.showFails;
       m_HasAd = false;
       Fakes.nextFrame(() => { if (!destroyed) played(hadAd); });
     }

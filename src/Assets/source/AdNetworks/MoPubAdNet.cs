@@ -174,10 +174,12 @@ namespace com.beltelor.ObroVia.AdNetworks {
               MoPubManager.onRewardedVideoReceivedRewardEvent += onReward;
               MoPubManager.onRewardedVideoFailedEvent += onFail;
               MoPubManager.onRewardedVideoClosedEvent += onFail;
+              MoPubManager.onRewardedVideoFailedToPlayEvent += onFail;
               f.onComplete(_ => {
                 MoPubManager.onRewardedVideoReceivedRewardEvent -= onReward;
                 MoPubManager.onRewardedVideoFailedEvent -= onFail;
                 MoPubManager.onRewardedVideoClosedEvent -= onFail;
+                MoPubManager.onRewardedVideoFailedToPlayEvent -= onFail;
               });
 
               MoPub.showRewardedVideo(adUnitId);

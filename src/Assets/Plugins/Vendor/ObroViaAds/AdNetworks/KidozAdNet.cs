@@ -147,7 +147,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                 }
               );
 
-              checkStatus("show rewarded", Kidoz.showRewarded());
+              if (!checkStatus("show rewarded", Kidoz.showRewarded())) p.tryComplete(false);
             }
           ), cacheResult, F.some(new CheckIfHasAdNow(Kidoz.getIsRewardedLoaded))
         );

@@ -145,14 +145,17 @@ namespace com.beltelor.ObroVia.AdNetworks {
                 return Future<bool>.async((p, _f) => {
                   listener.rewarded += OnRewarded;
                   listener.videoSkipped += OnVideoSkipped;
+                  listener.showFailure += OnShowFailure;
                   _f.onComplete(_ => {
                     listener.rewarded -= OnRewarded;
                     listener.videoSkipped -= OnVideoSkipped;
+                    listener.showFailure -= OnShowFailure;
                   });
                   rewarded.show();
 
                   void OnRewarded() => p.complete(true);
                   void OnVideoSkipped(int _) => p.complete(false);
+                  void OnShowFailure(YouAPPiCallbackResult _) => p.complete(false);
                 });
               }))
           );

@@ -156,9 +156,11 @@ namespace com.beltelor.ObroVia.AdNetworks {
               Future<bool>.async((p, f) => {
                 listener.adDismissed += onDismiss;
                 listener.adRewardActionCompleted += onComplete;
+                listener.adDisplayFailed += onDismiss;
                 f.onComplete(_ => {
                   listener.adDismissed -= onDismiss;
                   listener.adRewardActionCompleted -= onComplete;
+                  listener.adDisplayFailed -= onDismiss;
                 });
                 
                 rewarded.show();
