@@ -50,6 +50,7 @@ public class MoPubManager : MonoBehaviour {
   internal static void expire() {
     foreach (var id in s.interstitials) onInterstitialExpiredEvent?.Invoke(id);
     foreach (var id in s.rewardedVideos) onRewardedVideoExpiredEvent?.Invoke(id);
+    foreach (var id in s.banners) onAdFailedEvent?.Invoke(id);
     s.interstitials.Clear();
     s.rewardedVideos.Clear();
   }
@@ -115,7 +116,7 @@ public sealed class MoPubFake : AdSdkFake {
     return s_Session;
   } }
 
-  // The interstitials and rewarded videos loaded and not yet shown expire now.
+  // The interstitials and rewarded videos loaded and not yet shown expire now; the banners fail their next refresh.
   public static void expire() => MoPubManager.expire();
 
   public IReadOnlyCollection<string> pluginAdUnits => plugins;

@@ -171,6 +171,7 @@ public class AdNetworksTests : IDisposable {
   [Theory]
   [InlineData(AdNetwork.AdColony, AdType.Interstitial)]
   [InlineData(AdNetwork.MoPub, AdType.Rewarded)]
+  [InlineData(AdNetwork.MoPub, AdType.Banner)]
   [InlineData(AdNetwork.Supersonic, AdType.Rewarded)]
   public void anExpiredAdIsFetchedAgain(AdNetwork network, AdType kind) {
     host();

@@ -72,7 +72,10 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           if (data.cfg.preloadBanners) {
             MoPubManager.onAdLoadedEvent += _ => {
-              if (!showing) cacheResult.push(CacheResult.Ad);
+              if (!showing) {
+                cached = true;
+                cacheResult.push(CacheResult.Ad);
+              }
             };
             MoPubManager.onAdFailedEvent += _ => {
               if (cached) {
