@@ -62,7 +62,7 @@ namespace GoogleMobileAds.Api {
 
     public static void LORVARELChanges() {} // the maker's hook into the plugin: nothing to add to a fake
 
-    public InterstitialAd(string adUnitId) {}
+    public InterstitialAd(string adUnitId) => AdMobFake.session.interstitials++;
 
     public void LoadAd(AdRequest request) =>
       AdMobFake.load(() => destroyed,
@@ -78,7 +78,7 @@ namespace GoogleMobileAds.Api {
         () => OnAdClosed?.Invoke(this, EventArgs.Empty)
       );
     }
-    public void Destroy() { destroyed = true; loaded = false; }
+    public void Destroy() { destroyed = true; loaded = false; AdMobFake.session.interstitials--; }
   }
 
   // One per app; what it has loaded is kept with the session.
@@ -112,8 +112,9 @@ namespace GoogleMobileAds.Api {
   }
   #pragma warning restore 67
 
-  // Not plugin API: the host's side of the stand-in. The settings stay until changed; the rewarded video's state lives
-  // on a hidden object, made on first use, that EngineHost.reset() destroys (and with it every load in progress).
+  // Not plugin API: the host's side of the stand-in. The settings stay until changed; the rewarded video's state and the
+  // interstitials' count live on a hidden object, made on first use, that EngineHost.reset() destroys (and with it every
+  // load in progress).
   public sealed class AdMobFake : AdSdkFake {
     public static bool noFill;            // loads end in OnAdFailedToLoad ("No fill")
     public static float loadDelay = .5f;  // seconds on the frame clock from a load to its event
@@ -129,6 +130,8 @@ namespace GoogleMobileAds.Api {
     } }
 
     public bool rewardedLoaded { get; internal set; }
+    // The interstitial ads made and not destroyed.
+    public int interstitials { get; internal set; }
 
     internal static void load(Func<bool> destroyed, Action loaded, Action<string> failed) =>
       session.run(loadDelay, () => {

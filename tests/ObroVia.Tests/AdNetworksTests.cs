@@ -168,6 +168,16 @@ public class AdNetworksTests : IDisposable {
     Assert.Equal(new[] { "Start", "Done", "watched Some(False)" }, serve(network, AdType.Rewarded));
   }
 
+  // An AdMob interstitial is destroyed once shown or once its load failed; the next one, if any, is loading.
+  [Theory]
+  [InlineData(false, 1)]
+  [InlineData(true, 0)]
+  public void anAdMobInterstitialIsDestroyedWhenDone(bool noFill, int alive) {
+    host(noFill: noFill);
+    serve(AdNetwork.AdMob, AdType.Interstitial);
+    Assert.Equal(alive, AdMobFake.session.interstitials);
+  }
+
   [Theory]
   [InlineData(AdNetwork.AdColony, AdType.Interstitial)]
   [InlineData(AdNetwork.MoPub, AdType.Rewarded)]

@@ -111,7 +111,10 @@ namespace com.beltelor.ObroVia.AdNetworks {
               newAd.OnAdLoaded += (sender, args) => {
                 cacheResult.push(AdStatus<ShowInterstitialFn>.GotAd.a(new ShowInterstitialFn(report => {
                   newAd.OnAdOpening += (o, eventArgs) => report(AdEvent.Shown);
-                  newAd.OnAdClosed += (o, eventArgs) => report(AdEvent.Closed);
+                  newAd.OnAdClosed += (o, eventArgs) => {
+                    report(AdEvent.Closed);
+                    newAd.Destroy();
+                  };
                   newAd.OnAdLeavingApplication += (o, eventArgs) => report(AdEvent.Clicked);
                   newAd.Show();
                   return AdShowResult.success;
@@ -119,6 +122,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
               };
               newAd.OnAdFailedToLoad += (sender, args) => {
                 cacheResult.push(AdStatus<ShowInterstitialFn>.Failure.generalInstance);
+                newAd.Destroy();
               };
               if (ObroVia.adNetworkLogging.value) registerInterstitialLogging(newAd);
               newAd.LoadAd(createRequest(data.cfg.childDirected, "interstitial").Build());
