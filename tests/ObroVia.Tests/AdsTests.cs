@@ -9,6 +9,7 @@ using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.devel_utils;
 using com.beltelor.LORVARELLib.dispose;
+using com.beltelor.LORVARELLib.Filesystem;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
@@ -19,6 +20,8 @@ using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.Data;
+using com.beltelor.ObroVia.FallbackAds;
+using com.beltelor.ObroVia.FallbackAds.scriptable_objects;
 using com.beltelor.ObroVia.FallbackAds.views;
 using UnityEngine;
 using Xunit;
@@ -159,6 +162,22 @@ public class AdsTests {
       }
       Assert.Equal(new[] { "com.beltelor.hawkshaw", "com.beltelor.hawkshaw" }, fallbackShown(events));
     }, () => Application.identifier = "com.beltelor.pelvirix", noCooldown, true);
+  }
+
+  // A fallback interstitial whose image is missing ends at once, and the next one is closed once.
+  [Fact]
+  public void aFallbackInterstitialWhoseImageFailsLeavesNothingBehind() {
+    game(interstitial, new AdNetwork[0], (ads, events) => {
+      ads.showInterstitial("menu");
+      EngineHost.frames(5);
+      ads.showInterstitial("menu");
+      AdsJobs.pressFallback(false);
+      Assert.Equal(new[] { AdEvent.Shown, AdEvent.Shown, AdEvent.Closed }, events.OfType<AE_LORVARELAds_InterstitialDisplayed>().Select(e => e.evt));
+    }, () => {
+      PlayerPrefs.DeleteKey("FallbackInterstitialAdsController|lastShownAdIdx");
+      var fallbacks = (FallbackAd[]) Resources.Load<FallbackInterstitials>(FallbackInterstitials.fallbackAdPaths.runtimeResourcesAssetPath.unityPath).ads;
+      fallbacks[0] = new FallbackAd(fallbacks[0].link, fallbacks[0].appIdentifier, new PathStr("FallbackInterstitials/missing"));
+    }, cfg => cfg["interstitials"]["cooldown-between-interstitials"] = 0, true);
   }
 
   [Fact]

@@ -89,11 +89,11 @@ namespace com.beltelor.ObroVia.FallbackAds.controllers {
       });
     }
 
-    Future<Unit> startDisplay(ReportAdEvents report) => Future<Unit>.async(p => {
+    Future<Unit> startDisplay(ReportAdEvents report) => Future<Unit>.async((p, f) => {
       var ad = Utils.nextAd(interstitials, lastShownAdIdx);
       var future = ad.load();
       future.onComplete(either => either.voidFold(
-        err => _isDisplaying.value = false,
+        err => p.complete(F.unit),
         texture => Utils.updateViewTexture(view, texture)
       ));
       report(AdEvent.Shown);
@@ -125,6 +125,7 @@ namespace com.beltelor.ObroVia.FallbackAds.controllers {
         Play();
 
       var localTracker = new DisposableTracker();
+      f.onComplete(_ => localTracker.Dispose());
       onExitClick.subscribe(
         localTracker, _ => {
           report(AdEvent.Closed);
