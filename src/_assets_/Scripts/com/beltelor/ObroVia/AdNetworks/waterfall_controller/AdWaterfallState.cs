@@ -28,7 +28,7 @@ namespace com.beltelor.ObroVia.AdNetworks.waterfall_controller {
 
     public override int GetHashCode() {
       unchecked {
-        return (hasAd.GetHashCode() * 397) ^ (waterfall != null ? waterfall.GetHashCode() : 0);
+        return (hasAd.GetHashCode() * 397) ^ (waterfall != null ? waterfall.Aggregate(0, (h, t) => h * 397 ^ t.GetHashCode()) : 0);
       }
     }
 
