@@ -116,6 +116,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       public string asString() => size.ToString();
 
       public void load(AdNetwork network) {
+        close();
         banner = SuperAwesomeHelpers.createBanner(
           network, id, position, size, SuperAwesomeCfg.BannerColor.TRANSPARENT, parentalGate, testMode,
           (id, evt) => {
