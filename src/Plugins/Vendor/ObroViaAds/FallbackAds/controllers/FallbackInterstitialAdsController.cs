@@ -93,7 +93,7 @@ namespace com.beltelor.ObroVia.FallbackAds.controllers {
       var ad = Utils.nextAd(interstitials, lastShownAdIdx);
       var future = ad.load();
       future.onComplete(either => either.voidFold(
-        err => p.complete(F.unit),
+        err => p.tryComplete(F.unit),
         texture => Utils.updateViewTexture(view, texture)
       ));
       report(AdEvent.Shown);
