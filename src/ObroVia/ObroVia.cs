@@ -180,7 +180,7 @@ namespace com.beltelor.ObroVia {
         var r = dc.registrarFor("ObroVia");
         r.register("App Version", () => appVersion);
         r.register("Unity Version", () => Application.unityVersion);
-        r.register("LORVARELConfig Version", () => 44);
+        r.register("LORVARELConfig Version", () => LORVARELConfig.cfgVer.value);
         r.register("Analytics ID", () => ObroViaAnalytics.clientId);
 
         r.register(

@@ -43,11 +43,11 @@ namespace com.beltelor.ObroVia.Init {
         if (log.isDebug()) log.debug($"{name} already initialized!");
         return future.value;
       }
-      var maybeConfigsMan = readSource();
-      if (maybeConfigsMan.isSome) {
-        var configsMan = maybeConfigsMan.get;
+      var maybeSource = readSource();
+      if (maybeSource.isSome) {
+        var source = maybeSource.get;
         if (log.isDebug()) log.debug($"Initializing {nameof(DelayedInitSubsystem)} {name}");
-        var maybeResult = mapper(configsMan);
+        var maybeResult = mapper(source);
         if (maybeResult.isSome) {
           try {
             analytics.report(new AE_Subsystem(name, AE_Subsystem.Kind.Success));

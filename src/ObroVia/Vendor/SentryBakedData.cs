@@ -10,6 +10,6 @@ namespace com.beltelor.ObroVia.Vendor {
       this.dsn = dsn;
     }
 
-    public override string ToString() => $"{nameof(SentryBakedData)}[{"dsn"}: {dsn}]";
+    public override string ToString() => $"{nameof(SentryBakedData)}[{nameof(dsn)}: {dsn}]";
   }
 }
