@@ -51,7 +51,7 @@ namespace com.beltelor.ObroVia.Init {
       immediateConfigsData, obroViaUrls, xpromoUrls,
       analytics,
       FilesystemDataCache.persistent.strict.map(a => a.upcast<FilesystemDataCache, ICache<byte[]>>()),
-      Parts.obrovia_config ? LORVARELConfigFetcher.instance : (ITLPConfigFetcher) LORVARELConfigFetcherNoOp.instance,
+      Parts.obrovia_config ? LORVARELConfigFetcher.instance : LORVARELConfigFetcherNoOp.instance,
       log
     );
 
@@ -197,9 +197,8 @@ namespace com.beltelor.ObroVia.Init {
           var maxTime = immediateCfgsData.map(cfgWaitTime).max(Duration.comparable);
           if (maxTime.isNone) yield break;
 
-          var maxTimeInSec = maxTime.get;
           var timeStep = new WaitForSecondsRealtimeReusable(0.2f);
-          for (; requiredConfigNotLoaded() && (timeContext.passedSinceStartup - startRealtime) <= maxTimeInSec;) {
+          for (; requiredConfigNotLoaded() && (timeContext.passedSinceStartup - startRealtime) <= maxTime.get;) {
             yield return timeStep;
           }
 
