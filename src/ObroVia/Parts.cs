@@ -3,9 +3,4 @@ namespace com.beltelor.ObroVia {
   public static class Parts {
     public const bool obrovia_config = true, obrovia_ads = true;
   }
-
-  public static class LORVARELSettings {
-    // Whether the game runs in portrait; set by the ObroVia constructor.
-    public static bool portrait;
-  }
 }
