@@ -445,16 +445,16 @@ namespace com.beltelor.ObroVia.AdNetworks {
       ) {
         var initAsSignals = lazyInit.asFuture().map(a => a.signals).toRxVal();
 
-        var type1Triggered =
+        var disableGameSound =
           initAsSignals.flatMap(_ => _.fold(RxVal.cached(false), s => s.disableGameSound));
-        var type4Disabled =
+        var disableUiInput =
           initAsSignals.flatMap(_ =>
             _.fold(RxVal.cached(AdNetworkSignals.DisableUIInput.False), s => s.disableUiInput)
           );
-        var type5Triggered =
+        var pauseTimer =
           initAsSignals.flatMap(_ => _.fold(RxVal.cached(false), s => s.pauseTimer));
 
-        return new AdNetworkSignals(type4Disabled, type1Triggered, type5Triggered);
+        return new AdNetworkSignals(disableUiInput, disableGameSound, pauseTimer);
       }
 
       void warnThatSubsystemIsNotSupported(string subsystemName, bool subVersionIsLatest) {

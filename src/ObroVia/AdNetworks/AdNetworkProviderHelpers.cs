@@ -77,7 +77,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       var coroutine = ASync.StartCoroutine(intervalCheckerCoroutine(
         rx, check, delayS, multiplier, maxDelayS
       ));
-      return F.t((IRxVal<bool>) rx.asVal(), coroutine);
+      return F.t(rx.asVal(), coroutine);
     }
 
     private static IEnumerator intervalCheckerCoroutine(

@@ -230,7 +230,7 @@ namespace com.beltelor.ObroVia.AdNetworks.waterfall_controller {
               timeContext.after(config.resetMinPeriod - passed, () => {
                 resetScheduled = false;
                 checkStartFetching();
-              }, "reset");
+              }, AdWaterfallController.ACT_RESET);
             }
           }
         }

@@ -19,7 +19,7 @@ namespace com.beltelor.ObroVia.FallbackAds.controllers {
 
     public static void cleanupView(FallbackAdView view) {
       var image = view.image;
-      if ((bool)image.texture) Resources.UnloadAsset(image.texture);
+      if (image.texture) Resources.UnloadAsset(image.texture);
       image.texture = null;
     }
 
