@@ -129,12 +129,12 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
 
     static void registerLogger(AdNetwork network, string prefix, AppLovinBannerListener bannerListener) {
-      bannerListener.adClicked += logger0(network, $"{prefix}|{"adClicked"}");
-      bannerListener.adReceived += logger0(network, $"{prefix}|{"adReceived"}");
-      bannerListener.adDisplayed += logger0(network, $"{prefix}|{"adDisplayed"}");
-      bannerListener.adHidden += logger0(network, $"{prefix}|{"adHidden"}");
-      bannerListener.noFill += logger0(network, $"{prefix}|{"noFill"}");
-      bannerListener.adNotReceived += loggerAct<string>(network, $"{prefix}|{"adNotReceived"}");
+      bannerListener.adClicked += logger0(network, $"{prefix}|{nameof(bannerListener.adClicked)}");
+      bannerListener.adReceived += logger0(network, $"{prefix}|{nameof(bannerListener.adReceived)}");
+      bannerListener.adDisplayed += logger0(network, $"{prefix}|{nameof(bannerListener.adDisplayed)}");
+      bannerListener.adHidden += logger0(network, $"{prefix}|{nameof(bannerListener.adHidden)}");
+      bannerListener.noFill += logger0(network, $"{prefix}|{nameof(bannerListener.noFill)}");
+      bannerListener.adNotReceived += loggerAct<string>(network, $"{prefix}|{nameof(bannerListener.adNotReceived)}");
     }
 
     struct FactoryData : IEquatable<FactoryData> {

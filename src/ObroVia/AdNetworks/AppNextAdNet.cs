@@ -113,28 +113,28 @@ namespace com.beltelor.ObroVia.AdNetworks {
     static void registerLogger(
       string name, IAppNextInterstitialAdListener adListener
     ) {
-      adListener.onAdLoaded += loggerAct<string>(NETWORK, $"{name} {"onAdLoaded"}");
-      adListener.onAdClicked += logger0(NETWORK, $"{name} {"onAdClicked"}");
-      adListener.onAdClosed += logger0(NETWORK, $"{name} {"onAdClosed"}");
-      adListener.onAdOpened += logger0(NETWORK, $"{name} {"onAdOpened"}");
-      adListener.onNoAds += logger0(NETWORK, $"{name} {"onNoAds"}");
-      adListener.onAdError += loggerAct<string>(NETWORK, $"{name} {"onAdError"}");
+      adListener.onAdLoaded += loggerAct<string>(NETWORK, $"{name} {nameof(adListener.onAdLoaded)}");
+      adListener.onAdClicked += logger0(NETWORK, $"{name} {nameof(adListener.onAdClicked)}");
+      adListener.onAdClosed += logger0(NETWORK, $"{name} {nameof(adListener.onAdClosed)}");
+      adListener.onAdOpened += logger0(NETWORK, $"{name} {nameof(adListener.onAdOpened)}");
+      adListener.onNoAds += logger0(NETWORK, $"{name} {nameof(adListener.onNoAds)}");
+      adListener.onAdError += loggerAct<string>(NETWORK, $"{name} {nameof(adListener.onAdError)}");
     }
 
     static void registerLogger(
       string name, IAppNextRewardedVideoAdListener adListener
     ) {
       registerLogger(name, (IAppNextInterstitialAdListener) adListener);
-      adListener.onVideoEnded += logger0(NETWORK, $"{name} {"onVideoEnded"}");
+      adListener.onVideoEnded += logger0(NETWORK, $"{name} {nameof(adListener.onVideoEnded)}");
     }
 
     static void registerLogger(string name, IStandardRewarded ad) => 
-      ad.adWatched += logger<bool>(NETWORK, $"{name} {"adWatched"}");
+      ad.adWatched += logger<bool>(NETWORK, $"{name} {nameof(ad.adWatched)}");
 
     static void registerLogger(string name, AppnextBannerListener adListener) {
-      adListener.onLoaded += logger0(NETWORK, $"{name} {"onLoaded"}");
-      adListener.onClick += logger0(NETWORK, $"{name} {"onClick"}");
-      adListener.onError += loggerAct<string>(NETWORK, $"{name} {"onError"}");
+      adListener.onLoaded += logger0(NETWORK, $"{name} {nameof(adListener.onLoaded)}");
+      adListener.onClick += logger0(NETWORK, $"{name} {nameof(adListener.onClick)}");
+      adListener.onError += loggerAct<string>(NETWORK, $"{name} {nameof(adListener.onError)}");
     }
 
     public const string PACKAGE = "com.beltelor.appnext_unity_adapter";

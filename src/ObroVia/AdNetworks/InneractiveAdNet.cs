@@ -34,8 +34,8 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
         var factoryData = new FactoryData(bannerListener, intAdListener, inneractiveCfg, age, gender);
 
-        DConsole.instance.onShow += _dcons => {
-          var registrar = _dcons.registrarFor(NETWORK.ToString());
+        DConsole.instance.onShow += dc => {
+          var registrar = dc.registrarFor(NETWORK.ToString());
           foreach (var level in AndroidLogLevels.levels) {
             registrar.register($"log level={level}", () => InneractiveBridge.setLogLevel(level));
           }
@@ -127,16 +127,16 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     static void setupDebugListeners(InneractiveBannerAdListener listener) {
       setupBaseDebugListeners("banner", listener);
-      listener.onCollapsed += logger0(NETWORK, $"{"banner"} {nameof(listener.onCollapsed)}");
-      listener.onExpanded += logger0(NETWORK, $"{"banner"} {nameof(listener.onExpanded)}");
-      listener.onResized += logger0(NETWORK, $"{"banner"} {nameof(listener.onResized)}");
+      listener.onCollapsed += logger0(NETWORK, $"banner {nameof(listener.onCollapsed)}");
+      listener.onExpanded += logger0(NETWORK, $"banner {nameof(listener.onExpanded)}");
+      listener.onResized += logger0(NETWORK, $"banner {nameof(listener.onResized)}");
     }
 
     static void setupDebugListeners(InneractiveInterstitialAdListener listener) {
       setupBaseDebugListeners("interstitial", listener);
-      listener.onShow += logger0(NETWORK, $"{"interstitial"} {nameof(listener.onShow)}");
-      listener.onDismiss += logger0(NETWORK, $"{"interstitial"} {nameof(listener.onDismiss)}");
-      listener.onVideoCompleted += logger0(NETWORK, $"{"interstitial"} {nameof(listener.onVideoCompleted)}");
+      listener.onShow += logger0(NETWORK, $"interstitial {nameof(listener.onShow)}");
+      listener.onDismiss += logger0(NETWORK, $"interstitial {nameof(listener.onDismiss)}");
+      listener.onVideoCompleted += logger0(NETWORK, $"interstitial {nameof(listener.onVideoCompleted)}");
     }
 
     static IObservable<CacheResult> createCacheResults(InneractiveBaseAdListener listener) {

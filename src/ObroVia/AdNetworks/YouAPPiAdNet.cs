@@ -298,9 +298,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
       public event Act<YouAPPiCallbackResult> loadFailure;
       public event Act<YouAPPiCallbackResult> showFailure;
 
-      static YouAPPiCallbackResult parseCallbackResult(object obj1, object obj2) => new YouAPPiCallbackResult(
-        obj1.cast<object>().to<string>(),
-        obj2.cast<object>().to<string>()
+      static YouAPPiCallbackResult parseCallbackResult(object error, object exception) => new YouAPPiCallbackResult(
+        error.cast<object>().to<string>(),
+        exception.cast<object>().to<string>()
       );
 
       public override AndroidJavaObject Invoke(string methodName, object[] args) {
