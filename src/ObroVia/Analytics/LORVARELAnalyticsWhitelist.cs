@@ -30,8 +30,8 @@ namespace com.beltelor.ObroVia.Analytics {
     }
 
     public Option<R> report(A data) {
-      foreach (var nAEvent in (data as INamedAnalyticsEvent).opt()) {
-        return isWhitelisted(whitelist.value, nAEvent.eventName) ? backing.report(data).some() : Option<R>.None;
+      foreach (var namedEvent in (data as INamedAnalyticsEvent).opt()) {
+        return isWhitelisted(whitelist.value, namedEvent.eventName) ? backing.report(data).some() : Option<R>.None;
       }
       return backing.report(data).some();
     }

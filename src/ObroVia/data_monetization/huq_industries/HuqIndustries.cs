@@ -9,7 +9,7 @@ namespace com.beltelor.ObroVia.data_monetization.huq_industries {
     public static readonly IHuqIndustries instance =
       Application.platform == RuntimePlatform.Android
         ? (IHuqIndustries)new HuqIndustriesAndroid()
-        : (IHuqIndustries)HuqIndustriesNoOp.instance;
+        : HuqIndustriesNoOp.instance;
   }
 
   /// <summary> Web implementation of the Huq SDK. It does not track anything, but is here to conform to the same interface </summary>

@@ -9,7 +9,7 @@ namespace com.beltelor.ObroVia.data_monetization.inlocomedia {
     public static readonly InlocomediaDataMonetization instance =
       Application.platform == RuntimePlatform.Android
         ? InlocomediaDataMonetizationAndroid.instance
-        : (InlocomediaDataMonetization) InlocomediaDataMonetizationNoOp.instance;
+        : InlocomediaDataMonetizationNoOp.instance;
   }
 
   public class InlocomediaDataMonetizationAndroid : InlocomediaDataMonetization {
@@ -37,8 +37,8 @@ namespace com.beltelor.ObroVia.data_monetization.inlocomedia {
     }
 
     static void initSDK(string appKey, bool hasConsent, bool logEnabled) {
-      using (var isdm = new AndroidJavaClass("com.beltelor.inlocomedia_data_monetization.InlocomediaDataMonetizationApplicationExtension"))
-        isdm.CallStatic("initSDK", AndroidActivity.activity.java, appKey, hasConsent, logEnabled);
+      using (var klass = new AndroidJavaClass("com.beltelor.inlocomedia_data_monetization.InlocomediaDataMonetizationApplicationExtension"))
+        klass.CallStatic("initSDK", AndroidActivity.activity.java, appKey, hasConsent, logEnabled);
     }
 
     static SharedPreferences getSharedPreferences() => AndroidActivity.activity.getSharedPreferences("InLocoMediaDataMonetization");

@@ -36,8 +36,8 @@ namespace com.beltelor.ObroVia.data_monetization.open_signal {
         using (var editor = sp.edit()) {
           if (agreedOnDataMonetization != currentState) {
             editor.putBool(SP_KEY_HAS_CONSENT, agreedOnDataMonetization);
-            using (var ofs = new AndroidJavaClass("com.beltelor.open_signal.OpenSignalApplicationExtension"))
-              ofs.CallStatic(
+            using (var klass = new AndroidJavaClass("com.beltelor.open_signal.OpenSignalApplicationExtension"))
+              klass.CallStatic(
                 agreedOnDataMonetization
                   ? "startDataCollection"
                   : "stopDataCollection",
