@@ -44,8 +44,8 @@ namespace Assets.modules.legal_gates {
         pages
           .join(binding.left.onClick.map(_ => -1))
           .join(binding.right.onClick.map(_ => 1))
-          .subscribe(binding.gameObject, pages1 => {
-            currentElementIdx += pages1;
+          .subscribe(binding.gameObject, delta => {
+            currentElementIdx += delta;
             updateDisplay();
           });
 
